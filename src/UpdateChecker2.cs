@@ -1,0 +1,392 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Principal;
+using System.Threading;
+using System.Xml;
+
+public sealed class UpdateChecker2
+{
+	public UpdateChecker2(string string_5)
+	{
+		this.manualCheck = false;
+		this.feedUrl = string_5;
+		this.downloadPath = null;
+		this.updateForm = new CfrmUpdate();
+		this.updateForm.btnCancelDownload.Click += this.OnCancelDownloadClicked;
+		this.updateForm.btnDownload.Click += this.DownloadUpdate;
+		this.updateForm.btnUpdateNow.Click += this.OnUpdateNowClicked;
+		this.publicKeyPath = Path.Combine(AppUtilities.smethod_29(), "update.public");
+		this.autoCheck = false;
+		try
+		{
+			this.lastCheck = Convert.ToInt64(SettingsStore.smethod_8("LastUpdateCheck"));
+		}
+		catch (Exception)
+		{
+			this.lastCheck = AppUtilities.smethod_16(new DateTime(2010, 1, 1));
+			this.SaveCheckTimes();
+		}
+		try
+		{
+			this.lastSuccessfulCheck = Convert.ToInt64(SettingsStore.smethod_8("LastSuccessfulUpdateCheck"));
+		}
+		catch (Exception)
+		{
+			this.lastSuccessfulCheck = AppUtilities.smethod_16(new DateTime(2010, 1, 1));
+			this.SaveCheckTimes();
+		}
+		this.timerCallback = this.OnTimer;
+		this.timer = new Timer(this.timerCallback, null, this.GetSecondsUntilNextCheck() * 1000L, 3600000L);
+	}
+
+	private void OnTimer(object object_0)
+	{
+		this.CheckForUpdates(false);
+	}
+
+	private long GetSecondsUntilNextCheck()
+	{
+		if (this.lastSuccessfulCheck > AppUtilities.smethod_16(DateTime.Now) || this.lastCheck > AppUtilities.smethod_16(DateTime.Now))
+		{
+			this.lastSuccessfulCheck = (this.lastCheck = AppUtilities.smethod_16(DateTime.Now));
+			this.SaveCheckTimes();
+		}
+		long num = this.lastCheck + 3600L - AppUtilities.smethod_16(DateTime.Now);
+		long num2;
+		if (num <= 0L)
+		{
+			num = this.lastSuccessfulCheck + 86400L - AppUtilities.smethod_16(DateTime.Now);
+			if (num <= 0L)
+			{
+				num2 = 3600L;
+			}
+			else
+			{
+				num2 = num + 1L;
+			}
+		}
+		else if (this.lastSuccessfulCheck == this.lastCheck)
+		{
+			num = this.lastSuccessfulCheck + 86400L - AppUtilities.smethod_16(DateTime.Now) + 1L;
+			num2 = num;
+		}
+		else
+		{
+			num2 = num + 1L;
+		}
+		return num2;
+	}
+
+	private bool IsCheckDue()
+	{
+		return AppUtilities.smethod_16(DateTime.Now) - this.lastSuccessfulCheck >= 86400L && AppUtilities.smethod_16(DateTime.Now) - this.lastCheck >= 3600L;
+	}
+
+	public void SetAutoCheck(bool bool_3)
+	{
+		this.autoCheck = bool_3;
+	}
+
+	public void SaveCheckTimes()
+	{
+		SettingsStore.smethod_9("LastUpdateCheck", this.lastCheck.ToString());
+		SettingsStore.smethod_9("LastSuccessfulUpdateCheck", this.lastSuccessfulCheck.ToString());
+	}
+
+	public void CheckForUpdates(bool bool_3)
+	{
+		this.manualCheck = bool_3;
+		new Thread(new ThreadStart(this.RunCheck)).Start();
+	}
+
+	private void RunCheck()
+	{
+		if (!this.manualCheck && (!this.autoCheck || !this.IsCheckDue()))
+		{
+			return;
+		}
+		if (this.FetchUpdateInfo())
+		{
+			CMainForm.cmainForm_1.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.method_12));
+			CMainForm.cmainForm_1.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.Show));
+			return;
+		}
+		if (!this.manualCheck)
+		{
+			return;
+		}
+		CMainForm.cmainForm_1.Invoke(new Action(UpdateChecker2.ShowNoUpdatesFound));
+		this.manualCheck = false;
+	}
+
+	private bool FetchUpdateInfo()
+	{
+		Console.WriteLine("Checking for XML update");
+		try
+		{
+			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(this.feedUrl);
+			httpWebRequest.Timeout = 10000;
+			WebResponse response = httpWebRequest.GetResponse();
+			Stream responseStream = response.GetResponseStream();
+			StreamReader streamReader = new StreamReader(responseStream);
+			string text = streamReader.ReadToEnd();
+			response.Close();
+			XmlDocument xmlDocument = new XmlDocument();
+			xmlDocument.XmlResolver = null;
+			xmlDocument.LoadXml(text);
+			this.signature = xmlDocument.SelectSingleNode("update/app/info").Attributes["dsaSig"].Value;
+			Version currentVersion = new Version(AppUtilities.smethod_40());
+			Version version = new Version(xmlDocument.SelectSingleNode("update/app/info").Attributes["version"].Value);
+			this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
+			this.lastSuccessfulCheck = this.lastCheck;
+			this.SaveCheckTimes();
+			this.timer.Change(this.GetSecondsUntilNextCheck() * 1000L, 3600000L);
+			if (!(version > currentVersion))
+			{
+				return false;
+			}
+			this.installerUrl = xmlDocument.SelectSingleNode("update/app/info").Attributes["updateUrl"].Value;
+			this.updateForm.method_5(xmlDocument.SelectSingleNode("update/app/info").Attributes["releaseNotesLink"].Value);
+			this.updateForm.method_8(version, currentVersion);
+			return true;
+		}
+		catch (Exception)
+		{
+			this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
+			this.SaveCheckTimes();
+			this.timer.Change(3600000, 3600000);
+			return false;
+		}
+	}
+
+	public void DownloadUpdate(object sender, EventArgs e)
+	{
+		this.updateForm.method_10();
+		this.webClient = new WebClient();
+		this.webClient.DownloadProgressChanged += this.OnDownloadProgressChanged;
+		this.webClient.DownloadFileCompleted += this.OnDownloadFileCompleted;
+		string text = AppUtilities.smethod_11();
+		if (text != null)
+		{
+			this.downloadPath = Path.Combine(text, this.installerUrl.Split(new char[]
+			{
+				'/'
+			})[this.installerUrl.Split(new char[]
+			{
+				'/'
+			}).Length - 1]);
+		}
+		else
+		{
+			this.downloadPath = Path.Combine(Environment.ExpandEnvironmentVariables("%temp%"), this.installerUrl.Split(new char[]
+			{
+				'/'
+			})[this.installerUrl.Split(new char[]
+			{
+				'/'
+			}).Length - 1]);
+		}
+		try
+		{
+			this.webClient.DownloadFileAsync(new Uri(this.installerUrl), this.downloadPath);
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	private void OnCancelDownloadClicked(object sender, EventArgs e)
+	{
+		this.webClient.CancelAsync();
+		this.updateForm.method_12();
+	}
+
+	private void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+	{
+		if (e.Cancelled)
+		{
+			return;
+		}
+		bool flag = false;
+		bool flag2 = false;
+		if (File.Exists(this.downloadPath))
+		{
+			flag = true;
+		}
+		if (flag)
+		{
+			flag2 = this.VerifySignature(this.downloadPath);
+		}
+		else
+		{
+			this.updateForm.Close();
+			AppUtilities.smethod_5(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDCORRUPT", "The downloaded update is either corrupt or incomplete. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
+			return;
+		}
+		if (flag2)
+		{
+			this.updateForm.method_11();
+			return;
+		}
+		this.updateForm.Close();
+		AppUtilities.smethod_5(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDVERIFYFAIL", "The downloaded update was unable to be verified. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
+	}
+
+	public void OnUpdateNowClicked(object sender, EventArgs e)
+	{
+		try
+		{
+			this.updateForm.TopMost = false;
+			this.updateForm.SendToBack();
+		}
+		catch (Exception)
+		{
+		}
+		this.updateNowRequested = true;
+		CMainForm.cmainForm_1.method_25(false);
+	}
+
+	public void StartInstaller()
+	{
+		if (!this.updateNowRequested)
+		{
+			return;
+		}
+		ProcessStartInfo processStartInfo = new ProcessStartInfo();
+		processStartInfo.FileName = this.downloadPath;
+		processStartInfo.Arguments = string.Format("/SILENT /SP- /DIR=\"{0}\"", AppUtilities.smethod_31());
+		if (!AppUtilities.smethod_24())
+		{
+			WindowsIdentity current = WindowsIdentity.GetCurrent();
+			WindowsPrincipal windowsPrincipal = new WindowsPrincipal(current);
+			if (!windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator))
+			{
+				processStartInfo.Verb = "runas";
+			}
+		}
+		try
+		{
+			Process.Start(processStartInfo);
+		}
+		catch (Exception ex)
+		{
+			try
+			{
+				if (!this.downloadPath.StartsWith(AppUtilities.smethod_26()))
+				{
+					string text = Path.Combine(AppUtilities.smethod_26(), "ViscUpdate.exe");
+					File.Copy(this.downloadPath, text, true);
+					processStartInfo.FileName = text;
+					Process.Start(processStartInfo);
+				}
+				else
+				{
+					AppUtilities.smethod_5("Unable to update", "The update was unable to be started due to the following error - " + ex.Message + "\r\nPlease try running the update manually located at " + this.downloadPath, false, null, null, true, false, false, false, false, false);
+				}
+			}
+			catch (Exception)
+			{
+				AppUtilities.smethod_5("Unable to update", "The update was unable to be started due to the following error - " + ex.Message + "\r\nPlease try running the update manually located at " + this.downloadPath, false, null, null, true, false, false, false, false, false);
+			}
+		}
+	}
+
+	private void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+	{
+		this.updateForm.method_9(e.ProgressPercentage);
+		this.updateForm.method_13(this.FormatSize(e.BytesReceived) + " /\n" + this.FormatSize(e.TotalBytesToReceive));
+	}
+
+	private string FormatSize(long long_2)
+	{
+		string[] array = new string[]
+		{
+			"GB",
+			"MB",
+			"KB",
+			"Bytes"
+		};
+		long num = (long)Math.Pow(1024.0, (double)(array.Length - 1));
+		foreach (string text in array)
+		{
+			if (long_2 > num)
+			{
+				return string.Format("{0:##.##} {1}", decimal.Divide(long_2, num), text);
+			}
+			num /= 1024L;
+		}
+		return "0 Bytes";
+	}
+
+	private bool VerifySignature(string string_5)
+	{
+		try
+		{
+			string text = File.ReadAllText(this.publicKeyPath);
+			byte[] rgbHash = Convert.FromBase64String(this.signature);
+			byte[] inArray = File.ReadAllBytes(string_5);
+			SHA1CryptoServiceProvider sha1CryptoServiceProvider = new SHA1CryptoServiceProvider();
+			byte[] rgbHashedData = sha1CryptoServiceProvider.ComputeHash(inArray);
+			string text2 = string.Empty;
+			foreach (string text3 in text.Split(new char[]
+			{
+				'\n',
+				'\r'
+			}))
+			{
+				text2 += text3.Trim();
+			}
+			byte[] bytes = Convert.FromBase64String(text2);
+			DSACryptoServiceProvider dsacryptoServiceProvider = new DSACryptoServiceProvider();
+			dsacryptoServiceProvider.ImportCspBlob(bytes);
+			DSASignatureDeformatter dsasignatureDeformatter = new DSASignatureDeformatter(dsacryptoServiceProvider);
+			dsasignatureDeformatter.SetHashAlgorithm("SHA1");
+			return dsasignatureDeformatter.VerifySignature(rgbHashedData, rgbHash);
+		}
+		catch (Exception ex)
+		{
+			Console.WriteLine(ex.Message);
+			bool result = false;
+			return result;
+		}
+	}
+
+	private static void ShowNoUpdatesFound()
+	{
+		AppUtilities.smethod_5(Localizer.smethod_2("No Updates Found", string.Empty), Localizer.smethod_2("There are no updates available at this time", string.Empty), false, null, null, true, false, false, false, false, false);
+	}
+
+	private string feedUrl;
+
+	private string downloadPath;
+
+	private string installerUrl;
+
+	private bool updateNowRequested;
+
+	private WebClient webClient;
+
+	private CfrmUpdate updateForm;
+
+	private string publicKeyPath;
+
+	private string signature;
+
+	private bool manualCheck;
+
+	private bool autoCheck;
+
+	private long lastCheck;
+
+	private long lastSuccessfulCheck;
+
+	private Timer timer;
+
+	private TimerCallback timerCallback;
+
+	public delegate void UpdateDelegate();
+}
