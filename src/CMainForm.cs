@@ -275,7 +275,7 @@ public sealed class CMainForm : Form
     /// </summary>
     private void PopulateToolbarStyle()
     {
-        if (System.Environment.OSVersion.Version.Major >= 6)
+        if (System.Environment.OSVersion.Platform == PlatformID.Win32NT && System.Environment.OSVersion.Version.Major >= 6)
         {
             if (DwmIsCompositionEnabled())
             {

@@ -38,7 +38,7 @@ public sealed class CfrmMsg : Form
 		this.InitializeComponent();
 		this.ApplyFonts();
 		this.Localize();
-		if (AppUtilities.IsHighDpi())
+		if (AppUtilities.smethod_52())
 		{
 			this.ScaleForDpi();
 		}
@@ -53,7 +53,7 @@ public sealed class CfrmMsg : Form
 	{
 		// The DWM functions are only called on Windows 6.0 or later and only when composition is
 		// on. Otherwise the form falls back to a plain gray background.
-		bool flag = Environment.OSVersion.Version.Major >= 6;
+		bool flag = Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6;
 		if (flag)
 		{
 			bool flag2 = CfrmMsg.DwmIsCompositionEnabled();
@@ -87,7 +87,7 @@ public sealed class CfrmMsg : Form
 
 	private void ScaleForDpi()
 	{
-		this.scaleFactor = AppUtilities.GetDpiScale();
+		this.scaleFactor = AppUtilities.smethod_51();
 		// Pin everything to the top-left before resizing the form. Otherwise the anchors would
 		// move or stretch controls before ScaleControls scales them. The real anchors are restored
 		// below.

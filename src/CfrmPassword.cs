@@ -58,7 +58,7 @@ public sealed class CfrmPassword : Form
 	{
 		InitializeComponent();
 		ApplyFonts();
-		if (AppUtilities.IsScalingRequired())
+		if (AppUtilities.smethod_52())
 		{
 			ScaleForDpi();
 		}
@@ -68,7 +68,7 @@ public sealed class CfrmPassword : Form
 	{
 		// DWM composition needs Windows Vista (major version 6) or later, so the dwmapi calls are
 		// only reached there.
-		if (Environment.OSVersion.Version.Major >= 6)
+		if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
 		{
 			if (DwmIsCompositionEnabled())
 			{
@@ -99,7 +99,7 @@ public sealed class CfrmPassword : Form
 
 	private void ScaleForDpi()
 	{
-		scaleFactor = AppUtilities.GetScaleFactor();
+		scaleFactor = AppUtilities.smethod_51();
 		// Children are pinned Top|Left while the form grows, so the resize does not move or
 		// stretch them before ScaleControls positions them. The original anchors are restored
 		// afterwards.

@@ -55,7 +55,7 @@ public sealed class CfrmUsrPass : Form
     {
         this.InitializeComponent();
         this.ApplyFonts();
-        if (AppUtilities.IsHighDpi())
+        if (AppUtilities.smethod_52())
         {
             this.ScaleForDpi();
         }
@@ -67,7 +67,7 @@ public sealed class CfrmUsrPass : Form
     {
         // dwmapi.dll only exists from Windows Vista (major version 6) on. Earlier systems get a
         // plain gray background.
-        if (Environment.OSVersion.Version.Major >= 6)
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
         {
             if (DwmIsCompositionEnabled())
             {
@@ -95,7 +95,7 @@ public sealed class CfrmUsrPass : Form
 
     private void ScaleForDpi()
     {
-        this.dpiScale = AppUtilities.GetDpiScale();
+        this.dpiScale = AppUtilities.smethod_51();
         // The anchors are dropped to Top|Left while the client area grows, so that the resize does
         // not move or stretch the controls before ScaleControls scales them. Otherwise they would
         // be shifted twice. The bottom anchors are put back afterwards.
@@ -281,7 +281,7 @@ public sealed class CfrmUsrPass : Form
         // accepted.
         if (username == string.Empty)
         {
-            AppUtilities.ShowMessageBox(Localizer.Translate("USERNAMEEMPTY", "Username is empty"), Localizer.Translate("USERNAMEEMPTYDESC", "This connection requires a Username and Password to continue"), false, null, null, true, false, false, false, false, false);
+            AppUtilities.smethod_5(Localizer.Translate("USERNAMEEMPTY", "Username is empty"), Localizer.Translate("USERNAMEEMPTYDESC", "This connection requires a Username and Password to continue"), false, null, null, true, false, false, false, false, false);
         }
         else
         {

@@ -55,7 +55,7 @@ public struct GlassMargins
     this.SetFonts();
     // Scaling runs before ExtendGlass, because the glass margin reads this.scale. While scaling is
     // off, the scale stays 1.0.
-    if (AppUtilities.IsScalingEnabled())
+    if (AppUtilities.smethod_52())
     {
       this.ApplyScaling();
     }
@@ -69,7 +69,7 @@ public struct GlassMargins
   {
     // Desktop Window Manager calls need Windows major version 6 or later. Older systems get a
     // plain grey back colour instead.
-    if (Environment.OSVersion.Version.Major >= 6)
+    if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
     {
       if (CfrmWelcome.DwmIsCompositionEnabled())
       {
@@ -98,7 +98,7 @@ public struct GlassMargins
 
   private void ApplyScaling()
   {
-    this.scale = AppUtilities.GetScaleFactor();
+    this.scale = AppUtilities.smethod_51();
     this.ResizeRedraw = true;
     // Min and max sizes are loosened first so the scaled client size below is not clamped to the
     // designer's limits. Afterwards the width is locked and only the height may grow.
@@ -281,7 +281,7 @@ public struct GlassMargins
     // Focus moves to the blank panel so the clicked button does not keep it. The constructor does
     // the same.
     this.panelBlank.Select();
-    AppUtilities.OpenUrl("http://www.vendor.example/support/viswin_getting_started/");
+    AppUtilities.smethod_6("http://www.vendor.example/support/viswin_getting_started/");
   }
 
   private void btnDocumentation_MouseEnter(object sender, EventArgs e)
@@ -326,7 +326,7 @@ public struct GlassMargins
   {
     base.TopMost = false;
     this.panelBlank.Select();
-    AppUtilities.OpenUrl("http://www.vendor.example/support/");
+    AppUtilities.smethod_6("http://www.vendor.example/support/");
   }
 
   /// <summary>

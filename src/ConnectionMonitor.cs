@@ -944,7 +944,7 @@ public class ConnectionMonitor
                 // neighbor and name data. Any failure here is ignored.
                 string[] arrayParams0 = new string[1];
                 arrayParams0[0] = "clearArpCache";
-                AppUtilities.SendHelperCommand(arrayParams0, true);
+                AppUtilities.smethod_61(arrayParams0, true);
                 System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo();
 			info.CreateNoWindow = true;
 			info.UseShellExecute = false;
@@ -1075,7 +1075,7 @@ public class ConnectionMonitor
 				{
 					// HandleDropOut shows UI, so it is marshalled to the main form's thread.
 					// stateLock stays held until that call returns.
-					CMainForm.Instance.Invoke(new System.Action(()=>HandleDropOut()),null);
+					CMainForm.ActiveForm.Invoke(new System.Action(()=>HandleDropOut()),null);
 				}
 			}
 		}
@@ -1096,7 +1096,7 @@ public class ConnectionMonitor
 		{
 			// Result element 0 is the choice to stay disconnected, and element 1 is the choice to
 			// remember that choice.
-			var array2 = AppUtilities.ShowAlert(string.Format(Localizer.GetText("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.GetText("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
+			var array2 = AppUtilities.smethod_5(string.Format(Localizer.GetText("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.GetText("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
 			bool flag = (bool)array2[0];
 			bool flag2 = (bool)array2[1];
 			if (flag)
@@ -1133,7 +1133,7 @@ public class ConnectionMonitor
 		// An unset setting is treated the same as "Ask".
 		if (SettingsStore.GetSetting("ReconnectAfterDropOut") == string.Empty || SettingsStore.GetSetting("ReconnectAfterDropOut") == "Ask")
 		{
-			var array = AppUtilities.ShowAlert(string.Format(Localizer.GetText("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.GetText("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
+			var array = AppUtilities.smethod_5(string.Format(Localizer.GetText("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.GetText("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
 			bool num = (bool)array[1];
 			if (array[0].GetType() == typeof(bool) && (bool)array[0] == true)
 			{

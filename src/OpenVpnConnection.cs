@@ -255,9 +255,9 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         // The proxy settings are [type, path or "auto", retry flag]. For HTTP or SOCKS, the
         // matching directive is written into the config before launch, or removed when no proxy
-        // details are available. method_0 is called in every branch so the file on disk matches
+        // details are available. SaveToFile is called in every branch so the file on disk matches
         // before the service reads it.
-        string[] proxySettings = CreateContext().method_12();
+        string[] proxySettings = CreateContext().GetSystemProxy();
         string proxyPath = string.Empty;
         string proxyRetry = string.Empty;
         string proxyType;
@@ -279,25 +279,25 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             {
                 if (proxyPath == "auto")
                 {
-                    config.method_45("http-proxy", string.Join(" ", new string[] { proxyDetails[0], proxyDetails[1], proxyPath }));
+                    config.SetOption("http-proxy", string.Join(" ", new string[] { proxyDetails[0], proxyDetails[1], proxyPath }));
                 }
                 else
                 {
-                    config.method_45("http-proxy", string.Join(" ", new string[] { proxyDetails[0], proxyDetails[1], "stdin", proxyPath }));
+                    config.SetOption("http-proxy", string.Join(" ", new string[] { proxyDetails[0], proxyDetails[1], "stdin", proxyPath }));
                 }
 
                 if (proxyRetry == "True")
                 {
-                    config.method_45("http-proxy-retry", null);
+                    config.SetOption("http-proxy-retry", null);
                 }
 
-                config.method_0();
+                config.SaveToFile();
             }
             else
             {
-                config.method_44("http-proxy");
-                config.method_44("http-proxy-retry");
-                config.method_0();
+                config.RemoveOption("http-proxy");
+                config.RemoveOption("http-proxy-retry");
+                config.SaveToFile();
             }
         }
 
@@ -306,19 +306,19 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             string[] proxySocksUserDetails = AppUtilities.smethod_43();
             if (proxySocksUserDetails != null)
             {
-                config.method_45("socks-proxy", string.Join(" ", new string[] { proxySocksUserDetails[0], proxySocksUserDetails[1] }));
+                config.SetOption("socks-proxy", string.Join(" ", new string[] { proxySocksUserDetails[0], proxySocksUserDetails[1] }));
                 if (proxyRetry == "True")
                 {
-                    config.method_45("socks-proxy-retry", null);
+                    config.SetOption("socks-proxy-retry", null);
                 }
 
-                config.method_0();
+                config.SaveToFile();
             }
             else
             {
-                config.method_44("socks-proxy");
-                config.method_44("socks-proxy-retry");
-                config.method_0();
+                config.RemoveOption("socks-proxy");
+                config.RemoveOption("socks-proxy-retry");
+                config.SaveToFile();
             }
         }
 
@@ -345,7 +345,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         // user is told which command was found, and the connection is torn down.
         if (!allowUnsafeCommands)
         {
-            Object[] hasUnsafeCommand = config.method_53();
+            Object[] hasUnsafeCommand = config.FindScriptDirective();
             if ((bool)hasUnsafeCommand[0])
             {
                 string unsafeCommand = hasUnsafeCommand[1].ToString();
@@ -412,7 +412,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			});
 		}
 
-		string[] proxySettings = config.method_12();
+		string[] proxySettings = config.GetSystemProxy();
 		string proxyHost = null;
 		string[] proxyDetails = null;
 		if (proxySettings != null)
@@ -424,14 +424,14 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		}
 		else
 		{
-			string proxyLine = config.method_47("http-proxy");
+			string proxyLine = config.GetOption("http-proxy");
 			if (proxyLine != null)
 			{
 				proxyDetails = proxyLine.Split(new char[] { ' ' });
 			}
 			else
 			{
-				proxyLine = config.method_47("socks-proxy");
+				proxyLine = config.GetOption("socks-proxy");
 				if (proxyLine != null)
 				{
 					proxyDetails = proxyLine.Split(new char[] { ' ' });
@@ -453,7 +453,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			}
 		}
 
-		return ProbeConnections(CreateContext().method_32());
+		return ProbeConnections(CreateContext().GetRemotes());
 	}
 
 	public override void OnConnect()
@@ -484,7 +484,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 		// If the before-connect script prints "ViscosityNoConnect", the attempt ends before any
 		// adapter or network change. The state is reset.
-		if (config.method_43("beforeconnectedscript") != string.Empty && !RunBeforeConnectScript())
+		if (config.GetViscositySetting("beforeconnectedscript") != string.Empty && !RunBeforeConnectScript())
 		{
 			AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("BEFORESCRIPTDISCONNECT", "Before Connect script terminated connection attempt."));
 			SetState(ConnectionMonitor.StateDisconnected);
@@ -495,7 +495,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			return;
 		}
 
-		if (!AppUtilities.smethod_24() && CreateContext().method_25() && !Socket.OSSupportsIPv6)
+		if (!AppUtilities.smethod_24() && CreateContext().UsesIpv6() && !Socket.OSSupportsIPv6)
 		{
 			AppUtilities.smethod_61(new string[]
 			{
@@ -515,11 +515,11 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		adapterMissing = false;
 
 		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("INTERFACEUP", "Bringing up interface..."));
-		if (config.method_51())
+		if (config.ShouldManageAdapter())
 		{
-			if (config.method_35("dev-node") != null && config.method_35("dev-node").Count > 0)
+			if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 			{
-				remoteAddress = config.method_35("dev-node")[0];
+				remoteAddress = config.GetOptionValues("dev-node")[0];
 				string interfaceResult = AppUtilities.smethod_46(remoteAddress, true, true);
 				// "NOSERVICE" is logged and sets Disconnected, but execution continues into the
 				// reachability check.
@@ -537,10 +537,10 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					// Failure to remove it is ignored. The new dev-node is then activated, and the
 					// attempt stops only if activation fails again.
 					string oldDevNode = string.Empty;
-					if (config.method_35("dev-node") != null && config.method_35("dev-node").Count > 0)
+					if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 					{
-						oldDevNode = config.method_35("dev-node")[0];
-						config.method_40("dev-node");
+						oldDevNode = config.GetOptionValues("dev-node")[0];
+						config.RemoveMultiValueOption("dev-node");
 					}
 					new TapCreator(notes, -1, true).StartCreation(true);
 					try
@@ -554,9 +554,9 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					catch (Exception)
 					{
 					}
-					if (config.method_35("dev-node") != null && config.method_35("dev-node").Count > 0)
+					if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 					{
-						remoteAddress = config.method_35("dev-node")[0];
+						remoteAddress = config.GetOptionValues("dev-node")[0];
 						interfaceResult = AppUtilities.smethod_46(remoteAddress, true, true);
 					}
 					if (interfaceResult == "FAIL")
@@ -574,9 +574,9 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("NODEVNODEFOUND", "A dev-node for this connection was not found in the configuration file. Viscosity will attempt to connect without one."));
 			}
 		}
-		else if (config.method_35("dev-node") != null && config.method_35("dev-node").Count > 0)
+		else if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 		{
-			remoteAddress = config.method_35("dev-node")[0];
+			remoteAddress = config.GetOptionValues("dev-node")[0];
 			AppUtilities.smethod_46(remoteAddress, true, true);
 		}
 
@@ -594,7 +594,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			{
 				RunGlobalDisconnectedScript();
 			}
-			if (config.method_43("disconnectedscript") != string.Empty)
+			if (config.GetViscositySetting("disconnectedscript") != string.Empty)
 			{
 				RunDisconnectedScript();
 			}
@@ -689,22 +689,22 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			AppendLog(subsystemError);
 		}
 		byteCounts = new Dictionary<string, long>();
-		if (config.method_35("dev-node") != null && config.method_35("dev-node").Count > 0)
+		if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 		{
-            AppUtilities.smethod_46(config.method_35("dev-node")[0], false, true);
+            AppUtilities.smethod_46(config.GetOptionValues("dev-node")[0], false, true);
 		}
 
 		AppUtilities.smethod_61(new string[]
 		{
 			"restoreDNS",
 			adapter?.Id ?? string.Empty,
-			CMainForm.cmainForm_1.method_39() <= 1 ? "true" : "false"
+			CMainForm.ActiveForm.GetActiveCount() <= 1 ? "true" : "false"
 		}, false);
 
-		if (CreateContext().method_20().Count > 0 || pushedDomains.Count > 0)
+		if (CreateContext().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
 		{
 			List<string> domains = new List<string>();
-			domains.AddRange(CreateContext().method_20());
+			domains.AddRange(CreateContext().GetDnsDomains());
 			domains.AddRange(pushedDomains);
 			AppUtilities.smethod_61(new string[]
 			{
@@ -718,12 +718,12 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			RunGlobalDisconnectedScript();
 		}
 
-		if (config.method_43("disconnectedscript") != string.Empty)
+		if (config.GetViscositySetting("disconnectedscript") != string.Empty)
 		{
 			RunDisconnectedScript();
 		}
 
-		if (CMainForm.cmainForm_1.method_39() <= 1 && SettingsStore.smethod_6("ResetNetOnDisconnect"))
+		if (CMainForm.ActiveForm.GetActiveCount() <= 1 && SettingsStore.smethod_6("ResetNetOnDisconnect"))
 		{
 			AppUtilities.smethod_61(new string[]
 			{
@@ -758,9 +758,9 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             statusTimer.Dispose();
         }
 
-        if (config.method_35("dev-node") != null && config.method_35("dev-node").Count > 0)
+        if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
         {
-            AppUtilities.smethod_46(config.method_35("dev-node")[0], false, true);
+            AppUtilities.smethod_46(config.GetOptionValues("dev-node")[0], false, true);
         }
     }
 
@@ -772,13 +772,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             // Indexing [1] assumes the script value has at least two characters; a drive letter
             // such as "C:" marks an absolute path. Any exception is caught, and the connection is
             // then allowed to continue.
-            if (config.method_43("beforeconnectedscript")[1] == ':')
+            if (config.GetViscositySetting("beforeconnectedscript")[1] == ':')
             {
-                scriptPath = config.method_43("beforeconnectedscript");
+                scriptPath = config.GetViscositySetting("beforeconnectedscript");
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.method_43("beforeconnectedscript"));
+                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.GetViscositySetting("beforeconnectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -807,7 +807,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             Process process = new Process();
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.UseShellExecute = false;
-            process.StartInfo.WorkingDirectory = config.method_49();
+            process.StartInfo.WorkingDirectory = config.GetDirectory();
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.FileName = script;
             process.StartInfo.Arguments = args;
@@ -860,7 +860,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             Process process = new Process();
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.UseShellExecute = false;
-            process.StartInfo.WorkingDirectory = config.method_49();
+            process.StartInfo.WorkingDirectory = config.GetDirectory();
             process.StartInfo.FileName = scriptToRun;
             process.StartInfo.Arguments = scriptToRunArgs;
             process.Start();
@@ -875,13 +875,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         try
         {
             string scriptPath;
-            if (config.method_43("connectedscript")[1] == ':')
+            if (config.GetViscositySetting("connectedscript")[1] == ':')
             {
-                scriptPath = config.method_43("connectedscript");
+                scriptPath = config.GetViscositySetting("connectedscript");
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.method_43("connectedscript"));
+                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.GetViscositySetting("connectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -908,7 +908,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             Process process = new Process();
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.UseShellExecute = false;
-            process.StartInfo.WorkingDirectory = config.method_49();
+            process.StartInfo.WorkingDirectory = config.GetDirectory();
             process.StartInfo.FileName = script;
             process.StartInfo.Arguments = args;
             process.Start();
@@ -948,7 +948,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             Process process = new Process();
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.UseShellExecute = false;
-            process.StartInfo.WorkingDirectory = config.method_49();
+            process.StartInfo.WorkingDirectory = config.GetDirectory();
             process.StartInfo.FileName = scriptToRun;
             process.StartInfo.Arguments = scriptToRunArgs;
             process.Start();
@@ -963,13 +963,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         try
         {
             string scriptPath;
-            if (config.method_43("disconnectedscript")[1] == ':')
+            if (config.GetViscositySetting("disconnectedscript")[1] == ':')
             {
-                scriptPath = config.method_43("disconnectedscript");
+                scriptPath = config.GetViscositySetting("disconnectedscript");
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.method_43("disconnectedscript"));
+                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.GetViscositySetting("disconnectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -996,7 +996,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             Process process = new Process();
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.UseShellExecute = false;
-            process.StartInfo.WorkingDirectory = config.method_49();
+            process.StartInfo.WorkingDirectory = config.GetDirectory();
             process.StartInfo.FileName = script;
             process.StartInfo.Arguments = args;
             process.Start();
@@ -1081,7 +1081,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				{
 					interfaceIndex = adapter.GetIPProperties().GetIPv6Properties().Index;
 				}
-				if (isIpv4 && !CreateContext().method_25())
+				if (isIpv4 && !CreateContext().UsesIpv6())
 				{
 					isIpv4 = false;
 				}
@@ -1091,7 +1091,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			// assigned is missing from the adapter, the service sets it directly. Pushed routes
 			// are then re-added, except those that mention the server address or the default
 			// gateway.
-			if (adapter != null && isIpv6 && stateDetail.ToLower(CultureInfo.InvariantCulture) == "error" && CreateContext().method_28() == "tun")
+			if (adapter != null && isIpv6 && stateDetail.ToLower(CultureInfo.InvariantCulture) == "error" && CreateContext().GetDeviceType() == "tun")
 			{
 				bool addressMissing = true;
 				IPAddress assignedAddress;
@@ -1151,7 +1151,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			if (openVpnVersion == "2.3" && pushedDnsOptions.Count > 0)
 			{
 				List<string> dnsServers = new List<string>(pushedDnsOptions);
-				dnsServers.AddRange(CreateContext().list_5);
+				dnsServers.AddRange(CreateContext().DnsServersIpv6);
 				dnsServers = dnsServers.Distinct<string>().ToList<string>();
 				AppUtilities.smethod_61(new string[]
 				{
@@ -1162,10 +1162,10 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				}, !SettingsStore.smethod_6("SimultaneousDNS"));
 			}
 
-			if (CreateContext().method_20().Count > 0 || pushedDomains.Count > 0)
+			if (CreateContext().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
 			{
 				List<string> domains = new List<string>();
-				domains.AddRange(CreateContext().method_20());
+				domains.AddRange(CreateContext().GetDnsDomains());
 				domains.AddRange(pushedDomains);
 				domains = domains.Distinct<string>().ToList<string>();
 				// The suffix list is applied only when there are at least two distinct domains.
@@ -1220,7 +1220,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				RunGlobalConnectedScript();
 			}
 
-			if (config.method_43("connectedscript") != string.Empty)
+			if (config.GetViscositySetting("connectedscript") != string.Empty)
 			{
 				RunConnectedScript();
 			}
@@ -1236,13 +1236,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			{
 				"restoreDNS",
 				(adapter != null) ? adapter.Id : string.Empty,
-				CMainForm.cmainForm_1.method_39() <= 1 ? "true" : "false"
+				CMainForm.ActiveForm.GetActiveCount() <= 1 ? "true" : "false"
 			}, true);
 
-			if (CreateContext().method_20().Count > 0 || pushedDomains.Count > 0)
+			if (CreateContext().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
 			{
 				List<string> domains = new List<string>();
-				domains.AddRange(CreateContext().method_20());
+				domains.AddRange(CreateContext().GetDnsDomains());
 				domains.AddRange(pushedDomains);
 				AppUtilities.smethod_61(new string[]
 				{
@@ -1306,7 +1306,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 	public bool IsConfigValid()
 	{
-		return config.method_13();
+		return config.GetStartOnOpen();
 	}
 
     public void ParseByteCounts(string statistics)
@@ -1381,7 +1381,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
     public override string GetDisplayName()
     {
-        string name = config.method_43("name");
+        string name = config.GetViscositySetting("name");
 
         if (name != string.Empty)
         {
@@ -1884,7 +1884,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						bool sessionExpired = false;
 						// A session-expired failure is not reported to the user and clears no
 						// stored credentials, unless the config contains auth-nocache.
-						if (parts[0].Contains("SESSION: Your session has expired") && parts.Length > 1 && parts[1].Contains("please reauthenticate") && !config.method_36("auth-nocache"))
+						if (parts[0].Contains("SESSION: Your session has expired") && parts.Length > 1 && parts[1].Contains("please reauthenticate") && !config.HasMultiValueOption("auth-nocache"))
 						{
 							sessionExpired = true;
 						}
@@ -1904,7 +1904,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 							{
 								title = Localizer.smethod_2("AUTHFAILED", "Authentication Failed");
 								message = Localizer.smethod_2("AUTHFAILEDDESC", "The username and/or password entered was incorrect. Please reconnect to try again.");
-								string[] keychainDetails = config.method_31();
+								string[] keychainDetails = config.GetFirstRemote();
 								CredentialStore.smethod_9(keychainDetails[0], keychainDetails[1]);
 							}
 						}
@@ -1960,7 +1960,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 									// The HTTP proxy line is "host port ...". Any parse failure
 									// leaves host and port empty, and the store is then looked up
 									// with empty values.
-									string proxyLine = config.method_35("http-proxy")[0];
+									string proxyLine = config.GetOptionValues("http-proxy")[0];
 									if (proxyLine != string.Empty)
 									{
 										proxyHost = proxyLine.Split(new char[] { ' ' })[0];
@@ -1979,7 +1979,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 							}
 							else
 							{
-								string[] keychainDetails = config.method_31();
+								string[] keychainDetails = config.GetFirstRemote();
 								string[] storedCredentials = CredentialStore.smethod_2(keychainDetails[0], keychainDetails[1]);
 								if (storedCredentials != null && !storedCredentialsRejected)
 								{
@@ -2010,14 +2010,14 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 							CfrmUsrPass usrPassForm = new CfrmUsrPass();
 							if (authType == "HTTP Proxy")
 							{
-								usrPassForm.method_9();
+								usrPassForm.ShowProxyPrompt();
 							}
 							else
 							{
-								usrPassForm.method_8(GetDisplayName());
+								usrPassForm.ShowConnectionPrompt(GetDisplayName());
 								if (storedCredentialsRejected)
 								{
-									string[] keychainDetails = config.method_31();
+									string[] keychainDetails = config.GetFirstRemote();
 									string[] storedCredentials = CredentialStore.smethod_2(keychainDetails[0], keychainDetails[1]);
 									if (storedCredentials != null)
 									{
@@ -2067,7 +2067,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						else
 						{
 							CfrmPassword passwordForm = new CfrmPassword();
-							passwordForm.method_8(GetDisplayName());
+							passwordForm.ShowConnectionPrompt(GetDisplayName());
 							passwordForm.ShowDialog();
 							if (passwordForm.DialogResult == DialogResult.Cancel)
 							{
@@ -2098,7 +2098,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			int pkcs11Index = parts[0].IndexOf("Need 'pkcs11-id-request' string");
 			if (pkcs11Index > -1)
 			{
-				string providers = config.method_47("pkcs11-providers");
+				string providers = config.GetOption("pkcs11-providers");
 				// Splitting with an empty separator array splits on whitespace. Each provider gets
 				// its own selection dialog, and surrounding double quotes are removed from its
 				// path.
@@ -2220,7 +2220,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
                 string proxyPort = string.Empty;
                 try
                 {
-                    string proxyLine = config.method_35("http-proxy")[0];
+                    string proxyLine = config.GetOptionValues("http-proxy")[0];
 
                     if (proxyLine != string.Empty)
                     {
@@ -2240,7 +2240,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
                 // failure is reported as a password-store failure and the store is reset.
                 usedStoredCredentials = true;
 
-                string[] keychainDetails = config.method_31();
+                string[] keychainDetails = config.GetFirstRemote();
                 CredentialStore.smethod_1(keychainDetails[0], keychainDetails[1], username, password);
             }
         }

@@ -67,7 +67,7 @@ public sealed class ProfileNode
 			return true;
 		}
 		// A profile is busy only while it is being created; folders are never busy.
-		if (CMainForm.dictionary_0[GetProfileKey()].GetState() != ConnectionMonitor.StateCreating && CMainForm.dictionary_0[GetProfileKey()].GetState() != ConnectionMonitor.StateCreatingPending)
+		if (CMainForm.Connections[GetProfileKey()].GetState() != ConnectionMonitor.StateCreating && CMainForm.Connections[GetProfileKey()].GetState() != ConnectionMonitor.StateCreatingPending)
 		{
 			return true;
 		}
@@ -107,7 +107,7 @@ public sealed class ProfileNode
 			contextMenuItem.Text = text;
 			// Re-applying the current state rebuilds the main menu text, which for a profile
 			// includes its display name.
-			CMainForm.dictionary_0[profileKey].SetState(CMainForm.dictionary_0[profileKey].GetState());
+			CMainForm.Connections[profileKey].SetState(CMainForm.Connections[profileKey].GetState());
 		}
 	}
 	
@@ -180,9 +180,9 @@ public sealed class ProfileNode
 	{
 		// Connection events can come from worker threads, so the handler re-runs itself on the UI
 		// thread before touching menu items.
-		if (CMainForm.cmainForm_1.InvokeRequired)
+		if (CMainForm.ActiveForm.InvokeRequired)
 		{
-			CMainForm.cmainForm_1.Invoke(new MethodInvoker(delegate
+			CMainForm.ActiveForm.Invoke(new MethodInvoker(delegate
 			{
 				OnStateChanged(source, state);
 			}));
@@ -225,9 +225,9 @@ public sealed class ProfileNode
 	
 	private void OnStatusChanged(object source, string detailOne, string detailTwo, string detailThree, string detailFour)
 	{
-		if (CMainForm.cmainForm_1.InvokeRequired)
+		if (CMainForm.ActiveForm.InvokeRequired)
 		{
-			CMainForm.cmainForm_1.Invoke(new MethodInvoker(delegate
+			CMainForm.ActiveForm.Invoke(new MethodInvoker(delegate
 			{
 				OnStatusChanged(source, detailOne, detailTwo, detailThree, detailFour);
 			}));
@@ -279,14 +279,14 @@ public sealed class ProfileNode
 	{
 		if (node.GetNodeType() == "openvpn")
 		{
-			OpenVpnConnection obj = CMainForm.dictionary_0[node.GetProfileKey()];
+			OpenVpnConnection obj = CMainForm.Connections[node.GetProfileKey()];
 			if (obj.IsRunning())
 			{
 				obj.OnDisconnect();
 			}
 			try
 			{
-				AppUtilities.smethod_61(new string[] { "removeNetworkAdapter", obj.CreateContext().method_35("dev-node")[0] }, false);
+				AppUtilities.smethod_61(new string[] { "removeNetworkAdapter", obj.CreateContext().GetOptionValues("dev-node")[0] }, false);
 			}
 			catch (Exception)
 			{
@@ -298,7 +298,7 @@ public sealed class ProfileNode
 			catch (Exception)
 			{
 			}
-			CMainForm.dictionary_0.Remove(node.GetProfileKey());
+			CMainForm.Connections.Remove(node.GetProfileKey());
 		}
 		while (node.children.Count > 0)
 		{
@@ -367,11 +367,11 @@ public sealed class ProfileNode
 	{
 		if (node.GetNodeType() == "openvpn")
 		{
-			OpenVpnConnection connection = CMainForm.dictionary_0[node.GetProfileKey()];
+			OpenVpnConnection connection = CMainForm.Connections[node.GetProfileKey()];
 			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
 			toolStripMenuItem.Size = new Size(103, 22);
 			toolStripMenuItem.Text = string.Format(Localizer.smethod_2("CONNECT", "Connect {0}"), connection.GetDisplayName());
-			toolStripMenuItem.Click += CMainForm.cmainForm_1.method_55;
+			toolStripMenuItem.Click += CMainForm.ActiveForm.OnConnectMenuClick;
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
 			toolStripMenuItem.Tag = node.GetProfileKey();
 			// The root, keyed "Viscosity", places items straight in the two menus; other nodes use
@@ -389,7 +389,7 @@ public sealed class ProfileNode
 			toolStripMenuItem.Size = new Size(103, 22);
 			toolStripMenuItem.Text = connection.GetDisplayName();
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
-			toolStripMenuItem.Click += CMainForm.cmainForm_1.cfrmDetails_0.cfrmStats_0.method_16;
+			toolStripMenuItem.Click += CMainForm.ActiveForm.Details.cfrmStats_0.method_16;
 			toolStripMenuItem.Tag = node.GetProfileKey();
 			if (profileKey == "Viscosity")
 			{

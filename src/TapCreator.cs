@@ -45,7 +45,7 @@ internal sealed class TapCreator{
         } else {
             c.SetState(ConnectionMonitor.StateCreating);
         }
-        string retval = AppUtilities.FindFreeTapDevice(adapter.get("name"));
+        string retval = AppUtilities.FindFreeTapDevice(adapter.GetViscositySetting("name"));
         if(retval=="FAIL"){
             c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Failed to create adapter.", string.Empty));
         } else if (retval == "NOSERVICE") {
@@ -56,10 +56,10 @@ internal sealed class TapCreator{
                 // A fresh context is read here rather than reusing the one above; if storing the
                 // device fails, the new adapter is removed again.
                 adapter = CMainForm.Connections[_tunnel_key].CreateContext();
-                adapter.set("dev-node", retval);
-                adapter.update();
+                adapter.SetMultiValueOption("dev-node", retval);
+                adapter.SaveToFile();
             } catch (Exception err) {
-                AppUtilities.SendServiceRequest(new [] { "removeNetworkAdapter", retval }, true);
+                AppUtilities.smethod_61(new [] { "removeNetworkAdapter", retval }, true);
             }
         }
         foreach (OpenVpnConnection cc in CMainForm.Connections.Values) {
@@ -68,7 +68,7 @@ internal sealed class TapCreator{
                 // once.
                 cc.SetAutoReconnect(false);
                 cc.OnConnect();
-                AppUtilities.SetAdapterOwnership(cc.CreateContext().getValues("dev-node")[0],true,true);
+                AppUtilities.smethod_46(cc.CreateContext().GetOptionValues("dev-node")[0],true,true);
             }
         }
         // With skip_disconnect the connection stays in the pending state afterwards.

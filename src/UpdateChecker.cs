@@ -166,11 +166,11 @@ internal sealed class UpdateChecker
 	private void CheckLicense()
 	{
 		bool flag = false;
-		foreach (OpenVpnConnection current in CMainForm.dictionary_0.Values)
+		foreach (OpenVpnConnection current in CMainForm.Connections.Values)
 		{
 			try
 			{
-				if (current.GetState() == ConnectionMonitor.StateConnected && (current.CreateContext().method_7() || NetworkState.HasRouteVia(current.defaultRoute, current.interfaceIndex)))
+				if (current.GetState() == ConnectionMonitor.StateConnected && (current.CreateContext().HasRedirectGateway() || NetworkState.HasRouteVia(current.defaultRoute, current.interfaceIndex)))
 				{
 					flag = true;
 				}
@@ -367,7 +367,7 @@ internal sealed class UpdateChecker
 				storedHashes = hashText;
 				SettingsStore.smethod_9("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
 			}
-			CMainForm.cmainForm_1.method_68();
+			CMainForm.ActiveForm.ResetSession();
 			return;
 		}
 		System.Console.WriteLine("License Valid");

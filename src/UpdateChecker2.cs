@@ -111,15 +111,15 @@ public sealed class UpdateChecker2
 		}
 		if (this.FetchUpdateInfo())
 		{
-			CMainForm.cmainForm_1.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.method_12));
-			CMainForm.cmainForm_1.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.Show));
+			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.method_12));
+			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.Show));
 			return;
 		}
 		if (!this.manualCheck)
 		{
 			return;
 		}
-		CMainForm.cmainForm_1.Invoke(new Action(UpdateChecker2.ShowNoUpdatesFound));
+		CMainForm.ActiveForm.Invoke(new Action(UpdateChecker2.ShowNoUpdatesFound));
 		this.manualCheck = false;
 	}
 
@@ -247,7 +247,7 @@ public sealed class UpdateChecker2
 		{
 		}
 		this.updateNowRequested = true;
-		CMainForm.cmainForm_1.method_25(false);
+		CMainForm.ActiveForm.ExitApplication(false);
 	}
 
 	public void StartInstaller()
