@@ -1,0 +1,13 @@
+/// <summary>
+/// Start-up step that runs before the connections load.
+/// </summary>
+public static class Bootstrapper
+{
+	/// <summary>
+	/// Makes sure the connections folder exists, since loading lists its subfolders.
+	/// </summary>
+	public static void smethod_0()
+	{
+		AppUtilities.smethod_33();
+	}
+}
