@@ -67,6 +67,20 @@ public static class AppUtilities
 	{
 		Process.Start(url);
 	}
+
+	/// <summary>
+	/// Shows a notification balloon on the tray icon, from any thread.
+	/// </summary>
+	public static void smethod_7(string title, string text, int timeoutMs)
+	{
+		CMainForm form = CMainForm.ActiveForm;
+		if (form.InvokeRequired)
+		{
+			form.BeginInvoke(new Action(() => form.ShowBalloonTip(title, text, timeoutMs)));
+			return;
+		}
+		form.ShowBalloonTip(title, text, timeoutMs);
+	}
 	#endregion
 
 	#region Folders
@@ -81,9 +95,17 @@ public static class AppUtilities
 	}
 
 	/// <summary>
-	/// Creates the per-user folders before the settings load.
+	/// Creates the per-user data folder before the settings load.
 	/// </summary>
 	public static void smethod_8()
+	{
+		GetDataFolder();
+	}
+
+	/// <summary>
+	/// Creates the connections folder once the settings are loaded.
+	/// </summary>
+	public static void smethod_9()
 	{
 		smethod_33();
 	}

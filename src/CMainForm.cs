@@ -3613,7 +3613,11 @@ public sealed class CMainForm : Form
             pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Name, PipeAccessRights.ReadWrite, AccessControlType.Allow));
             // 254 is the largest explicit instance count the pipe class accepts. Message mode and
             // 1024-byte buffers are used in both directions.
-            NamedPipeServerStream stream = new NamedPipeServerStream("VISCOSITYApPListenForCLIARGs123asd1dnc91bd732vb17234rhca8sd2" + Environment.UserName, PipeDirection.InOut, 254, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 1024, 1024, pipeSecurity);
+            // Mono supports neither message mode nor an access rule, so elsewhere the pipe is a plain
+            // byte-mode pipe under the same per-user name.
+            NamedPipeServerStream stream = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? new NamedPipeServerStream("VISCOSITYApPListenForCLIARGs123asd1dnc91bd732vb17234rhca8sd2" + Environment.UserName, PipeDirection.InOut, 254, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 1024, 1024, pipeSecurity)
+                : new NamedPipeServerStream("VISCOSITYApPListenForCLIARGs123asd1dnc91bd732vb17234rhca8sd2" + Environment.UserName, PipeDirection.InOut, 254, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024);
             // Blocks until a client connects, then hands the stream to its own thread so the loop
             // can open the next instance at once. A failure here is swallowed and the loop simply
             // tries again.
