@@ -161,7 +161,7 @@ public class ConnectionMonitor
 	public string GetStateText()
 	{
 		// Throws KeyNotFoundException if state holds a value outside the State* set.
-		return Localizer.GetText(this.stateNames[this.state], string.Empty);
+		return Localizer.smethod_2(this.stateNames[this.state], string.Empty);
 	}
 
 	public void ClearStatus()
@@ -219,7 +219,7 @@ public class ConnectionMonitor
 		}
 		else if (timeSpan.Days - 1 == 1)
 		{
-			str = "1 " + Localizer.GetText("DAY", "day") + ", ";
+			str = "1 " + Localizer.smethod_2("DAY", "day") + ", ";
 		}
 		else
 		{
@@ -227,7 +227,7 @@ public class ConnectionMonitor
 			{
 				timeSpan.Days - 1,
 				" ",
-				Localizer.GetText("DAYS", "days"),
+				Localizer.smethod_2("DAYS", "days"),
 				", "
 			});
 		}
@@ -238,7 +238,7 @@ public class ConnectionMonitor
 		}
 		else if (timeSpan.Hours == 1)
 		{
-			str2 = "1 " + Localizer.GetText("HOUR", "hour") + ", ";
+			str2 = "1 " + Localizer.smethod_2("HOUR", "hour") + ", ";
 		}
 		else
 		{
@@ -246,7 +246,7 @@ public class ConnectionMonitor
 			{
 				timeSpan.Hours,
 				" ",
-				Localizer.GetText("HOURS", "hours"),
+				Localizer.smethod_2("HOURS", "hours"),
 				", "
 			});
 		}
@@ -257,7 +257,7 @@ public class ConnectionMonitor
 		}
 		else if (timeSpan.Minutes == 1)
 		{
-			str3 = "1 " + Localizer.GetText("MINUTE", "minute") + ", ";
+			str3 = "1 " + Localizer.smethod_2("MINUTE", "minute") + ", ";
 		}
 		else
 		{
@@ -265,7 +265,7 @@ public class ConnectionMonitor
 			{
 				timeSpan.Minutes,
 				" ",
-				Localizer.GetText("MINUTES", "minutes"),
+				Localizer.smethod_2("MINUTES", "minutes"),
 				", "
 			});
 		}
@@ -274,11 +274,11 @@ public class ConnectionMonitor
 		// For example, 1 hour and 0 minutes gives "1 hour, 0 seconds".
 		if (timeSpan.Seconds == 1)
 		{
-			str4 = "1 " + Localizer.GetText("SECOND", "second");
+			str4 = "1 " + Localizer.smethod_2("SECOND", "second");
 		}
 		else
 		{
-			str4 = timeSpan.Seconds.ToString() + " " + Localizer.GetText("SECONDS", "seconds");
+			str4 = timeSpan.Seconds.ToString() + " " + Localizer.smethod_2("SECONDS", "seconds");
 		}
 		return str + str2 + str3 + str4;
 	}
@@ -430,7 +430,7 @@ public class ConnectionMonitor
 		if (this.stateChanged != null)
 		{
 			// The format uses "hh", so log timestamps are on a 12-hour clock with no AM/PM marker.
-			this.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.GetText("STATECHANGEDTO", "State changed to {0}"), this.stateNames[newState]));
+			this.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.smethod_2("STATECHANGEDTO", "State changed to {0}"), this.stateNames[newState]));
 			this.stateChanged(this, newState);
 		}
 	}
@@ -1091,12 +1091,12 @@ public class ConnectionMonitor
 
 	public void HandleConnectFailure()
 	{
-		string value = SettingsStore.GetSetting("ConnectAfterFail");
+		string value = SettingsStore.smethod_8("ConnectAfterFail");
 		if (value == "Ask")
 		{
 			// Result element 0 is the choice to stay disconnected, and element 1 is the choice to
 			// remember that choice.
-			var array2 = AppUtilities.ShowAlert(string.Format(Localizer.GetText("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.GetText("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
+			var array2 = AppUtilities.ShowAlert(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.smethod_2("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
 			bool flag = (bool)array2[0];
 			bool flag2 = (bool)array2[1];
 			if (flag)
@@ -1104,7 +1104,7 @@ public class ConnectionMonitor
 				value = "Disconnect";
 				if (flag2)
 				{
-					SettingsStore.SetSetting("ConnectAfterFail", value);
+					SettingsStore.smethod_9("ConnectAfterFail", value);
 				}
 			}
 			else
@@ -1112,7 +1112,7 @@ public class ConnectionMonitor
 				value = "AutoConnect";
 				if (flag2)
 				{
-					SettingsStore.SetSetting("ConnectAfterFail", value);
+					SettingsStore.smethod_9("ConnectAfterFail", value);
 				}
 			}
 		}
@@ -1131,9 +1131,9 @@ public class ConnectionMonitor
 
 		string value = "Disconnect";
 		// An unset setting is treated the same as "Ask".
-		if (SettingsStore.GetSetting("ReconnectAfterDropOut") == string.Empty || SettingsStore.GetSetting("ReconnectAfterDropOut") == "Ask")
+		if (SettingsStore.smethod_8("ReconnectAfterDropOut") == string.Empty || SettingsStore.smethod_8("ReconnectAfterDropOut") == "Ask")
 		{
-			var array = AppUtilities.ShowAlert(string.Format(Localizer.GetText("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.GetText("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
+			var array = AppUtilities.ShowAlert(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.smethod_2("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
 			bool num = (bool)array[1];
 			if (array[0].GetType() == typeof(bool) && (bool)array[0] == true)
 			{
@@ -1145,7 +1145,7 @@ public class ConnectionMonitor
 			}
 			if (num)
 			{
-				SettingsStore.SetSetting("ReconnectAfterDropOut", value);
+				SettingsStore.smethod_9("ReconnectAfterDropOut", value);
 			}
 			if (value == "AutoReconnect")
 			{
@@ -1158,7 +1158,7 @@ public class ConnectionMonitor
 		}
 		else
 		{
-			value = SettingsStore.GetSetting("ReconnectAfterDropOut");
+			value = SettingsStore.smethod_8("ReconnectAfterDropOut");
 			if (value == "AutoReconnect")
 			{
 				this.SetReconnect(true);

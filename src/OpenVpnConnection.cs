@@ -1905,7 +1905,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 								title = Localizer.smethod_2("AUTHFAILED", "Authentication Failed");
 								message = Localizer.smethod_2("AUTHFAILEDDESC", "The username and/or password entered was incorrect. Please reconnect to try again.");
 								string[] keychainDetails = config.method_31();
-								CredentialStore.smethod_9(keychainDetails[0], keychainDetails[1]);
+								CredentialStore.smethod_10(keychainDetails[0], keychainDetails[1]);
 							}
 						}
 					}

@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// One stored entry of the connection tree: a connection ("openvpn") or a folder ("folder").
+/// SettingsStore keeps the root list and writes it to the settings file.
+/// </summary>
+[Serializable]
+public sealed class ProfileData
+{
+	/// <summary>Node type: "openvpn" or "folder".</summary>
+	public string string_0;
+	
+	/// <summary>The connection's folder name, or the folder's display name.</summary>
+	public string string_1;
+	
+	/// <summary>Children. Never null, because callers walk the children of every entry, connections included.</summary>
+	public List<ProfileData> list_0;
+	
+	public ProfileData(string type, string key, List<ProfileData> children)
+	{
+		string_0 = type;
+		string_1 = key;
+		list_0 = children ?? new List<ProfileData>();
+	}
+}
