@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.IO.Pipes;
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -263,6 +266,89 @@ public static class AppUtilities
 				key.DeleteValue("VpnClient");
 			}
 		}
+	}
+	#endregion
+
+	#region Helper service and adapters
+	/// <summary>
+	/// True when a network adapter with this dev-node name exists on the machine.
+	/// </summary>
+	public static bool smethod_45(string devNode)
+	{
+		return devNode != null && NetworkInterface.GetAllNetworkInterfaces().Any((NetworkInterface adapter) => adapter.Name == devNode);
+	}
+
+	/// <summary>
+	/// Enables or disables the connection's network adapter through the helper service: "OK",
+	/// "FAIL" or "NOSERVICE".
+	/// </summary>
+	public static string smethod_46(string devNode, bool enable, bool wait)
+	{
+		return smethod_61(new string[] { enable ? "enableNetworkAdapter" : "disableNetworkAdapter", devNode }, wait);
+	}
+
+	/// <summary>
+	/// Has the helper service create a network adapter for the connection: its dev-node, "FAIL" or
+	/// "NOSERVICE".
+	/// </summary>
+	public static string FindFreeTapDevice(string connectionName)
+	{
+		return smethod_61(new string[] { "createNetworkAdapter", connectionName }, true);
+	}
+
+	/// <summary>
+	/// Waits up to 10 s for the helper service's pipe to accept a connection; true if it did, so the
+	/// request can be sent again.
+	/// </summary>
+	public static bool smethod_60()
+	{
+		try
+		{
+			using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", PipeClient.PipeName, PipeDirection.InOut))
+			{
+				pipe.Connect(10000);
+				return true;
+			}
+		}
+		catch (Exception)
+		{
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// Sends one command to the helper service. With waitForReply it returns the service's reply
+	/// line, without it null; "NOSERVICE" when the service can't be reached.
+	/// </summary>
+	public static string smethod_61(string[] command, bool waitForReply)
+	{
+		NamedPipeClientStream pipe;
+		StreamReader reader;
+		StreamWriter writer;
+		if (!PipeClient.smethod_3(command, out pipe, out reader, out writer))
+		{
+			return "NOSERVICE";
+		}
+		try
+		{
+			return waitForReply ? reader.ReadLine() : null;
+		}
+		catch (IOException)
+		{
+			return "NOSERVICE";
+		}
+		finally
+		{
+			pipe.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// Packs the routes to repair into one argument for "setupRoutesAfterFail".
+	/// </summary>
+	public static string smethod_63(string[] routes)
+	{
+		return string.Join(",", routes);
 	}
 	#endregion
 
