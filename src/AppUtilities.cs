@@ -71,6 +71,20 @@ public static class AppUtilities
 		Process.Start(url);
 	}
 
+
+	/// <summary>
+	/// Shows a notification balloon on the tray icon, from any thread.
+	/// </summary>
+	public static void smethod_7(string title, string text, int timeoutMs)
+	{
+		CMainForm form = CMainForm.ActiveForm;
+		if (form.InvokeRequired)
+		{
+			form.BeginInvoke(new Action(() => form.ShowBalloonTip(title, text, timeoutMs)));
+			return;
+		}
+		form.ShowBalloonTip(title, text, timeoutMs);
+	}
 	#endregion
 
 	#region Folders
