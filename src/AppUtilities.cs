@@ -299,4 +299,231 @@ public static class AppUtilities
 		}
 	}
 	#endregion
+
+	#region Import and export
+	/// <summary>
+	/// Exports a connection as a .visc bundle: a folder holding its config.conf and the certificate and
+	/// key files the config refers to, copied beside it and named in the config by file name only.
+	/// </summary>
+	public static void smethod_53(string profileKey, string destPath)
+	{
+		string folder = Path.Combine(smethod_33(), profileKey);
+		AdapterNode config = new AdapterNode(Path.Combine(folder, "config.conf"), true, null);
+		Directory.CreateDirectory(destPath);
+		CopyReferencedFiles(config, folder, destPath, true);
+		config.SetFilePath(Path.Combine(destPath, "config.conf"));
+		config.SaveToFile();
+	}
+
+	/// <summary>
+	/// Exports a connection as a zipped .visz: the .visc bundle, named after the display name, is the
+	/// one folder in the zip. An existing file at destPath is replaced.
+	/// </summary>
+	public static void smethod_54(string profileKey, string displayName, string destPath)
+	{
+		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		try
+		{
+			smethod_53(profileKey, Path.Combine(folder, displayName + ".visc"));
+			File.Delete(destPath);
+			System.IO.Compression.ZipFile.CreateFromDirectory(folder, destPath);
+		}
+		finally
+		{
+			if (Directory.Exists(folder))
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The OpenVPN config files (*.conf, *.ovpn) in a folder, and in its subfolders when recursive.
+	/// </summary>
+	public static System.Collections.Generic.List<string> smethod_55(string folder, bool recursive)
+	{
+		System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+		foreach (string file in Directory.GetFiles(folder, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
+		{
+			string extension = Path.GetExtension(file).ToLowerInvariant();
+			if (extension == ".conf" || extension == ".ovpn")
+			{
+				list.Add(file);
+			}
+		}
+		return list;
+	}
+
+	/// <summary>
+	/// Imports one file as a new connection: a .conf/.ovpn config, or a .visz, whose config is imported
+	/// from a temporary folder it is unzipped into. The flags are passed on to smethod_58 as p4 and p5.
+	/// Returns true on success; the caller shows the result.
+	/// </summary>
+	public static bool smethod_56(string path, bool p2, bool p3)
+	{
+		int rowHash;
+		string key;
+		if (Path.GetExtension(path).ToLowerInvariant() != ".visz")
+		{
+			return smethod_58(path, out rowHash, out key, p2, p3, false, false, null, true);
+		}
+		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		try
+		{
+			System.IO.Compression.ZipFile.ExtractToDirectory(path, folder);
+			System.Collections.Generic.List<string> configs = smethod_55(folder, true);
+			return configs.Count > 0 && smethod_58(configs[0], out rowHash, out key, p2, p3, false, false, null, true);
+		}
+		finally
+		{
+			if (Directory.Exists(folder))
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Imports one OpenVPN config as a new connection in the next free integer-named folder: inline
+	/// ca/cert/key/tls-auth/secret blocks are written out under the standard names, and the files the
+	/// config refers to are copied beside it, under the standard names too unless the KeepFileNames
+	/// setting is on. A config with no remote, or a server config, is refused and leaves nothing
+	/// behind. key is the new folder name and rowHash the row AddConnection returns.
+	/// p4 is true for a config from outside (the import menus) and false for Duplicate Connection,
+	/// which re-imports a connection's own config.conf: only an outside config is normalized and
+	/// named after its file (or its .visc bundle) when it has no name, while a duplicate keeps its
+	/// settings, name and file names as they are. p9 (true at every call) adds the connection to the
+	/// list, and creates its adapter when the CreateAdapterOnImport setting is on. p5, p6, p7 and p8
+	/// are false/null at every call and change nothing.
+	/// </summary>
+	public static bool smethod_58(string configPath, out int rowHash, out string key, bool p4, bool p5, bool p6, bool p7, string p8, bool p9)
+	{
+		rowHash = 0;
+		key = null;
+		// Not parsed on construction: the inline blocks are taken out of the text before Parse.
+		AdapterNode config = new AdapterNode(configPath, false, null);
+		config.ExtractInlineBlocks();
+		config.Parse();
+		System.Collections.Generic.List<string> mode = config.GetOptionValues("mode");
+		if (!config.HasRemotes() || config.HasMultiValueOption("server") || (mode != null && mode.Contains("server")))
+		{
+			return false;
+		}
+		int number = 1;
+		while (Directory.Exists(Path.Combine(smethod_33(), number.ToString())))
+		{
+			number++;
+		}
+		key = number.ToString();
+		string folder = Path.Combine(smethod_33(), key);
+		Directory.CreateDirectory(folder);
+		try
+		{
+			string sourceFolder = Path.GetDirectoryName(Path.GetFullPath(configPath));
+			CopyReferencedFiles(config, sourceFolder, folder, !p4 || SettingsStore.smethod_6("KeepFileNames"));
+			config.SetFilePath(Path.Combine(folder, "config.conf"));
+			config.WriteInlineFiles();
+			if (p4)
+			{
+				// After WriteInlineFiles, so key-direction is folded into the written tls-auth line.
+				config.Normalize();
+				if (config.GetViscositySetting("name") == string.Empty)
+				{
+					string name = Path.GetFileNameWithoutExtension(configPath);
+					if (Path.GetExtension(sourceFolder).ToLowerInvariant() == ".visc")
+					{
+						name = Path.GetFileNameWithoutExtension(sourceFolder);
+					}
+					config.SetName(name);
+				}
+			}
+			if (!config.SaveToFile())
+			{
+				Directory.Delete(folder, true);
+				return false;
+			}
+		}
+		catch (Exception ex)
+		{
+			Directory.Delete(folder, true);
+			if (ex is UnauthorizedAccessException)
+			{
+				throw;
+			}
+			return false;
+		}
+		if (p9)
+		{
+			CMainForm form = CMainForm.ActiveForm;
+			string newKey = key;
+			rowHash = form.InvokeRequired ? (int)form.Invoke(new Func<int>(() => form.AddConnection(newKey))) : form.AddConnection(newKey);
+			if (SettingsStore.smethod_6("CreateAdapterOnImport"))
+			{
+				new TapCreator(key, -1).StartCreation(false);
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Imports every config in a folder (a .visc bundle folder holds its config.conf) and reports the
+	/// result: imported when at least one was.
+	/// </summary>
+	public static void smethod_59(string folderPath)
+	{
+		int imported = 0;
+		int rowHash;
+		string key;
+		foreach (string file in smethod_55(folderPath, false))
+		{
+			if (smethod_58(file, out rowHash, out key, true, false, false, false, null, true))
+			{
+				imported++;
+			}
+		}
+		if (imported > 0)
+		{
+			smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, null, null, true, false, false, false, false, false);
+		}
+		else
+		{
+			smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
+		}
+	}
+
+	/// <summary>
+	/// Copies the files the config's ca/cert/key/tls-auth/secret/pkcs12 options refer to (relative to
+	/// sourceFolder) into targetFolder, under their own names or the standard ones, and points the
+	/// options at the copies by file name. Arguments after the file, like a key direction, are kept.
+	/// </summary>
+	private static void CopyReferencedFiles(AdapterNode config, string sourceFolder, string targetFolder, bool keepNames)
+	{
+		System.Collections.Generic.Dictionary<string, string> standardNames = new System.Collections.Generic.Dictionary<string, string>();
+		standardNames.Add("ca", "ca.crt");
+		standardNames.Add("cert", "cert.crt");
+		standardNames.Add("key", "key.key");
+		standardNames.Add("tls-auth", "ta.key");
+		standardNames.Add("secret", "secret.key");
+		standardNames.Add("pkcs12", "pkcs12.p12");
+		foreach (System.Collections.Generic.KeyValuePair<string, string> option in standardNames)
+		{
+			string value = config.GetOption(option.Key);
+			if (string.IsNullOrEmpty(value))
+			{
+				continue;
+			}
+			System.Collections.Generic.List<string> args = config.SplitArguments(value, false);
+			if (args[0] == "[inline]")
+			{
+				continue;
+			}
+			// OpenVPN reads a doubled backslash in a path as one.
+			string source = Path.Combine(sourceFolder, args[0].Replace("\\\\", "\\"));
+			string name = keepNames ? Path.GetFileName(source) : option.Value;
+			File.Copy(source, Path.Combine(targetFolder, name), true);
+			args[0] = name.Contains(" ") ? "\"" + name + "\"" : name;
+			config.SetOption(option.Key, string.Join(" ", args.ToArray()));
+		}
+	}
+	#endregion
 }

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// Import registers each connection with the main form, so these tests construct it and run under Xvfb.
+/// </summary>
+public class ImportExportTests
+{
+	private const string Inline = "client\nremote vpn.example.com 1194\nkey-direction 1\n<ca>\nCA TEXT\n</ca>\n<cert>\nCERT TEXT\n</cert>\n<key>\nKEY TEXT\n</key>\n<tls-auth>\nTA TEXT\n</tls-auth>\n";
+
+	private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+	public ImportExportTests()
+	{
+		// Mono takes the application-data folder from XDG_CONFIG_HOME, so the user's own connections stay untouched.
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "vpnclient-tests-" + Process.GetCurrentProcess().Id));
+		if (CMainForm.ActiveForm == null)
+		{
+			new CMainForm();
+		}
+		Directory.CreateDirectory(folder);
+	}
+
+	private string Write(string name, string text)
+	{
+		string path = Path.Combine(folder, name);
+		File.WriteAllText(path, text);
+		return path;
+	}
+
+	private static string Read(string key, string file)
+	{
+		return File.ReadAllText(Path.Combine(AppUtilities.smethod_33(), key, file));
+	}
+
+	private static List<string> Keys()
+	{
+		return Directory.GetDirectories(AppUtilities.smethod_33()).Select(Path.GetFileName).ToList();
+	}
+
+	private static string Import(string path, bool viaFile)
+	{
+		List<string> before = Keys();
+		int row;
+		string key;
+		Assert.True(viaFile ? AppUtilities.smethod_56(path, true, false) : AppUtilities.smethod_58(path, out row, out key, false, false, false, false, null, true));
+		return Keys().Except(before).Single();
+	}
+
+	[Fact]
+	public void InlineBlocksAreWrittenOutAndTheConfigRefersToThem()
+	{
+		int row;
+		string key;
+		Assert.True(AppUtilities.smethod_58(Write("office.ovpn", Inline), out row, out key, true, false, false, false, null, true));
+		string config = Read(key, "config.conf");
+		foreach (string line in new[] { "#viscosity name office", "ca ca.crt", "cert cert.crt", "key key.key", "tls-auth ta.key 1" })
+		{
+			Assert.Contains(line + "\n", config);
+		}
+		Assert.DoesNotContain("TEXT", config);
+		Assert.Equal("CA TEXT", Read(key, "ca.crt").Trim());
+		Assert.Equal("TA TEXT", Read(key, "ta.key").Trim());
+	}
+
+	[Fact]
+	public void DuplicateAndBothExportsImportBackEqual()
+	{
+		Write("root.pem", "CA FILE");
+		int row;
+		string key;
+		Assert.True(AppUtilities.smethod_58(Write("home.conf", "client\nremote 10.0.0.1 443 tcp\nca root.pem\n<key>\nKEY TEXT\n</key>\n"), out row, out key, true, false, false, false, null, true));
+		AppUtilities.smethod_53(key, Path.Combine(folder, "Home.visc"));
+		AppUtilities.smethod_54(key, "Home", Path.Combine(folder, "Home.visz"));
+		string[] copies =
+		{
+			Import(Path.Combine(AppUtilities.smethod_33(), key, "config.conf"), false),
+			Import(Path.Combine(folder, "Home.visc", "config.conf"), true),
+			Import(Path.Combine(folder, "Home.visz"), true)
+		};
+		foreach (string copy in copies)
+		{
+			foreach (string file in new[] { "config.conf", "ca.crt", "key.key" })
+			{
+				Assert.Equal(Read(key, file), Read(copy, file));
+			}
+		}
+	}
+
+	[Fact]
+	public void KeepFileNamesKeepsTheReferencedNames()
+	{
+		Write("root.pem", "CA FILE");
+		SettingsStore.smethod_7("KeepFileNames", true);
+		try
+		{
+			int row;
+			string key;
+			Assert.True(AppUtilities.smethod_58(Write("kept.ovpn", "remote kept.example.com\nca root.pem\n"), out row, out key, true, false, false, false, null, true));
+			Assert.Contains("ca root.pem\n", Read(key, "config.conf"));
+			Assert.Equal("CA FILE", Read(key, "root.pem"));
+		}
+		finally
+		{
+			SettingsStore.smethod_7("KeepFileNames", false);
+		}
+	}
+
+	[Fact]
+	public void FolderImportAddsEveryClientProfileAndReportsIt()
+	{
+		Write("a.ovpn", Inline);
+		Write("b.conf", "remote b.example.com\n");
+		Write("server.conf", "mode server\nremote c.example.com\n");
+		Write("notes.txt", "remote d.example.com\n");
+		List<string> before = Keys();
+		string shown = null;
+		using (Timer timer = new Timer())
+		{
+			// Closes the result message once it is shown, keeping its text.
+			timer.Interval = 100;
+			timer.Tick += (sender, e) =>
+			{
+				CfrmMsg msg = Application.OpenForms.OfType<CfrmMsg>().FirstOrDefault();
+				if (msg != null)
+				{
+					shown = msg.lbMsg.Text;
+					msg.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			AppUtilities.smethod_59(folder);
+		}
+		Assert.Equal(2, Keys().Except(before).Count());
+		Assert.Contains("successfully imported", shown);
+	}
+
+	[Fact]
+	public void ServerAndRemotelessConfigsAreRefusedAndLeaveNothing()
+	{
+		List<string> before = Keys();
+		int row;
+		string key;
+		Assert.False(AppUtilities.smethod_58(Write("server.ovpn", "server 10.8.0.0 255.255.255.0\nremote x.example.com\n<ca>\nCA\n</ca>\n"), out row, out key, true, false, false, false, null, true));
+		Assert.False(AppUtilities.smethod_58(Write("local.conf", "client\ndev tun\n"), out row, out key, true, false, false, false, null, true));
+		Assert.False(AppUtilities.smethod_56(Write("missing.ovpn", "remote y.example.com\nca absent.crt\n"), true, false));
+		Assert.Equal(before, Keys());
+	}
+}
