@@ -1,0 +1,357 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+
+/// <summary>
+/// Registration: the registrant's name and licence key. OK closes it only when LicenseValidator
+/// accepts the pair, after the licence is stored; otherwise "Invalid License" is shown and the
+/// dialog stays open. The caller reads the name from tbName.
+/// </summary>
+public sealed class CfrmRegister : Form
+{
+	public struct GlassMargins
+	{
+		public int Left;
+
+		public int Right;
+
+		public int Top;
+
+		public int Bottom;
+	}
+
+	private GlassMargins glassMargins;
+
+	private IContainer components;
+
+	public Button btnOK;
+
+	public Button btnCancel;
+
+	public Panel panel1;
+
+	public Panel panel2;
+
+	public TextBox tbName;
+
+	public TextBox tbKey;
+
+	public Label label2;
+
+	public Label label3;
+
+	public Label label1;
+
+	public PictureBox pbIconBottom;
+
+	public PictureBox pictureBox1;
+
+	private double scaleFactor = 1.0;
+
+	[DllImport("dwmapi.dll", EntryPoint = "DwmExtendFrameIntoClientArea", PreserveSig = false)]
+	public static extern void DwmExtendFrameIntoClientArea(IntPtr hwnd, ref GlassMargins margins);
+
+	[DllImport("dwmapi.dll", EntryPoint = "DwmIsCompositionEnabled", PreserveSig = false)]
+	public static extern bool DwmIsCompositionEnabled();
+
+	public CfrmRegister()
+	{
+		InitializeComponent();
+		ApplyFonts();
+		if (AppUtilities.smethod_52())
+		{
+			ScaleForDpi();
+		}
+	}
+
+	private void ApplyGlassEffect()
+	{
+		// DWM composition needs Windows Vista (major version 6) or later.
+		if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6 && DwmIsCompositionEnabled())
+		{
+			panel2.BackColor = Color.FromArgb(254, 226, 226, 226);
+			panel1.BackColor = Color.FromArgb(254, 240, 240, 240);
+			glassMargins = default(GlassMargins);
+			glassMargins.Left = 2;
+			glassMargins.Right = 2;
+			glassMargins.Top = Convert.ToInt32(53.0 * scaleFactor) + 2;
+			glassMargins.Bottom = 2;
+			DwmExtendFrameIntoClientArea(base.Handle, ref glassMargins);
+			BackColor = Color.Black;
+		}
+		else
+		{
+			BackColor = Color.Gray;
+		}
+	}
+
+	private void ScaleForDpi()
+	{
+		scaleFactor = AppUtilities.smethod_51();
+		// Children are pinned Top|Left while the form grows, then their anchors are restored.
+		btnOK.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		btnCancel.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		panel1.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		panel2.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		ResizeRedraw = true;
+		MinimumSize = new Size(1, 1);
+		MaximumSize = new Size(10000, 10000);
+		ClientSize = new Size(Convert.ToInt32(ClientSize.Width * scaleFactor), Convert.ToInt32(ClientSize.Height * scaleFactor));
+		MinimumSize = Size;
+		MaximumSize = new Size(Size.Width, 10000);
+		pbIconBottom.SizeMode = PictureBoxSizeMode.Zoom;
+		ScaleControls(this, scaleFactor);
+		btnOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		panel1.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		panel2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		if (AppUtilities.GetDpi() == 120)
+		{
+			pbIconBottom.Location = new Point(pbIconBottom.Location.X + 2, pbIconBottom.Location.Y);
+		}
+	}
+
+	private void ScaleControls(Control parent, double scale)
+	{
+		foreach (Control item in parent.Controls)
+		{
+			try
+			{
+				item.Size = ScaleSize(item.Size.Width, item.Size.Height);
+				item.Location = ScalePoint(item.Location.X, item.Location.Y);
+			}
+			catch (Exception)
+			{
+			}
+			if (item.Controls.Count > 0)
+			{
+				ScaleControls(item, scale);
+			}
+		}
+	}
+
+	private Point ScalePoint(int x, int y)
+	{
+		return new Point(Convert.ToInt32((double)x * scaleFactor), Convert.ToInt32((double)y * scaleFactor));
+	}
+
+	private Size ScaleSize(int width, int height)
+	{
+		return new Size(Convert.ToInt32((double)width * scaleFactor), Convert.ToInt32((double)height * scaleFactor));
+	}
+
+	private void ApplyFonts()
+	{
+		label1.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+		label2.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+		label3.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+		tbName.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+		tbKey.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+	}
+
+	protected override void OnLoad(EventArgs e)
+	{
+		base.OnLoad(e);
+		if (Localizer.smethod_1() != "English")
+		{
+			LocalizeControls(this);
+		}
+		ApplyGlassEffect();
+		tbName.Select();
+	}
+
+	private void LocalizeControls(Control parent)
+	{
+		foreach (Control item in parent.Controls)
+		{
+			try
+			{
+				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+			}
+			catch (Exception)
+			{
+			}
+			if (item.Controls.Count > 0)
+			{
+				LocalizeControls(item);
+			}
+		}
+	}
+
+	private void btnCancel_Click(object sender, EventArgs e)
+	{
+		DialogResult = DialogResult.Cancel;
+		Close();
+	}
+
+	/// <summary>
+	/// Stores the licence as the serial link does (the same text in the "License" setting, the
+	/// licence check times backdated so the check runs soon) and closes with OK, but only for a
+	/// pair LicenseValidator accepts.
+	/// </summary>
+	private void btnOK_Click(object sender, EventArgs e)
+	{
+		string registrant = tbName.Text;
+		string licenseKey = tbKey.Text;
+		if (!LicenseValidator.smethod_1(registrant, licenseKey, "viswin"))
+		{
+			AppUtilities.smethod_5(Localizer.smethod_2("INVALIDLIC", "Invalid License"), Localizer.smethod_2("INVALIDLICDESC", "The name and license key you entered are not valid. Please check that both are entered exactly as they were given to you and try again."), false, Location, Size, true, false, false, false, false, false);
+			return;
+		}
+		string licenseText = string.Format("(dp0\nS'{0}'\np1\nS'{1}'\np2\nsS'{2}'\np3\nS'{3}'\np4\ns.", "key", licenseKey, "name", registrant);
+		SettingsStore.smethod_9("License", LicenseDecoder.smethod_1(Encoding.UTF8.GetBytes(licenseText)));
+		SettingsStore.smethod_9("LastVUpdateCheck", AppUtilities.smethod_16(DateTime.Now.AddHours(-1)).ToString());
+		SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", AppUtilities.smethod_16(DateTime.Now.AddDays(-7)).ToString());
+		CMainForm.ActiveForm.Tracker.LoadCheckTimes();
+		DialogResult = DialogResult.OK;
+		Close();
+	}
+
+	private void pictureBox1_Paint(object sender, PaintEventArgs e)
+	{
+		string caption = Localizer.smethod_2("Register", string.Empty);
+		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
+		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
+		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(caption, font, pictureBox1.Width).Height) / 2;
+		e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
+		GraphicsPath graphicsPath = new GraphicsPath();
+		SolidBrush brush = new SolidBrush(Color.White);
+		graphicsPath.AddString(caption, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(15.0 * scaleFactor), new Point(x, y), StringFormat.GenericDefault);
+		e.Graphics.FillPath(brush, graphicsPath);
+		graphicsPath.Dispose();
+		brush.Dispose();
+		font.Dispose();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing && components != null)
+		{
+			components.Dispose();
+		}
+		base.Dispose(disposing);
+	}
+
+	public void InitializeComponent()
+	{
+		btnOK = new Button();
+		btnCancel = new Button();
+		panel1 = new Panel();
+		panel2 = new Panel();
+		label2 = new Label();
+		tbName = new TextBox();
+		label3 = new Label();
+		tbKey = new TextBox();
+		label1 = new Label();
+		pbIconBottom = new PictureBox();
+		pictureBox1 = new PictureBox();
+		panel1.SuspendLayout();
+		panel2.SuspendLayout();
+		((ISupportInitialize)pbIconBottom).BeginInit();
+		((ISupportInitialize)pictureBox1).BeginInit();
+		SuspendLayout();
+		btnOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		btnOK.Location = new Point(263, 10);
+		btnOK.Name = "btnOK";
+		btnOK.Size = new Size(75, 23);
+		btnOK.TabIndex = 3;
+		btnOK.Text = "OK";
+		btnOK.UseVisualStyleBackColor = true;
+		btnOK.Click += new EventHandler(btnOK_Click);
+		btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		btnCancel.DialogResult = DialogResult.Cancel;
+		btnCancel.Location = new Point(344, 10);
+		btnCancel.Name = "btnCancel";
+		btnCancel.Size = new Size(75, 23);
+		btnCancel.TabIndex = 4;
+		btnCancel.Text = "Cancel";
+		btnCancel.UseVisualStyleBackColor = true;
+		btnCancel.Click += new EventHandler(btnCancel_Click);
+		panel1.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		panel1.BackColor = Color.FromArgb(240, 240, 240);
+		panel1.Controls.Add(btnOK);
+		panel1.Controls.Add(btnCancel);
+		panel1.Location = new Point(-3, 196);
+		panel1.Name = "panel1";
+		panel1.Size = new Size(457, 49);
+		panel1.TabIndex = 0;
+		panel2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		panel2.BackColor = Color.FromArgb(226, 226, 226);
+		panel2.Controls.Add(label2);
+		panel2.Controls.Add(tbName);
+		panel2.Controls.Add(label3);
+		panel2.Controls.Add(tbKey);
+		panel2.Controls.Add(label1);
+		panel2.Controls.Add(pbIconBottom);
+		panel2.Location = new Point(-3, 53);
+		panel2.Name = "panel2";
+		panel2.Size = new Size(457, 166);
+		panel2.TabIndex = 0;
+		label2.Location = new Point(54, 65);
+		label2.Name = "label2";
+		label2.Size = new Size(100, 23);
+		label2.TabIndex = 0;
+		label2.Text = "Name:";
+		label2.TextAlign = ContentAlignment.MiddleRight;
+		tbName.Location = new Point(159, 65);
+		tbName.Name = "tbName";
+		tbName.Size = new Size(208, 24);
+		tbName.TabIndex = 1;
+		label3.Location = new Point(54, 97);
+		label3.Name = "label3";
+		label3.Size = new Size(100, 23);
+		label3.TabIndex = 0;
+		label3.Text = "License Key:";
+		label3.TextAlign = ContentAlignment.MiddleRight;
+		tbKey.Location = new Point(159, 97);
+		tbKey.Name = "tbKey";
+		tbKey.Size = new Size(208, 24);
+		tbKey.TabIndex = 2;
+		label1.Location = new Point(94, 20);
+		label1.Name = "label1";
+		label1.Size = new Size(294, 40);
+		label1.TabIndex = 0;
+		label1.Text = "Enter your name and license key exactly as they were given to you.";
+		pbIconBottom.Image = AppResources.IconAlt();
+		pbIconBottom.Location = new Point(18, 1);
+		pbIconBottom.Name = "pbIconBottom";
+		pbIconBottom.Size = new Size(70, 24);
+		pbIconBottom.TabIndex = 0;
+		pbIconBottom.TabStop = false;
+		pictureBox1.BackColor = Color.Transparent;
+		pictureBox1.BackgroundImage = AppResources.ToolbarAlt();
+		pictureBox1.BackgroundImageLayout = ImageLayout.Zoom;
+		pictureBox1.Location = new Point(0, 1);
+		pictureBox1.Name = "pictureBox1";
+		pictureBox1.Size = new Size(425, 53);
+		pictureBox1.TabIndex = 100;
+		pictureBox1.TabStop = false;
+		pictureBox1.Paint += new PaintEventHandler(pictureBox1_Paint);
+		base.AcceptButton = btnOK;
+		BackColor = SystemColors.ControlLightLight;
+		base.CancelButton = btnCancel;
+		base.ClientSize = new Size(425, 240);
+		base.Controls.Add(pictureBox1);
+		base.Controls.Add(panel1);
+		base.Controls.Add(panel2);
+		base.FormBorderStyle = FormBorderStyle.FixedSingle;
+		base.MaximizeBox = false;
+		base.MinimizeBox = false;
+		base.Name = "CfrmRegister";
+		base.ShowIcon = false;
+		base.ShowInTaskbar = false;
+		base.StartPosition = FormStartPosition.CenterScreen;
+		Text = "Viscosity";
+		base.TopMost = true;
+		panel1.ResumeLayout(false);
+		panel2.ResumeLayout(false);
+		panel2.PerformLayout();
+		((ISupportInitialize)pbIconBottom).EndInit();
+		((ISupportInitialize)pictureBox1).EndInit();
+		ResumeLayout(false);
+	}
+}

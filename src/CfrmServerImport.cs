@@ -1,0 +1,407 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.IO;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+/// <summary>
+/// Imports a connection from a server: the profile at the address the user gives is downloaded
+/// and imported the way a chosen file is, and the result is reported here.
+/// </summary>
+public sealed class CfrmServerImport : Form
+{
+	public struct GlassMargins
+	{
+		public int Left;
+
+		public int Right;
+
+		public int Top;
+
+		public int Bottom;
+	}
+
+	private GlassMargins glassMargins;
+
+	private IContainer components;
+
+	public Button btnOK;
+
+	public Button btnCancel;
+
+	public Panel panel1;
+
+	public Panel panel2;
+
+	public TextBox tbAddress;
+
+	public Label label2;
+
+	public Label label1;
+
+	public PictureBox pbIconBottom;
+
+	public PictureBox pictureBox1;
+
+	private double scaleFactor = 1.0;
+
+	private WebClient webClient;
+
+	/// <summary>
+	/// The folder the profile is downloaded into, removed after the import.
+	/// </summary>
+	private string downloadFolder;
+
+	[DllImport("dwmapi.dll", EntryPoint = "DwmExtendFrameIntoClientArea", PreserveSig = false)]
+	public static extern void DwmExtendFrameIntoClientArea(IntPtr hwnd, ref GlassMargins margins);
+
+	[DllImport("dwmapi.dll", EntryPoint = "DwmIsCompositionEnabled", PreserveSig = false)]
+	public static extern bool DwmIsCompositionEnabled();
+
+	public CfrmServerImport()
+	{
+		InitializeComponent();
+		ApplyFonts();
+		if (AppUtilities.smethod_52())
+		{
+			ScaleForDpi();
+		}
+	}
+
+	private void ApplyGlassEffect()
+	{
+		// DWM composition needs Windows Vista (major version 6) or later.
+		if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6 && DwmIsCompositionEnabled())
+		{
+			panel2.BackColor = Color.FromArgb(254, 226, 226, 226);
+			panel1.BackColor = Color.FromArgb(254, 240, 240, 240);
+			glassMargins = default(GlassMargins);
+			glassMargins.Left = 2;
+			glassMargins.Right = 2;
+			glassMargins.Top = Convert.ToInt32(53.0 * scaleFactor) + 2;
+			glassMargins.Bottom = 2;
+			DwmExtendFrameIntoClientArea(base.Handle, ref glassMargins);
+			BackColor = Color.Black;
+		}
+		else
+		{
+			BackColor = Color.Gray;
+		}
+	}
+
+	private void ScaleForDpi()
+	{
+		scaleFactor = AppUtilities.smethod_51();
+		// Children are pinned Top|Left while the form grows, then their anchors are restored.
+		btnOK.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		btnCancel.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		panel1.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		panel2.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+		ResizeRedraw = true;
+		MinimumSize = new Size(1, 1);
+		MaximumSize = new Size(10000, 10000);
+		ClientSize = new Size(Convert.ToInt32(ClientSize.Width * scaleFactor), Convert.ToInt32(ClientSize.Height * scaleFactor));
+		MinimumSize = Size;
+		MaximumSize = new Size(Size.Width, 10000);
+		pbIconBottom.SizeMode = PictureBoxSizeMode.Zoom;
+		ScaleControls(this, scaleFactor);
+		btnOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		panel1.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		panel2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		if (AppUtilities.GetDpi() == 120)
+		{
+			pbIconBottom.Location = new Point(pbIconBottom.Location.X + 2, pbIconBottom.Location.Y);
+		}
+	}
+
+	private void ScaleControls(Control parent, double scale)
+	{
+		foreach (Control item in parent.Controls)
+		{
+			try
+			{
+				item.Size = ScaleSize(item.Size.Width, item.Size.Height);
+				item.Location = ScalePoint(item.Location.X, item.Location.Y);
+			}
+			catch (Exception)
+			{
+			}
+			if (item.Controls.Count > 0)
+			{
+				ScaleControls(item, scale);
+			}
+		}
+	}
+
+	private Point ScalePoint(int x, int y)
+	{
+		return new Point(Convert.ToInt32((double)x * scaleFactor), Convert.ToInt32((double)y * scaleFactor));
+	}
+
+	private Size ScaleSize(int width, int height)
+	{
+		return new Size(Convert.ToInt32((double)width * scaleFactor), Convert.ToInt32((double)height * scaleFactor));
+	}
+
+	private void ApplyFonts()
+	{
+		label1.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+		label2.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+		tbAddress.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+	}
+
+	protected override void OnLoad(EventArgs e)
+	{
+		base.OnLoad(e);
+		if (Localizer.smethod_1() != "English")
+		{
+			LocalizeControls(this);
+		}
+		ApplyGlassEffect();
+		tbAddress.Select();
+	}
+
+	private void LocalizeControls(Control parent)
+	{
+		foreach (Control item in parent.Controls)
+		{
+			try
+			{
+				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+			}
+			catch (Exception)
+			{
+			}
+			if (item.Controls.Count > 0)
+			{
+				LocalizeControls(item);
+			}
+		}
+	}
+
+	private void btnCancel_Click(object sender, EventArgs e)
+	{
+		DialogResult = DialogResult.Cancel;
+		Close();
+	}
+
+	/// <summary>
+	/// Closing during a download, by Cancel or the window's close box, cancels it.
+	/// </summary>
+	protected override void OnFormClosing(FormClosingEventArgs e)
+	{
+		if (webClient != null)
+		{
+			webClient.CancelAsync();
+		}
+		base.OnFormClosing(e);
+	}
+
+	/// <summary>
+	/// Starts the download. An address without a scheme is taken as https. The file keeps the
+	/// name the address ends in, whose extension tells the import what it is; an address that
+	/// names no file is saved as config.conf.
+	/// </summary>
+	private void btnOK_Click(object sender, EventArgs e)
+	{
+		string address = tbAddress.Text.Trim();
+		Uri uri;
+		if (!Uri.TryCreate(address.Contains("://") ? address : "https://" + address, UriKind.Absolute, out uri))
+		{
+			AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDSERVERADDRESS", "Please enter the address of the server, for example https://vpn.example.com/client.ovpn."), false, Location, Size, true, false, false, false, false, false);
+			return;
+		}
+		string fileName = Path.GetFileName(uri.LocalPath);
+		if (string.IsNullOrEmpty(fileName))
+		{
+			fileName = "config.conf";
+		}
+		downloadFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		Directory.CreateDirectory(downloadFolder);
+		tbAddress.Enabled = false;
+		btnOK.Enabled = false;
+		label1.Text = Localizer.smethod_2("Downloading the connection...", string.Empty);
+		webClient = new WebClient();
+		webClient.DownloadFileCompleted += OnDownloadFileCompleted;
+		webClient.DownloadFileAsync(uri, Path.Combine(downloadFolder, fileName), Path.Combine(downloadFolder, fileName));
+	}
+
+	/// <summary>
+	/// Imports the downloaded file and reports the result with the messages of a file import.
+	/// The dialog closes after a successful import and stays open for another try otherwise.
+	/// </summary>
+	private void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+	{
+		webClient.Dispose();
+		webClient = null;
+		if (e.Cancelled || IsDisposed)
+		{
+			DeleteDownload();
+			return;
+		}
+		bool imported = false;
+		try
+		{
+			imported = e.Error == null && AppUtilities.smethod_56((string)e.UserState, true, false);
+		}
+		catch (Exception)
+		{
+		}
+		DeleteDownload();
+		if (imported)
+		{
+			AppUtilities.smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, Location, Size, true, false, false, false, false, false);
+			DialogResult = DialogResult.OK;
+			Close();
+			return;
+		}
+		AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), (e.Error != null) ? e.Error.Message : Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+		label1.Text = Localizer.smethod_2("Enter the address of the server to import the connection from.", string.Empty);
+		tbAddress.Enabled = true;
+		btnOK.Enabled = true;
+		tbAddress.Select();
+	}
+
+	private void DeleteDownload()
+	{
+		try
+		{
+			Directory.Delete(downloadFolder, true);
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	private void pictureBox1_Paint(object sender, PaintEventArgs e)
+	{
+		string caption = Localizer.smethod_2("Import From Server", string.Empty);
+		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
+		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
+		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(caption, font, pictureBox1.Width).Height) / 2;
+		e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
+		GraphicsPath graphicsPath = new GraphicsPath();
+		SolidBrush brush = new SolidBrush(Color.White);
+		graphicsPath.AddString(caption, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(15.0 * scaleFactor), new Point(x, y), StringFormat.GenericDefault);
+		e.Graphics.FillPath(brush, graphicsPath);
+		graphicsPath.Dispose();
+		brush.Dispose();
+		font.Dispose();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing && components != null)
+		{
+			components.Dispose();
+		}
+		base.Dispose(disposing);
+	}
+
+	public void InitializeComponent()
+	{
+		btnOK = new Button();
+		btnCancel = new Button();
+		panel1 = new Panel();
+		panel2 = new Panel();
+		label2 = new Label();
+		tbAddress = new TextBox();
+		label1 = new Label();
+		pbIconBottom = new PictureBox();
+		pictureBox1 = new PictureBox();
+		panel1.SuspendLayout();
+		panel2.SuspendLayout();
+		((ISupportInitialize)pbIconBottom).BeginInit();
+		((ISupportInitialize)pictureBox1).BeginInit();
+		SuspendLayout();
+		btnOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		btnOK.Location = new Point(263, 10);
+		btnOK.Name = "btnOK";
+		btnOK.Size = new Size(75, 23);
+		btnOK.TabIndex = 2;
+		btnOK.Text = "Import";
+		btnOK.UseVisualStyleBackColor = true;
+		btnOK.Click += new EventHandler(btnOK_Click);
+		btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+		btnCancel.DialogResult = DialogResult.Cancel;
+		btnCancel.Location = new Point(344, 10);
+		btnCancel.Name = "btnCancel";
+		btnCancel.Size = new Size(75, 23);
+		btnCancel.TabIndex = 3;
+		btnCancel.Text = "Cancel";
+		btnCancel.UseVisualStyleBackColor = true;
+		btnCancel.Click += new EventHandler(btnCancel_Click);
+		panel1.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		panel1.BackColor = Color.FromArgb(240, 240, 240);
+		panel1.Controls.Add(btnOK);
+		panel1.Controls.Add(btnCancel);
+		panel1.Location = new Point(-3, 176);
+		panel1.Name = "panel1";
+		panel1.Size = new Size(457, 49);
+		panel1.TabIndex = 0;
+		panel2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+		panel2.BackColor = Color.FromArgb(226, 226, 226);
+		panel2.Controls.Add(label2);
+		panel2.Controls.Add(tbAddress);
+		panel2.Controls.Add(label1);
+		panel2.Controls.Add(pbIconBottom);
+		panel2.Location = new Point(-3, 53);
+		panel2.Name = "panel2";
+		panel2.Size = new Size(457, 146);
+		panel2.TabIndex = 0;
+		label2.Location = new Point(14, 70);
+		label2.Name = "label2";
+		label2.Size = new Size(80, 23);
+		label2.TabIndex = 0;
+		label2.Text = "Address:";
+		label2.TextAlign = ContentAlignment.MiddleRight;
+		tbAddress.Location = new Point(99, 70);
+		tbAddress.Name = "tbAddress";
+		tbAddress.Size = new Size(308, 24);
+		tbAddress.TabIndex = 1;
+		label1.Location = new Point(94, 20);
+		label1.Name = "label1";
+		label1.Size = new Size(314, 40);
+		label1.TabIndex = 0;
+		label1.Text = "Enter the address of the server to import the connection from.";
+		pbIconBottom.Image = AppResources.IconAlt();
+		pbIconBottom.Location = new Point(18, 1);
+		pbIconBottom.Name = "pbIconBottom";
+		pbIconBottom.Size = new Size(70, 24);
+		pbIconBottom.TabIndex = 0;
+		pbIconBottom.TabStop = false;
+		pictureBox1.BackColor = Color.Transparent;
+		pictureBox1.BackgroundImage = AppResources.ToolbarAlt();
+		pictureBox1.BackgroundImageLayout = ImageLayout.Zoom;
+		pictureBox1.Location = new Point(0, 1);
+		pictureBox1.Name = "pictureBox1";
+		pictureBox1.Size = new Size(425, 53);
+		pictureBox1.TabIndex = 100;
+		pictureBox1.TabStop = false;
+		pictureBox1.Paint += new PaintEventHandler(pictureBox1_Paint);
+		base.AcceptButton = btnOK;
+		BackColor = SystemColors.ControlLightLight;
+		base.CancelButton = btnCancel;
+		base.ClientSize = new Size(425, 220);
+		base.Controls.Add(pictureBox1);
+		base.Controls.Add(panel1);
+		base.Controls.Add(panel2);
+		base.FormBorderStyle = FormBorderStyle.FixedSingle;
+		base.MaximizeBox = false;
+		base.MinimizeBox = false;
+		base.Name = "CfrmServerImport";
+		base.ShowIcon = false;
+		base.ShowInTaskbar = false;
+		Text = "Viscosity";
+		panel1.ResumeLayout(false);
+		panel2.ResumeLayout(false);
+		panel2.PerformLayout();
+		((ISupportInitialize)pbIconBottom).EndInit();
+		((ISupportInitialize)pictureBox1).EndInit();
+		ResumeLayout(false);
+	}
+}
