@@ -151,7 +151,7 @@ public static class AppUtilities
 	/// </summary>
 	public static string smethod_31()
 	{
-		return Path.GetDirectoryName(typeof(AppUtilities).Assembly.Location);
+		return AppDomain.CurrentDomain.BaseDirectory;
 	}
 
 	/// <summary>
@@ -592,7 +592,7 @@ public static class AppUtilities
 		}
 		if (imported > 0)
 		{
-			smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, null, null, true, false, false, false, false, false);
+			smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, null, null, true, false, false, false, false, false);
 		}
 		else
 		{

@@ -3592,6 +3592,11 @@ public sealed class CMainForm : Form
 
     #region Named Pipe Server
     /// <summary>
+    /// The per-user pipe name is this prefix plus the user name; Program is the client end.
+    /// </summary>
+    public const string PipeName = "VISCOSITYApPListenForCLIARGs123asd1dnc91bd732vb17234rhca8sd2";
+
+    /// <summary>
     /// Endless accept loop. InitializeOther starts it on a background thread, so it never keeps the
     /// process alive.
     /// </summary>
@@ -3616,8 +3621,8 @@ public sealed class CMainForm : Form
             // Mono supports neither message mode nor an access rule, so elsewhere the pipe is a plain
             // byte-mode pipe under the same per-user name.
             NamedPipeServerStream stream = Environment.OSVersion.Platform == PlatformID.Win32NT
-                ? new NamedPipeServerStream("VISCOSITYApPListenForCLIARGs123asd1dnc91bd732vb17234rhca8sd2" + Environment.UserName, PipeDirection.InOut, 254, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 1024, 1024, pipeSecurity)
-                : new NamedPipeServerStream("VISCOSITYApPListenForCLIARGs123asd1dnc91bd732vb17234rhca8sd2" + Environment.UserName, PipeDirection.InOut, 254, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024);
+                ? new NamedPipeServerStream(PipeName + Environment.UserName, PipeDirection.InOut, 254, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 1024, 1024, pipeSecurity)
+                : new NamedPipeServerStream(PipeName + Environment.UserName, PipeDirection.InOut, 254, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024);
             // Blocks until a client connects, then hands the stream to its own thread so the loop
             // can open the next instance at once. A failure here is swallowed and the loop simply
             // tries again.

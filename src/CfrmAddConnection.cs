@@ -476,18 +476,14 @@ public sealed class CfrmAddConnection : Form
 		{
 			return;
 		}
-		// Without a main window a new folder is picked up by LoadConnections at the next start.
-		if (CMainForm.ActiveForm != null)
+		if (this.bool_1)
 		{
-			if (this.bool_1)
-			{
-				CMainForm.ActiveForm.AddConnection(key);
-			}
-			else
-			{
-				CMainForm.conns.FindByHashCode(this.rowHashCode).UpdateMenuText(this.config.GetViscositySetting("name"));
-				CMainForm.ActiveForm.RefreshConnectionList();
-			}
+			CMainForm.ActiveForm.AddConnection(key);
+		}
+		else
+		{
+			CMainForm.conns.FindByHashCode(this.rowHashCode).UpdateMenuText(this.config.GetViscositySetting("name"));
+			CMainForm.ActiveForm.RefreshConnectionList();
 		}
 		this.DialogResult = DialogResult.OK;
 		this.Close();

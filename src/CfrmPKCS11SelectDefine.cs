@@ -407,7 +407,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 		base.ShowIcon = false;
 		base.ShowInTaskbar = false;
 		base.StartPosition = FormStartPosition.CenterScreen;
-		Text = "Viscosity";
+		Text = "VPN Client";
 		base.TopMost = true;
 		panel1.ResumeLayout(false);
 		panel2.ResumeLayout(false);

@@ -254,7 +254,7 @@ public sealed class CfrmServerImport : Form
 		DeleteDownload();
 		if (imported)
 		{
-			AppUtilities.smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, Location, Size, true, false, false, false, false, false);
+			AppUtilities.smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, Location, Size, true, false, false, false, false, false);
 			DialogResult = DialogResult.OK;
 			Close();
 			return;
@@ -396,7 +396,7 @@ public sealed class CfrmServerImport : Form
 		base.Name = "CfrmServerImport";
 		base.ShowIcon = false;
 		base.ShowInTaskbar = false;
-		Text = "Viscosity";
+		Text = "VPN Client";
 		panel1.ResumeLayout(false);
 		panel2.ResumeLayout(false);
 		panel2.PerformLayout();

@@ -413,7 +413,7 @@ public sealed class CfrmUpdate : Form
 		base.Name = "CfrmUpdate";
 		base.ShowIcon = false;
 		base.StartPosition = FormStartPosition.CenterScreen;
-		Text = "Viscosity";
+		Text = "VPN Client";
 		base.TopMost = true;
 		panel1.ResumeLayout(false);
 		panel2.ResumeLayout(false);

@@ -1,14 +1,36 @@
+using System;
 using System.Windows.Forms;
 
 /// <summary>
 /// The connection list on the Connections tab. The main form sets it up and handles its events;
-/// this class only turns on double buffering (protected on DataGridView), because the list is
+/// this class turns on double buffering (protected on DataGridView), because the list is
 /// repainted while a row is dragged over it and its rows are shaded as they paint.
 /// </summary>
 public class ConnectionGrid : DataGridView
 {
+	private bool restacked;
+
 	public ConnectionGrid()
 	{
 		DoubleBuffered = true;
+	}
+
+	/// <summary>
+	/// The grid stands in front of the 1 px frame panel behind it. Mono maps that panel over the
+	/// grid the first time the page is shown, so the grid is shown once more afterwards, which
+	/// puts it back in front.
+	/// </summary>
+	protected override void OnVisibleChanged(EventArgs e)
+	{
+		base.OnVisibleChanged(e);
+		if (Visible && IsHandleCreated && !restacked)
+		{
+			restacked = true;
+			BeginInvoke(new MethodInvoker(delegate
+			{
+				Hide();
+				Show();
+			}));
+		}
 	}
 }

@@ -11,11 +11,6 @@ using System.Windows.Forms;
 /// </summary>
 public static class Program
 {
-	/// <summary>
-	/// The running instance's per-user pipe (CMainForm.AcceptPipeClient).
-	/// </summary>
-	private const string PipeName = "VISCOSITYApPListenForCLIARGs123asd1dnc91bd732vb17234rhca8sd2";
-
 	[STAThread]
 	public static void Main(string[] args)
 	{
@@ -66,7 +61,7 @@ public static class Program
 			// The running instance resolves a relative path against its own folder.
 			request[1] = Path.GetFullPath(request[1]);
 		}
-		using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", PipeName + Environment.UserName, PipeDirection.InOut))
+		using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", CMainForm.PipeName + Environment.UserName, PipeDirection.InOut))
 		{
 			try
 			{

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,16 +6,11 @@ using Xunit;
 
 public class ConnectionEditorTests
 {
-	public ConnectionEditorTests()
-	{
-		// Mono takes the application-data folder from XDG_CONFIG_HOME, so the user's own connections stay untouched.
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "vpnclient-tests-" + Process.GetCurrentProcess().Id));
-	}
-
 	[Fact]
 	public void NewConnectionIsWrittenAsANumberedProfileFolder()
 	{
 		string name = "Office " + Guid.NewGuid().ToString("N");
+		CMainForm form = TestProgram.Start();
 		using (CfrmAddConnection editor = new CfrmAddConnection())
 		{
 			editor.bool_1 = true;
@@ -61,20 +55,20 @@ public class ConnectionEditorTests
 		Assert.False(saved.ShouldManageAdapter());
 		Assert.Equal(@"C:\scripts\up.bat", saved.GetViscositySetting("connectedscript"));
 		Assert.Equal("verb 3\r\ncipher AES-256-GCM\r\n", saved.ToMultiValueText());
+		Assert.Equal(name, form.dgvConnections.Rows[0].Cells[1].Value);
 	}
 
 	[Fact]
 	public void EditShowsTheProfileCancelKeepsItAndOkSavesOnlyTheChanges()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "vpnclient-editor-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		string path = Path.Combine(folder, "config.conf");
 		string original = "#viscosity name Home\n#viscosity systemproxy HTTP auto True\nclient\ndev tap0\nremote home.example.net 1194 udp\nremote backup.example.net 1195 tcp\nca ca.crt\ndhcp-option DNS 192.168.1.1\nverb 3\n";
-		File.WriteAllText(path, original);
-		AdapterNode config = new AdapterNode(path);
+		CMainForm form = TestProgram.Start(original);
+		string path = Path.Combine(AppUtilities.smethod_33(), "1", "config.conf");
+		int rowHash = (int)form.dgvConnections.Rows[0].Cells[3].Value;
+		AdapterNode config = CMainForm.Connections["1"].CreateContext();
 		using (CfrmAddConnection editor = new CfrmAddConnection())
 		{
-			editor.method_9("1", 0, config);
+			editor.method_9("1", rowHash, config);
 			editor.Show();
 			Assert.Equal(new[] { "Home", "home.example.net", "1194", "udp", "ca.crt", "192.168.1.1", "verb 3\r\n" }, new[] { editor.tbName.Text, editor.tbServer.Text, editor.tbPort.Text, (string)editor.cbProtocol.SelectedItem, editor.tbCA.Text, editor.tbDnsServers.Text, editor.tbAdvanced.Text });
 			Assert.Equal(1, editor.cbProxy.SelectedIndex);
@@ -85,7 +79,7 @@ public class ConnectionEditorTests
 		Assert.Equal(original, File.ReadAllText(path));
 		using (CfrmAddConnection editor = new CfrmAddConnection())
 		{
-			editor.method_9("1", 0, config);
+			editor.method_9("1", rowHash, config);
 			editor.Show();
 			editor.tbName.Text = "Work";
 			editor.tbPort.Text = "443";
@@ -104,5 +98,6 @@ public class ConnectionEditorTests
 		Assert.Equal("ca.crt", saved.GetOption("ca"));
 		Assert.Equal(string.Empty, saved.GetViscositySetting("startonopen") + saved.GetViscositySetting("manageadapter"));
 		Assert.Equal("verb 3\r\n", saved.ToMultiValueText());
+		Assert.Equal("Work", form.dgvConnections.Rows[0].Cells[1].Value);
 	}
 }

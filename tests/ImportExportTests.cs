@@ -17,12 +17,7 @@ public class ImportExportTests
 
 	public ImportExportTests()
 	{
-		// Mono takes the application-data folder from XDG_CONFIG_HOME, so the user's own connections stay untouched.
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "vpnclient-tests-" + Process.GetCurrentProcess().Id));
-		if (CMainForm.ActiveForm == null)
-		{
-			new CMainForm();
-		}
+		TestProgram.Start();
 		Directory.CreateDirectory(folder);
 	}
 
@@ -137,7 +132,7 @@ public class ImportExportTests
 			AppUtilities.smethod_59(folder);
 		}
 		Assert.Equal(2, Keys().Except(before).Count());
-		Assert.Contains("successfully imported", shown);
+		Assert.Contains("imported", shown);
 	}
 
 	[Fact]

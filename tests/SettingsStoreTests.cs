@@ -10,6 +10,7 @@ public class SettingsStoreTests
 	{
 		// Mono takes the application-data folder from XDG_CONFIG_HOME, so the user's own settings stay untouched.
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "vpnclient-tests-" + Process.GetCurrentProcess().Id));
+		SettingsStore.bool_0 = false;
 	}
 	
 	[Fact]

@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+
+/// <summary>
+/// Starts the main window as the program does, on a fresh per-user data folder holding the given
+/// profiles as connections 1, 2, ...
+/// </summary>
+public static class TestProgram
+{
+	public static string Home;
+
+	public static CMainForm Start(params string[] profiles)
+	{
+		Home = Path.Combine(Path.GetTempPath(), "vpnclient-tests-" + Guid.NewGuid().ToString("N"));
+		// Mono takes the application-data folder from XDG_CONFIG_HOME, so the user's own data stays untouched.
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
+		string connections = Path.Combine(Home, "VpnClient", "Connections");
+		for (int i = 0; i < profiles.Length; i++)
+		{
+			Directory.CreateDirectory(Path.Combine(connections, (i + 1).ToString()));
+			File.WriteAllText(Path.Combine(connections, (i + 1).ToString(), "config.conf"), profiles[i]);
+		}
+		SettingsStore.bool_0 = false;
+		return new CMainForm();
+	}
+}
