@@ -2079,6 +2079,13 @@ public sealed class CMainForm : Form
     #region DGV Selection
     void dgvConnections_SelectionChanged(object sender, EventArgs e)
     {
+        // Mono selects a row while Rows.Add is adding it, before its values are set; the
+        // exception this would throw aborted the add. RefreshConnectionList toggles the buttons
+        // once the rows are in.
+        if (dgvConnections.SelectedRows.Count == 1 && dgvConnections.SelectedRows[0].Cells[3].Value == null)
+        {
+            return;
+        }
         EditButtonsToggle();
     }
     #endregion
@@ -3615,7 +3622,12 @@ public sealed class CMainForm : Form
             // Only the current Windows identity gets read/write on the pipe, and the pipe name
             // ends with the user name, so each user session has its own listener.
             PipeSecurity pipeSecurity = new PipeSecurity();
-            pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Name, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            // Mono can't map the account name to a SID (IdentityNotMappedException on every pass of
+            // the loop), and its pipe takes no access rule anyway.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Name, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            }
             // 254 is the largest explicit instance count the pipe class accepts. Message mode and
             // 1024-byte buffers are used in both directions.
             // Mono supports neither message mode nor an access rule, so elsewhere the pipe is a plain

@@ -15,9 +15,11 @@ public class ImportExportTests
 
 	private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
+	private readonly CMainForm form;
+
 	public ImportExportTests()
 	{
-		TestProgram.Start();
+		form = TestProgram.Start();
 		Directory.CreateDirectory(folder);
 	}
 
@@ -48,11 +50,11 @@ public class ImportExportTests
 	}
 
 	[Fact]
-	public void InlineBlocksAreWrittenOutAndTheConfigRefersToThem()
+	public void AFileWithInlineBlocksIsWrittenOutListedAndInTheTrayMenu()
 	{
-		int row;
-		string key;
-		Assert.True(AppUtilities.smethod_58(Write("office.ovpn", Inline), out row, out key, true, false, false, false, null, true));
+		// Shown as when the user imports: Mono then selects the new row before its values are set.
+		form.Show();
+		string key = Import(Write("office.ovpn", Inline), true);
 		string config = Read(key, "config.conf");
 		foreach (string line in new[] { "#viscosity name office", "ca ca.crt", "cert cert.crt", "key key.key", "tls-auth ta.key 1" })
 		{
@@ -61,15 +63,15 @@ public class ImportExportTests
 		Assert.DoesNotContain("TEXT", config);
 		Assert.Equal("CA TEXT", Read(key, "ca.crt").Trim());
 		Assert.Equal("TA TEXT", Read(key, "ta.key").Trim());
+		Assert.Equal("office", form.dgvConnections.Rows[form.dgvConnections.RowCount - 1].Cells[1].Value);
+		Assert.Contains(form.contextMenuStrip1.Items.Cast<ToolStripItem>(), item => item.Text.EndsWith(" office"));
 	}
 
 	[Fact]
 	public void DuplicateAndBothExportsImportBackEqual()
 	{
 		Write("root.pem", "CA FILE");
-		int row;
-		string key;
-		Assert.True(AppUtilities.smethod_58(Write("home.conf", "client\nremote 10.0.0.1 443 tcp\nca root.pem\n<key>\nKEY TEXT\n</key>\n"), out row, out key, true, false, false, false, null, true));
+		string key = Import(Write("home.conf", "client\nremote 10.0.0.1 443 tcp\nca root.pem\n<key>\nKEY TEXT\n</key>\n"), true);
 		AppUtilities.smethod_53(key, Path.Combine(folder, "Home.visc"));
 		AppUtilities.smethod_54(key, "Home", Path.Combine(folder, "Home.visz"));
 		string[] copies =
@@ -94,9 +96,7 @@ public class ImportExportTests
 		SettingsStore.smethod_7("KeepFileNames", true);
 		try
 		{
-			int row;
-			string key;
-			Assert.True(AppUtilities.smethod_58(Write("kept.ovpn", "remote kept.example.com\nca root.pem\n"), out row, out key, true, false, false, false, null, true));
+			string key = Import(Write("kept.ovpn", "remote kept.example.com\nca root.pem\n"), true);
 			Assert.Contains("ca root.pem\n", Read(key, "config.conf"));
 			Assert.Equal("CA FILE", Read(key, "root.pem"));
 		}
@@ -139,10 +139,8 @@ public class ImportExportTests
 	public void ServerAndRemotelessConfigsAreRefusedAndLeaveNothing()
 	{
 		List<string> before = Keys();
-		int row;
-		string key;
-		Assert.False(AppUtilities.smethod_58(Write("server.ovpn", "server 10.8.0.0 255.255.255.0\nremote x.example.com\n<ca>\nCA\n</ca>\n"), out row, out key, true, false, false, false, null, true));
-		Assert.False(AppUtilities.smethod_58(Write("local.conf", "client\ndev tun\n"), out row, out key, true, false, false, false, null, true));
+		Assert.False(AppUtilities.smethod_56(Write("server.ovpn", "server 10.8.0.0 255.255.255.0\nremote x.example.com\n<ca>\nCA\n</ca>\n"), true, false));
+		Assert.False(AppUtilities.smethod_56(Write("local.conf", "client\ndev tun\n"), true, false));
 		Assert.False(AppUtilities.smethod_56(Write("missing.ovpn", "remote y.example.com\nca absent.crt\n"), true, false));
 		Assert.Equal(before, Keys());
 	}
