@@ -150,6 +150,11 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             {
             }
         }
+        else if (byteCounts.ContainsKey("TcpUdpWrite"))
+        {
+            // With no adapter (dev null) the traffic is the link's, from the last "status" reply.
+            UpdateByteCounts(byteCounts["TcpUDPRead"], byteCounts["TcpUdpWrite"]);
+        }
 
         // Repeats the address lookup every fifth tick for roughly the first 30 ticks, and only
         // while one address family is still unknown. On other ticks the counter just advances.

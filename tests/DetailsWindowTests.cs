@@ -30,7 +30,9 @@ public class DetailsWindowTests
 					connection.SetIpv4Address("10.8.0.6");
 					connection.SetIpv6Address("fd00:8::6");
 					connection.SetState(ConnectionMonitor.StateConnected);
-					connection.UpdateByteCounts(3072, 1024);
+					// With no adapter (dev null) the traffic comes from the "status" reply, read every second.
+					connection.ParseByteCounts("TUN/TAP read bytes,0\nTUN/TAP write bytes,0\nTCP/UDP read bytes,3072\nTCP/UDP write bytes,1024\n");
+					connection.statusTimer_Elapsed(null, null);
 				});
 				worker.Start();
 				while (worker.IsAlive)
@@ -58,6 +60,24 @@ public class DetailsWindowTests
 		{
 			Directory.Delete(folder, true);
 		}
+	}
+
+	[Fact]
+	public void TheTrayItemAndEachConnectionsMenuEntryShowThatConnection()
+	{
+		CMainForm form = TestProgram.Start("#viscosity name Alpha\nremote 127.0.0.1 1194 udp\n", "#viscosity name Beta\nremote 127.0.0.1 1195 udp\n");
+		SettingsStore.smethod_7("DetailsOnTop", true);
+		form.contextMenuStrip1.Items["details"].PerformClick();
+		CfrmStats stats = form.Details.cfrmStats_0;
+		Assert.True(form.Details.Visible && form.Details.TopMost && stats.TopMost);
+		Assert.Contains((OpenVpnConnection)stats.comboBox1.SelectedItem, CMainForm.Connections.Values);
+		Assert.Equal(2, stats.cmsConns.Items.Count);
+		foreach (ToolStripItem item in stats.cmsConns.Items)
+		{
+			item.PerformClick();
+			Assert.Same(CMainForm.Connections[(string)item.Tag], stats.comboBox1.SelectedItem);
+		}
+		form.Details.Hide();
 	}
 
 	[Fact]
