@@ -3615,7 +3615,9 @@ public sealed class CMainForm : Form
             // Only the current Windows identity gets read/write on the pipe, and the pipe name
             // ends with the user name, so each user session has its own listener.
             PipeSecurity pipeSecurity = new PipeSecurity();
-            pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Name, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            // Mono can't map the user name to an account and throws, so the rule is Windows only.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Name, PipeAccessRights.ReadWrite, AccessControlType.Allow));
             // 254 is the largest explicit instance count the pipe class accepts. Message mode and
             // 1024-byte buffers are used in both directions.
             // Mono supports neither message mode nor an access rule, so elsewhere the pipe is a plain

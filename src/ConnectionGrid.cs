@@ -16,6 +16,21 @@ public class ConnectionGrid : DataGridView
 	}
 
 	/// <summary>
+	/// Once the grid is shown, Mono selects a row that Rows.Add(values) adds before it fills the
+	/// row's cells, and the form's SelectionChanged handler reads the hash code in the last cell.
+	/// The event is held until the selected row is filled; the form updates its buttons after
+	/// adding the rows anyway.
+	/// </summary>
+	protected override void OnSelectionChanged(EventArgs e)
+	{
+		if (SelectedRows.Count > 0 && SelectedRows[0].Cells[ColumnCount - 1].Value == null)
+		{
+			return;
+		}
+		base.OnSelectionChanged(e);
+	}
+
+	/// <summary>
 	/// The grid stands in front of the 1 px frame panel behind it. Mono maps that panel over the
 	/// grid the first time the page is shown, so the grid is shown once more afterwards, which
 	/// puts it back in front.

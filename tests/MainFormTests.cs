@@ -11,4 +11,16 @@ public class MainFormTests
 		string[] names = form.dgvConnections.Rows.Cast<DataGridViewRow>().Select((DataGridViewRow row) => row.Cells[1].Value.ToString()).ToArray();
 		Assert.Equal(new[] { "Alpha", "Beta" }, names.OrderBy((string name) => name).ToArray());
 	}
+
+	[Fact]
+	public void ListIsRebuiltWhileTheWindowIsShown()
+	{
+		CMainForm form = TestProgram.Start("#viscosity name Alpha\ndev null\n", "#viscosity name Beta\ndev null\n");
+		form.Show();
+		Application.DoEvents();
+		// A connection's state change rebuilds the list this way.
+		form.RefreshConnectionList();
+		Assert.Equal(2, form.dgvConnections.Rows.Count);
+		form.Hide();
+	}
 }
