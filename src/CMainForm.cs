@@ -1575,8 +1575,12 @@ public sealed class CMainForm : Form
             {
                 selectedRowHashCode = (int)dgvConnections.SelectedRows[0].Cells[3].Value;
             }
+            // Mono's Rows.Add selects a new first row before it sets the row's values, so the
+            // selection handler would read an empty hash cell; the buttons are set just below.
+            dgvConnections.SelectionChanged -= dgvConnections_SelectionChanged;
             dgvConnections.Rows.Clear();
             AddNodeRows(conns, 0);
+            dgvConnections.SelectionChanged += dgvConnections_SelectionChanged;
             EditButtonsToggle();
             if (selectedRowHashCode != -1)
             {
@@ -2344,6 +2348,16 @@ public sealed class CMainForm : Form
         }
         parentConnection.AddChild(theParent, num);
         conns.SaveTree();
+    }
+    #endregion
+    #region DGV Method_CellBeginEdit
+    /// <summary>
+    /// Mono begins an edit when the current cell is clicked again, whatever the EditMode, so a
+    /// connection's name would go to CellEndEdit as a folder key. Only folder names are edited.
+    /// </summary>
+    private void dgvConnections_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
+    {
+        e.Cancel = conns.FindByHashCode((int)dgvConnections.Rows[e.RowIndex].Cells[3].Value).GetNodeType() != "folder";
     }
     #endregion
     #region DGV Method_CellEndEdit
@@ -4688,6 +4702,7 @@ public sealed class CMainForm : Form
         this.dgvConnections.ShowRowErrors = false;
         this.dgvConnections.Size = new Size(548, 248);
         this.dgvConnections.TabIndex = 3;
+        this.dgvConnections.CellBeginEdit += new DataGridViewCellCancelEventHandler(this.dgvConnections_CellBeginEdit);
         this.dgvConnections.CellEndEdit += new DataGridViewCellEventHandler(this.dgvConnections_CellEndEdit);
         this.dgvConnections.RowPostPaint += new DataGridViewRowPostPaintEventHandler(this.dgvConnections_RowPostPaint);
         this.dgvConnections.SelectionChanged += new EventHandler(this.dgvConnections_SelectionChanged);

@@ -30,7 +30,7 @@ public sealed class CfrmAddConnection : Form
 	/// <summary>
 	/// The client directives a new profile starts with; the Advanced tab shows none of them.
 	/// </summary>
-	private const string NewProfileText = "client\nnobind\npersist-key\npersist-tun\n";
+	private const string NewProfileText = "client\ndev tun\nnobind\npersist-key\npersist-tun\n";
 
 	private static readonly string[] ScriptKeys = new string[] { "beforeconnectedscript", "connectedscript", "disconnectedscript" };
 
