@@ -1575,12 +1575,8 @@ public sealed class CMainForm : Form
             {
                 selectedRowHashCode = (int)dgvConnections.SelectedRows[0].Cells[3].Value;
             }
-            // Mono's Rows.Add selects a new first row before it sets the row's values, so the
-            // selection handler would read an empty hash cell; the buttons are set just below.
-            dgvConnections.SelectionChanged -= dgvConnections_SelectionChanged;
             dgvConnections.Rows.Clear();
             AddNodeRows(conns, 0);
-            dgvConnections.SelectionChanged += dgvConnections_SelectionChanged;
             EditButtonsToggle();
             if (selectedRowHashCode != -1)
             {
