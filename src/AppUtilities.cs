@@ -64,10 +64,17 @@ public static class AppUtilities
 	}
 
 	/// <summary>
-	/// Opens a link in the default browser.
+	/// Opens a link in the default browser. Mono 6 no longer hands a link given to Process.Start on
+	/// to xdg-open (it throws "Cannot find the specified file", which ends the program), so on
+	/// Linux xdg-open is started directly.
 	/// </summary>
 	public static void smethod_6(string url)
 	{
+		if (Environment.OSVersion.Platform == PlatformID.Unix)
+		{
+			Process.Start(new ProcessStartInfo("xdg-open", url) { UseShellExecute = false });
+			return;
+		}
 		Process.Start(url);
 	}
 

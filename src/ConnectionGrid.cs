@@ -16,6 +16,20 @@ public class ConnectionGrid : DataGridView
 	}
 
 	/// <summary>
+	/// Mono raises SelectionChanged from Rows.Add before it sets the new row's values, so the main
+	/// form's handler would read a null hash code from the fourth column. The event is skipped
+	/// then; RefreshConnectionList sets the buttons itself once the rows are filled.
+	/// </summary>
+	protected override void OnSelectionChanged(EventArgs e)
+	{
+		if (SelectedRows.Count == 1 && SelectedRows[0].Cells[3].Value == null)
+		{
+			return;
+		}
+		base.OnSelectionChanged(e);
+	}
+
+	/// <summary>
 	/// The grid stands in front of the 1 px frame panel behind it. Mono maps that panel over the
 	/// grid the first time the page is shown, so the grid is shown once more afterwards, which
 	/// puts it back in front.

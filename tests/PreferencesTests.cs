@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+public class PreferencesTests
+{
+	private static void Handle(CMainForm form, string handler)
+	{
+		typeof(CMainForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+	}
+
+	[Fact]
+	public void PreferenceSetThroughItsHandlerIsReadBackByAFreshSettingsLoad()
+	{
+		CMainForm form = TestProgram.Start();
+		form.ckbDisconnectIfIdle.Checked = true;
+		form.nudDisconnectIfIdle.Value = 25;
+		form.ckbDetailsOnTop.Checked = true;
+		Assert.True(form.Details.TopMost);
+		SettingsStore.smethod_0();
+		Assert.True(SettingsStore.smethod_6("DisconnectIfIdle"));
+		Assert.Equal("25", SettingsStore.smethod_8("DisconnectIfIdleTimeout"));
+		Assert.True(SettingsStore.smethod_6("DetailsOnTop"));
+	}
+
+	[Fact]
+	public void MissingMenuIconSetFallsBackToTheDefaultSet()
+	{
+		CMainForm form = TestProgram.Start();
+		SettingsStore.smethod_9("MenuBarIcons", "Removed Set");
+		typeof(CMainForm).GetMethod("CreateShellScriptButtons", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+		SettingsStore.smethod_0();
+		Assert.Equal("Windows Default", SettingsStore.smethod_8("MenuBarIcons"));
+	}
+
+	[Fact]
+	public void ClearSavedCredentialsEmptiesTheStore()
+	{
+		CMainForm form = TestProgram.Start("#viscosity name Alpha\nclient\nremote 127.0.0.1 1194 udp\n");
+		CredentialStore.smethod_1("127.0.0.1", "1194", "alice", "s3cret");
+		CredentialStore.smethod_5("keypass", "Private Key", "1");
+		using (Timer timer = new Timer { Interval = 100 })
+		{
+			// Closes the "Credentials Cleared" message once it is shown.
+			timer.Tick += (sender, e) =>
+			{
+				CfrmMsg msg = Application.OpenForms.OfType<CfrmMsg>().FirstOrDefault();
+				if (msg != null)
+				{
+					msg.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			Handle(form, "btnClearCredentials_Click");
+		}
+		CredentialStore.smethod_0();
+		Assert.Null(CredentialStore.smethod_2("127.0.0.1", "1194"));
+		Assert.Null(CredentialStore.smethod_6("Private Key", "1"));
+	}
+}
