@@ -158,7 +158,7 @@ public static class AppUtilities
 	/// </summary>
 	public static string smethod_31()
 	{
-		return AppDomain.CurrentDomain.BaseDirectory;
+		return Path.GetDirectoryName(typeof(AppUtilities).Assembly.Location);
 	}
 
 	/// <summary>

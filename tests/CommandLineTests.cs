@@ -52,7 +52,7 @@ public class CommandLineTests
 	private static Process Start(string home, string user, string arguments)
 	{
 		// The program beside the tests, not xunit's shadow copy, which lacks its .config file.
-		ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VpnClient.exe") + "\" " + arguments);
+		ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppUtilities.smethod_31(), "VpnClient.exe") + "\" " + arguments);
 		info.UseShellExecute = false;
 		info.RedirectStandardOutput = arguments.Length > 0;
 		info.EnvironmentVariables["USER"] = user;

@@ -30,7 +30,7 @@ public class UpdateTests : IDisposable
 		free.Start();
 		string address = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
 		free.Stop();
-		string folder = AppDomain.CurrentDomain.BaseDirectory;
+		string folder = AppUtilities.smethod_31();
 		while (!File.Exists(Path.Combine(folder, "stubs", "UpdateServer", "update.private")))
 		{
 			folder = Path.GetDirectoryName(folder.TrimEnd('/'));
