@@ -3431,7 +3431,7 @@ public sealed class CMainForm : Form
             }
         }
         // The key is opened writable because the value is created on first use and lowered later.
-        RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer", true);
+        RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer");
         if (registryKey.GetValue("FileFoundBandHook") == null)
         {
             registryKey.SetValue("FileFoundBandHook", EncodeValueAlt(num.ToString()));
