@@ -1576,7 +1576,11 @@ public sealed class CMainForm : Form
                 selectedRowHashCode = (int)dgvConnections.SelectedRows[0].Cells[3].Value;
             }
             dgvConnections.Rows.Clear();
+            // Mono selects the first row as it is added, before its cells hold their values, so the
+            // selection handler is held off until every row is filled in.
+            dgvConnections.SelectionChanged -= new EventHandler(this.dgvConnections_SelectionChanged);
             AddNodeRows(conns, 0);
+            dgvConnections.SelectionChanged += new EventHandler(this.dgvConnections_SelectionChanged);
             EditButtonsToggle();
             if (selectedRowHashCode != -1)
             {
@@ -3431,7 +3435,7 @@ public sealed class CMainForm : Form
             }
         }
         // The key is opened writable because the value is created on first use and lowered later.
-        RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer", true);
+        RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer");
         if (registryKey.GetValue("FileFoundBandHook") == null)
         {
             registryKey.SetValue("FileFoundBandHook", EncodeValueAlt(num.ToString()));

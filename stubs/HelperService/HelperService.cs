@@ -212,12 +212,13 @@ static class HelperService
 		}
 		port += 6060;
 
+		// No --auth-retry: a profile that wants "auth-retry interact" says so itself. Without it a wrong
+		// private-key password ends openvpn with the FATAL line the client handles.
 		List<string> args = new List<string>
 		{
 			"--ignore-unknown-option", "ip-win32", "register-dns", "block-outside-dns",
 			"--cd", folder, "--config", "config.conf", "--suppress-timestamps",
-			"--management", "127.0.0.1", port.ToString(), "--management-hold", "--management-query-passwords",
-			"--auth-retry", "interact"
+			"--management", "127.0.0.1", port.ToString(), "--management-hold", "--management-query-passwords"
 		};
 		if (UsesPkcs11(folder))
 		{

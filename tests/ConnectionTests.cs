@@ -1,0 +1,148 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// Connects through the helper-service stand-in (stubs/HelperService) to an openvpn peer on 127.0.0.1
+/// started here; both are ended with the test. The connection is number 17 (management port 6077).
+/// </summary>
+public class ConnectionTests : IDisposable
+{
+	private readonly string pki = Path.Combine(Path.GetTempPath(), "vpnclient-pki-" + Guid.NewGuid().ToString("N"));
+	private readonly Process helper;
+	private Process peer;
+
+	public ConnectionTests()
+	{
+		Directory.CreateDirectory(pki);
+		// One self-signed certificate serves as the CA, the server's and the client's certificate.
+		Run("openssl", "req -x509 -newkey ec -pkeyopt ec_paramgen_curve:prime256v1 -nodes -days 1 -subj /CN=test -keyout " + pki + "/key.pem -out " + pki + "/cert.pem").WaitForExit();
+		// The stand-in is built with the tests: tests/bin/<configuration>/net48 -> stubs/HelperService/bin/...
+		string bin = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("stubs", "HelperService", "bin"));
+		helper = Run("mono", "\"" + Path.Combine(bin, "HelperService.exe") + "\" 60");
+	}
+
+	public void Dispose()
+	{
+		OpenVpnConnection connection;
+		if (CMainForm.Connections != null && CMainForm.Connections.TryGetValue("17", out connection))
+		{
+			connection.OnDisconnect();
+			WaitFor(connection, ConnectionMonitor.StateDisconnected);
+		}
+		foreach (Process process in new[] { peer, helper }.Where((Process p) => p != null && !p.HasExited))
+		{
+			process.Kill();
+		}
+		Directory.Delete(pki, true);
+	}
+
+	[Fact]
+	public void TrayItemConnectsToALocalPeerAndDisconnects()
+	{
+		CMainForm form = TestProgram.Start(17, StartPeer(string.Empty));
+		form.Show();
+		OpenVpnConnection connection = CMainForm.Connections["17"];
+		ToolStripMenuItem item = form.contextMenuStrip1.Items.OfType<ToolStripMenuItem>().First((ToolStripMenuItem i) => i.Text == "Connect Peer");
+		item.PerformClick();
+		// The grid, the tray item and the count follow the state on the UI thread.
+		Assert.True(WaitFor(() => "Connected".Equals(form.dgvConnections.Rows[0].Cells[2].Value)), connection.GetLogText());
+		Assert.Equal(ConnectionMonitor.StateConnected, connection.GetState());
+		Assert.Equal("Disconnect Peer", item.Text);
+		Assert.Equal(1, form.GetActiveCount());
+		item.PerformClick();
+		Assert.True(WaitFor(() => "Disconnected".Equals(form.dgvConnections.Rows[0].Cells[2].Value)), connection.GetLogText());
+		Assert.Equal("Connect Peer", item.Text);
+		Assert.Equal(0, form.GetActiveCount());
+		Assert.Contains("State changed to Disconnecting", connection.GetLogText());
+	}
+
+	[Fact]
+	public void AnOptionOpenVpnRefusesEndsDisconnectedWithTheReasonInTheLog()
+	{
+		TestProgram.Start(17, "#viscosity name Peer\n#viscosity manageadapter false\ndev null\nremote 127.0.0.1 12017 udp\nno-such-option\n");
+		OpenVpnConnection connection = CMainForm.Connections["17"];
+		connection.OnConnect();
+		Assert.True(WaitFor(connection, ConnectionMonitor.StateDisconnected), connection.GetLogText());
+		Assert.Contains("Options error: Unrecognized option", connection.GetLogText());
+		Assert.Contains("The OpenVPN subsystem could not be started", connection.GetLogText());
+	}
+
+	[Fact]
+	public void RememberedCredentialsAreUsedOnTheNextConnect()
+	{
+		TestProgram.Start(17, StartPeer("auth-user-pass\n"));
+		OpenVpnConnection connection = CMainForm.Connections["17"];
+		connection.OnConnect();
+		CfrmUsrPass prompt = null;
+		Assert.True(WaitFor(() => (prompt = Application.OpenForms.OfType<CfrmUsrPass>().FirstOrDefault()) != null));
+		prompt.Invoke(new MethodInvoker(delegate
+		{
+			prompt.tbUsername.Text = "alice";
+			prompt.tbPassword.Text = "s3cret";
+			prompt.ckbRemember.Checked = true;
+			prompt.btnOK.PerformClick();
+		}));
+		Assert.True(WaitFor(connection, ConnectionMonitor.StateConnected), connection.GetLogText());
+		connection.OnDisconnect();
+		Assert.True(WaitFor(connection, ConnectionMonitor.StateDisconnected), connection.GetLogText());
+		Assert.Equal(new[] { "alice", "s3cret" }, CredentialStore.smethod_2("127.0.0.1", "12017"));
+
+		// A peer-to-peer peer answers only its first client's PUSH_REQUEST, so a fresh one is started.
+		StartPeer(string.Empty);
+		connection.OnConnect();
+		WaitFor(() => connection.GetState() == ConnectionMonitor.StateConnected || Application.OpenForms.OfType<CfrmUsrPass>().Any());
+		Assert.True(connection.GetState() == ConnectionMonitor.StateConnected, connection.GetLogText());
+		connection.OnDisconnect();
+		Assert.True(WaitFor(connection, ConnectionMonitor.StateDisconnected), connection.GetLogText());
+	}
+
+	/// <summary>
+	/// (Re)starts the TLS peer on 127.0.0.1:12017 (it ends by itself too) and returns a profile for it.
+	/// </summary>
+	private string StartPeer(string extra)
+	{
+		if (peer != null)
+		{
+			peer.Kill();
+			peer.WaitForExit();
+		}
+		string tls = " " + pki + "/cert.pem";
+		peer = Run("openvpn", "--dev null --local 127.0.0.1 --lport 12017 --proto udp --tls-server --dh none --ca" + tls + " --cert" + tls + " --key " + pki + "/key.pem --ping 1 --ping-exit 30");
+		return "#viscosity name Peer\n#viscosity manageadapter false\nclient\ndev null\nremote 127.0.0.1 12017 udp\nnobind\nca" + tls + "\ncert" + tls + "\nkey " + pki + "/key.pem\nping 1\nping-exit 30\n" + extra;
+	}
+
+	private static Process Run(string file, string arguments)
+	{
+		ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+		info.EnvironmentVariables["VPN_HELPER_PIPE"] = PipeClient.PipeName;
+		Process process = Process.Start(info);
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+		return process;
+	}
+
+	private static bool WaitFor(OpenVpnConnection connection, int state)
+	{
+		return WaitFor(() => connection.GetState() == state);
+	}
+
+	/// <summary>
+	/// Runs the UI thread's messages (state changes are handed to it) until the condition holds, for up
+	/// to 30 s.
+	/// </summary>
+	private static bool WaitFor(Func<bool> condition)
+	{
+		DateTime end = DateTime.Now.AddSeconds(30);
+		while (!condition() && DateTime.Now < end)
+		{
+			Application.DoEvents();
+			Thread.Sleep(20);
+		}
+		return condition();
+	}
+}
