@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.IO.Compression;
 using System.IO.Pipes;
 using System.Linq;
 using System.Net;
@@ -442,7 +444,7 @@ public static class AppUtilities
 		{
 			smethod_53(profileKey, Path.Combine(folder, displayName + ".visc"));
 			File.Delete(destPath);
-			System.IO.Compression.ZipFile.CreateFromDirectory(folder, destPath);
+			ZipFile.CreateFromDirectory(folder, destPath);
 		}
 		finally
 		{
@@ -456,9 +458,9 @@ public static class AppUtilities
 	/// <summary>
 	/// The OpenVPN config files (*.conf, *.ovpn) in a folder, and in its subfolders when recursive.
 	/// </summary>
-	public static System.Collections.Generic.List<string> smethod_55(string folder, bool recursive)
+	public static List<string> smethod_55(string folder, bool recursive)
 	{
-		System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+		List<string> list = new List<string>();
 		foreach (string file in Directory.GetFiles(folder, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
 		{
 			string extension = Path.GetExtension(file).ToLowerInvariant();
@@ -486,8 +488,8 @@ public static class AppUtilities
 		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		try
 		{
-			System.IO.Compression.ZipFile.ExtractToDirectory(path, folder);
-			System.Collections.Generic.List<string> configs = smethod_55(folder, true);
+			ZipFile.ExtractToDirectory(path, folder);
+			List<string> configs = smethod_55(folder, true);
 			return configs.Count > 0 && smethod_58(configs[0], out rowHash, out key, p2, p3, false, false, null, true);
 		}
 		finally
@@ -520,7 +522,7 @@ public static class AppUtilities
 		AdapterNode config = new AdapterNode(configPath, false, null);
 		config.ExtractInlineBlocks();
 		config.Parse();
-		System.Collections.Generic.List<string> mode = config.GetOptionValues("mode");
+		List<string> mode = config.GetOptionValues("mode");
 		if (!config.HasRemotes() || config.HasMultiValueOption("server") || (mode != null && mode.Contains("server")))
 		{
 			return false;
@@ -614,21 +616,21 @@ public static class AppUtilities
 	/// </summary>
 	private static void CopyReferencedFiles(AdapterNode config, string sourceFolder, string targetFolder, bool keepNames)
 	{
-		System.Collections.Generic.Dictionary<string, string> standardNames = new System.Collections.Generic.Dictionary<string, string>();
+		Dictionary<string, string> standardNames = new Dictionary<string, string>();
 		standardNames.Add("ca", "ca.crt");
 		standardNames.Add("cert", "cert.crt");
 		standardNames.Add("key", "key.key");
 		standardNames.Add("tls-auth", "ta.key");
 		standardNames.Add("secret", "secret.key");
 		standardNames.Add("pkcs12", "pkcs12.p12");
-		foreach (System.Collections.Generic.KeyValuePair<string, string> option in standardNames)
+		foreach (KeyValuePair<string, string> option in standardNames)
 		{
 			string value = config.GetOption(option.Key);
 			if (string.IsNullOrEmpty(value))
 			{
 				continue;
 			}
-			System.Collections.Generic.List<string> args = config.SplitArguments(value, false);
+			List<string> args = config.SplitArguments(value, false);
 			if (args[0] == "[inline]")
 			{
 				continue;
