@@ -3313,6 +3313,7 @@ public sealed class CMainForm : Form
                                     connection3.SetAutoReconnect(true);
                                 }
                             }
+                            WaitForDisconnect();
                         }
                     }
                     if (proceed)

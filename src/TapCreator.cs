@@ -68,7 +68,9 @@ internal sealed class TapCreator{
                 // once.
                 cc.SetAutoReconnect(false);
                 cc.OnConnect();
-                AppUtilities.smethod_46(cc.CreateContext().GetOptionValues("dev-node")[0],true,true);
+                if (cc.CreateContext().GetOptionValues("dev-node") != null && cc.CreateContext().GetOptionValues("dev-node").Count > 0) {
+                    AppUtilities.smethod_46(cc.CreateContext().GetOptionValues("dev-node")[0],true,true);
+                }
             }
         }
         // With skip_disconnect the connection stays in the pending state afterwards.

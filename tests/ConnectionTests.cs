@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,13 +9,15 @@ using Xunit;
 
 /// <summary>
 /// Connects through the helper-service stand-in (stubs/HelperService) to an openvpn peer on 127.0.0.1
-/// started here; both are ended with the test. The connection is number 17 (management port 6077).
+/// started here; both are ended with the test. The connection is number 17 (management port 6077); a
+/// test with three uses 17 to 19.
 /// </summary>
 public class ConnectionTests : IDisposable
 {
 	private readonly string pki = Path.Combine(Path.GetTempPath(), "vpnclient-pki-" + Guid.NewGuid().ToString("N"));
 	private readonly Process helper;
 	private Process peer;
+	private readonly List<Process> staticPeers = new List<Process>();
 
 	public ConnectionTests()
 	{
@@ -28,13 +31,12 @@ public class ConnectionTests : IDisposable
 
 	public void Dispose()
 	{
-		OpenVpnConnection connection;
-		if (CMainForm.Connections != null && CMainForm.Connections.TryGetValue("17", out connection))
+		foreach (OpenVpnConnection connection in CMainForm.Connections != null ? CMainForm.Connections.Values : Enumerable.Empty<OpenVpnConnection>())
 		{
 			connection.OnDisconnect();
 			WaitFor(connection, ConnectionMonitor.StateDisconnected);
 		}
-		foreach (Process process in new[] { peer, helper }.Where((Process p) => p != null && !p.HasExited))
+		foreach (Process process in staticPeers.Concat(new[] { peer, helper }).Where((Process p) => p != null && !p.HasExited))
 		{
 			process.Kill();
 		}
@@ -99,6 +101,45 @@ public class ConnectionTests : IDisposable
 		Assert.True(connection.GetState() == ConnectionMonitor.StateConnected, connection.GetLogText());
 		connection.OnDisconnect();
 		Assert.True(WaitFor(connection, ConnectionMonitor.StateDisconnected), connection.GetLogText());
+	}
+
+	[Fact]
+	public void AProfileWithoutAnAdapterGetsOneAndTheRunningConnectionsAreReconnected()
+	{
+		Run("openvpn", "--genkey secret " + pki + "/static.key").WaitForExit();
+		CMainForm form = TestProgram.Start(17, StartStaticPeer("LoopA", 12017, false), StartStaticPeer("LoopB", 12018, true), StartStaticPeer("LoopC", 12019, false));
+		List<OpenVpnConnection> loops = new[] { "17", "18", "19" }.Select((string key) => CMainForm.Connections[key]).ToList();
+		loops[0].OnConnect();
+		loops[2].OnConnect();
+		Assert.True(WaitFor(() => loops[0].GetState() == ConnectionMonitor.StateConnected && loops[2].GetState() == ConnectionMonitor.StateConnected), loops[0].GetLogText() + loops[2].GetLogText());
+		// "Adapter Required" is answered Yes.
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+		timer.Tick += delegate
+		{
+			CfrmMsg question = Application.OpenForms.OfType<CfrmMsg>().FirstOrDefault();
+			if (question != null && question.Visible)
+			{
+				timer.Stop();
+				question.btnOK.PerformClick();
+			}
+		};
+		timer.Start();
+		form.contextMenuStrip1.Items.OfType<ToolStripMenuItem>().First((ToolStripMenuItem i) => i.Text == "Connect LoopB").PerformClick();
+		// LoopA and LoopC are reconnected in turn after the adapter is made; an exception on LoopA's
+		// turn would end the program (here only the adapter thread) before LoopC's.
+		Assert.True(WaitFor(() => loops.All((OpenVpnConnection c) => c.GetState() == ConnectionMonitor.StateConnected)), string.Concat(loops.Select((OpenVpnConnection c) => c.GetLogText())));
+		Assert.Single(loops[1].CreateContext().GetOptionValues("dev-node"));
+	}
+
+	/// <summary>
+	/// Starts a static-key peer on 127.0.0.1 (as the README's loopback pair) and returns a profile for it.
+	/// </summary>
+	private string StartStaticPeer(string name, int port, bool manageAdapter)
+	{
+		// With explicit-exit-notify a disconnect takes a second or two: the peer is told first.
+		string options = "--dev null --secret " + pki + "/static.key --cipher AES-256-CBC --ping 1 --ping-exit 30 --explicit-exit-notify 1";
+		staticPeers.Add(Run("openvpn", options + " --local 127.0.0.1 --lport " + port + " --proto udp"));
+		return "#viscosity name " + name + "\n" + (manageAdapter ? string.Empty : "#viscosity manageadapter false\n") + options.Replace(" --", "\n").Substring(2) + "\nnobind\nremote 127.0.0.1 " + port + " udp\n";
 	}
 
 	/// <summary>
