@@ -104,7 +104,7 @@ public sealed class AdapterNode
 
 	/// <summary>
 	/// Everything is rebuilt from the parsed collections; comments and unparsed text are not
-	/// written back. A null value writes the bare name. Returns false only when access is denied; a
+	/// written back. A null value writes the bare name. Returns false when the file can't be written; a
 	/// null path skips writing and returns true.
 	/// </summary>
 	public bool SaveToFile()
@@ -264,6 +264,7 @@ public sealed class AdapterNode
 			}
 			catch (Exception)
 			{
+				return false;
 			}
 		}
 		return true;
@@ -456,8 +457,10 @@ public sealed class AdapterNode
 					}
 					else
 					{
-						list2 = this.SplitArguments(string.Join(" ", list2), true);
-						list2.RemoveAt(0);
+						list2 = new List<string>
+						{
+							string.Join(" ", this.SplitArguments(string.Join(" ", list2), true))
+						};
 						if (this.multiValueOptions.ContainsKey(text7))
 						{
 							this.multiValueOptions[text7].AddRange(list2);
@@ -475,17 +478,21 @@ public sealed class AdapterNode
 				}
 				else if (this.knownOptions.Contains(text7))
 				{
-					// On a repeat, the first value stays in options and later values are appended
-					// to multiValueOptions, which SaveToFile writes after it.
+					// On a repeat, the first value stays in options and each later line is appended
+					// whole to multiValueOptions, which SaveToFile writes after it.
 					if (this.options.ContainsKey(text7))
 					{
+						string text8 = (list2 == null) ? null : string.Join(" ", list2);
 						if (this.multiValueOptions.ContainsKey(text7))
 						{
-							this.multiValueOptions[text7].AddRange(list2);
+							this.multiValueOptions[text7].Add(text8);
 						}
 						else
 						{
-							this.multiValueOptions[text7] = list2;
+							this.multiValueOptions[text7] = new List<string>
+							{
+								text8
+							};
 						}
 					}
 					else if (list2 != null)
@@ -1073,12 +1080,15 @@ public sealed class AdapterNode
 
 	public void SetRemote(string host, string port, string protocol)
 	{
-		this.options["remote"] = string.Join(" ", new string[]
+		this.remotes = new List<string>
 		{
-			host,
-			port,
-			protocol
-		});
+			string.Join(" ", new string[]
+			{
+				host,
+				port,
+				protocol
+			})
+		};
 	}
 
 	/// <summary>

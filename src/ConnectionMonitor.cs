@@ -211,13 +211,13 @@ public class ConnectionMonitor
 		}
 		TimeSpan timeSpan = DateTime.Now - this.connectedSince;
 		string str;
-		// One day is subtracted before display. For example, a span of 3 days 2 hours shows "2
-		// days, 2 hours, ...", and any span under 2 days shows no day part.
-		if (timeSpan.Days - 1 <= 0)
+		// For example, a span of 3 days 2 hours shows "3 days, 2 hours, ...", and any span under
+		// a day shows no day part.
+		if (timeSpan.Days <= 0)
 		{
 			str = string.Empty;
 		}
-		else if (timeSpan.Days - 1 == 1)
+		else if (timeSpan.Days == 1)
 		{
 			str = "1 " + Localizer.smethod_2("DAY", "day") + ", ";
 		}
@@ -225,7 +225,7 @@ public class ConnectionMonitor
 		{
 			str = string.Concat(new object[]
 			{
-				timeSpan.Days - 1,
+				timeSpan.Days,
 				" ",
 				Localizer.smethod_2("DAYS", "days"),
 				", "
@@ -358,7 +358,10 @@ public class ConnectionMonitor
 
 	public string GetLogText()
 	{
-		return string.Join("\r\n", logEntries);
+		lock (this.logEntries)
+		{
+			return string.Join("\r\n", logEntries);
+		}
 	}
 
 	public virtual AdapterNode CreateContext()
@@ -647,12 +650,15 @@ public class ConnectionMonitor
 
 	public void AppendLog(string line)
 	{
-		logEntries.Add(line);
-		// The log is capped at the newest 1000 lines, with the oldest removed first. Subscribers
-		// receive only the line just added.
-		while (this.logEntries.Count > 1000)
+		lock (this.logEntries)
 		{
-			this.logEntries.RemoveAt(0);
+			logEntries.Add(line);
+			// The log is capped at the newest 1000 lines, with the oldest removed first. Subscribers
+			// receive only the line just added.
+			while (this.logEntries.Count > 1000)
+			{
+				this.logEntries.RemoveAt(0);
+			}
 		}
 		this.RaiseLogMessage(new List<string>() { line });
 	}
@@ -927,6 +933,10 @@ public class ConnectionMonitor
 						break;
 					}
 				}
+				finally
+				{
+					ping.Dispose();
+				}
 			}
 
 		}
@@ -1054,33 +1064,38 @@ public class ConnectionMonitor
 	private void OnNetworkChanged(object sender, EventArgs e)
 	{
 		stateLock.WaitOne();
-		// Waits 500 ms so the operating system can update its routing table before the lookup.
-		Thread.Sleep(500); //allow OS to get IP table updated
-		if (this.GetState() != ConnectionMonitor.StateConnected && this.GetState() != ConnectionMonitor.StateConnecting) //if NOT connected or connecting
+		try
 		{
-			// Reconnects only if auto-reconnect was requested, the server is reachable, and the
-			// state is still Disconnected. The flag is cleared first so that a later event cannot
-			// connect a second time.
-			if (this.IsReconnectEnabled() && this.IsAddressReachable() && this.IsReconnectEnabled() && this.GetState() == ConnectionMonitor.StateDisconnected)//reachable again and still disconnected.
+			// Waits 500 ms so the operating system can update its routing table before the lookup.
+			Thread.Sleep(500); //allow OS to get IP table updated
+			if (this.GetState() != ConnectionMonitor.StateConnected && this.GetState() != ConnectionMonitor.StateConnecting) //if NOT connected or connecting
 			{
-				this.SetReconnect(false);
-				this.OnConnect();
-			}
-		}
-		else if (this.GetConnectedSeconds() > 5)
-		{
-			if (!this.IsAddressReachable())
-			{
-				if (this.GetState() != ConnectionMonitor.StateDisconnected)
+				// Reconnects only if auto-reconnect was requested, the server is reachable, and the
+				// state is still Disconnected. The flag is cleared first so that a later event cannot
+				// connect a second time.
+				if (this.IsReconnectEnabled() && this.IsAddressReachable() && this.IsReconnectEnabled() && this.GetState() == ConnectionMonitor.StateDisconnected)//reachable again and still disconnected.
 				{
-					// HandleDropOut shows UI, so it is marshalled to the main form's thread.
-					// stateLock stays held until that call returns.
-					CMainForm.ActiveForm.Invoke(new System.Action(()=>HandleDropOut()),null);
+					this.SetReconnect(false);
+					this.OnConnect();
+				}
+			}
+			else if (this.GetConnectedSeconds() > 5)
+			{
+				if (!this.IsAddressReachable())
+				{
+					if (this.GetState() != ConnectionMonitor.StateDisconnected)
+					{
+						// HandleDropOut shows UI, so it is marshalled to the main form's thread.
+						// stateLock stays held until that call returns.
+						CMainForm.ActiveForm.Invoke(new System.Action(()=>HandleDropOut()),null);
+					}
 				}
 			}
 		}
-
-		stateLock.Release();
+		finally
+		{
+			stateLock.Release();
+		}
 	}
 
 	private void ResumeCheck(object state)
@@ -1119,9 +1134,9 @@ public class ConnectionMonitor
 		if (value == "AutoConnect")
 		{
 			this.SetReconnect(true);
-			// This runs on the calling thread and blocks it on stateLock and on the reachability
-			// probe.
-			OnNetworkChanged(null, null);
+			// The check runs on its own thread, as after a drop-out: it blocks on stateLock and on
+			// the reachability probe, and the holder of stateLock may be waiting on the UI thread.
+			new Thread(new ParameterizedThreadStart(this.ResumeCheck)).Start();
 		}
 	}
 

@@ -72,9 +72,10 @@ static class NetworkState
 	{
 		// System events fire for any adapter shift, including ones that leave the tracked set
 		// unchanged; listeners are notified only when the comparison finds a real difference.
-		if (IsNetworkChanged(retry: true) && networkChanged != null)
+		NetworkChangedHandler handler = networkChanged;
+		if (IsNetworkChanged(retry: true) && handler != null)
 		{
-			networkChanged(sender, new EventArgs());
+			handler(sender, new EventArgs());
 		}
 	}
 	

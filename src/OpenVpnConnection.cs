@@ -201,7 +201,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
                         }
                     }
 
-                    else if (string.IsNullOrEmpty(GetIpv6Address()) && address.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 && !address.Address.IsIPv6LinkLocal)
+                    else if (string.IsNullOrEmpty(GetIpv6Address()) && address.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
                     {
                         if (address.Address.IsIPv6LinkLocal)
                         {
@@ -1161,8 +1161,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				AppUtilities.smethod_61(new string[]
 				{
 					"setIPv6DNSServers",
-					adapter.Name,
-					adapter.Id,
+					(adapter != null) ? adapter.Name : string.Empty,
+					(adapter != null) ? adapter.Id : string.Empty,
 					string.Join(" ", dnsServers.ToArray())
 				}, !SettingsStore.smethod_6("SimultaneousDNS"));
 			}
@@ -1203,6 +1203,10 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 			// The one-second status timer starts only on CONNECTED. It polls addresses and
 			// traffic, and it is stopped on EXITING or on disconnect.
+			if (statusTimer != null)
+			{
+				statusTimer.Dispose();
+			}
 			statusTimer = new System.Timers.Timer(1000.0);
 			statusTimer.Elapsed += new ElapsedEventHandler(statusTimer_Elapsed);
 			statusTimer.Start();
@@ -2284,7 +2288,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		}
 		else if (stringRequest.DialogResult == DialogResult.OK)
 		{
-			response = stringRequest.tbPassword.Text.Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
+			response = stringRequest.tbPassword.Text.Replace("\r", string.Empty).Replace("\n", string.Empty);
 		}
 		stringRequest.Dispose();
 
@@ -2322,6 +2326,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		catch (Exception)
 		{
 		}
+		// The password arrives escaped for a quoted management argument; base64 needs the text as typed.
+		password = password.Replace("\\\"", "\"").Replace("\\\\", "\\");
 		string challengeSecret = string.Format("SCRV1:{0}:{1}", Convert.ToBase64String(Encoding.UTF8.GetBytes(password)), Convert.ToBase64String(Encoding.UTF8.GetBytes(response)));
 		pendingSecrets[authType] = CredentialStore.smethod_15(challengeSecret);
 	}

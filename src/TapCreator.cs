@@ -59,10 +59,11 @@ internal sealed class TapCreator{
                 adapter.SetMultiValueOption("dev-node", retval);
                 adapter.SaveToFile();
             } catch (Exception err) {
+                c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.smethod_2("Failed to create adapter.", string.Empty));
                 AppUtilities.smethod_61(new [] { "removeNetworkAdapter", retval }, true);
             }
         }
-        foreach (OpenVpnConnection cc in CMainForm.Connections.Values) {
+        foreach (OpenVpnConnection cc in new List<OpenVpnConnection>(CMainForm.Connections.Values)) {
             if (cc.GetAutoReconnect()) {
                 // The flag is cleared before connecting so each waiting connection starts only
                 // once.

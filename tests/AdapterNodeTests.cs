@@ -26,4 +26,29 @@ public class AdapterNodeTests
 		Assert.Equal("3", again.GetOptionValues("verb")[0]);
 		Assert.Contains("CA DATA", File.ReadAllText(Path.Combine(folder, again.GetOption("ca"))));
 	}
+
+	[Fact]
+	public void OtherDhcpOptionsAndRepeatedOptionsAreSavedWhole()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "adapternode-" + System.Guid.NewGuid().ToString("N") + ".conf");
+		File.WriteAllText(path, "client\nremote vpn.example.org 1194 udp\ndhcp-option WINS 10.0.0.5\ndhcp-option DNS 10.0.0.1\nhttp-proxy proxy1.example.org 8080\nhttp-proxy proxy2.example.org 3128\npersist-key\npersist-key\npersist-key\n");
+		AdapterNode node = new AdapterNode(path);
+		Assert.True(node.SaveToFile());
+
+		string[] lines = File.ReadAllLines(path);
+		Assert.Contains("dhcp-option WINS 10.0.0.5", lines);
+		Assert.Contains("dhcp-option DNS 10.0.0.1", lines);
+		Assert.Contains("http-proxy proxy1.example.org 8080", lines);
+		Assert.Contains("http-proxy proxy2.example.org 3128", lines);
+		Assert.Equal(3, System.Array.FindAll(lines, (string line) => line == "persist-key").Length);
+		File.Delete(path);
+	}
+
+	[Fact]
+	public void ASaveThatCannotWriteTheFileReportsFailure()
+	{
+		AdapterNode node = new AdapterNode(Path.Combine(Path.GetTempPath(), "no-such-folder-" + System.Guid.NewGuid().ToString("N"), "config.conf"), false, "client\n");
+		node.Parse();
+		Assert.False(node.SaveToFile());
+	}
 }

@@ -104,6 +104,36 @@ public class ConnectionTests : IDisposable
 	}
 
 	[Fact]
+	public void AStaticChallengeReachesTheServerAsTyped()
+	{
+		// A server that takes only alice with the password and the answer below, both base64-encoded as typed.
+		string expected = "SCRV1:" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("p\"w\\x")) + ":" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("a\\b\"c"));
+		File.WriteAllText(pki + "/verify.sh", "#!/bin/sh\ntest \"$(sed -n 2p \"$1\")\" = '" + expected + "'\n");
+		Run("chmod", "+x " + pki + "/verify.sh").WaitForExit();
+		string tls = " " + pki + "/cert.pem";
+		peer = Run("openvpn", "--mode server --tls-server --dev tap --local 127.0.0.1 --lport 12017 --proto udp --dh none --ca" + tls + " --cert" + tls + " --key " + pki + "/key.pem --script-security 2 --auth-user-pass-verify " + pki + "/verify.sh via-file");
+		TestProgram.Start(17, "#viscosity name Peer\n#viscosity manageadapter false\nclient\ndev null\nremote 127.0.0.1 12017 udp\nnobind\nca" + tls + "\ncert" + tls + "\nkey " + pki + "/key.pem\nauth-user-pass\nstatic-challenge \"Enter PIN\" 1\n");
+		OpenVpnConnection connection = CMainForm.Connections["17"];
+		connection.OnConnect();
+		CfrmUsrPass prompt = null;
+		Assert.True(WaitFor(() => (prompt = Application.OpenForms.OfType<CfrmUsrPass>().FirstOrDefault()) != null), connection.GetLogText());
+		prompt.Invoke(new MethodInvoker(delegate
+		{
+			prompt.tbUsername.Text = "alice";
+			prompt.tbPassword.Text = "p\"w\\x";
+			prompt.btnOK.PerformClick();
+		}));
+		CfrmStringRequest challenge = null;
+		Assert.True(WaitFor(() => (challenge = Application.OpenForms.OfType<CfrmStringRequest>().FirstOrDefault()) != null), connection.GetLogText());
+		challenge.Invoke(new MethodInvoker(delegate
+		{
+			challenge.tbPassword.Text = "a\\b\"c";
+			challenge.btnOK.PerformClick();
+		}));
+		Assert.True(WaitFor(connection, ConnectionMonitor.StateConnected), connection.GetLogText());
+	}
+
+	[Fact]
 	public void AProfileWithoutAnAdapterGetsOneAndTheRunningConnectionsAreReconnected()
 	{
 		Run("openvpn", "--genkey secret " + pki + "/static.key").WaitForExit();
@@ -129,6 +159,24 @@ public class ConnectionTests : IDisposable
 		// turn would end the program (here only the adapter thread) before LoopC's.
 		Assert.True(WaitFor(() => loops.All((OpenVpnConnection c) => c.GetState() == ConnectionMonitor.StateConnected)), string.Concat(loops.Select((OpenVpnConnection c) => c.GetLogText())));
 		Assert.Single(loops[1].CreateContext().GetOptionValues("dev-node"));
+	}
+
+	[Fact]
+	public void AReconnectedSessionPollsWithOneTimer()
+	{
+		Run("openvpn", "--genkey secret " + pki + "/static.key").WaitForExit();
+		TestProgram.Start(17, StartStaticPeer("Loop", 12017, false));
+		OpenVpnConnection connection = CMainForm.Connections["17"];
+		connection.OnConnect();
+		Assert.True(WaitFor(connection, ConnectionMonitor.StateConnected), connection.GetLogText());
+		// SIGUSR1 restarts openvpn's session as a network change does: Reconnecting, then Connected again.
+		DateTime first = connection.connectedSince;
+		Run("pkill", "-USR1 -f \"management 127.0.0.1 6077\"").WaitForExit();
+		Assert.True(WaitFor(() => connection.connectedSince != first && connection.GetState() == ConnectionMonitor.StateConnected), connection.GetLogText());
+		int polls = 0;
+		connection.AddMessage(delegate { Interlocked.Increment(ref polls); });
+		WaitFor(() => false, 4);
+		Assert.InRange(polls, 2, 5);
 	}
 
 	/// <summary>
@@ -174,11 +222,11 @@ public class ConnectionTests : IDisposable
 
 	/// <summary>
 	/// Runs the UI thread's messages (state changes are handed to it) until the condition holds, for up
-	/// to 30 s.
+	/// to 30 s or the seconds given.
 	/// </summary>
-	private static bool WaitFor(Func<bool> condition)
+	private static bool WaitFor(Func<bool> condition, int seconds = 30)
 	{
-		DateTime end = DateTime.Now.AddSeconds(30);
+		DateTime end = DateTime.Now.AddSeconds(seconds);
 		while (!condition() && DateTime.Now < end)
 		{
 			Application.DoEvents();

@@ -30,6 +30,7 @@ public class DetailsWindowTests
 					connection.SetIpv4Address("10.8.0.6");
 					connection.SetIpv6Address("fd00:8::6");
 					connection.SetState(ConnectionMonitor.StateConnected);
+					connection.connectedSince = DateTime.Now.AddHours(-29);
 					// With no adapter (dev null) the traffic comes from the "status" reply, read every second.
 					connection.ParseByteCounts("TUN/TAP read bytes,0\nTUN/TAP write bytes,0\nTCP/UDP read bytes,3072\nTCP/UDP write bytes,1024\n");
 					connection.statusTimer_Elapsed(null, null);
@@ -47,6 +48,7 @@ public class DetailsWindowTests
 				Assert.Equal("198.51.100.7", stats.lblServerIp.Text);
 				Assert.Equal("3.0 KB", stats.lblTrafficIn.Text);
 				Assert.Equal("1.0 KB", stats.lblTrafficOut.Text);
+				Assert.StartsWith("1 day, 5 hours, ", stats.lblConnTime.Text);
 				stats.method_12();
 				Assert.True(stats.panelLog.Visible);
 				Assert.Contains("OpenVPN 2.6 started", stats.tbLog.Text);
