@@ -209,7 +209,9 @@ static class NetworkState
 		string text = "0.0.0.0";
 		try
 		{
-			ManagementObjectCollection.ManagementObjectEnumerator enumerator = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_IP4RouteTable").Get().GetEnumerator();
+			ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_IP4RouteTable");
+			ManagementObjectCollection results = searcher.Get();
+			ManagementObjectCollection.ManagementObjectEnumerator enumerator = results.GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())
@@ -228,6 +230,8 @@ static class NetworkState
 				{
 					((IDisposable)enumerator).Dispose();
 				}
+				results.Dispose();
+				searcher.Dispose();
 			}
 		}
 		catch (ManagementException)
@@ -251,7 +255,9 @@ static class NetworkState
 		}
 		try
 		{
-			ManagementObjectCollection.ManagementObjectEnumerator enumerator = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_IP4RouteTable").Get().GetEnumerator();
+			ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_IP4RouteTable");
+			ManagementObjectCollection results = searcher.Get();
+			ManagementObjectCollection.ManagementObjectEnumerator enumerator = results.GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())
@@ -279,6 +285,8 @@ static class NetworkState
 				{
 					((IDisposable)enumerator).Dispose();
 				}
+				results.Dispose();
+				searcher.Dispose();
 			}
 		}
 		catch (ManagementException)

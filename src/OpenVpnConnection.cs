@@ -646,6 +646,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						}
 						catch (Exception)
 						{
+							managementClient.Close();
 							if (stopRequested)
 							{
 								break;
@@ -668,6 +669,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			if (disconnectRequested)
 			{
 				SendCommand("signal SIGTERM");
+				managementClient.Close();
 				SetState(ConnectionMonitor.StateDisconnected);
 				return;
 			}
@@ -821,6 +823,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             // Reading all the output blocks until the script closes its stdout, so a slow script
             // delays the connection. The connected and disconnected scripts are not waited on.
             string output = process.StandardOutput.ReadToEnd();
+            process.Dispose();
             if (output.Contains("ViscosityNoConnect"))
             {
                 return false;
@@ -869,6 +872,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             process.StartInfo.FileName = scriptToRun;
             process.StartInfo.Arguments = scriptToRunArgs;
             process.Start();
+            process.Dispose();
         }
         catch (Exception)
         {
@@ -917,6 +921,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             process.StartInfo.FileName = script;
             process.StartInfo.Arguments = args;
             process.Start();
+            process.Dispose();
         }
         catch (Exception)
         {
@@ -957,6 +962,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             process.StartInfo.FileName = scriptToRun;
             process.StartInfo.Arguments = scriptToRunArgs;
             process.Start();
+            process.Dispose();
         }
         catch (Exception)
         {
@@ -1005,6 +1011,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             process.StartInfo.FileName = script;
             process.StartInfo.Arguments = args;
             process.Start();
+            process.Dispose();
         }
         catch (Exception)
         {
@@ -1456,8 +1463,11 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             // on any write error, they are silently dropped.
             if (managementClient != null && managementClient.Connected)
             {
-                managementWriter.WriteLine(command);
-                managementWriter.Flush();
+                lock (managementWriter)
+                {
+                    managementWriter.WriteLine(command);
+                    managementWriter.Flush();
+                }
             }
         }
         catch (Exception)
