@@ -560,7 +560,7 @@ public sealed class CMainForm : Form
     {
         try
         {
-            foreach (OpenVpnConnection connection in Connections.Values)
+            foreach (OpenVpnConnection connection in new List<OpenVpnConnection>(Connections.Values))
             {
                 if (connection.IsConfigValid())
                 {
@@ -576,7 +576,7 @@ public sealed class CMainForm : Form
                         {
                         }
                     }
-                    ToggleConnection(connection, null);
+                    Invoke(new Action(() => ToggleConnection(connection, null)));
                 }
             }
         }
@@ -1152,7 +1152,7 @@ public sealed class CMainForm : Form
     {
         if (InvokeRequired)
         {
-            Invoke(new Action(() => ExitApplication(false)));
+            Invoke(new Action(() => ExitApplication(skipInstaller)));
             return;
         }
 
@@ -1822,14 +1822,17 @@ public sealed class CMainForm : Form
 
             Bitmap offsetBmp = (Bitmap)Image.FromFile(offsetFileName);
             Icon offsetIcon = Icon.FromHandle(offsetBmp.GetHicon());
+            offsetBmp.Dispose();
             _iconOffSet.Add(offsetIcon);
         }
 
         Bitmap openBmp = (Bitmap)Image.FromFile(Path.Combine(tmp, "open.png"));
         _iconOpen = Icon.FromHandle(openBmp.GetHicon());
+        openBmp.Dispose();
 
         Bitmap closedBmp = (Bitmap)Image.FromFile(Path.Combine(tmp, "closed.png"));
         _iconClosed = Icon.FromHandle(closedBmp.GetHicon());
+        closedBmp.Dispose();
     }
 
     /// <summary>
@@ -1888,6 +1891,7 @@ public sealed class CMainForm : Form
                 e.DrawBackground();
                 Image preview = Image.FromFile(Path.Combine(AppUtilities.smethod_36(), cbMenuIcons.Items[e.Index].ToString() + ".ViscosityMenuIcons", "preview.png"));
                 e.Graphics.DrawImage(preview, e.Bounds.X, e.Bounds.Y + 3, 56, 16);
+                preview.Dispose();
             }
             e.Graphics.DrawString(cbMenuIcons.Items[e.Index].ToString(), cbMenuIcons.Font, Brushes.Black, new Rectangle(e.Bounds.X + 60, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height));
             e.DrawFocusRectangle();

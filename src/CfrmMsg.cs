@@ -297,9 +297,11 @@ public sealed class CfrmMsg : Form
 		while ((overflow = (int)e.Graphics.MeasureString(this.GetMessageText(), font, this.pictureBox1.Width).Width - (this.pictureBox1.Width - 89)) > 0)
 		{
 			fontSize--;
+			font.Dispose();
 			font = FontFactory.CreateFont("Lucida Sans Unicode", (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		}
 		int textHeight = (int)e.Graphics.MeasureString(this.GetMessageText(), font, this.pictureBox1.Width).Height;
+		font.Dispose();
 		Point location = this.pbIconBottom.Location;
 		int textX = location.X + this.pbIconBottom.Width + 1;
 		int textY = (this.pictureBox1.Height - textHeight) / 2;
@@ -461,6 +463,7 @@ public sealed class CfrmMsg : Form
 		base.Controls.Add(this.panel1);
 		base.Controls.Add(this.panel2);
 		base.FormBorderStyle = FormBorderStyle.FixedSingle;
+		base.KeyPreview = true;
 		base.MaximizeBox = false;
 		base.MinimizeBox = false;
 		base.Name = "CfrmMsg";

@@ -246,6 +246,7 @@ public sealed class CfrmPassword : Form
 		e.Graphics.FillPath(brush, graphicsPath);
 		graphicsPath.Dispose();
 		brush.Dispose();
+		font.Dispose();
 	}
 
 	protected override void Dispose(bool disposing)

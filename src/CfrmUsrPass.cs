@@ -261,6 +261,7 @@ public sealed class CfrmUsrPass : Form
     {
         Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * this.dpiScale), FontStyle.Regular, GraphicsUnit.Pixel, 0);
         int height = (int)e.Graphics.MeasureString(Localizer.smethod_2("Username And Password Required", string.Empty), font, this.pictureBox1.Width).Height;
+        font.Dispose();
         // The title starts 1 px right of the icon's right edge and is centred vertically in the
         // header.
         int num = this.pbIconBottom.Location.X + this.pbIconBottom.Width + 1;

@@ -220,7 +220,9 @@ public struct GlassMargins
     int fontSize = Convert.ToInt32(13.0 * this.scale);
     string text = Localizer.smethod_2("Close", string.Empty);
     Rectangle rectangle = new Rectangle(new Point(0, 0), this.btnClose.Size);
-    SizeF textSize = AppUtilities.MeasureString(text, FontFactory.CreateFont("Lucida Sans Unicode", (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0), (float)rectangle.Width);
+    Font font = FontFactory.CreateFont("Lucida Sans Unicode", (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+    SizeF textSize = AppUtilities.MeasureString(text, font, (float)rectangle.Width);
+    font.Dispose();
     // These lines centre the text in the button. With width 99 and text 60 wide, x = 49-30 = 19.
     x = Convert.ToInt32((float)(rectangle.Width / 2)) - Convert.ToInt32(textSize.Width / 2f);
     y = Convert.ToInt32((float)(rectangle.Height / 2)) - Convert.ToInt32(textSize.Height / 2f);
@@ -253,7 +255,10 @@ public struct GlassMargins
     while (!fits)
     {
       fontSize -= 1f;
-      fits = (AppUtilities.MeasureString(description, FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0), (float)rect.Width).Height < (float)rect.Height);
+      using (Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0))
+      {
+        fits = (AppUtilities.MeasureString(description, font, (float)rect.Width).Height < (float)rect.Height);
+      }
     }
     descriptionPath.AddString(description, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, rect, StringFormat.GenericDefault);
     e.Graphics.FillPath(whiteBrush, titlePath);
@@ -311,7 +316,10 @@ public struct GlassMargins
     while (!fits)
     {
       fontSize -= 1f;
-      fits = (AppUtilities.MeasureString(description, FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0), (float)rect.Width).Height < (float)rect.Height);
+      using (Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0))
+      {
+        fits = (AppUtilities.MeasureString(description, font, (float)rect.Width).Height < (float)rect.Height);
+      }
     }
     descriptionPath.AddString(description, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, rect, StringFormat.GenericDefault);
     e.Graphics.FillPath(whiteBrush, titlePath);
@@ -368,7 +376,10 @@ public struct GlassMargins
     while (!fits)
     {
       fontSize -= 1f;
-      fits = (AppUtilities.MeasureString(intro, FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0), (float)rect.Width).Height < (float)rect.Height);
+      using (Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0))
+      {
+        fits = (AppUtilities.MeasureString(intro, font, (float)rect.Width).Height < (float)rect.Height);
+      }
     }
     graphicsPath.AddString(intro, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, rect, StringFormat.GenericDefault);
     // The closing line sits at a fixed scaled position near the bottom of the panel.

@@ -254,9 +254,11 @@ public sealed class ProfileNode
 		}
 		if (node.GetMainMenuItem() == null)
 		{
-			// CreateMenuItems inserts at the current child count, so a new node's menu item always
-			// goes last, whatever the index.
+			// CreateMenuItems inserts at the current child count, so a new node's menu items are
+			// then moved to the index.
 			CreateMenuItems(node);
+			RemoveMenuItems(node);
+			InsertMenuItems(node, index);
 		}
 		else
 		{
@@ -374,9 +376,9 @@ public sealed class ProfileNode
 			toolStripMenuItem.Click += CMainForm.ActiveForm.OnConnectMenuClick;
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
 			toolStripMenuItem.Tag = node.GetProfileKey();
-			// The root, keyed "Viscosity", places items straight in the two menus; other nodes use
-			// their own items' drop-downs.
-			if (profileKey == "Viscosity")
+			// The root, the node with no parent, places items straight in the two menus; other nodes
+			// use their own items' drop-downs.
+			if (parent == null)
 			{
 				altContextMenu.Items.Insert(children.Count, toolStripMenuItem);
 			}
@@ -391,7 +393,7 @@ public sealed class ProfileNode
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
 			toolStripMenuItem.Click += CMainForm.ActiveForm.Details.cfrmStats_0.method_16;
 			toolStripMenuItem.Tag = node.GetProfileKey();
-			if (profileKey == "Viscosity")
+			if (parent == null)
 			{
 				contextMenu.Items.Insert(children.Count, toolStripMenuItem);
 			}
@@ -413,7 +415,7 @@ public sealed class ProfileNode
 			toolStripMenuItem.Text = node.GetProfileKey();
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
 			toolStripMenuItem.Image = (Image)AppResources.MenuFolder();
-			if (profileKey == "Viscosity")
+			if (parent == null)
 			{
 				altContextMenu.Items.Insert(children.Count, toolStripMenuItem);
 			}
@@ -427,7 +429,7 @@ public sealed class ProfileNode
 			toolStripMenuItem.Text = node.GetProfileKey();
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
 			toolStripMenuItem.Image = (Image)AppResources.MenuFolder();
-			if (profileKey == "Viscosity")
+			if (parent == null)
 			{
 				contextMenu.Items.Insert(children.Count, toolStripMenuItem);
 			}

@@ -12,7 +12,6 @@ public sealed class UpdateChecker2
 {
 	public UpdateChecker2(string string_5)
 	{
-		this.manualCheck = false;
 		this.feedUrl = string_5;
 		this.downloadPath = null;
 		this.updateForm = new CfrmUpdate();
@@ -28,7 +27,8 @@ public sealed class UpdateChecker2
 		catch (Exception)
 		{
 			this.lastCheck = AppUtilities.smethod_16(new DateTime(2010, 1, 1));
-			this.SaveCheckTimes();
+			// Only this time is saved: the successful one is not read yet.
+			SettingsStore.smethod_9("LastUpdateCheck", this.lastCheck.ToString());
 		}
 		try
 		{
@@ -99,42 +99,46 @@ public sealed class UpdateChecker2
 
 	public void CheckForUpdates(bool bool_3)
 	{
-		this.manualCheck = bool_3;
-		new Thread(new ThreadStart(this.RunCheck)).Start();
+		new Thread(delegate()
+		{
+			this.RunCheck(bool_3);
+		}).Start();
 	}
 
-	private void RunCheck()
+	private void RunCheck(bool manualCheck)
 	{
-		if (!this.manualCheck && (!this.autoCheck || !this.IsCheckDue()))
+		if (!manualCheck && (!this.autoCheck || !this.IsCheckDue()))
 		{
 			return;
 		}
-		if (this.FetchUpdateInfo())
+		if (this.FetchUpdateInfo(ref manualCheck))
 		{
 			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.method_12));
 			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.Show));
 			return;
 		}
-		if (!this.manualCheck)
+		// A manual check that failed has shown its error and cleared manualCheck.
+		if (!manualCheck)
 		{
 			return;
 		}
 		CMainForm.ActiveForm.Invoke(new Action(UpdateChecker2.ShowNoUpdatesFound));
-		this.manualCheck = false;
 	}
 
-	private bool FetchUpdateInfo()
+	private bool FetchUpdateInfo(ref bool manualCheck)
 	{
 		Console.WriteLine("Checking for XML update");
 		try
 		{
 			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(this.feedUrl);
 			httpWebRequest.Timeout = 10000;
-			WebResponse response = httpWebRequest.GetResponse();
-			Stream responseStream = response.GetResponseStream();
-			StreamReader streamReader = new StreamReader(responseStream);
-			string text = streamReader.ReadToEnd();
-			response.Close();
+			string text;
+			using (WebResponse response = httpWebRequest.GetResponse())
+			{
+				Stream responseStream = response.GetResponseStream();
+				StreamReader streamReader = new StreamReader(responseStream);
+				text = streamReader.ReadToEnd();
+			}
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.XmlResolver = null;
 			xmlDocument.LoadXml(text);
@@ -154,11 +158,16 @@ public sealed class UpdateChecker2
 			this.updateForm.method_8(version, currentVersion);
 			return true;
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
 			this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
 			this.SaveCheckTimes();
 			this.timer.Change(3600000, 3600000);
+			if (manualCheck)
+			{
+				CMainForm.ActiveForm.Invoke(new Action(() => AppUtilities.smethod_5(Localizer.smethod_2("UPDATECHECKFAILED", "Unable to Check for Updates"), ex.Message, false, null, null, true, false, false, false, false, false)));
+				manualCheck = false;
+			}
 			return false;
 		}
 	}
@@ -194,8 +203,10 @@ public sealed class UpdateChecker2
 		{
 			this.webClient.DownloadFileAsync(new Uri(this.installerUrl), this.downloadPath);
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			this.updateForm.Close();
+			AppUtilities.smethod_5(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), ex.Message, false, null, null, true, false, false, false, false, false);
 		}
 	}
 
@@ -375,8 +386,6 @@ public sealed class UpdateChecker2
 	private string publicKeyPath;
 
 	private string signature;
-
-	private bool manualCheck;
 
 	private bool autoCheck;
 

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -22,5 +23,15 @@ public class MainFormTests
 		form.RefreshConnectionList();
 		Assert.Equal(2, form.dgvConnections.Rows.Count);
 		form.Hide();
+	}
+
+	[Fact]
+	public void StartsWithAStoredFolderNamedLikeTheProgram()
+	{
+		TestProgram.Start("#viscosity name Alpha\ndev null\n");
+		File.WriteAllText(Path.Combine(TestProgram.Home, "VpnClient", "Settings.xml"), "<settings><connections><item type=\"folder\" name=\"Viscosity\"><item type=\"openvpn\" name=\"1\" /></item></connections></settings>");
+		SettingsStore.bool_0 = false;
+		CMainForm form = new CMainForm();
+		Assert.Equal("Viscosity", form.dgvConnections.Rows[0].Cells[1].Value);
 	}
 }
