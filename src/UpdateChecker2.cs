@@ -12,6 +12,7 @@ public sealed class UpdateChecker2
 {
 	public UpdateChecker2(string string_5)
 	{
+		this.manualCheck = false;
 		this.feedUrl = string_5;
 		this.downloadPath = null;
 		this.updateForm = new CfrmUpdate();
@@ -99,33 +100,32 @@ public sealed class UpdateChecker2
 
 	public void CheckForUpdates(bool bool_3)
 	{
-		new Thread(delegate()
-		{
-			this.RunCheck(bool_3);
-		}).Start();
+		this.manualCheck = bool_3;
+		new Thread(new ThreadStart(this.RunCheck)).Start();
 	}
 
-	private void RunCheck(bool manualCheck)
+	private void RunCheck()
 	{
-		if (!manualCheck && (!this.autoCheck || !this.IsCheckDue()))
+		if (!this.manualCheck && (!this.autoCheck || !this.IsCheckDue()))
 		{
 			return;
 		}
-		if (this.FetchUpdateInfo(ref manualCheck))
+		if (this.FetchUpdateInfo())
 		{
 			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.method_12));
 			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.Show));
 			return;
 		}
 		// A manual check that failed has shown its error and cleared manualCheck.
-		if (!manualCheck)
+		if (!this.manualCheck)
 		{
 			return;
 		}
 		CMainForm.ActiveForm.Invoke(new Action(UpdateChecker2.ShowNoUpdatesFound));
+		this.manualCheck = false;
 	}
 
-	private bool FetchUpdateInfo(ref bool manualCheck)
+	private bool FetchUpdateInfo()
 	{
 		Console.WriteLine("Checking for XML update");
 		try
@@ -163,10 +163,10 @@ public sealed class UpdateChecker2
 			this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
 			this.SaveCheckTimes();
 			this.timer.Change(3600000, 3600000);
-			if (manualCheck)
+			if (this.manualCheck)
 			{
 				CMainForm.ActiveForm.Invoke(new Action(() => AppUtilities.smethod_5(Localizer.smethod_2("UPDATECHECKFAILED", "Unable to Check for Updates"), ex.Message, false, null, null, true, false, false, false, false, false)));
-				manualCheck = false;
+				this.manualCheck = false;
 			}
 			return false;
 		}
@@ -386,6 +386,8 @@ public sealed class UpdateChecker2
 	private string publicKeyPath;
 
 	private string signature;
+
+	private bool manualCheck;
 
 	private bool autoCheck;
 
