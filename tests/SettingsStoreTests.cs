@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -9,7 +8,7 @@ public class SettingsStoreTests
 	public SettingsStoreTests()
 	{
 		// Mono takes the application-data folder from XDG_CONFIG_HOME, so the user's own settings stay untouched.
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "vpnclient-tests-" + Process.GetCurrentProcess().Id));
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "vpnclient-tests-" + Guid.NewGuid().ToString("N")));
 		SettingsStore.bool_0 = false;
 	}
 	
