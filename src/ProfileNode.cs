@@ -255,15 +255,11 @@ public sealed class ProfileNode
 		if (node.GetMainMenuItem() == null)
 		{
 			// CreateMenuItems inserts at the current child count, so a new node's menu items are
-			// then moved to the index.
+			// taken out again and inserted at the index below.
 			CreateMenuItems(node);
 			RemoveMenuItems(node);
-			InsertMenuItems(node, index);
 		}
-		else
-		{
-			InsertMenuItems(node, index);
-		}
+		InsertMenuItems(node, index);
 		node.SetParent(this);
 		children.Insert(index, node);
 	}
