@@ -259,7 +259,7 @@ public sealed class AdapterNode
 			{
 				string text7 = "Access Denied";
 				string text8 = ex.Message + string.Format("\r\n\r\nPlease ensure you have read and write access to this path and restart {0}. Please contact your System Administrator for further assistance.", "Viscosity");
-				AppUtilities.smethod_5(text7, text8, false, null, null, true, false, false, false, false, false);
+				AppUtilities.ShowMessageBox(text7, text8, false, null, null, true, false, false, false, false, false);
 				return false;
 			}
 			catch (Exception)

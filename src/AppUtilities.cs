@@ -28,7 +28,7 @@ public static class AppUtilities
 	/// and size are given. [0] is true for OK/Yes/Delete/Overwrite/Quit, false for the other button or a
 	/// close, and "Append" for the third button; [1] is the "don't show again" box.
 	/// </summary>
-	public static object[] smethod_5(string title, string message, bool yesNo, Point? ownerLocation, Size? ownerSize, bool modal, bool ignoreOverwriteAppend, bool autoConnectChoice, bool cancelDelete, bool purchaseQuit, bool purchaseOk)
+	public static object[] ShowMessageBox(string title, string message, bool yesNo, Point? ownerLocation, Size? ownerSize, bool modal, bool ignoreOverwriteAppend, bool autoConnectChoice, bool cancelDelete, bool purchaseQuit, bool purchaseOk)
 	{
 		using (CfrmMsg msg = new CfrmMsg())
 		{
@@ -70,7 +70,7 @@ public static class AppUtilities
 	/// to xdg-open (it throws "Cannot find the specified file", which ends the program), so on
 	/// Linux xdg-open is started directly.
 	/// </summary>
-	public static void smethod_6(string url)
+	public static void OpenUrl(string url)
 	{
 		if (Environment.OSVersion.Platform == PlatformID.Unix)
 		{
@@ -84,7 +84,7 @@ public static class AppUtilities
 	/// <summary>
 	/// Shows a notification balloon on the tray icon, from any thread.
 	/// </summary>
-	public static void smethod_7(string title, string text, int timeoutMs)
+	public static void ShowBalloonTip(string title, string text, int timeoutMs)
 	{
 		CMainForm form = CMainForm.ActiveForm;
 		if (form.InvokeRequired)
@@ -110,7 +110,7 @@ public static class AppUtilities
 	/// <summary>
 	/// Creates the per-user data folder before the settings load.
 	/// </summary>
-	public static void smethod_8()
+	public static void CreateDataFolder()
 	{
 		GetDataFolder();
 	}
@@ -118,15 +118,15 @@ public static class AppUtilities
 	/// <summary>
 	/// Creates the connections folder once the settings are loaded.
 	/// </summary>
-	public static void smethod_9()
+	public static void CreateConnectionsFolder()
 	{
-		smethod_33();
+		GetConnectionsFolder();
 	}
 
 	/// <summary>
 	/// The folder an update installer is downloaded into.
 	/// </summary>
-	public static string smethod_11()
+	public static string GetDownloadFolder()
 	{
 		return Path.GetTempPath();
 	}
@@ -142,7 +142,7 @@ public static class AppUtilities
 	/// <summary>
 	/// The folder the installer is copied to when it can't start where it was downloaded.
 	/// </summary>
-	public static string smethod_26()
+	public static string GetInstallerCopyFolder()
 	{
 		return GetDataFolder();
 	}
@@ -150,15 +150,15 @@ public static class AppUtilities
 	/// <summary>
 	/// The Resources folder beside the program.
 	/// </summary>
-	public static string smethod_29()
+	public static string GetResourcesFolder()
 	{
-		return Path.Combine(smethod_31(), "Resources");
+		return Path.Combine(GetProgramFolder(), "Resources");
 	}
 
 	/// <summary>
 	/// The program's folder.
 	/// </summary>
-	public static string smethod_31()
+	public static string GetProgramFolder()
 	{
 		return Path.GetDirectoryName(typeof(AppUtilities).Assembly.Location);
 	}
@@ -166,7 +166,7 @@ public static class AppUtilities
 	/// <summary>
 	/// The folder holding one integer-named folder per connection, created when missing.
 	/// </summary>
-	public static string smethod_33()
+	public static string GetConnectionsFolder()
 	{
 		string folder = Path.Combine(GetDataFolder(), "Connections");
 		Directory.CreateDirectory(folder);
@@ -177,7 +177,7 @@ public static class AppUtilities
 	/// OpenVPN's default config folder: the one its installation registers, else the usual one under
 	/// Program Files.
 	/// </summary>
-	public static string smethod_35()
+	public static string GetOpenVpnConfigFolder()
 	{
 		string folder = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\OpenVPN", "config_dir", null) as string;
 		if (string.IsNullOrEmpty(folder))
@@ -190,17 +190,17 @@ public static class AppUtilities
 	/// <summary>
 	/// The folder of the tray-icon sets (Name.ViscosityMenuIcons folders).
 	/// </summary>
-	public static string smethod_36()
+	public static string GetMenuIconsFolder()
 	{
-		return Path.Combine(smethod_29(), "MenuIcons");
+		return Path.Combine(GetResourcesFolder(), "MenuIcons");
 	}
 
 	/// <summary>
 	/// The file whose presence allows unsafe OpenVPN commands.
 	/// </summary>
-	public static string smethod_37()
+	public static string GetUnsafeCommandsFlagPath()
 	{
-		return Path.Combine(smethod_29(), "sp.config");
+		return Path.Combine(GetResourcesFolder(), "sp.config");
 	}
 	#endregion
 
@@ -208,7 +208,7 @@ public static class AppUtilities
 	/// <summary>
 	/// Seconds since 1970-01-01 UTC.
 	/// </summary>
-	public static long smethod_16(DateTime value)
+	public static long ToUnixTime(DateTime value)
 	{
 		return (long)(value.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 	}
@@ -216,7 +216,7 @@ public static class AppUtilities
 	/// <summary>
 	/// True on Windows Vista or later (OS major version 6 or more).
 	/// </summary>
-	public static bool smethod_24()
+	public static bool IsVistaOrLater()
 	{
 		return Environment.OSVersion.Version.Major >= 6;
 	}
@@ -224,7 +224,7 @@ public static class AppUtilities
 	/// <summary>
 	/// The timestamp that starts each log line.
 	/// </summary>
-	public static string smethod_38()
+	public static string GetLogTimestamp()
 	{
 		return DateTime.Now.ToString("MMM dd hh:mm:ss: ");
 	}
@@ -232,16 +232,16 @@ public static class AppUtilities
 	/// <summary>
 	/// The version text: with the word "Version" and the full four-part number when asked.
 	/// </summary>
-	public static string smethod_39(bool withLabel, bool withBuild)
+	public static string GetVersionText(bool withLabel, bool withBuild)
 	{
-		string text = withBuild ? Assembly.GetExecutingAssembly().GetName().Version.ToString() : smethod_40();
+		string text = withBuild ? Assembly.GetExecutingAssembly().GetName().Version.ToString() : GetVersion();
 		return withLabel ? "Version " + text : text;
 	}
 
 	/// <summary>
 	/// The running version, in the form System.Version parses.
 	/// </summary>
-	public static string smethod_40()
+	public static string GetVersion()
 	{
 		return Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
 	}
@@ -249,7 +249,7 @@ public static class AppUtilities
 	/// <summary>
 	/// The operating system's description.
 	/// </summary>
-	public static string smethod_41()
+	public static string GetOsDescription()
 	{
 		return Environment.OSVersion.VersionString;
 	}
@@ -257,7 +257,7 @@ public static class AppUtilities
 	/// <summary>
 	/// The system proxy as {host, port}, or null when there is none.
 	/// </summary>
-	public static string[] smethod_43()
+	public static string[] GetSystemProxyAddress()
 	{
 		Uri target = new Uri("http://www.example.com/");
 		IWebProxy proxy = WebRequest.GetSystemWebProxy();
@@ -276,7 +276,7 @@ public static class AppUtilities
 	/// <summary>
 	/// Adds or removes the per-user entry that starts the program at login.
 	/// </summary>
-	public static void smethod_14(bool enable, bool allUsers)
+	public static void SetStartAtLogin(bool enable, bool allUsers)
 	{
 		using (RegistryKey key = (allUsers ? Registry.LocalMachine : Registry.CurrentUser).CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run"))
 		{
@@ -296,7 +296,7 @@ public static class AppUtilities
 	/// <summary>
 	/// True when a network adapter with this dev-node name exists on the machine.
 	/// </summary>
-	public static bool smethod_45(string devNode)
+	public static bool AdapterExists(string devNode)
 	{
 		return devNode != null && NetworkInterface.GetAllNetworkInterfaces().Any((NetworkInterface adapter) => adapter.Name == devNode);
 	}
@@ -305,9 +305,9 @@ public static class AppUtilities
 	/// Enables or disables the connection's network adapter through the helper service: "OK",
 	/// "FAIL" or "NOSERVICE".
 	/// </summary>
-	public static string smethod_46(string devNode, bool enable, bool wait)
+	public static string SetAdapterEnabled(string devNode, bool enable, bool wait)
 	{
-		return smethod_61(new string[] { enable ? "enableNetworkAdapter" : "disableNetworkAdapter", devNode }, wait);
+		return SendHelperCommand(new string[] { enable ? "enableNetworkAdapter" : "disableNetworkAdapter", devNode }, wait);
 	}
 
 	/// <summary>
@@ -316,14 +316,14 @@ public static class AppUtilities
 	/// </summary>
 	public static string FindFreeTapDevice(string connectionName)
 	{
-		return smethod_61(new string[] { "createNetworkAdapter", connectionName }, true);
+		return SendHelperCommand(new string[] { "createNetworkAdapter", connectionName }, true);
 	}
 
 	/// <summary>
 	/// Waits up to 10 s for the helper service's pipe to accept a connection; true if it did, so the
 	/// request can be sent again.
 	/// </summary>
-	public static bool smethod_60()
+	public static bool WaitForHelperService()
 	{
 		try
 		{
@@ -343,7 +343,7 @@ public static class AppUtilities
 	/// Sends one command to the helper service. With waitForReply it returns the service's reply
 	/// line, without it null; "NOSERVICE" when the service can't be reached.
 	/// </summary>
-	public static string smethod_61(string[] command, bool waitForReply)
+	public static string SendHelperCommand(string[] command, bool waitForReply)
 	{
 		NamedPipeClientStream pipe;
 		StreamReader reader;
@@ -369,7 +369,7 @@ public static class AppUtilities
 	/// <summary>
 	/// Packs the routes to repair into one argument for "setupRoutesAfterFail".
 	/// </summary>
-	public static string smethod_63(string[] routes)
+	public static string JoinRoutes(string[] routes)
 	{
 		return string.Join(",", routes);
 	}
@@ -379,7 +379,7 @@ public static class AppUtilities
 	/// <summary>
 	/// Keeps the screen DPI read from the main form.
 	/// </summary>
-	public static void smethod_49(int dpiX, int dpiY)
+	public static void SetDpi(int dpiX, int dpiY)
 	{
 		dpi = dpiX;
 	}
@@ -392,7 +392,7 @@ public static class AppUtilities
 	/// <summary>
 	/// The scale factor forms are sized by: DPI / 96.
 	/// </summary>
-	public static double smethod_51()
+	public static double GetDpiScale()
 	{
 		return dpi / 96.0;
 	}
@@ -400,7 +400,7 @@ public static class AppUtilities
 	/// <summary>
 	/// True when the DPI is not 96, so forms must be rescaled.
 	/// </summary>
-	public static bool smethod_52()
+	public static bool IsDpiScaled()
 	{
 		return dpi != 96;
 	}
@@ -423,9 +423,9 @@ public static class AppUtilities
 	/// Exports a connection as a .visc bundle: a folder holding its config.conf and the certificate and
 	/// key files the config refers to, copied beside it and named in the config by file name only.
 	/// </summary>
-	public static void smethod_53(string profileKey, string destPath)
+	public static void ExportConnection(string profileKey, string destPath)
 	{
-		string folder = Path.Combine(smethod_33(), profileKey);
+		string folder = Path.Combine(GetConnectionsFolder(), profileKey);
 		AdapterNode config = new AdapterNode(Path.Combine(folder, "config.conf"), true, null);
 		Directory.CreateDirectory(destPath);
 		CopyReferencedFiles(config, folder, destPath, true);
@@ -437,12 +437,12 @@ public static class AppUtilities
 	/// Exports a connection as a zipped .visz: the .visc bundle, named after the display name, is the
 	/// one folder in the zip. An existing file at destPath is replaced.
 	/// </summary>
-	public static void smethod_54(string profileKey, string displayName, string destPath)
+	public static void ExportConnectionZipped(string profileKey, string displayName, string destPath)
 	{
 		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		try
 		{
-			smethod_53(profileKey, Path.Combine(folder, displayName + ".visc"));
+			ExportConnection(profileKey, Path.Combine(folder, displayName + ".visc"));
 			File.Delete(destPath);
 			ZipFile.CreateFromDirectory(folder, destPath);
 		}
@@ -458,7 +458,7 @@ public static class AppUtilities
 	/// <summary>
 	/// The OpenVPN config files (*.conf, *.ovpn) in a folder, and in its subfolders when recursive.
 	/// </summary>
-	public static List<string> smethod_55(string folder, bool recursive)
+	public static List<string> FindConfigFiles(string folder, bool recursive)
 	{
 		List<string> list = new List<string>();
 		foreach (string file in Directory.GetFiles(folder, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
@@ -474,23 +474,23 @@ public static class AppUtilities
 
 	/// <summary>
 	/// Imports one file as a new connection: a .conf/.ovpn config, or a .visz, whose config is imported
-	/// from a temporary folder it is unzipped into. The flags are passed on to smethod_58 as p4 and p5.
+	/// from a temporary folder it is unzipped into. The flags are passed on to ImportConfig as isImport and p5.
 	/// Returns true on success; the caller shows the result.
 	/// </summary>
-	public static bool smethod_56(string path, bool p2, bool p3)
+	public static bool ImportFile(string path, bool isImport, bool p3)
 	{
 		int rowHash;
 		string key;
 		if (Path.GetExtension(path).ToLowerInvariant() != ".visz")
 		{
-			return smethod_58(path, out rowHash, out key, p2, p3, false, false, null, true);
+			return ImportConfig(path, out rowHash, out key, isImport, p3, false, false, null, true);
 		}
 		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		try
 		{
 			ZipFile.ExtractToDirectory(path, folder);
-			List<string> configs = smethod_55(folder, true);
-			return configs.Count > 0 && smethod_58(configs[0], out rowHash, out key, p2, p3, false, false, null, true);
+			List<string> configs = FindConfigFiles(folder, true);
+			return configs.Count > 0 && ImportConfig(configs[0], out rowHash, out key, isImport, p3, false, false, null, true);
 		}
 		finally
 		{
@@ -507,14 +507,14 @@ public static class AppUtilities
 	/// config refers to are copied beside it, under the standard names too unless the KeepFileNames
 	/// setting is on. A config with no remote, or a server config, is refused and leaves nothing
 	/// behind. key is the new folder name and rowHash the row AddConnection returns.
-	/// p4 is true for a config from outside (the import menus) and false for Duplicate Connection,
+	/// isImport is true for a config from outside (the import menus) and false for Duplicate Connection,
 	/// which re-imports a connection's own config.conf: only an outside config is normalized and
 	/// named after its file (or its .visc bundle) when it has no name, while a duplicate keeps its
-	/// settings, name and file names as they are. p9 (true at every call) adds the connection to the
+	/// settings, name and file names as they are. addToList (true at every call) adds the connection to the
 	/// list, and creates its adapter when the CreateAdapterOnImport setting is on. p5, p6, p7 and p8
 	/// are false/null at every call and change nothing.
 	/// </summary>
-	public static bool smethod_58(string configPath, out int rowHash, out string key, bool p4, bool p5, bool p6, bool p7, string p8, bool p9)
+	public static bool ImportConfig(string configPath, out int rowHash, out string key, bool isImport, bool p5, bool p6, bool p7, string p8, bool addToList)
 	{
 		rowHash = 0;
 		key = null;
@@ -528,20 +528,20 @@ public static class AppUtilities
 			return false;
 		}
 		int number = 1;
-		while (Directory.Exists(Path.Combine(smethod_33(), number.ToString())))
+		while (Directory.Exists(Path.Combine(GetConnectionsFolder(), number.ToString())))
 		{
 			number++;
 		}
 		key = number.ToString();
-		string folder = Path.Combine(smethod_33(), key);
+		string folder = Path.Combine(GetConnectionsFolder(), key);
 		Directory.CreateDirectory(folder);
 		try
 		{
 			string sourceFolder = Path.GetDirectoryName(Path.GetFullPath(configPath));
-			CopyReferencedFiles(config, sourceFolder, folder, !p4 || SettingsStore.smethod_6("KeepFileNames"));
+			CopyReferencedFiles(config, sourceFolder, folder, !isImport || SettingsStore.smethod_6("KeepFileNames"));
 			config.SetFilePath(Path.Combine(folder, "config.conf"));
 			config.WriteInlineFiles();
-			if (p4)
+			if (isImport)
 			{
 				// After WriteInlineFiles, so key-direction is folded into the written tls-auth line.
 				config.Normalize();
@@ -570,7 +570,7 @@ public static class AppUtilities
 			}
 			return false;
 		}
-		if (p9)
+		if (addToList)
 		{
 			CMainForm form = CMainForm.ActiveForm;
 			string newKey = key;
@@ -587,25 +587,25 @@ public static class AppUtilities
 	/// Imports every config in a folder (a .visc bundle folder holds its config.conf) and reports the
 	/// result: imported when at least one was.
 	/// </summary>
-	public static void smethod_59(string folderPath)
+	public static void ImportFolder(string folderPath)
 	{
 		int imported = 0;
 		int rowHash;
 		string key;
-		foreach (string file in smethod_55(folderPath, false))
+		foreach (string file in FindConfigFiles(folderPath, false))
 		{
-			if (smethod_58(file, out rowHash, out key, true, false, false, false, null, true))
+			if (ImportConfig(file, out rowHash, out key, true, false, false, false, null, true))
 			{
 				imported++;
 			}
 		}
 		if (imported > 0)
 		{
-			smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, null, null, true, false, false, false, false, false);
+			ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, null, null, true, false, false, false, false, false);
 		}
 		else
 		{
-			smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
+			ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
 		}
 	}
 

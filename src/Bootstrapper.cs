@@ -8,6 +8,6 @@ public static class Bootstrapper
 	/// </summary>
 	public static void smethod_0()
 	{
-		AppUtilities.smethod_33();
+		AppUtilities.GetConnectionsFolder();
 	}
 }

@@ -230,26 +230,26 @@ public sealed class CMainForm : Form
         InitializeControlsFonts();
 
         Graphics formGraphics;
-        // Screen DPI is read from a temporary Graphics and handed on before smethod_52 decides
+        // Screen DPI is read from a temporary Graphics and handed on before IsDpiScaled decides
         // whether to rescale.
         formGraphics = this.CreateGraphics();
-        AppUtilities.smethod_49(Convert.ToInt32(formGraphics.DpiX), Convert.ToInt32(formGraphics.DpiY));
+        AppUtilities.SetDpi(Convert.ToInt32(formGraphics.DpiX), Convert.ToInt32(formGraphics.DpiY));
         formGraphics.Dispose();
 
         Localizer.smethod_0();
 
-        if (AppUtilities.smethod_52())
+        if (AppUtilities.IsDpiScaled())
         {
             RescaleForm();
         }
         InitializeLanguageApply();
-        if (!AppUtilities.smethod_24() && !AppUtilities.smethod_52())
+        if (!AppUtilities.IsVistaOrLater() && !AppUtilities.IsDpiScaled())
         {
             this.MinimumSize = new Size(598, 403);
             this.Size = this.MinimumSize;
             CenterPanels();
         }
-        else if (!AppUtilities.smethod_52())
+        else if (!AppUtilities.IsDpiScaled())
         {
             CenterPanels();
         }
@@ -303,13 +303,13 @@ public sealed class CMainForm : Form
     #endregion
 
     /// <summary>
-    /// Scales the form by the factor from smethod_51. Anchors are first set to Top|Left so resizing
+    /// Scales the form by the factor from GetDpiScale. Anchors are first set to Top|Left so resizing
     /// the client area does not move or stretch children before their own positions are scaled. The
     /// real anchors are restored afterwards.
     /// </summary>
     private void RescaleForm()
     {
-        rescale = AppUtilities.smethod_51();
+        rescale = AppUtilities.GetDpiScale();
         #region Anchoring Fix
 
         panelConnections.Anchor = ((AnchorStyles.Top | AnchorStyles.Left));
@@ -450,14 +450,14 @@ public sealed class CMainForm : Form
     private void InitializeOther()
     {
         #region Resources Check
-        if (!Directory.Exists(AppUtilities.smethod_29()))
+        if (!Directory.Exists(AppUtilities.GetResourcesFolder()))
         {
-            AppUtilities.smethod_5("Viscosity Resources Not Detected", "Viscosity failed to detect the presense of its Resources directory. Many features will not work and Viscosity could become unstable. Please reinstall Viscosity to resolve this issue.", false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox("Viscosity Resources Not Detected", "Viscosity failed to detect the presense of its Resources directory. Many features will not work and Viscosity could become unstable. Please reinstall Viscosity to resolve this issue.", false, null, null, true, false, false, false, false, false);
         }
         #endregion
 
         #region Set Version Number
-        lblVersion.Text = AppUtilities.smethod_39(true, true);
+        lblVersion.Text = AppUtilities.GetVersionText(true, true);
         #endregion
 
         #region Timer Interval Init
@@ -589,9 +589,9 @@ public sealed class CMainForm : Form
     #region Initialize Classes
     private void InitializeClasses()
     {
-        AppUtilities.smethod_8();
+        AppUtilities.CreateDataFolder();
         SettingsStore.smethod_0();
-        AppUtilities.smethod_9();
+        AppUtilities.CreateConnectionsFolder();
         CredentialStore.smethod_0();
         NetworkState.Refresh();
         updater = new UpdateChecker2("http://www.gardarex.example/update/xml/viscositywin.xml");
@@ -688,7 +688,7 @@ public sealed class CMainForm : Form
         }
         catch (Exception)
         {
-            AppUtilities.smethod_5("Reconnection failed", "There was a problem reconnecting after waking from sleep, please try to connect manually", false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox("Reconnection failed", "There was a problem reconnecting after waking from sleep, please try to connect manually", false, null, null, true, false, false, false, false, false);
         }
     }
     #endregion
@@ -802,7 +802,7 @@ public sealed class CMainForm : Form
     #region Purchase Button Click
     private void btnPurchase_Click(object sender, EventArgs e)
     {
-        AppUtilities.smethod_6("https://secure.gardarex.example/store/viscosity");
+        AppUtilities.OpenUrl("https://secure.gardarex.example/store/viscosity");
     }
     #endregion
     #region btnOptionsDropDown Click
@@ -1184,7 +1184,7 @@ public sealed class CMainForm : Form
             string[] array = new string[1];
             array[0] = "disableAllNetworkAdapters";
             arrParams = array;
-            AppUtilities.smethod_61(arrParams, false);
+            AppUtilities.SendHelperCommand(arrParams, false);
         }
         if (!skipInstaller)
         {
@@ -1336,7 +1336,7 @@ public sealed class CMainForm : Form
         this.ExportFileDialog.FileName = path;
         if (this.ExportFileDialog.ShowDialog() == DialogResult.OK)
         {
-            AppUtilities.smethod_53(tmpConns, this.ExportFileDialog.FileName);
+            AppUtilities.ExportConnection(tmpConns, this.ExportFileDialog.FileName);
         }
     }
 
@@ -1349,26 +1349,26 @@ public sealed class CMainForm : Form
         if (this.ExportFileDialog.ShowDialog() == DialogResult.OK)
         {
             // The zipped export also passes the row's display name along with the chosen file.
-            AppUtilities.smethod_54(tmpConns, path, this.ExportFileDialog.FileName);
+            AppUtilities.ExportConnectionZipped(tmpConns, path, this.ExportFileDialog.FileName);
         }
     }
 
     #region ImportFromOpenVPN
     private void btnImportFromOpenVPN_Click(object sender, EventArgs e)
     {
-        if (Directory.Exists(AppUtilities.smethod_35()))
+        if (Directory.Exists(AppUtilities.GetOpenVpnConfigFolder()))
         {
-            List<string> list = AppUtilities.smethod_55(AppUtilities.smethod_35(), false);
+            List<string> list = AppUtilities.FindConfigFiles(AppUtilities.GetOpenVpnConfigFolder(), false);
             if (list.Count <= 0)
             {
-                AppUtilities.smethod_5(Localizer.smethod_2("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.smethod_2("NOOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.smethod_2("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.smethod_2("NOOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
                 return;
             }
 
             string msg = Localizer.smethod_2("ASKIMPORTOPENVPN", "Import Connections From OpenVpn?");
             string description = Localizer.smethod_2("ASKIMPORTOPENVPNDESC", "An installation of OpenVPN was detected on your computer. Would you like Viscosity to automatically import connection configurations from it?");
 
-            if ((bool)AppUtilities.smethod_5(msg, description, true, null, null, true, false, false, false, false, false)[0])
+            if ((bool)AppUtilities.ShowMessageBox(msg, description, true, null, null, true, false, false, false, false, false)[0])
             {
                 int impNum = 0;
                 int num;
@@ -1377,7 +1377,7 @@ public sealed class CMainForm : Form
                 // imported.
                 foreach (string current in list)
                 {
-                    if (AppUtilities.smethod_58(current, out num, out text, true, false, false, false, null, true))
+                    if (AppUtilities.ImportConfig(current, out num, out text, true, false, false, false, null, true))
                     {
                         impNum++;
                     }
@@ -1397,13 +1397,13 @@ public sealed class CMainForm : Form
                     msg = string.Format(Localizer.smethod_2("MULTIOPENVPNIMPORTED", "{0:d} OpenVPN Connections Imported"), impNum);
                     description = string.Format(Localizer.smethod_2("MULTIOPENVPNIMPORTEDDESC", "{0:d} connections were sucessfully imported from OpenVPN. If you have used advanced OpenVPN features or scripts please visit the Preferences section to ensure they were imported correctly."), impNum);
                 }
-                AppUtilities.smethod_5(msg, description, false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(msg, description, false, null, null, true, false, false, false, false, false);
                 return;
             }
         }
         else
         {
-            AppUtilities.smethod_5(Localizer.smethod_2("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.smethod_2("NODEFAULTOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox(Localizer.smethod_2("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.smethod_2("NODEFAULTOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
         }
     }
     #endregion
@@ -1492,7 +1492,7 @@ public sealed class CMainForm : Form
     /// </summary>
     void CreateShellScriptConnectionMenu()
     {
-        var dir = Path.Combine(AppUtilities.smethod_29(), "MenuItems");
+        var dir = Path.Combine(AppUtilities.GetResourcesFolder(), "MenuItems");
         if (!Directory.Exists(dir)) return;
         bool added = false;
         string[] folders = Directory.GetDirectories(dir);
@@ -1793,10 +1793,10 @@ public sealed class CMainForm : Form
     /// </summary>
     private void CreateShellScriptButtons()
     {
-        var tmp = Path.Combine(AppUtilities.smethod_36(), SettingsStore.smethod_8("MenuBarIcons") + ".ViscosityMenuIcons");
+        var tmp = Path.Combine(AppUtilities.GetMenuIconsFolder(), SettingsStore.smethod_8("MenuBarIcons") + ".ViscosityMenuIcons");
         if (!Directory.Exists(tmp))
         {
-            tmp = Path.Combine(AppUtilities.smethod_36(), "Windows Default.ViscosityMenuIcons");
+            tmp = Path.Combine(AppUtilities.GetMenuIconsFolder(), "Windows Default.ViscosityMenuIcons");
             SettingsStore.smethod_9("MenuBarIcons", "Windows Default");
         }
         var folderName = Path.GetFileName(tmp);
@@ -1805,7 +1805,7 @@ public sealed class CMainForm : Form
 
         if (!_iconNames.Contains(imageSetName) && _iconNames.Count > 0)
         {
-            tmp = Path.Combine(AppUtilities.smethod_36(), _iconNames.First() + ".ViscosityMenuIcons");
+            tmp = Path.Combine(AppUtilities.GetMenuIconsFolder(), _iconNames.First() + ".ViscosityMenuIcons");
 
             folderName = Path.GetFileName(tmp);
             imageSetName = folderName.Substring(0, folderName.LastIndexOf('.'));
@@ -1844,9 +1844,9 @@ public sealed class CMainForm : Form
     {
         string[] availableSetDirectories = new string[0];
 
-        if (Directory.Exists(AppUtilities.smethod_36()))
+        if (Directory.Exists(AppUtilities.GetMenuIconsFolder()))
         {
-            availableSetDirectories = Directory.GetDirectories(AppUtilities.smethod_36());
+            availableSetDirectories = Directory.GetDirectories(AppUtilities.GetMenuIconsFolder());
         }
 
         var iconNames = new List<string>();
@@ -1886,10 +1886,10 @@ public sealed class CMainForm : Form
     {
         if (e.Index != -1)
         {
-            if (File.Exists(Path.Combine(AppUtilities.smethod_36(), cbMenuIcons.Items[e.Index].ToString() + ".ViscosityMenuIcons", "preview.png")))
+            if (File.Exists(Path.Combine(AppUtilities.GetMenuIconsFolder(), cbMenuIcons.Items[e.Index].ToString() + ".ViscosityMenuIcons", "preview.png")))
             {
                 e.DrawBackground();
-                Image preview = Image.FromFile(Path.Combine(AppUtilities.smethod_36(), cbMenuIcons.Items[e.Index].ToString() + ".ViscosityMenuIcons", "preview.png"));
+                Image preview = Image.FromFile(Path.Combine(AppUtilities.GetMenuIconsFolder(), cbMenuIcons.Items[e.Index].ToString() + ".ViscosityMenuIcons", "preview.png"));
                 e.Graphics.DrawImage(preview, e.Bounds.X, e.Bounds.Y + 3, 56, 16);
                 preview.Dispose();
             }
@@ -2448,7 +2448,7 @@ public sealed class CMainForm : Form
         }
         pbConnections.Select();
 
-        if ((bool)AppUtilities.smethod_5(str, msg, false, Location, Size, true, false, false, true, false, false)[0])
+        if ((bool)AppUtilities.ShowMessageBox(str, msg, false, Location, Size, true, false, false, true, false, false)[0])
         {
             try
             {
@@ -2494,35 +2494,35 @@ public sealed class CMainForm : Form
             }
             catch (Exception ex)
             {
-                AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), ex.Message, false, Location, Size, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), ex.Message, false, Location, Size, true, false, false, false, false, false);
                 return;
             }
             try
             {
                 if (ImportFileDialog.FilterIndex == 1)
                 {
-                    if (AppUtilities.smethod_56(text, true, false))
+                    if (AppUtilities.ImportFile(text, true, false))
                     {
-                        AppUtilities.smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, Location, Size, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, Location, Size, true, false, false, false, false, false);
                     }
                     else
                     {
-                        AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
                     }
                 }
                 else
                 {
                     string path = new FileInfo(text).Directory.ToString();
-                    AppUtilities.smethod_59(path);
+                    AppUtilities.ImportFolder(path);
                 }
             }
             catch (UnauthorizedAccessException ex)
             {
-                AppUtilities.smethod_5("Access Denied", ex.Message + string.Format("\r\n\r\nPlease ensure you have read and write access to this path and restart {0}. Please contact your System Administrator for further assistance.", "Viscosity"), false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox("Access Denied", ex.Message + string.Format("\r\n\r\nPlease ensure you have read and write access to this path and restart {0}. Please contact your System Administrator for further assistance.", "Viscosity"), false, null, null, true, false, false, false, false, false);
             }
             catch (Exception)
             {
-                AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
             }
         }
         Console.WriteLine(Directory.GetCurrentDirectory());
@@ -2538,11 +2538,11 @@ public sealed class CMainForm : Form
         string tmpConns = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value).GetProfileKey();
 
         // Duplicating re-imports the profile's own config.conf.
-        string id = Path.Combine(AppUtilities.smethod_33(), tmpConns, "config.conf");
+        string id = Path.Combine(AppUtilities.GetConnectionsFolder(), tmpConns, "config.conf");
 
         int num;
         string empty;
-        AppUtilities.smethod_58(id, out num, out empty, false, false, false, false, null, true);
+        AppUtilities.ImportConfig(id, out num, out empty, false, false, false, false, null, true);
     }
     #endregion
     #region New_AddConnection
@@ -2572,7 +2572,7 @@ public sealed class CMainForm : Form
             }
             catch (Exception)
             {
-                AppUtilities.smethod_5(Localizer.smethod_2("ACCESSDENIED", "Access Denied"), Localizer.smethod_2("ACCESSDENIEDMSG", "Your administrator has restricted access to this feature and a valid Administrator login was not entered. Please contact your administrator for further information or access."), false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.smethod_2("ACCESSDENIED", "Access Denied"), Localizer.smethod_2("ACCESSDENIEDMSG", "Your administrator has restricted access to this feature and a valid Administrator login was not entered. Please contact your administrator for further information or access."), false, null, null, true, false, false, false, false, false);
                 return;
             }
         }
@@ -2665,12 +2665,12 @@ public sealed class CMainForm : Form
 
     private string[] getFolderNames()
     {
-        string[] folders = Directory.GetDirectories(AppUtilities.smethod_33());
+        string[] folders = Directory.GetDirectories(AppUtilities.GetConnectionsFolder());
         List<string> actualConnections = new List<string>();
         foreach (string directory in folders)
         {
             string folderName = Path.GetFileName(directory);
-            if (File.Exists(Path.Combine(AppUtilities.smethod_33(), folderName, "config.conf")))
+            if (File.Exists(Path.Combine(AppUtilities.GetConnectionsFolder(), folderName, "config.conf")))
             {
                 actualConnections.Add(folderName);
             }
@@ -2824,7 +2824,7 @@ public sealed class CMainForm : Form
     private void btnClearCredentials_Click(object sender, EventArgs e)
     {
         CredentialStore.smethod_11();
-        AppUtilities.smethod_5(Localizer.smethod_2("CREDENTIALSCLEARED", "Credentials Cleared"), Localizer.smethod_2("CREDENTIALSCLEAREDDESC", "All saved credentials have been removed from Viscosity's password storage system"), false, Location, Size, true, false, false, false, false, false);
+        AppUtilities.ShowMessageBox(Localizer.smethod_2("CREDENTIALSCLEARED", "Credentials Cleared"), Localizer.smethod_2("CREDENTIALSCLEAREDDESC", "All saved credentials have been removed from Viscosity's password storage system"), false, Location, Size, true, false, false, false, false, false);
     }
 
     private void ckbDisconnectIfIdle_CheckedChanged(object sender, EventArgs e)
@@ -2906,7 +2906,7 @@ public sealed class CMainForm : Form
     private void ckbStartAtLogin_CheckedChanged(object sender, EventArgs e)
     {
         SettingsStore.smethod_7("StartAtLogin", ckbStartAtLogin.Checked);
-        AppUtilities.smethod_14(ckbStartAtLogin.Checked, false);
+        AppUtilities.SetStartAtLogin(ckbStartAtLogin.Checked, false);
     }
 
     private void ckbAutoUpdate_CheckedChanged(object sender, EventArgs e)
@@ -2943,7 +2943,7 @@ public sealed class CMainForm : Form
                     }
                     string[] arrParams = new string[1];
                     arrParams[0] = "disableAllNetworkAdapters";
-                    AppUtilities.smethod_61(arrParams, false);
+                    AppUtilities.SendHelperCommand(arrParams, false);
                 }
             }
         }
@@ -2955,7 +2955,7 @@ public sealed class CMainForm : Form
     #region View_UserInterface
     /// <summary>
     /// Setting Checked raises each CheckedChanged handler, so loading writes the same values back.
-    /// It also calls smethod_14 and SetAutoCheck again.
+    /// It also calls SetStartAtLogin and SetAutoCheck again.
     /// </summary>
     private void PopulatePreferences()
     {
@@ -3015,7 +3015,7 @@ public sealed class CMainForm : Form
         #endregion
 
         // This box reflects whether sp.config exists, not a stored setting.
-        ckbAllowUnsafeCommands.Checked = File.Exists(Path.Combine(AppUtilities.smethod_29(), "sp.config"));
+        ckbAllowUnsafeCommands.Checked = File.Exists(Path.Combine(AppUtilities.GetResourcesFolder(), "sp.config"));
         ckbSimDNS.Checked = SettingsStore.smethod_6("SimultaneousDNS");
     }
     #endregion
@@ -3060,15 +3060,15 @@ public sealed class CMainForm : Form
                     SettingsStore.smethod_9("License", LicenseDecoder.smethod_1(Encoding.UTF8.GetBytes(licenseText)));
                     // Both check times are backdated, one hour and seven days, and Tracker reloads
                     // them at once so the new values take effect without a restart.
-                    SettingsStore.smethod_9("LastVUpdateCheck", AppUtilities.smethod_16(DateTime.Now.AddHours(-1)).ToString());
-                    SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", AppUtilities.smethod_16(DateTime.Now.AddDays(-7)).ToString());
+                    SettingsStore.smethod_9("LastVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddHours(-1)).ToString());
+                    SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddDays(-7)).ToString());
 
                     ActiveForm.Tracker.LoadCheckTimes();
                     SetRegistered(registrant);
-                    AppUtilities.smethod_5(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
+                    AppUtilities.ShowMessageBox(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
                     return "Registration Successful";
                 }
-                AppUtilities.smethod_5(Localizer.smethod_2("INVALIDLIC", "Invalid License"), Localizer.smethod_2("INVALIDLICLINKDESC", "The license key link you clicked was incomplete or invalid. Please try registering Viscosity by clicking Register in the About tab."), false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDLIC", "Invalid License"), Localizer.smethod_2("INVALIDLICLINKDESC", "The license key link you clicked was incomplete or invalid. Please try registering Viscosity by clicking Register in the About tab."), false, null, null, true, false, false, false, false, false);
                 return "Invalid License";
             }
             // The URL prefix is 12 characters and Substring(12) strips it. Length > 13 requires at
@@ -3142,22 +3142,22 @@ public sealed class CMainForm : Form
             {
                 try
                 {
-                    if (AppUtilities.smethod_56(cliArg, true, false))
+                    if (AppUtilities.ImportFile(cliArg, true, false))
                     {
-                        AppUtilities.smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, null, null, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, null, null, true, false, false, false, false, false);
                         return "Connection Imported";
                     }
-                    AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
+                    AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
                     return "Connection Import Failed";
                 }
                 catch (UnauthorizedAccessException ex)
                 {
                     var message = ex.Message + string.Format("\r\n\r\nPlease ensure you have read and write access to this path and restart {0}. Please contact your System Administrator for further assistance.", "Viscosity");
-                    AppUtilities.smethod_5("Access Denied", message, false, null, null, true, false, false, false, false, false);
+                    AppUtilities.ShowMessageBox("Access Denied", message, false, null, null, true, false, false, false, false, false);
                 }
                 catch (Exception)
                 {
-                    AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+                    AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
                 }
                 return "Invalid Argument/s";
             }
@@ -3288,10 +3288,10 @@ public sealed class CMainForm : Form
         {
             if (connection.CreateContext().ShouldManageAdapter())
             {
-                // When smethod_45 returns false for the node and other connections are running,
+                // When AdapterExists returns false for the node and other connections are running,
                 // the user is asked first. If the user agrees, they are disconnected and flagged
                 // to reconnect. Declining returns without connecting.
-                if (!AppUtilities.smethod_45(deviceNode))
+                if (!AppUtilities.AdapterExists(deviceNode))
                 {
                     var anyConnected = false;
                     foreach (OpenVpnConnection connection2 in Connections.Values)
@@ -3305,7 +3305,7 @@ public sealed class CMainForm : Form
                     var proceed = true;
                     if (anyConnected)
                     {
-                        proceed = (bool)AppUtilities.smethod_5(Localizer.smethod_2("ADAPTERREQUIRED", "Adapter Required"), Localizer.smethod_2("ADAPTERREQUIREDDESC", "Viscosity has detected that this connection does not have an associated network adapter. Viscosity must disconnect your active connection/s to be able to create a network adapter for this connection. They will be automatically reconnected once the network adapter has been created.\r\n\r\nDo you wish to continue?"), true, null, null, true, false, false, false, false, false)[0];
+                        proceed = (bool)AppUtilities.ShowMessageBox(Localizer.smethod_2("ADAPTERREQUIRED", "Adapter Required"), Localizer.smethod_2("ADAPTERREQUIREDDESC", "Viscosity has detected that this connection does not have an associated network adapter. Viscosity must disconnect your active connection/s to be able to create a network adapter for this connection. They will be automatically reconnected once the network adapter has been created.\r\n\r\nDo you wish to continue?"), true, null, null, true, false, false, false, false, false)[0];
 
                         if (proceed)
                         {
@@ -3377,7 +3377,7 @@ public sealed class CMainForm : Form
             SetRegistered(cfrmRegister_.tbName.Text);
             cfrmRegister_.Close();
             cfrmRegister_.Dispose();
-            AppUtilities.smethod_5(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
         }
     }
 
@@ -3393,7 +3393,7 @@ public sealed class CMainForm : Form
     {
         DateTime now = DateTime.Now;
         // The day count below divides the gap by 86400, so this stamp is treated as seconds.
-        long num = AppUtilities.smethod_16(DateTime.Now);
+        long num = AppUtilities.ToUnixTime(DateTime.Now);
         string path = AppUtilities.smethod_19();
         long trialLong1;
         long trialLong;
@@ -3543,17 +3543,17 @@ public sealed class CMainForm : Form
         if (num2 <= 0)
         {
             this.RemoveContextMenu();
-            obj = AppUtilities.smethod_5(Localizer.smethod_2("TRIALEXPIRED", "Trial Period Expired!"), Localizer.smethod_2("TRIALEXPIREDDESC", "Your trial period has expired. If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, true, false)[0];
+            obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRIALEXPIRED", "Trial Period Expired!"), Localizer.smethod_2("TRIALEXPIREDDESC", "Your trial period has expired. If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, true, false)[0];
         }
         else if (num2 <= 1)
         {
-            obj = AppUtilities.smethod_5(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), Localizer.smethod_2("TRAILWARNING1DAYDESC", "Your trial period expires in 1 day! If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, false, true)[0];
+            obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), Localizer.smethod_2("TRAILWARNING1DAYDESC", "Your trial period expires in 1 day! If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, false, true)[0];
         }
         else if (num2 <= 5)
         {
             if (!SettingsStore.smethod_6("5DayWarning"))
             {
-                obj = AppUtilities.smethod_5(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
+                obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
                 SettingsStore.smethod_7("5DayWarning", true);
             }
         }
@@ -3561,7 +3561,7 @@ public sealed class CMainForm : Form
         {
             if (!SettingsStore.smethod_6("10DayWarning"))
             {
-                obj = AppUtilities.smethod_5(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
+                obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
                 SettingsStore.smethod_7("10DayWarning", true);
             }
         }
@@ -3573,7 +3573,7 @@ public sealed class CMainForm : Form
             {
                 if ((bool)obj == false)
                 {
-                    AppUtilities.smethod_6("https://secure.gardarex.example/store/viscosity");
+                    AppUtilities.OpenUrl("https://secure.gardarex.example/store/viscosity");
                 }
             }
             else if (obj.GetType() == typeof(string))
@@ -3588,7 +3588,7 @@ public sealed class CMainForm : Form
                         // the expiry exit below. Cancelling registration ends the process with -1.
                         this.SetContextMenu();
                         this.SetRegistered(cfrmRegister.tbName.Text);
-                        AppUtilities.smethod_5(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
                         return;
                     }
                     Environment.Exit(-1);
@@ -3903,14 +3903,14 @@ public sealed class CMainForm : Form
     /// With AutoCheck on, Checked has already flipped before Click runs, so it is flipped back to
     /// the prior state first. Enabling asks for confirmation. The elevated helper gets "DisaBle"
     /// when the option was on and "EnaBle" when it was off. The final state comes from whether the
-    /// smethod_37 file exists.
+    /// file from GetUnsafeCommandsFlagPath exists.
     /// </summary>
     private void ckbAllowUnsafeCommands_Click(object sender, EventArgs e)
     {
         System.Console.WriteLine(this.ckbAllowUnsafeCommands.Checked.ToString());
         this.ckbAllowUnsafeCommands.Checked = !this.ckbAllowUnsafeCommands.Checked;
         bool flag = true;
-        if (!this.ckbAllowUnsafeCommands.Checked && !(bool)AppUtilities.smethod_5(Localizer.smethod_2("ENABLEUNSAFECOMMANDSTITLE", "Enable unsafe OpenVPN Commands?"), Localizer.smethod_2("ENABLEUNSAFECOMMANDS", "Allowing unsafe OpenVPN commands can allow an attacker to cause damage to your computer or gain full Administrator privileges. Are you sure you wish to enable unsafe OpenVPN commands? You will need to pass UAC/Administrator checks to enable this option."), true, null, null, true, false, false, false, false, false)[0])
+        if (!this.ckbAllowUnsafeCommands.Checked && !(bool)AppUtilities.ShowMessageBox(Localizer.smethod_2("ENABLEUNSAFECOMMANDSTITLE", "Enable unsafe OpenVPN Commands?"), Localizer.smethod_2("ENABLEUNSAFECOMMANDS", "Allowing unsafe OpenVPN commands can allow an attacker to cause damage to your computer or gain full Administrator privileges. Are you sure you wish to enable unsafe OpenVPN commands? You will need to pass UAC/Administrator checks to enable this option."), true, null, null, true, false, false, false, false, false)[0])
         {
             flag = false;
         }
@@ -3923,7 +3923,7 @@ public sealed class CMainForm : Form
             try
             {
                 Process.Start(processStartInfo).WaitForExit();
-                if (File.Exists(AppUtilities.smethod_37()))
+                if (File.Exists(AppUtilities.GetUnsafeCommandsFlagPath()))
                 {
                     this.ckbAllowUnsafeCommands.Checked = true;
                 }

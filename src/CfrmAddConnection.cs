@@ -84,7 +84,7 @@ public sealed class CfrmAddConnection : Form
 	{
 		this.InitializeComponent();
 		this.ApplyFonts();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			this.ScaleForDpi();
 		}
@@ -122,7 +122,7 @@ public sealed class CfrmAddConnection : Form
 
 	private void ScaleForDpi()
 	{
-		this.dpiScale = AppUtilities.smethod_51();
+		this.dpiScale = AppUtilities.GetDpiScale();
 		base.MinimumSize = new Size(1, 1);
 		base.MaximumSize = new Size(10000, 10000);
 		base.ClientSize = this.ScaleSize(base.ClientSize.Width, base.ClientSize.Height);
@@ -452,7 +452,7 @@ public sealed class CfrmAddConnection : Form
 		int port;
 		if (this.tbName.Text.Trim().Length == 0 || CfrmAddConnection.Words(this.tbServer.Text).Count != 1 || !int.TryParse(this.tbPort.Text.Trim(), out port) || port < 1 || port > 65535)
 		{
-			AppUtilities.smethod_5(Localizer.smethod_2("CONNDETAILSMISSING", "Connection Details Missing"), Localizer.smethod_2("CONNDETAILSMISSINGDESC", "Please enter a name, one server address and a port from 1 to 65535."), false, null, null, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNDETAILSMISSING", "Connection Details Missing"), Localizer.smethod_2("CONNDETAILSMISSINGDESC", "Please enter a name, one server address and a port from 1 to 65535."), false, null, null, true, false, false, false, false, false);
 			return;
 		}
 		this.SaveFields();
@@ -460,7 +460,7 @@ public sealed class CfrmAddConnection : Form
 		if (this.bool_1)
 		{
 			int number = 1;
-			foreach (string folder in Directory.GetDirectories(AppUtilities.smethod_33()))
+			foreach (string folder in Directory.GetDirectories(AppUtilities.GetConnectionsFolder()))
 			{
 				int existing;
 				if (int.TryParse(Path.GetFileName(folder), out existing) && existing >= number)
@@ -469,8 +469,8 @@ public sealed class CfrmAddConnection : Form
 				}
 			}
 			key = number.ToString();
-			Directory.CreateDirectory(Path.Combine(AppUtilities.smethod_33(), key));
-			this.config.SetFilePath(Path.Combine(AppUtilities.smethod_33(), key, "config.conf"));
+			Directory.CreateDirectory(Path.Combine(AppUtilities.GetConnectionsFolder(), key));
+			this.config.SetFilePath(Path.Combine(AppUtilities.GetConnectionsFolder(), key, "config.conf"));
 		}
 		if (!this.config.SaveToFile())
 		{

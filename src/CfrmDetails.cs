@@ -43,7 +43,7 @@ public sealed class CfrmDetails : Form
 	{
 		InitializeComponent();
 		ApplyFonts();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			ScaleForDpi();
 		}
@@ -85,7 +85,7 @@ public sealed class CfrmDetails : Form
 
 	private void ScaleForDpi()
 	{
-		scaleFactor = AppUtilities.smethod_51();
+		scaleFactor = AppUtilities.GetDpiScale();
 		// Nothing is anchored to the right or bottom and the window keeps its size, so the
 		// controls are placed by ScaleControls alone.
 		MinimumSize = new Size(1, 1);

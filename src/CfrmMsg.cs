@@ -38,7 +38,7 @@ public sealed class CfrmMsg : Form
 		this.InitializeComponent();
 		this.ApplyFonts();
 		this.Localize();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			this.ScaleForDpi();
 		}
@@ -87,7 +87,7 @@ public sealed class CfrmMsg : Form
 
 	private void ScaleForDpi()
 	{
-		this.scaleFactor = AppUtilities.smethod_51();
+		this.scaleFactor = AppUtilities.GetDpiScale();
 		// Pin everything to the top-left before resizing the form. Otherwise the anchors would
 		// move or stretch controls before ScaleControls scales them. The real anchors are restored
 		// below.

@@ -71,7 +71,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 	{
 		InitializeComponent();
 		ApplyFonts();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			ScaleForDpi();
 		}
@@ -100,7 +100,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 
 	private void ScaleForDpi()
 	{
-		scaleFactor = AppUtilities.smethod_51();
+		scaleFactor = AppUtilities.GetDpiScale();
 		// Children are pinned Top|Left while the form grows, then their anchors are restored.
 		btnOK.Anchor = AnchorStyles.Top | AnchorStyles.Left;
 		btnCancel.Anchor = AnchorStyles.Top | AnchorStyles.Left;

@@ -58,7 +58,7 @@ public sealed class CfrmPassword : Form
 	{
 		InitializeComponent();
 		ApplyFonts();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			ScaleForDpi();
 		}
@@ -99,7 +99,7 @@ public sealed class CfrmPassword : Form
 
 	private void ScaleForDpi()
 	{
-		scaleFactor = AppUtilities.smethod_51();
+		scaleFactor = AppUtilities.GetDpiScale();
 		// Children are pinned Top|Left while the form grows, so the resize does not move or
 		// stretch them before ScaleControls positions them. The original anchors are restored
 		// afterwards.

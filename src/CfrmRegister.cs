@@ -62,7 +62,7 @@ public sealed class CfrmRegister : Form
 	{
 		InitializeComponent();
 		ApplyFonts();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			ScaleForDpi();
 		}
@@ -91,7 +91,7 @@ public sealed class CfrmRegister : Form
 
 	private void ScaleForDpi()
 	{
-		scaleFactor = AppUtilities.smethod_51();
+		scaleFactor = AppUtilities.GetDpiScale();
 		// Children are pinned Top|Left while the form grows, then their anchors are restored.
 		btnOK.Anchor = AnchorStyles.Top | AnchorStyles.Left;
 		btnCancel.Anchor = AnchorStyles.Top | AnchorStyles.Left;
@@ -199,13 +199,13 @@ public sealed class CfrmRegister : Form
 		string licenseKey = tbKey.Text;
 		if (!LicenseValidator.smethod_1(registrant, licenseKey, "viswin"))
 		{
-			AppUtilities.smethod_5(Localizer.smethod_2("INVALIDLIC", "Invalid License"), Localizer.smethod_2("INVALIDLICDESC", "The name and license key you entered are not valid. Please check that both are entered exactly as they were given to you and try again."), false, Location, Size, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDLIC", "Invalid License"), Localizer.smethod_2("INVALIDLICDESC", "The name and license key you entered are not valid. Please check that both are entered exactly as they were given to you and try again."), false, Location, Size, true, false, false, false, false, false);
 			return;
 		}
 		string licenseText = string.Format("(dp0\nS'{0}'\np1\nS'{1}'\np2\nsS'{2}'\np3\nS'{3}'\np4\ns.", "key", licenseKey, "name", registrant);
 		SettingsStore.smethod_9("License", LicenseDecoder.smethod_1(Encoding.UTF8.GetBytes(licenseText)));
-		SettingsStore.smethod_9("LastVUpdateCheck", AppUtilities.smethod_16(DateTime.Now.AddHours(-1)).ToString());
-		SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", AppUtilities.smethod_16(DateTime.Now.AddDays(-7)).ToString());
+		SettingsStore.smethod_9("LastVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddHours(-1)).ToString());
+		SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddDays(-7)).ToString());
 		CMainForm.ActiveForm.Tracker.LoadCheckTimes();
 		DialogResult = DialogResult.OK;
 		Close();

@@ -65,7 +65,7 @@ public sealed class CfrmServerImport : Form
 	{
 		InitializeComponent();
 		ApplyFonts();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			ScaleForDpi();
 		}
@@ -94,7 +94,7 @@ public sealed class CfrmServerImport : Form
 
 	private void ScaleForDpi()
 	{
-		scaleFactor = AppUtilities.smethod_51();
+		scaleFactor = AppUtilities.GetDpiScale();
 		// Children are pinned Top|Left while the form grows, then their anchors are restored.
 		btnOK.Anchor = AnchorStyles.Top | AnchorStyles.Left;
 		btnCancel.Anchor = AnchorStyles.Top | AnchorStyles.Left;
@@ -212,7 +212,7 @@ public sealed class CfrmServerImport : Form
 		Uri uri;
 		if (!Uri.TryCreate(address.Contains("://") ? address : "https://" + address, UriKind.Absolute, out uri))
 		{
-			AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDSERVERADDRESS", "Please enter the address of the server, for example https://vpn.example.com/client.ovpn."), false, Location, Size, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDSERVERADDRESS", "Please enter the address of the server, for example https://vpn.example.com/client.ovpn."), false, Location, Size, true, false, false, false, false, false);
 			return;
 		}
 		string fileName = Path.GetFileName(uri.LocalPath);
@@ -246,7 +246,7 @@ public sealed class CfrmServerImport : Form
 		bool imported = false;
 		try
 		{
-			imported = e.Error == null && AppUtilities.smethod_56((string)e.UserState, true, false);
+			imported = e.Error == null && AppUtilities.ImportFile((string)e.UserState, true, false);
 		}
 		catch (Exception)
 		{
@@ -254,12 +254,12 @@ public sealed class CfrmServerImport : Form
 		DeleteDownload();
 		if (imported)
 		{
-			AppUtilities.smethod_5(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, Location, Size, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, Location, Size, true, false, false, false, false, false);
 			DialogResult = DialogResult.OK;
 			Close();
 			return;
 		}
-		AppUtilities.smethod_5(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), (e.Error != null) ? e.Error.Message : Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+		AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), (e.Error != null) ? e.Error.Message : Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
 		label1.Text = Localizer.smethod_2("Enter the address of the server to import the connection from.", string.Empty);
 		tbAddress.Enabled = true;
 		btnOK.Enabled = true;

@@ -67,7 +67,7 @@ public sealed class CfrmUpdate : Form
 	{
 		InitializeComponent();
 		ApplyFonts();
-		if (AppUtilities.smethod_52())
+		if (AppUtilities.IsDpiScaled())
 		{
 			ScaleForDpi();
 		}
@@ -96,7 +96,7 @@ public sealed class CfrmUpdate : Form
 
 	private void ScaleForDpi()
 	{
-		scaleFactor = AppUtilities.smethod_51();
+		scaleFactor = AppUtilities.GetDpiScale();
 		// Children are pinned Top|Left while the form grows, then their anchors are restored.
 		Button[] buttons = new Button[] { btnDownload, btnCancelDownload, btnUpdateNow };
 		foreach (Button button in buttons)
@@ -272,7 +272,7 @@ public sealed class CfrmUpdate : Form
 	{
 		try
 		{
-			AppUtilities.smethod_6(releaseNotesUrl);
+			AppUtilities.OpenUrl(releaseNotesUrl);
 		}
 		catch (Exception)
 		{

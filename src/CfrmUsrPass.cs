@@ -55,7 +55,7 @@ public sealed class CfrmUsrPass : Form
     {
         this.InitializeComponent();
         this.ApplyFonts();
-        if (AppUtilities.smethod_52())
+        if (AppUtilities.IsDpiScaled())
         {
             this.ScaleForDpi();
         }
@@ -95,7 +95,7 @@ public sealed class CfrmUsrPass : Form
 
     private void ScaleForDpi()
     {
-        this.dpiScale = AppUtilities.smethod_51();
+        this.dpiScale = AppUtilities.GetDpiScale();
         // The anchors are dropped to Top|Left while the client area grows, so that the resize does
         // not move or stretch the controls before ScaleControls scales them. Otherwise they would
         // be shifted twice. The bottom anchors are put back afterwards.
@@ -282,7 +282,7 @@ public sealed class CfrmUsrPass : Form
         // accepted.
         if (username == string.Empty)
         {
-            AppUtilities.smethod_5(Localizer.smethod_2("USERNAMEEMPTY", "Username is empty"), Localizer.smethod_2("USERNAMEEMPTYDESC", "This connection requires a Username and Password to continue"), false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox(Localizer.smethod_2("USERNAMEEMPTY", "Username is empty"), Localizer.smethod_2("USERNAMEEMPTYDESC", "This connection requires a Username and Password to continue"), false, null, null, true, false, false, false, false, false);
         }
         else
         {

@@ -55,7 +55,7 @@ public struct GlassMargins
     this.SetFonts();
     // Scaling runs before ExtendGlass, because the glass margin reads this.scale. While scaling is
     // off, the scale stays 1.0.
-    if (AppUtilities.smethod_52())
+    if (AppUtilities.IsDpiScaled())
     {
       this.ApplyScaling();
     }
@@ -98,7 +98,7 @@ public struct GlassMargins
 
   private void ApplyScaling()
   {
-    this.scale = AppUtilities.smethod_51();
+    this.scale = AppUtilities.GetDpiScale();
     this.ResizeRedraw = true;
     // Min and max sizes are loosened first so the scaled client size below is not clamped to the
     // designer's limits. Afterwards the width is locked and only the height may grow.
@@ -286,7 +286,7 @@ public struct GlassMargins
     // Focus moves to the blank panel so the clicked button does not keep it. The constructor does
     // the same.
     this.panelBlank.Select();
-    AppUtilities.smethod_6("http://www.vendor.example/support/viswin_getting_started/");
+    AppUtilities.OpenUrl("http://www.vendor.example/support/viswin_getting_started/");
   }
 
   private void btnDocumentation_MouseEnter(object sender, EventArgs e)
@@ -334,7 +334,7 @@ public struct GlassMargins
   {
     base.TopMost = false;
     this.panelBlank.Select();
-    AppUtilities.smethod_6("http://www.vendor.example/support/");
+    AppUtilities.OpenUrl("http://www.vendor.example/support/");
   }
 
   /// <summary>

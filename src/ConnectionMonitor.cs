@@ -954,7 +954,7 @@ public class ConnectionMonitor
                 // neighbor and name data. Any failure here is ignored.
                 string[] arrayParams0 = new string[1];
                 arrayParams0[0] = "clearArpCache";
-                AppUtilities.smethod_61(arrayParams0, true);
+                AppUtilities.SendHelperCommand(arrayParams0, true);
                 System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo();
 			info.CreateNoWindow = true;
 			info.UseShellExecute = false;
@@ -1111,7 +1111,7 @@ public class ConnectionMonitor
 		{
 			// Result element 0 is the choice to stay disconnected, and element 1 is the choice to
 			// remember that choice.
-			var array2 = AppUtilities.smethod_5(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.smethod_2("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
+			var array2 = AppUtilities.ShowMessageBox(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.smethod_2("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
 			bool flag = (bool)array2[0];
 			bool flag2 = (bool)array2[1];
 			if (flag)
@@ -1148,7 +1148,7 @@ public class ConnectionMonitor
 		// An unset setting is treated the same as "Ask".
 		if (SettingsStore.smethod_8("ReconnectAfterDropOut") == string.Empty || SettingsStore.smethod_8("ReconnectAfterDropOut") == "Ask")
 		{
-			var array = AppUtilities.smethod_5(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.smethod_2("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
+			var array = AppUtilities.ShowMessageBox(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.smethod_2("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
 			bool num = (bool)array[1];
 			if (array[0].GetType() == typeof(bool) && (bool)array[0] == true)
 			{

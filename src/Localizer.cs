@@ -21,7 +21,7 @@ public static class Localizer
 	public static void smethod_0()
 	{
 		string code = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-		string path = Path.Combine(AppUtilities.smethod_29(), code + ".lproj", "Localizable.strings");
+		string path = Path.Combine(AppUtilities.GetResourcesFolder(), code + ".lproj", "Localizable.strings");
 		Dictionary<string, string> loaded = new Dictionary<string, string>();
 		if (code == "en" || !File.Exists(path))
 		{

@@ -86,7 +86,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         // The connection config is read from "config.conf" inside the connection's own folder
         // under the shared connections folder.
-        config = new AdapterNode(Path.Combine(AppUtilities.smethod_33(), notes, "config.conf"), true, null);
+        config = new AdapterNode(Path.Combine(AppUtilities.GetConnectionsFolder(), notes, "config.conf"), true, null);
 
         stopRequested = false;
         // When the DEBUG setting is on, every raw management and service line is copied to the
@@ -256,7 +256,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
     public void StartOpenVpn()
     {
-        string configFolder = Path.Combine(AppUtilities.smethod_33(), notes);
+        string configFolder = Path.Combine(AppUtilities.GetConnectionsFolder(), notes);
 
         // The proxy settings are [type, path or "auto", retry flag]. For HTTP or SOCKS, the
         // matching directive is written into the config before launch, or removed when no proxy
@@ -279,7 +279,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         if (proxyType == "HTTP")
         {
-            string[] proxyDetails = AppUtilities.smethod_43();
+            string[] proxyDetails = AppUtilities.GetSystemProxyAddress();
             if (proxyDetails != null)
             {
                 if (proxyPath == "auto")
@@ -308,7 +308,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         else if (proxyType == "SOCKS")
         {
-            string[] proxySocksUserDetails = AppUtilities.smethod_43();
+            string[] proxySocksUserDetails = AppUtilities.GetSystemProxyAddress();
             if (proxySocksUserDetails != null)
             {
                 config.SetOption("socks-proxy", string.Join(" ", new string[] { proxySocksUserDetails[0], proxySocksUserDetails[1] }));
@@ -340,7 +340,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         bool allowUnsafeCommands;
         try
         {
-            allowUnsafeCommands = File.Exists(AppUtilities.smethod_37());
+            allowUnsafeCommands = File.Exists(AppUtilities.GetUnsafeCommandsFlagPath());
         }
         catch (Exception)
         {
@@ -356,14 +356,14 @@ public sealed class OpenVpnConnection : ConnectionMonitor
                 string unsafeCommand = hasUnsafeCommand[1].ToString();
                 string title = Localizer.smethod_2("UNSAFECOMMANDFOUNDTITLE", "Error: Unsafe OpenVPN command detected");
                 string message = string.Format(Localizer.smethod_2("UNSAFECOMMANDFOUNDDESC", "The connection could not be started as an unsafe OpenVPN command ('{0}') is present. Unsafe commands are blocked to ensure the security of your computer. Please edit your connection and remove the command from under the Advanced tab, or turn on the \'Allow Unsafe OpenVPN commands\' option in the Advanced Preferences area."), unsafeCommand);
-                AppUtilities.smethod_5(title, message, false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
                 OnDisconnect();
                 return;
             }
         }
 
 
-        // Asks the service to start OpenVPN. If the pipe cannot be opened and smethod_60 returns
+        // Asks the service to start OpenVPN. If the pipe cannot be opened and WaitForHelperService returns
         // true, the request is tried once more. Otherwise stopRequested stops the connect loop.
         if (PipeClient.smethod_3(new string[]
 		{
@@ -377,7 +377,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				IsBackground = false
 			}.Start();
 		}
-		else if (AppUtilities.smethod_60())
+		else if (AppUtilities.WaitForHelperService())
 		{
 			if (PipeClient.smethod_3(new string[]
 			{
@@ -424,7 +424,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		{
 			if (proxySettings[0] == "HTTP" || proxySettings[0] == "SOCKS")
 			{
-				proxyDetails = AppUtilities.smethod_43();
+				proxyDetails = AppUtilities.GetSystemProxyAddress();
 			}
 		}
 		else
@@ -484,25 +484,25 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 	public void RunConnection()
 	{
-		AppendLog(AppUtilities.smethod_38() + AppUtilities.smethod_39(false, false));
-		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.smethod_2("RUNNINGON", "Running on {0}"), AppUtilities.smethod_41()));
+		AppendLog(AppUtilities.GetLogTimestamp() + AppUtilities.GetVersionText(false, false));
+		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.smethod_2("RUNNINGON", "Running on {0}"), AppUtilities.GetOsDescription()));
 
 		// If the before-connect script prints "ViscosityNoConnect", the attempt ends before any
 		// adapter or network change. The state is reset.
 		if (config.GetViscositySetting("beforeconnectedscript") != string.Empty && !RunBeforeConnectScript())
 		{
-			AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("BEFORESCRIPTDISCONNECT", "Before Connect script terminated connection attempt."));
+			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("BEFORESCRIPTDISCONNECT", "Before Connect script terminated connection attempt."));
 			SetState(ConnectionMonitor.StateDisconnected);
 			string title = string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName());
 			string message = string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName());
-			AppUtilities.smethod_7(title, message, 5000);
+			AppUtilities.ShowBalloonTip(title, message, 5000);
 			Reset();
 			return;
 		}
 
-		if (!AppUtilities.smethod_24() && CreateContext().UsesIpv6() && !Socket.OSSupportsIPv6)
+		if (!AppUtilities.IsVistaOrLater() && CreateContext().UsesIpv6() && !Socket.OSSupportsIPv6)
 		{
-			AppUtilities.smethod_61(new string[]
+			AppUtilities.SendHelperCommand(new string[]
 			{
 				"installIPv6"
 			}, true);
@@ -512,9 +512,9 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		// flag is cleared whether or not one was needed.
 		if (adapterMissing)
 		{
-			AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("NOADAPTERFOUNDLOG", "No associated network adapter was found, creating one. This process may take up to a minute or two."));
+			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("NOADAPTERFOUNDLOG", "No associated network adapter was found, creating one. This process may take up to a minute or two."));
 			new TapCreator(notes, -1, true).StartCreation(true);
-			AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("ADAPTERCREATEDLOG", "Network adapter created. Proceeding with connection attempt"));
+			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("ADAPTERCREATEDLOG", "Network adapter created. Proceeding with connection attempt"));
 			SetState(ConnectionMonitor.StateConnecting);
 		}
 		adapterMissing = false;
@@ -525,7 +525,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 			{
 				remoteAddress = config.GetOptionValues("dev-node")[0];
-				string interfaceResult = AppUtilities.smethod_46(remoteAddress, true, true);
+				string interfaceResult = AppUtilities.SetAdapterEnabled(remoteAddress, true, true);
 				// "NOSERVICE" is logged and sets Disconnected, but execution continues into the
 				// reachability check.
 				if (interfaceResult == "NOSERVICE")
@@ -550,7 +550,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					new TapCreator(notes, -1, true).StartCreation(true);
 					try
 					{
-						AppUtilities.smethod_61(new string[]
+						AppUtilities.SendHelperCommand(new string[]
 						{
 							"removeNetworkAdapter",
 							oldDevNode
@@ -562,7 +562,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 					{
 						remoteAddress = config.GetOptionValues("dev-node")[0];
-						interfaceResult = AppUtilities.smethod_46(remoteAddress, true, true);
+						interfaceResult = AppUtilities.SetAdapterEnabled(remoteAddress, true, true);
 					}
 					if (interfaceResult == "FAIL")
 					{
@@ -582,7 +582,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		else if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 		{
 			remoteAddress = config.GetOptionValues("dev-node")[0];
-			AppUtilities.smethod_46(remoteAddress, true, true);
+			AppUtilities.SetAdapterEnabled(remoteAddress, true, true);
 		}
 
 		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("REACHABLESTATUSLOGCHECK", "Checking reachability status of connection..."));
@@ -594,7 +594,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			SetState(ConnectionMonitor.StateDisconnected);
 			string title = string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName());
 			string message = string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName());
-			AppUtilities.smethod_7(title, message, 5000);
+			AppUtilities.ShowBalloonTip(title, message, 5000);
 			if (SettingsStore.smethod_8("globalDisconnectedScript") != string.Empty)
 			{
 				RunGlobalDisconnectedScript();
@@ -612,7 +612,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		// is started. The interface is deactivated first.
 		if (disconnectRequested)
 		{
-			AppUtilities.smethod_46(remoteAddress, false, true);
+			AppUtilities.SetAdapterEnabled(remoteAddress, false, true);
 			SetState(ConnectionMonitor.StateDisconnected);
 			return;
 		}
@@ -698,10 +698,10 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		byteCounts = new Dictionary<string, long>();
 		if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 		{
-            AppUtilities.smethod_46(config.GetOptionValues("dev-node")[0], false, true);
+            AppUtilities.SetAdapterEnabled(config.GetOptionValues("dev-node")[0], false, true);
 		}
 
-		AppUtilities.smethod_61(new string[]
+		AppUtilities.SendHelperCommand(new string[]
 		{
 			"restoreDNS",
 			adapter?.Id ?? string.Empty,
@@ -713,7 +713,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			List<string> domains = new List<string>();
 			domains.AddRange(CreateContext().GetDnsDomains());
 			domains.AddRange(pushedDomains);
-			AppUtilities.smethod_61(new string[]
+			AppUtilities.SendHelperCommand(new string[]
 			{
 				"removeDNSSuffixSearchList",
 				string.Join(",", domains.ToArray())
@@ -732,14 +732,14 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 		if (CMainForm.ActiveForm.GetActiveCount() <= 1 && SettingsStore.smethod_6("ResetNetOnDisconnect"))
 		{
-			AppUtilities.smethod_61(new string[]
+			AppUtilities.SendHelperCommand(new string[]
 			{
 				"resetNetworkInterfaces"
 			}, true);
 		}
 
 		SetState(ConnectionMonitor.StateDisconnected);
-		AppUtilities.smethod_7(string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName()), string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName()), 5000);
+		AppUtilities.ShowBalloonTip(string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName()), string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName()), 5000);
 		Reset();
 	}
 
@@ -767,7 +767,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
         {
-            AppUtilities.smethod_46(config.GetOptionValues("dev-node")[0], false, true);
+            AppUtilities.SetAdapterEnabled(config.GetOptionValues("dev-node")[0], false, true);
         }
     }
 
@@ -785,7 +785,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.GetViscositySetting("beforeconnectedscript"));
+                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), notes, config.GetViscositySetting("beforeconnectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -890,7 +890,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.GetViscositySetting("connectedscript"));
+                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), notes, config.GetViscositySetting("connectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -980,7 +980,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.smethod_33(), notes, config.GetViscositySetting("disconnectedscript"));
+                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), notes, config.GetViscositySetting("disconnectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -1125,8 +1125,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 				if (addressMissing)
 				{
-					AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("DHCPFAILURE", "Detected a failure in DHCP setup, Viscosity will attempt to configure the network interface."));
-					AppUtilities.smethod_61(new string[]
+					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("DHCPFAILURE", "Detected a failure in DHCP setup, Viscosity will attempt to configure the network interface."));
+					AppUtilities.SendHelperCommand(new string[]
 					{
 						"setIPv4AddressInfo",
 						adapter.Id,
@@ -1135,7 +1135,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						null,
 						string.Join(",", pushedDnsServers.ToArray())
 					}, true);
-					AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("DHCPFAILUREROUTES", "Configuring Routes. The following routes will be repaired:"));
+					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("DHCPFAILUREROUTES", "Configuring Routes. The following routes will be repaired:"));
 					List<string> routesToRepair = new List<string>();
 					foreach (string route in pushedRoutes)
 					{
@@ -1148,13 +1148,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					// The pause gives the address change time to apply before routes that depend
 					// on it are added.
 					Thread.Sleep(2000);
-					AppUtilities.smethod_61(new string[]
+					AppUtilities.SendHelperCommand(new string[]
 					{
 						"setupRoutesAfterFail",
-						AppUtilities.smethod_63(routesToRepair.ToArray()),
+						AppUtilities.JoinRoutes(routesToRepair.ToArray()),
 						interfaceIndex.ToString()
 					}, true);
-					AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("DHCPFAILURESETUP", "Network Interface configured by Viscosity, please check your connectivity."));
+					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("DHCPFAILURESETUP", "Network Interface configured by Viscosity, please check your connectivity."));
 				}
 			}
 
@@ -1165,7 +1165,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				List<string> dnsServers = new List<string>(pushedDnsOptions);
 				dnsServers.AddRange(CreateContext().DnsServersIpv6);
 				dnsServers = dnsServers.Distinct<string>().ToList<string>();
-				AppUtilities.smethod_61(new string[]
+				AppUtilities.SendHelperCommand(new string[]
 				{
 					"setIPv6DNSServers",
 					(adapter != null) ? adapter.Name : string.Empty,
@@ -1183,7 +1183,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				// The suffix list is applied only when there are at least two distinct domains.
 				if (domains.Count > 1)
 				{
-					AppUtilities.smethod_61(new string[]
+					AppUtilities.SendHelperCommand(new string[]
 					{
 						"addDNSSuffixSearchList",
 						string.Join(",", domains.ToArray()),
@@ -1194,7 +1194,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 			if (!SettingsStore.smethod_6("SimultaneousDNS"))
 			{
-				AppUtilities.smethod_61(new string[]
+				AppUtilities.SendHelperCommand(new string[]
 				{
 					"setupDNS",
 					(adapter != null) ? adapter.Id : string.Empty,
@@ -1205,7 +1205,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 			if (adapter == null)
 			{
-				AppendLog(AppUtilities.smethod_38() + Localizer.smethod_2("Unable to locate adapter used for this connection.", string.Empty));
+				AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("Unable to locate adapter used for this connection.", string.Empty));
 			}
 
 			// The one-second status timer starts only on CONNECTED. It polls addresses and
@@ -1229,7 +1229,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			{
 				message = string.Format(Localizer.smethod_2("GROWLCONNECTEDDESCIP", "The connection {0} has connected with an IP address of {1}."), GetDisplayName(), GetAddressSummary());
 			}
-			AppUtilities.smethod_7(title, message, 5000);
+			AppUtilities.ShowBalloonTip(title, message, 5000);
 
 			if (SettingsStore.smethod_8("globalConnectedScript") != string.Empty)
 			{
@@ -1248,7 +1248,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		else if (stateName == "RECONNECTING")
 		{
 			SetState(ConnectionMonitor.StateConnecting);
-			AppUtilities.smethod_61(new string[]
+			AppUtilities.SendHelperCommand(new string[]
 			{
 				"restoreDNS",
 				(adapter != null) ? adapter.Id : string.Empty,
@@ -1260,7 +1260,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				List<string> domains = new List<string>();
 				domains.AddRange(CreateContext().GetDnsDomains());
 				domains.AddRange(pushedDomains);
-				AppUtilities.smethod_61(new string[]
+				AppUtilities.SendHelperCommand(new string[]
 				{
 					"removeDNSSuffixSearchList",
 					string.Join(",", domains.ToArray())
@@ -1805,7 +1805,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					string title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 					string message = Localizer.smethod_2("VERFAILEDPKCS11DESC", "The saved password for your PKCS#11 device was rejected. Your saved password has been reset. Multiple incorrect password attempts could potentially lock your token preventing further use. Please reconnect to try again.");
 					OnDisconnect();
-					AppUtilities.smethod_5(title, message, false, null, null, true, false, false, false, false, false);
+					AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 				}
 				if (parts[2].Contains("CKR_PIN_LOCKED"))
 				{
@@ -1813,7 +1813,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					string title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 					string message = Localizer.smethod_2("VERFAILEDPKCS11LOCKEDDESC", "The PKCS#11 device you are attempting to use is locked. Please contact your device provider for further assistance.");
 					OnDisconnect();
-					AppUtilities.smethod_5(title, message, false, null, null, true, false, false, false, false, false);
+					AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 				}
 			}
 
@@ -1942,7 +1942,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					}
 					if (!string.IsNullOrEmpty(title))
 					{
-						AppUtilities.smethod_5(title, message, false, null, null, true, false, false, false, false, false);
+						AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 					}
 				}
 				else if (!challengePending)
@@ -2204,7 +2204,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					message = Localizer.smethod_2("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
 					CredentialStore.smethod_7(authType, notes);
 				}
-				AppUtilities.smethod_5(title, message, false, null, null, true, false, false, false, false, false);
+				AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 			}
 		}
 		else if (command == "PUSH-OPTION" && parts.Length > 2 && parts[0].EndsWith("dhcp-option"))
@@ -2411,6 +2411,6 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             Thread.Sleep(1000);
         }
 
-        AppUtilities.smethod_61(new string[] { "killOpenVPNProcess", pid.ToString() }, true);
+        AppUtilities.SendHelperCommand(new string[] { "killOpenVPNProcess", pid.ToString() }, true);
     }
 }

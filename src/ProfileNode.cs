@@ -284,14 +284,14 @@ public sealed class ProfileNode
 			}
 			try
 			{
-				AppUtilities.smethod_61(new string[] { "removeNetworkAdapter", obj.CreateContext().GetOptionValues("dev-node")[0] }, false);
+				AppUtilities.SendHelperCommand(new string[] { "removeNetworkAdapter", obj.CreateContext().GetOptionValues("dev-node")[0] }, false);
 			}
 			catch (Exception)
 			{
 			}
 			try
 			{
-				Directory.Delete(Path.Combine(AppUtilities.smethod_33(), node.GetProfileKey()), recursive: true);
+				Directory.Delete(Path.Combine(AppUtilities.GetConnectionsFolder(), node.GetProfileKey()), recursive: true);
 			}
 			catch (Exception)
 			{

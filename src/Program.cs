@@ -24,11 +24,11 @@ public static class Program
 		{
 			if (args[1] == "EnaBle")
 			{
-				File.WriteAllText(AppUtilities.smethod_37(), string.Empty);
+				File.WriteAllText(AppUtilities.GetUnsafeCommandsFlagPath(), string.Empty);
 			}
 			else if (args[1] == "DisaBle")
 			{
-				File.Delete(AppUtilities.smethod_37());
+				File.Delete(AppUtilities.GetUnsafeCommandsFlagPath());
 			}
 			return;
 		}

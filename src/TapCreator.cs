@@ -60,7 +60,7 @@ internal sealed class TapCreator{
                 adapter.SaveToFile();
             } catch (Exception err) {
                 c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.smethod_2("Failed to create adapter.", string.Empty));
-                AppUtilities.smethod_61(new [] { "removeNetworkAdapter", retval }, true);
+                AppUtilities.SendHelperCommand(new [] { "removeNetworkAdapter", retval }, true);
             }
         }
         foreach (OpenVpnConnection cc in new List<OpenVpnConnection>(CMainForm.Connections.Values)) {
@@ -70,7 +70,7 @@ internal sealed class TapCreator{
                 cc.SetAutoReconnect(false);
                 cc.OnConnect();
                 if (cc.CreateContext().GetOptionValues("dev-node") != null && cc.CreateContext().GetOptionValues("dev-node").Count > 0) {
-                    AppUtilities.smethod_46(cc.CreateContext().GetOptionValues("dev-node")[0],true,true);
+                    AppUtilities.SetAdapterEnabled(cc.CreateContext().GetOptionValues("dev-node")[0],true,true);
                 }
             }
         }

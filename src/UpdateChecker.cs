@@ -47,7 +47,7 @@ internal sealed class UpdateChecker
 			this.lastSuccessfulCheck = 0L;
 			this.SaveCheckTimes();
 		}
-		if (this.lastCheck > AppUtilities.smethod_16(DateTime.Now) || this.lastSuccessfulCheck > AppUtilities.smethod_16(DateTime.Now))
+		if (this.lastCheck > AppUtilities.ToUnixTime(DateTime.Now) || this.lastSuccessfulCheck > AppUtilities.ToUnixTime(DateTime.Now))
 		{
 			this.lastSuccessfulCheck = 0L;
 			this.lastCheck = 0L;
@@ -71,16 +71,16 @@ internal sealed class UpdateChecker
 
 	private long GetInitialDelaySeconds()
 	{
-		if (this.lastSuccessfulCheck > AppUtilities.smethod_16(DateTime.Now) || this.lastCheck > AppUtilities.smethod_16(DateTime.Now))
+		if (this.lastSuccessfulCheck > AppUtilities.ToUnixTime(DateTime.Now) || this.lastCheck > AppUtilities.ToUnixTime(DateTime.Now))
 		{
-			this.lastSuccessfulCheck = (this.lastCheck = AppUtilities.smethod_16(DateTime.Now));
+			this.lastSuccessfulCheck = (this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now));
 			this.SaveCheckTimes();
 		}
-		long num = this.lastCheck + 3600L - AppUtilities.smethod_16(DateTime.Now);
+		long num = this.lastCheck + 3600L - AppUtilities.ToUnixTime(DateTime.Now);
 		long result;
 		if (num <= 0L)
 		{
-			num = this.lastSuccessfulCheck + 604800L - AppUtilities.smethod_16(DateTime.Now);
+			num = this.lastSuccessfulCheck + 604800L - AppUtilities.ToUnixTime(DateTime.Now);
 			if (num <= 0L)
 			{
 				result = 300L;
@@ -92,7 +92,7 @@ internal sealed class UpdateChecker
 		}
 		else if (this.lastSuccessfulCheck == this.lastCheck)
 		{
-			num = this.lastSuccessfulCheck + 604800L - AppUtilities.smethod_16(DateTime.Now) + 1L;
+			num = this.lastSuccessfulCheck + 604800L - AppUtilities.ToUnixTime(DateTime.Now) + 1L;
 			result = num;
 		}
 		else
@@ -105,15 +105,15 @@ internal sealed class UpdateChecker
 	private bool ShouldCheck(bool connectedViaTunnel)
 	{
 		bool result;
-		if (AppUtilities.smethod_16(DateTime.Now) - this.lastCheck <= 3600L)
+		if (AppUtilities.ToUnixTime(DateTime.Now) - this.lastCheck <= 3600L)
 		{
 			result = false;
 		}
 		else if (connectedViaTunnel)
 		{
-			result = (AppUtilities.smethod_16(DateTime.Now) - this.lastSuccessfulCheck >= 604800L);
+			result = (AppUtilities.ToUnixTime(DateTime.Now) - this.lastSuccessfulCheck >= 604800L);
 		}
-		else if (AppUtilities.smethod_16(DateTime.Now) - this.lastSuccessfulCheck >= 1209600L)
+		else if (AppUtilities.ToUnixTime(DateTime.Now) - this.lastSuccessfulCheck >= 1209600L)
 		{
 			if (this.lastCheck != 0L)
 			{
@@ -121,8 +121,8 @@ internal sealed class UpdateChecker
 			}
 			else
 			{
-				this.lastCheck = AppUtilities.smethod_16(DateTime.Now.AddHours(-1.0));
-				this.lastSuccessfulCheck = AppUtilities.smethod_16(DateTime.Now.AddDays(-7.0));
+				this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now.AddHours(-1.0));
+				this.lastSuccessfulCheck = AppUtilities.ToUnixTime(DateTime.Now.AddDays(-7.0));
 				this.SaveCheckTimes();
 				result = false;
 			}
@@ -251,7 +251,7 @@ internal sealed class UpdateChecker
 		{
 			if (!this.primaryAttempt)
 			{
-				AppUtilities.smethod_61(new string[]
+				AppUtilities.SendHelperCommand(new string[]
 				{
 					"stripHostsFile"
 				}, true);
@@ -292,13 +292,13 @@ internal sealed class UpdateChecker
 			else
 			{
 				this.primaryAttempt = true;
-				this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
+				this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now);
 				this.SaveCheckTimes();
 				this.checkTimer.Change(3600000, 3600000);
 			}
 			return;
 		}
-		this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
+		this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now);
 		this.primaryAttempt = true;
 		if (status != 1 && status != 0)
 		{
@@ -306,7 +306,7 @@ internal sealed class UpdateChecker
 			this.checkTimer.Change(3600000, 3600000);
 			return;
 		}
-		this.lastSuccessfulCheck = AppUtilities.smethod_16(DateTime.Now);
+		this.lastSuccessfulCheck = AppUtilities.ToUnixTime(DateTime.Now);
 		this.SaveCheckTimes();
 		if (status == 1)
 		{

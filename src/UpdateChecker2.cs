@@ -19,7 +19,7 @@ public sealed class UpdateChecker2
 		this.updateForm.btnCancelDownload.Click += this.OnCancelDownloadClicked;
 		this.updateForm.btnDownload.Click += this.DownloadUpdate;
 		this.updateForm.btnUpdateNow.Click += this.OnUpdateNowClicked;
-		this.publicKeyPath = Path.Combine(AppUtilities.smethod_29(), "update.public");
+		this.publicKeyPath = Path.Combine(AppUtilities.GetResourcesFolder(), "update.public");
 		this.autoCheck = false;
 		try
 		{
@@ -27,7 +27,7 @@ public sealed class UpdateChecker2
 		}
 		catch (Exception)
 		{
-			this.lastCheck = AppUtilities.smethod_16(new DateTime(2010, 1, 1));
+			this.lastCheck = AppUtilities.ToUnixTime(new DateTime(2010, 1, 1));
 			// Only this time is saved: the successful one is not read yet.
 			SettingsStore.smethod_9("LastUpdateCheck", this.lastCheck.ToString());
 		}
@@ -37,7 +37,7 @@ public sealed class UpdateChecker2
 		}
 		catch (Exception)
 		{
-			this.lastSuccessfulCheck = AppUtilities.smethod_16(new DateTime(2010, 1, 1));
+			this.lastSuccessfulCheck = AppUtilities.ToUnixTime(new DateTime(2010, 1, 1));
 			this.SaveCheckTimes();
 		}
 		this.timerCallback = this.OnTimer;
@@ -51,16 +51,16 @@ public sealed class UpdateChecker2
 
 	private long GetSecondsUntilNextCheck()
 	{
-		if (this.lastSuccessfulCheck > AppUtilities.smethod_16(DateTime.Now) || this.lastCheck > AppUtilities.smethod_16(DateTime.Now))
+		if (this.lastSuccessfulCheck > AppUtilities.ToUnixTime(DateTime.Now) || this.lastCheck > AppUtilities.ToUnixTime(DateTime.Now))
 		{
-			this.lastSuccessfulCheck = (this.lastCheck = AppUtilities.smethod_16(DateTime.Now));
+			this.lastSuccessfulCheck = (this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now));
 			this.SaveCheckTimes();
 		}
-		long num = this.lastCheck + 3600L - AppUtilities.smethod_16(DateTime.Now);
+		long num = this.lastCheck + 3600L - AppUtilities.ToUnixTime(DateTime.Now);
 		long num2;
 		if (num <= 0L)
 		{
-			num = this.lastSuccessfulCheck + 86400L - AppUtilities.smethod_16(DateTime.Now);
+			num = this.lastSuccessfulCheck + 86400L - AppUtilities.ToUnixTime(DateTime.Now);
 			if (num <= 0L)
 			{
 				num2 = 3600L;
@@ -72,7 +72,7 @@ public sealed class UpdateChecker2
 		}
 		else if (this.lastSuccessfulCheck == this.lastCheck)
 		{
-			num = this.lastSuccessfulCheck + 86400L - AppUtilities.smethod_16(DateTime.Now) + 1L;
+			num = this.lastSuccessfulCheck + 86400L - AppUtilities.ToUnixTime(DateTime.Now) + 1L;
 			num2 = num;
 		}
 		else
@@ -84,7 +84,7 @@ public sealed class UpdateChecker2
 
 	private bool IsCheckDue()
 	{
-		return AppUtilities.smethod_16(DateTime.Now) - this.lastSuccessfulCheck >= 86400L && AppUtilities.smethod_16(DateTime.Now) - this.lastCheck >= 3600L;
+		return AppUtilities.ToUnixTime(DateTime.Now) - this.lastSuccessfulCheck >= 86400L && AppUtilities.ToUnixTime(DateTime.Now) - this.lastCheck >= 3600L;
 	}
 
 	public void SetAutoCheck(bool bool_3)
@@ -143,9 +143,9 @@ public sealed class UpdateChecker2
 			xmlDocument.XmlResolver = null;
 			xmlDocument.LoadXml(text);
 			this.signature = xmlDocument.SelectSingleNode("update/app/info").Attributes["dsaSig"].Value;
-			Version currentVersion = new Version(AppUtilities.smethod_40());
+			Version currentVersion = new Version(AppUtilities.GetVersion());
 			Version version = new Version(xmlDocument.SelectSingleNode("update/app/info").Attributes["version"].Value);
-			this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
+			this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now);
 			this.lastSuccessfulCheck = this.lastCheck;
 			this.SaveCheckTimes();
 			this.timer.Change(this.GetSecondsUntilNextCheck() * 1000L, 3600000L);
@@ -160,12 +160,12 @@ public sealed class UpdateChecker2
 		}
 		catch (Exception ex)
 		{
-			this.lastCheck = AppUtilities.smethod_16(DateTime.Now);
+			this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now);
 			this.SaveCheckTimes();
 			this.timer.Change(3600000, 3600000);
 			if (this.manualCheck)
 			{
-				CMainForm.ActiveForm.Invoke(new Action(() => AppUtilities.smethod_5(Localizer.smethod_2("UPDATECHECKFAILED", "Unable to Check for Updates"), ex.Message, false, null, null, true, false, false, false, false, false)));
+				CMainForm.ActiveForm.Invoke(new Action(() => AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATECHECKFAILED", "Unable to Check for Updates"), ex.Message, false, null, null, true, false, false, false, false, false)));
 				this.manualCheck = false;
 			}
 			return false;
@@ -178,7 +178,7 @@ public sealed class UpdateChecker2
 		this.webClient = new WebClient();
 		this.webClient.DownloadProgressChanged += this.OnDownloadProgressChanged;
 		this.webClient.DownloadFileCompleted += this.OnDownloadFileCompleted;
-		string text = AppUtilities.smethod_11();
+		string text = AppUtilities.GetDownloadFolder();
 		if (text != null)
 		{
 			this.downloadPath = Path.Combine(text, this.installerUrl.Split(new char[]
@@ -206,7 +206,7 @@ public sealed class UpdateChecker2
 		catch (Exception ex)
 		{
 			this.updateForm.Close();
-			AppUtilities.smethod_5(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), ex.Message, false, null, null, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), ex.Message, false, null, null, true, false, false, false, false, false);
 		}
 	}
 
@@ -235,7 +235,7 @@ public sealed class UpdateChecker2
 		else
 		{
 			this.updateForm.Close();
-			AppUtilities.smethod_5(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDCORRUPT", "The downloaded update is either corrupt or incomplete. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDCORRUPT", "The downloaded update is either corrupt or incomplete. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
 			return;
 		}
 		if (flag2)
@@ -244,7 +244,7 @@ public sealed class UpdateChecker2
 			return;
 		}
 		this.updateForm.Close();
-		AppUtilities.smethod_5(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDVERIFYFAIL", "The downloaded update was unable to be verified. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
+		AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDVERIFYFAIL", "The downloaded update was unable to be verified. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
 	}
 
 	public void OnUpdateNowClicked(object sender, EventArgs e)
@@ -269,8 +269,8 @@ public sealed class UpdateChecker2
 		}
 		ProcessStartInfo processStartInfo = new ProcessStartInfo();
 		processStartInfo.FileName = this.downloadPath;
-		processStartInfo.Arguments = string.Format("/SILENT /SP- /DIR=\"{0}\"", AppUtilities.smethod_31());
-		if (!AppUtilities.smethod_24())
+		processStartInfo.Arguments = string.Format("/SILENT /SP- /DIR=\"{0}\"", AppUtilities.GetProgramFolder());
+		if (!AppUtilities.IsVistaOrLater())
 		{
 			WindowsIdentity current = WindowsIdentity.GetCurrent();
 			WindowsPrincipal windowsPrincipal = new WindowsPrincipal(current);
@@ -287,21 +287,21 @@ public sealed class UpdateChecker2
 		{
 			try
 			{
-				if (!this.downloadPath.StartsWith(AppUtilities.smethod_26()))
+				if (!this.downloadPath.StartsWith(AppUtilities.GetInstallerCopyFolder()))
 				{
-					string text = Path.Combine(AppUtilities.smethod_26(), "ViscUpdate.exe");
+					string text = Path.Combine(AppUtilities.GetInstallerCopyFolder(), "ViscUpdate.exe");
 					File.Copy(this.downloadPath, text, true);
 					processStartInfo.FileName = text;
 					Process.Start(processStartInfo);
 				}
 				else
 				{
-					AppUtilities.smethod_5("Unable to update", "The update was unable to be started due to the following error - " + ex.Message + "\r\nPlease try running the update manually located at " + this.downloadPath, false, null, null, true, false, false, false, false, false);
+					AppUtilities.ShowMessageBox("Unable to update", "The update was unable to be started due to the following error - " + ex.Message + "\r\nPlease try running the update manually located at " + this.downloadPath, false, null, null, true, false, false, false, false, false);
 				}
 			}
 			catch (Exception)
 			{
-				AppUtilities.smethod_5("Unable to update", "The update was unable to be started due to the following error - " + ex.Message + "\r\nPlease try running the update manually located at " + this.downloadPath, false, null, null, true, false, false, false, false, false);
+				AppUtilities.ShowMessageBox("Unable to update", "The update was unable to be started due to the following error - " + ex.Message + "\r\nPlease try running the update manually located at " + this.downloadPath, false, null, null, true, false, false, false, false, false);
 			}
 		}
 	}
@@ -368,7 +368,7 @@ public sealed class UpdateChecker2
 
 	private static void ShowNoUpdatesFound()
 	{
-		AppUtilities.smethod_5(Localizer.smethod_2("No Updates Found", string.Empty), Localizer.smethod_2("There are no updates available at this time", string.Empty), false, null, null, true, false, false, false, false, false);
+		AppUtilities.ShowMessageBox(Localizer.smethod_2("No Updates Found", string.Empty), Localizer.smethod_2("There are no updates available at this time", string.Empty), false, null, null, true, false, false, false, false, false);
 	}
 
 	private string feedUrl;

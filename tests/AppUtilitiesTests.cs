@@ -18,8 +18,8 @@ public class AppUtilitiesTests
 		{
 			Directory.Delete(expected, true);
 		}
-		Assert.Equal(expected, AppUtilities.smethod_33());
+		Assert.Equal(expected, AppUtilities.GetConnectionsFolder());
 		Assert.True(Directory.Exists(expected));
-		Assert.Equal(Path.Combine(AppUtilities.smethod_31(), "Resources", "sp.config"), AppUtilities.smethod_37());
+		Assert.Equal(Path.Combine(AppUtilities.GetProgramFolder(), "Resources", "sp.config"), AppUtilities.GetUnsafeCommandsFlagPath());
 	}
 }

@@ -42,17 +42,17 @@ public class CommandLineTests
 	public void ElevatedHelperSetsTheUnsafeCommandsFileOnlyForItsExactWords()
 	{
 		Program.Main(new[] { "setBypassUnsafeCommands", "EnaBle" });
-		Assert.True(File.Exists(AppUtilities.smethod_37()));
+		Assert.True(File.Exists(AppUtilities.GetUnsafeCommandsFlagPath()));
 		Program.Main(new[] { "setBypassUnsafeCommands", "disable" });
-		Assert.True(File.Exists(AppUtilities.smethod_37()));
+		Assert.True(File.Exists(AppUtilities.GetUnsafeCommandsFlagPath()));
 		Program.Main(new[] { "setBypassUnsafeCommands", "DisaBle" });
-		Assert.False(File.Exists(AppUtilities.smethod_37()));
+		Assert.False(File.Exists(AppUtilities.GetUnsafeCommandsFlagPath()));
 	}
 
 	private static Process Start(string home, string user, string arguments)
 	{
 		// The program beside the tests, not xunit's shadow copy, which lacks its .config file.
-		ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppUtilities.smethod_31(), "VpnClient.exe") + "\" " + arguments);
+		ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppUtilities.GetProgramFolder(), "VpnClient.exe") + "\" " + arguments);
 		info.UseShellExecute = false;
 		info.RedirectStandardOutput = arguments.Length > 0;
 		info.EnvironmentVariables["USER"] = user;

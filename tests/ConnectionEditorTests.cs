@@ -37,7 +37,7 @@ public class ConnectionEditorTests
 			editor.btnOK.PerformClick();
 			Assert.Equal(DialogResult.OK, editor.DialogResult);
 		}
-		AdapterNode saved = Directory.GetDirectories(AppUtilities.smethod_33())
+		AdapterNode saved = Directory.GetDirectories(AppUtilities.GetConnectionsFolder())
 			.Select(folder => new AdapterNode(Path.Combine(folder, "config.conf")))
 			.Single(profile => profile.GetViscositySetting("name") == name);
 		int number;
@@ -63,7 +63,7 @@ public class ConnectionEditorTests
 	{
 		string original = "#viscosity name Home\n#viscosity systemproxy HTTP auto True\nclient\ndev tap0\nremote home.example.net 1194 udp\nremote backup.example.net 1195 tcp\nca ca.crt\ndhcp-option DNS 192.168.1.1\nverb 3\n";
 		CMainForm form = TestProgram.Start(original);
-		string path = Path.Combine(AppUtilities.smethod_33(), "1", "config.conf");
+		string path = Path.Combine(AppUtilities.GetConnectionsFolder(), "1", "config.conf");
 		int rowHash = (int)form.dgvConnections.Rows[0].Cells[3].Value;
 		AdapterNode config = CMainForm.Connections["1"].CreateContext();
 		using (CfrmAddConnection editor = new CfrmAddConnection())

@@ -69,7 +69,7 @@ public class ConnectionListTests
 		};
 		timer.Start();
 		Call(form, "btnRemove_Click", null, EventArgs.Empty);
-		Assert.False(Directory.Exists(Path.Combine(AppUtilities.smethod_33(), "1")) || CMainForm.Connections.ContainsKey("1"));
+		Assert.False(Directory.Exists(Path.Combine(AppUtilities.GetConnectionsFolder(), "1")) || CMainForm.Connections.ContainsKey("1"));
 		Assert.Equal(new[] { "Bravo" }, form.dgvConnections.Rows.Cast<DataGridViewRow>().Select((DataGridViewRow row) => (string)row.Cells[1].Value));
 		CredentialStore.smethod_0();
 		Assert.Null(CredentialStore.smethod_2("127.0.0.1", "11921"));

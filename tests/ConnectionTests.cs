@@ -25,7 +25,7 @@ public class ConnectionTests : IDisposable
 		// One self-signed certificate serves as the CA, the server's and the client's certificate.
 		Run("openssl", "req -x509 -newkey ec -pkeyopt ec_paramgen_curve:prime256v1 -nodes -days 1 -subj /CN=test -keyout " + pki + "/key.pem -out " + pki + "/cert.pem").WaitForExit();
 		// The stand-in is built with the tests: tests/bin/<configuration>/net48 -> stubs/HelperService/bin/...
-		string bin = AppUtilities.smethod_31().Replace(Path.Combine("tests", "bin"), Path.Combine("stubs", "HelperService", "bin"));
+		string bin = AppUtilities.GetProgramFolder().Replace(Path.Combine("tests", "bin"), Path.Combine("stubs", "HelperService", "bin"));
 		helper = Run("mono", "\"" + Path.Combine(bin, "HelperService.exe") + "\" 60");
 	}
 

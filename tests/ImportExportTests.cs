@@ -32,12 +32,12 @@ public class ImportExportTests
 
 	private static string Read(string key, string file)
 	{
-		return File.ReadAllText(Path.Combine(AppUtilities.smethod_33(), key, file));
+		return File.ReadAllText(Path.Combine(AppUtilities.GetConnectionsFolder(), key, file));
 	}
 
 	private static List<string> Keys()
 	{
-		return Directory.GetDirectories(AppUtilities.smethod_33()).Select(Path.GetFileName).ToList();
+		return Directory.GetDirectories(AppUtilities.GetConnectionsFolder()).Select(Path.GetFileName).ToList();
 	}
 
 	private static string Import(string path, bool viaFile)
@@ -45,7 +45,7 @@ public class ImportExportTests
 		List<string> before = Keys();
 		int row;
 		string key;
-		Assert.True(viaFile ? AppUtilities.smethod_56(path, true, false) : AppUtilities.smethod_58(path, out row, out key, false, false, false, false, null, true));
+		Assert.True(viaFile ? AppUtilities.ImportFile(path, true, false) : AppUtilities.ImportConfig(path, out row, out key, false, false, false, false, null, true));
 		return Keys().Except(before).Single();
 	}
 
@@ -72,11 +72,11 @@ public class ImportExportTests
 	{
 		Write("root.pem", "CA FILE");
 		string key = Import(Write("home.conf", "client\nremote 10.0.0.1 443 tcp\nca root.pem\n<key>\nKEY TEXT\n</key>\n"), true);
-		AppUtilities.smethod_53(key, Path.Combine(folder, "Home.visc"));
-		AppUtilities.smethod_54(key, "Home", Path.Combine(folder, "Home.visz"));
+		AppUtilities.ExportConnection(key, Path.Combine(folder, "Home.visc"));
+		AppUtilities.ExportConnectionZipped(key, "Home", Path.Combine(folder, "Home.visz"));
 		string[] copies =
 		{
-			Import(Path.Combine(AppUtilities.smethod_33(), key, "config.conf"), false),
+			Import(Path.Combine(AppUtilities.GetConnectionsFolder(), key, "config.conf"), false),
 			Import(Path.Combine(folder, "Home.visc", "config.conf"), true),
 			Import(Path.Combine(folder, "Home.visz"), true)
 		};
@@ -129,7 +129,7 @@ public class ImportExportTests
 				}
 			};
 			timer.Start();
-			AppUtilities.smethod_59(folder);
+			AppUtilities.ImportFolder(folder);
 		}
 		Assert.Equal(2, Keys().Except(before).Count());
 		Assert.Contains("imported", shown);
@@ -139,9 +139,9 @@ public class ImportExportTests
 	public void ServerAndRemotelessConfigsAreRefusedAndLeaveNothing()
 	{
 		List<string> before = Keys();
-		Assert.False(AppUtilities.smethod_56(Write("server.ovpn", "server 10.8.0.0 255.255.255.0\nremote x.example.com\n<ca>\nCA\n</ca>\n"), true, false));
-		Assert.False(AppUtilities.smethod_56(Write("local.conf", "client\ndev tun\n"), true, false));
-		Assert.False(AppUtilities.smethod_56(Write("missing.ovpn", "remote y.example.com\nca absent.crt\n"), true, false));
+		Assert.False(AppUtilities.ImportFile(Write("server.ovpn", "server 10.8.0.0 255.255.255.0\nremote x.example.com\n<ca>\nCA\n</ca>\n"), true, false));
+		Assert.False(AppUtilities.ImportFile(Write("local.conf", "client\ndev tun\n"), true, false));
+		Assert.False(AppUtilities.ImportFile(Write("missing.ovpn", "remote y.example.com\nca absent.crt\n"), true, false));
 		Assert.Equal(before, Keys());
 	}
 }

@@ -9,7 +9,7 @@ public class LocalizerTests
 	[Fact]
 	public void LoadedTranslationIsUsedElseTheDefaultElseTheKey()
 	{
-		string folder = Path.Combine(AppUtilities.smethod_29(), "lv.lproj");
+		string folder = Path.Combine(AppUtilities.GetResourcesFolder(), "lv.lproj");
 		Directory.CreateDirectory(folder);
 		File.WriteAllText(Path.Combine(folder, "Localizable.strings"), "\"CONNECT\" = \"Savienot {0}\";\n\"Say \\\"hi\\\"\" = \"Sveiki\";\n");
 		CultureInfo previous = Thread.CurrentThread.CurrentUICulture;

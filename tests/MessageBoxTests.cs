@@ -23,7 +23,7 @@ public class MessageBoxTests
 			}
 		};
 		timer.Start();
-		return AppUtilities.smethod_5("Title", "Message", yesNo, null, null, true, false, false, cancelDelete, purchaseQuit, false);
+		return AppUtilities.ShowMessageBox("Title", "Message", yesNo, null, null, true, false, false, cancelDelete, purchaseQuit, false);
 	}
 
 	private static Button FindButton(Control parent, string text)

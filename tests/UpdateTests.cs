@@ -30,7 +30,7 @@ public class UpdateTests : IDisposable
 		free.Start();
 		string address = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
 		free.Stop();
-		string folder = AppUtilities.smethod_31();
+		string folder = AppUtilities.GetProgramFolder();
 		while (!File.Exists(Path.Combine(folder, "stubs", "UpdateServer", "update.private")))
 		{
 			folder = Path.GetDirectoryName(folder.TrimEnd('/'));
@@ -103,7 +103,7 @@ public class UpdateTests : IDisposable
 		PumpUntil(() => ShownUpdateWindow() != null);
 		CfrmUpdate window = ShownUpdateWindow();
 		Assert.Contains("9.1.0", window.label1.Text);
-		Assert.Contains(AppUtilities.smethod_40(), window.label1.Text);
+		Assert.Contains(AppUtilities.GetVersion(), window.label1.Text);
 		window.btnDownload.PerformClick();
 		PumpUntil(() => window.btnUpdateNow.Visible);
 		Assert.True(window.btnUpdateNow.Visible, Message);
@@ -130,7 +130,7 @@ public class UpdateTests : IDisposable
 	[Fact]
 	public void SameVersionReportsNoUpdate()
 	{
-		StartCheck(AppUtilities.smethod_40(), Installer);
+		StartCheck(AppUtilities.GetVersion(), Installer);
 		PumpUntil(() => false);
 		Assert.Equal("There are no updates available at this time", Message);
 		Assert.Null(ShownUpdateWindow());
