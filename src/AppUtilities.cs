@@ -538,7 +538,7 @@ public static class AppUtilities
 		try
 		{
 			string sourceFolder = Path.GetDirectoryName(Path.GetFullPath(configPath));
-			CopyReferencedFiles(config, sourceFolder, folder, !isImport || SettingsStore.smethod_6("KeepFileNames"));
+			CopyReferencedFiles(config, sourceFolder, folder, !isImport || SettingsStore.GetBool("KeepFileNames"));
 			config.SetFilePath(Path.Combine(folder, "config.conf"));
 			config.WriteInlineFiles();
 			if (isImport)
@@ -575,7 +575,7 @@ public static class AppUtilities
 			CMainForm form = CMainForm.ActiveForm;
 			string newKey = key;
 			rowHash = form.InvokeRequired ? (int)form.Invoke(new Func<int>(() => form.AddConnection(newKey))) : form.AddConnection(newKey);
-			if (SettingsStore.smethod_6("CreateAdapterOnImport"))
+			if (SettingsStore.GetBool("CreateAdapterOnImport"))
 			{
 				new TapCreator(key, -1).StartCreation(false);
 			}

@@ -482,7 +482,7 @@ public sealed class CMainForm : Form
 
         LoadConnections();
 
-        SettingsStore.smethod_4();
+        SettingsStore.ApplyDefaults();
 
         PopulatePreferences();
         PopulateConnections();
@@ -517,27 +517,27 @@ public sealed class CMainForm : Form
         {
             // An unknown set name gives -1, which clears the selection rather than throwing. The
             // catch resets to the first set.
-            cbMenuIcons.SelectedIndex = _iconNames.IndexOf(SettingsStore.smethod_8("MenuBarIcons"));
+            cbMenuIcons.SelectedIndex = _iconNames.IndexOf(SettingsStore.GetString("MenuBarIcons"));
         }
         catch (Exception)
         {
             cbMenuIcons.SelectedIndex = 0;
-            SettingsStore.smethod_9("MenuBarIcons", _iconNames[0]);
+            SettingsStore.SetString("MenuBarIcons", _iconNames[0]);
         }
 
         SetContextMenu();
         TrayIcon.MouseClick += new MouseEventHandler(TrayIcon_MouseClick);
         TrayIcon.MouseDoubleClick += new MouseEventHandler(TrayIcon_MouseDoubleClick);
 
-        if (SettingsStore.smethod_15())
+        if (SettingsStore.GetDisplayWelcome())
         {
             showRegFirstRun();
         }
         // This is a foreground thread, so it keeps the process alive until the pass ends.
         new Thread(new ThreadStart(ConnectAtLoginThread)).Start();
 
-        SettingsStore.bool_0 = true;
-        SettingsStore.smethod_1();
+        SettingsStore.SaveOnChange = true;
+        SettingsStore.Save();
     }
 
     private void SetContextMenu()
@@ -564,7 +564,7 @@ public sealed class CMainForm : Form
             {
                 if (connection.IsConfigValid())
                 {
-                    string connectOnWakeDelay = SettingsStore.smethod_8("ConnectOnWakeDelay");
+                    string connectOnWakeDelay = SettingsStore.GetString("ConnectOnWakeDelay");
                     if (!string.IsNullOrEmpty(connectOnWakeDelay))
                     {
                         try
@@ -590,7 +590,7 @@ public sealed class CMainForm : Form
     private void InitializeClasses()
     {
         AppUtilities.CreateDataFolder();
-        SettingsStore.smethod_0();
+        SettingsStore.Load();
         AppUtilities.CreateConnectionsFolder();
         CredentialStore.smethod_0();
         NetworkState.Refresh();
@@ -605,11 +605,11 @@ public sealed class CMainForm : Form
         CfrmWelcome welcome = new CfrmWelcome();
         // "FirstRun" is cleared right after it is read, so the box is pre-checked differently on
         // the first showing than on later ones.
-        if (SettingsStore.smethod_15() && !SettingsStore.smethod_6("FirstRun"))
+        if (SettingsStore.GetDisplayWelcome() && !SettingsStore.GetBool("FirstRun"))
         {
             welcome.checkBox1.Checked = true;
         }
-        SettingsStore.smethod_7("FirstRun", false);
+        SettingsStore.SetBool("FirstRun", false);
         welcome.Show();
     }
     #endregion
@@ -665,9 +665,9 @@ public sealed class CMainForm : Form
                 if (connection.GetAutoReconnect())
                 {
                     connection.SetAutoReconnect(false);
-                    if (SettingsStore.smethod_6("ReconnectOnWake"))
+                    if (SettingsStore.GetBool("ReconnectOnWake"))
                     {
-                        string connectOnWakeDelay = SettingsStore.smethod_8("ConnectOnWakeDelay");
+                        string connectOnWakeDelay = SettingsStore.GetString("ConnectOnWakeDelay");
                         if (!string.IsNullOrEmpty(connectOnWakeDelay))
                         {
                             try
@@ -1179,7 +1179,7 @@ public sealed class CMainForm : Form
 
         string[] arrParams;
         // All network adapters are disabled on exit unless "DisableAdapterCleanupOnExit" is set.
-        if (!SettingsStore.smethod_6("DisableAdapterCleanupOnExit"))
+        if (!SettingsStore.GetBool("DisableAdapterCleanupOnExit"))
         {
             string[] array = new string[1];
             array[0] = "disableAllNetworkAdapters";
@@ -1262,7 +1262,7 @@ public sealed class CMainForm : Form
             Details = new CfrmDetails();
             Details.cfrmStats_0.TopMost = true;
         }
-        if (SettingsStore.smethod_6("DetailsOnTop"))
+        if (SettingsStore.GetBool("DetailsOnTop"))
         {
             Details.cfrmStats_0.TopMost = true;
             Details.TopMost = true;
@@ -1429,7 +1429,7 @@ public sealed class CMainForm : Form
 
     private void PopulateConnectionsScrollView()
     {
-        conns.ImportTree(SettingsStore.list_0);
+        conns.ImportTree(SettingsStore.Tree);
         conns.SaveTree();
 
         int connsCount = Connections.Count;
@@ -1793,11 +1793,11 @@ public sealed class CMainForm : Form
     /// </summary>
     private void CreateShellScriptButtons()
     {
-        var tmp = Path.Combine(AppUtilities.GetMenuIconsFolder(), SettingsStore.smethod_8("MenuBarIcons") + ".ViscosityMenuIcons");
+        var tmp = Path.Combine(AppUtilities.GetMenuIconsFolder(), SettingsStore.GetString("MenuBarIcons") + ".ViscosityMenuIcons");
         if (!Directory.Exists(tmp))
         {
             tmp = Path.Combine(AppUtilities.GetMenuIconsFolder(), "Windows Default.ViscosityMenuIcons");
-            SettingsStore.smethod_9("MenuBarIcons", "Windows Default");
+            SettingsStore.SetString("MenuBarIcons", "Windows Default");
         }
         var folderName = Path.GetFileName(tmp);
         // LastIndexOf strips only the final suffix, so a set name may itself contain dots.
@@ -1809,7 +1809,7 @@ public sealed class CMainForm : Form
 
             folderName = Path.GetFileName(tmp);
             imageSetName = folderName.Substring(0, folderName.LastIndexOf('.'));
-            SettingsStore.smethod_9("MenuBarIcons", imageSetName);
+            SettingsStore.SetString("MenuBarIcons", imageSetName);
         }
 
         if (!Directory.Exists(tmp))
@@ -2560,7 +2560,7 @@ public sealed class CMainForm : Form
         // With "RestrictEditing" set, this executable is started elevated with "testAdminPrivs",
         // and editing waits for it. If the start throws, for example when UAC is declined, editing
         // is blocked.
-        if (SettingsStore.smethod_6("RestrictEditing"))
+        if (SettingsStore.GetBool("RestrictEditing"))
         {
             ProcessStartInfo info = new ProcessStartInfo();
             info.Verb = "runas";
@@ -2634,12 +2634,12 @@ public sealed class CMainForm : Form
 
         // The stored tree is pruned of entries whose folder is gone, then new folders are appended
         // to the root. This keeps the tree and Connections in step before the grid is built.
-        RemoveMissingConnections(SettingsStore.smethod_11());
+        RemoveMissingConnections(SettingsStore.GetTree());
         foreach (string connectionItem in values)
         {
-            if (!ContainsConnection(connectionItem, SettingsStore.smethod_11()))
+            if (!ContainsConnection(connectionItem, SettingsStore.GetTree()))
             {
-                SettingsStore.smethod_13(new ProfileData("openvpn", connectionItem, (List<ProfileData>)null));
+                SettingsStore.AddToTree(new ProfileData("openvpn", connectionItem, (List<ProfileData>)null));
             }
         }
     }
@@ -2698,7 +2698,7 @@ public sealed class CMainForm : Form
                 RemoveMissingConnections(profile.list_0);
             }
         }
-        SettingsStore.smethod_12(profiles);
+        SettingsStore.SetTree(profiles);
     }
 
     private bool ContainsConnection(string key, List<ProfileData> profiles)
@@ -2803,22 +2803,22 @@ public sealed class CMainForm : Form
     #region Preferences
     private void ckbSimDNS_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("SimultaneousDNS", this.ckbSimDNS.Checked);
+        SettingsStore.SetBool("SimultaneousDNS", this.ckbSimDNS.Checked);
     }
 
     private void ckbReconnectOnWake_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("ReconnectOnWake", this.ckbReconnectOnWake.Checked);
+        SettingsStore.SetBool("ReconnectOnWake", this.ckbReconnectOnWake.Checked);
     }
 
     private void ckbCreateAdapterOnImport_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("CreateAdapterOnImport", this.ckbCreateAdapterOnImport.Checked);
+        SettingsStore.SetBool("CreateAdapterOnImport", this.ckbCreateAdapterOnImport.Checked);
     }
 
     private void ckbResetNetworkOnDisconnect_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("ResetNetOnDisconnect", this.ckbResetNetworkOnDisconnect.Checked);
+        SettingsStore.SetBool("ResetNetOnDisconnect", this.ckbResetNetworkOnDisconnect.Checked);
     }
 
     private void btnClearCredentials_Click(object sender, EventArgs e)
@@ -2829,7 +2829,7 @@ public sealed class CMainForm : Form
 
     private void ckbDisconnectIfIdle_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("DisconnectIfIdle", ckbDisconnectIfIdle.Checked);
+        SettingsStore.SetBool("DisconnectIfIdle", ckbDisconnectIfIdle.Checked);
         nudDisconnectIfIdle.Enabled = ckbDisconnectIfIdle.Checked;
         if (ckbDisconnectIfIdle.Checked)
         {
@@ -2842,12 +2842,12 @@ public sealed class CMainForm : Form
     private void nudDisconnectIfIdle_ValueChanged(object sender, EventArgs e)
     {
         // The control's minimum is 1, and the value is stored as whole minutes in text.
-        SettingsStore.smethod_9("DisconnectIfIdleTimeout", Convert.ToInt32(nudDisconnectIfIdle.Value).ToString());
+        SettingsStore.SetString("DisconnectIfIdleTimeout", Convert.ToInt32(nudDisconnectIfIdle.Value).ToString());
     }
 
     private void ckbKeepFileNames_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("KeepFileNames", ckbKeepFileNames.Checked);
+        SettingsStore.SetBool("KeepFileNames", ckbKeepFileNames.Checked);
     }
 
     /// <summary>
@@ -2860,7 +2860,7 @@ public sealed class CMainForm : Form
         {
             return;
         }
-        SettingsStore.smethod_9("MenuBarIcons", _iconNames[cbMenuIcons.SelectedIndex]);
+        SettingsStore.SetString("MenuBarIcons", _iconNames[cbMenuIcons.SelectedIndex]);
         CreateShellScriptButtons();
         TrayIcon.Icon = _iconClosed;
         foreach (OpenVpnConnection connection in Connections.Values)
@@ -2881,37 +2881,37 @@ public sealed class CMainForm : Form
     {
         if (ddlOpenVPNVersion.SelectedIndex == 1)
         {
-            SettingsStore.smethod_9("OpenVPNVer", "2.3");
+            SettingsStore.SetString("OpenVPNVer", "2.3");
             return;
         }
         if (ddlOpenVPNVersion.SelectedIndex == 2)
         {
-            SettingsStore.smethod_9("OpenVPNVer", "2.2");
+            SettingsStore.SetString("OpenVPNVer", "2.2");
             return;
         }
-        SettingsStore.smethod_9("OpenVPNVer", "Automatic");
+        SettingsStore.SetString("OpenVPNVer", "Automatic");
     }
 
     private void ckbDetailsOnTop_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("DetailsOnTop", ckbDetailsOnTop.Checked);
+        SettingsStore.SetBool("DetailsOnTop", ckbDetailsOnTop.Checked);
         Details.TopMost = Details.cfrmStats_0.TopMost = ckbDetailsOnTop.Checked;
     }
 
     private void ckbDisplayIPInMenu_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("DisplayIPInMenu", ckbDisplayIPInMenu.Checked);
+        SettingsStore.SetBool("DisplayIPInMenu", ckbDisplayIPInMenu.Checked);
     }
 
     private void ckbStartAtLogin_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("StartAtLogin", ckbStartAtLogin.Checked);
+        SettingsStore.SetBool("StartAtLogin", ckbStartAtLogin.Checked);
         AppUtilities.SetStartAtLogin(ckbStartAtLogin.Checked, false);
     }
 
     private void ckbAutoUpdate_CheckedChanged(object sender, EventArgs e)
     {
-        SettingsStore.smethod_7("AutoUpdate", ckbAutoUpdate.Checked);
+        SettingsStore.SetBool("AutoUpdate", ckbAutoUpdate.Checked);
         updater.SetAutoCheck(ckbAutoUpdate.Checked);
     }
 
@@ -2929,10 +2929,10 @@ public sealed class CMainForm : Form
     {
         try
         {
-            if (SettingsStore.smethod_6("DisconnectIfIdle"))
+            if (SettingsStore.GetBool("DisconnectIfIdle"))
             {
                 int idleSeconds = (int)IdleTimer.smethod_0() / 1000;
-                if (Convert.ToInt32(SettingsStore.smethod_8("DisconnectIfIdleTimeout")) * 60 < idleSeconds)
+                if (Convert.ToInt32(SettingsStore.GetString("DisconnectIfIdleTimeout")) * 60 < idleSeconds)
                 {
                     foreach (OpenVpnConnection connection in Connections.Values)
                     {
@@ -2959,12 +2959,12 @@ public sealed class CMainForm : Form
     /// </summary>
     private void PopulatePreferences()
     {
-        ckbReconnectOnWake.Checked = SettingsStore.smethod_6("ReconnectOnWake");
-        ckbCreateAdapterOnImport.Checked = SettingsStore.smethod_6("CreateAdapterOnImport");
-        ckbResetNetworkOnDisconnect.Checked = SettingsStore.smethod_6("ResetNetOnDisconnect");
-        ckbKeepFileNames.Checked = SettingsStore.smethod_6("KeepFileNames");
+        ckbReconnectOnWake.Checked = SettingsStore.GetBool("ReconnectOnWake");
+        ckbCreateAdapterOnImport.Checked = SettingsStore.GetBool("CreateAdapterOnImport");
+        ckbResetNetworkOnDisconnect.Checked = SettingsStore.GetBool("ResetNetOnDisconnect");
+        ckbKeepFileNames.Checked = SettingsStore.GetBool("KeepFileNames");
 
-        if (SettingsStore.smethod_6("DetailsOnTop"))
+        if (SettingsStore.GetBool("DetailsOnTop"))
         {
             Details.cfrmStats_0.TopMost = true;
             ckbDetailsOnTop.Checked = true;
@@ -2976,12 +2976,12 @@ public sealed class CMainForm : Form
             ckbDetailsOnTop.Checked = false;
             Details.TopMost = false;
         }
-        ckbDisplayIPInMenu.Checked = SettingsStore.smethod_6("DisplayIPInMenu");
+        ckbDisplayIPInMenu.Checked = SettingsStore.GetBool("DisplayIPInMenu");
 
-        ckbStartAtLogin.Checked = SettingsStore.smethod_6("StartAtLogin");
+        ckbStartAtLogin.Checked = SettingsStore.GetBool("StartAtLogin");
 
-        ckbDisconnectIfIdle.Checked = SettingsStore.smethod_6("DisconnectIfIdle");
-        if (SettingsStore.smethod_6("DisconnectIfIdle"))
+        ckbDisconnectIfIdle.Checked = SettingsStore.GetBool("DisconnectIfIdle");
+        if (SettingsStore.GetBool("DisconnectIfIdle"))
         {
             this.DisconnectTimer.Start();
         }
@@ -2989,11 +2989,11 @@ public sealed class CMainForm : Form
         {
             nudDisconnectIfIdle.Enabled = false;
         }
-        nudDisconnectIfIdle.Value = Convert.ToDecimal(SettingsStore.smethod_8("DisconnectIfIdleTimeout"));
+        nudDisconnectIfIdle.Value = Convert.ToDecimal(SettingsStore.GetString("DisconnectIfIdleTimeout"));
 
-        if (!string.IsNullOrWhiteSpace(SettingsStore.smethod_8("OpenVPNVer")) && _openVpnVersions.Contains(SettingsStore.smethod_8("OpenVPNVer")))
+        if (!string.IsNullOrWhiteSpace(SettingsStore.GetString("OpenVPNVer")) && _openVpnVersions.Contains(SettingsStore.GetString("OpenVPNVer")))
         {
-            ddlOpenVPNVersion.SelectedIndex = _openVpnVersions.IndexOf(SettingsStore.smethod_8("OpenVPNVer"));
+            ddlOpenVPNVersion.SelectedIndex = _openVpnVersions.IndexOf(SettingsStore.GetString("OpenVPNVer"));
         }
         else
         {
@@ -3001,7 +3001,7 @@ public sealed class CMainForm : Form
         }
 
         #region Updates
-        if (SettingsStore.smethod_6("AutoUpdate"))
+        if (SettingsStore.GetBool("AutoUpdate"))
         {
             updater.SetAutoCheck(true);
             updater.CheckForUpdates(false);
@@ -3016,7 +3016,7 @@ public sealed class CMainForm : Form
 
         // This box reflects whether sp.config exists, not a stored setting.
         ckbAllowUnsafeCommands.Checked = File.Exists(Path.Combine(AppUtilities.GetResourcesFolder(), "sp.config"));
-        ckbSimDNS.Checked = SettingsStore.smethod_6("SimultaneousDNS");
+        ckbSimDNS.Checked = SettingsStore.GetBool("SimultaneousDNS");
     }
     #endregion
     #endregion
@@ -3057,11 +3057,11 @@ public sealed class CMainForm : Form
                     // field first and then the name. It goes to LicenseDecoder.smethod_1 as UTF-8
                     // bytes.
                     string licenseText = string.Format("(dp0\nS'{0}'\np1\nS'{1}'\np2\nsS'{2}'\np3\nS'{3}'\np4\ns.", "key", licenseKey, "name", registrant);
-                    SettingsStore.smethod_9("License", LicenseDecoder.smethod_1(Encoding.UTF8.GetBytes(licenseText)));
+                    SettingsStore.SetString("License", LicenseDecoder.smethod_1(Encoding.UTF8.GetBytes(licenseText)));
                     // Both check times are backdated, one hour and seven days, and Tracker reloads
                     // them at once so the new values take effect without a restart.
-                    SettingsStore.smethod_9("LastVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddHours(-1)).ToString());
-                    SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddDays(-7)).ToString());
+                    SettingsStore.SetString("LastVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddHours(-1)).ToString());
+                    SettingsStore.SetString("LastSuccessfulVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddDays(-7)).ToString());
 
                     ActiveForm.Tracker.LoadCheckTimes();
                     SetRegistered(registrant);
@@ -3076,7 +3076,7 @@ public sealed class CMainForm : Form
             // refused unless the "AllowURLControl" setting is on.
             if (cliArg.Length > 13 && cliArg.StartsWith("viscosity://"))
             {
-                if (!SettingsStore.smethod_6("AllowURLControl"))
+                if (!SettingsStore.GetBool("AllowURLControl"))
                 {
                     return "Disabled";
                 }
@@ -3218,7 +3218,7 @@ public sealed class CMainForm : Form
                     {
                         return "Not Found";
                     }
-                    var text = FindConnectionByIndex(index, SettingsStore.smethod_11(), ref counter);
+                    var text = FindConnectionByIndex(index, SettingsStore.GetTree(), ref counter);
                     return (text == "Not Found") ? text : Connections[text].GetDisplayName();
                 }
                 catch (Exception)
@@ -3246,7 +3246,7 @@ public sealed class CMainForm : Form
                     {
                         return "Not Found";
                     }
-                    var text = FindConnectionByIndex(index, SettingsStore.smethod_11(), ref counter);
+                    var text = FindConnectionByIndex(index, SettingsStore.GetTree(), ref counter);
                     return (text == "Not Found") ? text : Connections[text].GetStateText();
                 }
                 catch (Exception)
@@ -3464,16 +3464,16 @@ public sealed class CMainForm : Form
             }
         }
         // An empty "Launch" setting is taken as the first run for this store.
-        if (SettingsStore.smethod_8("Launch") == String.Empty)
+        if (SettingsStore.GetString("Launch") == String.Empty)
         {
-            SettingsStore.smethod_9("Launch", EncodeValue(num.ToString()));
+            SettingsStore.SetString("Launch", EncodeValue(num.ToString()));
             trialLong = num;
         }
         else
         {
             try
             {
-                trialLong = (long)Convert.ToDouble(DecodeValue(SettingsStore.smethod_8("Launch")));
+                trialLong = (long)Convert.ToDouble(DecodeValue(SettingsStore.GetString("Launch")));
             }
             catch (Exception)
             {
@@ -3505,7 +3505,7 @@ public sealed class CMainForm : Form
         }
         if (trialLong > trialMax)
         {
-            SettingsStore.smethod_9("Launch", this.EncodeValue(trialMax.ToString()));
+            SettingsStore.SetString("Launch", this.EncodeValue(trialMax.ToString()));
         }
         if (trialLong2 > trialMax)
         {
@@ -3551,18 +3551,18 @@ public sealed class CMainForm : Form
         }
         else if (num2 <= 5)
         {
-            if (!SettingsStore.smethod_6("5DayWarning"))
+            if (!SettingsStore.GetBool("5DayWarning"))
             {
                 obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
-                SettingsStore.smethod_7("5DayWarning", true);
+                SettingsStore.SetBool("5DayWarning", true);
             }
         }
         else if (num2 <= 10)
         {
-            if (!SettingsStore.smethod_6("10DayWarning"))
+            if (!SettingsStore.GetBool("10DayWarning"))
             {
                 obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
-                SettingsStore.smethod_7("10DayWarning", true);
+                SettingsStore.SetBool("10DayWarning", true);
             }
         }
         // Item [0] of the prompt result is a bool or a string. A false bool opens the store page.

@@ -221,7 +221,7 @@ public sealed class CfrmPassword : Form
 	public void ShowConnectionPrompt(string connectionName)
 	{
 		label1.Text = string.Format(Localizer.smethod_2("The connection {0} requires a password.", string.Empty), connectionName);
-		if (SettingsStore.smethod_6("PasswordSupport"))
+		if (SettingsStore.GetBool("PasswordSupport"))
 		{
 			ckbRemember.Enabled = true;
 			return;

@@ -203,9 +203,9 @@ public sealed class CfrmRegister : Form
 			return;
 		}
 		string licenseText = string.Format("(dp0\nS'{0}'\np1\nS'{1}'\np2\nsS'{2}'\np3\nS'{3}'\np4\ns.", "key", licenseKey, "name", registrant);
-		SettingsStore.smethod_9("License", LicenseDecoder.smethod_1(Encoding.UTF8.GetBytes(licenseText)));
-		SettingsStore.smethod_9("LastVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddHours(-1)).ToString());
-		SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddDays(-7)).ToString());
+		SettingsStore.SetString("License", LicenseDecoder.smethod_1(Encoding.UTF8.GetBytes(licenseText)));
+		SettingsStore.SetString("LastVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddHours(-1)).ToString());
+		SettingsStore.SetString("LastSuccessfulVUpdateCheck", AppUtilities.ToUnixTime(DateTime.Now.AddDays(-7)).ToString());
 		CMainForm.ActiveForm.Tracker.LoadCheckTimes();
 		DialogResult = DialogResult.OK;
 		Close();

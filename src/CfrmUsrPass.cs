@@ -213,7 +213,7 @@ public sealed class CfrmUsrPass : Form
     public void ShowConnectionPrompt(string connectionName)
     {
         this.label1.Text = string.Format(Localizer.smethod_2("The connection {0} requires a username and password.", string.Empty), connectionName);
-        if (SettingsStore.smethod_6("PasswordSupport"))
+        if (SettingsStore.GetBool("PasswordSupport"))
         {
             this.ckbRemember.Enabled = true;
         }
@@ -224,12 +224,12 @@ public sealed class CfrmUsrPass : Form
             // allowed.
             this.ckbRemember.Checked = false;
         }
-        if (SettingsStore.smethod_6("RememberUsername"))
+        if (SettingsStore.GetBool("RememberUsername"))
         {
             // When the last username is filled in, focus skips to the password box.
-            if (!string.IsNullOrEmpty(SettingsStore.smethod_8("LastUsername")))
+            if (!string.IsNullOrEmpty(SettingsStore.GetString("LastUsername")))
             {
-                this.tbUsername.Text = SettingsStore.smethod_8("LastUsername");
+                this.tbUsername.Text = SettingsStore.GetString("LastUsername");
                 this.tbPassword.Focus();
                 this.tbPassword.Select();
                 return;
@@ -248,7 +248,7 @@ public sealed class CfrmUsrPass : Form
     public void ShowProxyPrompt()
     {
         this.label1.Text = Localizer.smethod_2("ASKPROXYAUTH", "Please log into the HTTP Proxy server using your username and password.");
-        if (SettingsStore.smethod_6("PasswordSupport"))
+        if (SettingsStore.GetBool("PasswordSupport"))
         {
             this.ckbRemember.Enabled = true;
             return;

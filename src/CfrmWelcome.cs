@@ -392,7 +392,7 @@ public struct GlassMargins
   private void btnClose_Click(object sender, EventArgs e)
   {
     // The checkbox state is saved before closing, so it applies on the next start.
-    SettingsStore.smethod_7("DisplayWelcome", this.checkBox1.Checked);
+    SettingsStore.SetBool("DisplayWelcome", this.checkBox1.Checked);
     this.Close();
   }
 

@@ -1106,7 +1106,7 @@ public class ConnectionMonitor
 
 	public void HandleConnectFailure()
 	{
-		string value = SettingsStore.smethod_8("ConnectAfterFail");
+		string value = SettingsStore.GetString("ConnectAfterFail");
 		if (value == "Ask")
 		{
 			// Result element 0 is the choice to stay disconnected, and element 1 is the choice to
@@ -1119,7 +1119,7 @@ public class ConnectionMonitor
 				value = "Disconnect";
 				if (flag2)
 				{
-					SettingsStore.smethod_9("ConnectAfterFail", value);
+					SettingsStore.SetString("ConnectAfterFail", value);
 				}
 			}
 			else
@@ -1127,7 +1127,7 @@ public class ConnectionMonitor
 				value = "AutoConnect";
 				if (flag2)
 				{
-					SettingsStore.smethod_9("ConnectAfterFail", value);
+					SettingsStore.SetString("ConnectAfterFail", value);
 				}
 			}
 		}
@@ -1146,7 +1146,7 @@ public class ConnectionMonitor
 
 		string value = "Disconnect";
 		// An unset setting is treated the same as "Ask".
-		if (SettingsStore.smethod_8("ReconnectAfterDropOut") == string.Empty || SettingsStore.smethod_8("ReconnectAfterDropOut") == "Ask")
+		if (SettingsStore.GetString("ReconnectAfterDropOut") == string.Empty || SettingsStore.GetString("ReconnectAfterDropOut") == "Ask")
 		{
 			var array = AppUtilities.ShowMessageBox(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.smethod_2("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
 			bool num = (bool)array[1];
@@ -1160,7 +1160,7 @@ public class ConnectionMonitor
 			}
 			if (num)
 			{
-				SettingsStore.smethod_9("ReconnectAfterDropOut", value);
+				SettingsStore.SetString("ReconnectAfterDropOut", value);
 			}
 			if (value == "AutoReconnect")
 			{
@@ -1173,7 +1173,7 @@ public class ConnectionMonitor
 		}
 		else
 		{
-			value = SettingsStore.smethod_8("ReconnectAfterDropOut");
+			value = SettingsStore.GetString("ReconnectAfterDropOut");
 			if (value == "AutoReconnect")
 			{
 				this.SetReconnect(true);

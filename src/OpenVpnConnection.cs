@@ -91,7 +91,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         stopRequested = false;
         // When the DEBUG setting is on, every raw management and service line is copied to the
         // log.
-        isRunning = SettingsStore.smethod_6("DEBUG");
+        isRunning = SettingsStore.GetBool("DEBUG");
         challengePending = false;
 
         byteCounts = new Dictionary<string, long>();
@@ -327,7 +327,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
         }
 
-        openVpnVersion = SettingsStore.smethod_8("OpenVPNVer");
+        openVpnVersion = SettingsStore.GetString("OpenVPNVer");
         if (string.IsNullOrEmpty(openVpnVersion) || openVpnVersion == "Automatic" || openVpnVersion == "2.3")
         {
             openVpnVersion = "2.3";
@@ -595,7 +595,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			string title = string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName());
 			string message = string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName());
 			AppUtilities.ShowBalloonTip(title, message, 5000);
-			if (SettingsStore.smethod_8("globalDisconnectedScript") != string.Empty)
+			if (SettingsStore.GetString("globalDisconnectedScript") != string.Empty)
 			{
 				RunGlobalDisconnectedScript();
 			}
@@ -720,7 +720,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			}, false);
 		}
 
-		if (SettingsStore.smethod_8("globalDisconnectedScript") != string.Empty)
+		if (SettingsStore.GetString("globalDisconnectedScript") != string.Empty)
 		{
 			RunGlobalDisconnectedScript();
 		}
@@ -730,7 +730,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			RunDisconnectedScript();
 		}
 
-		if (CMainForm.ActiveForm.GetActiveCount() <= 1 && SettingsStore.smethod_6("ResetNetOnDisconnect"))
+		if (CMainForm.ActiveForm.GetActiveCount() <= 1 && SettingsStore.GetBool("ResetNetOnDisconnect"))
 		{
 			AppUtilities.SendHelperCommand(new string[]
 			{
@@ -842,7 +842,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
     {
         try
         {
-            string script = SettingsStore.smethod_8("globalConnectedScript");
+            string script = SettingsStore.GetString("globalConnectedScript");
 
             if (!File.Exists(script))
             {
@@ -932,7 +932,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
     {
         try
         {
-            string script = SettingsStore.smethod_8("globalDisconnectedScript");
+            string script = SettingsStore.GetString("globalDisconnectedScript");
 
             if (!File.Exists(script))
             {
@@ -1171,7 +1171,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					(adapter != null) ? adapter.Name : string.Empty,
 					(adapter != null) ? adapter.Id : string.Empty,
 					string.Join(" ", dnsServers.ToArray())
-				}, !SettingsStore.smethod_6("SimultaneousDNS"));
+				}, !SettingsStore.GetBool("SimultaneousDNS"));
 			}
 
 			if (CreateContext().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
@@ -1192,7 +1192,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				}
 			}
 
-			if (!SettingsStore.smethod_6("SimultaneousDNS"))
+			if (!SettingsStore.GetBool("SimultaneousDNS"))
 			{
 				AppUtilities.SendHelperCommand(new string[]
 				{
@@ -1231,7 +1231,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			}
 			AppUtilities.ShowBalloonTip(title, message, 5000);
 
-			if (SettingsStore.smethod_8("globalConnectedScript") != string.Empty)
+			if (SettingsStore.GetString("globalConnectedScript") != string.Empty)
 			{
 				RunGlobalConnectedScript();
 			}
@@ -1968,7 +1968,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 							password = CredentialStore.smethod_13(pendingCredentials[1]);
 							pendingCredentials = null;
 						}
-						else if (SettingsStore.smethod_6("PasswordSupport"))
+						else if (SettingsStore.GetBool("PasswordSupport"))
 						{
 							if (authType == "HTTP Proxy")
 							{
@@ -2069,7 +2069,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					else
 					{
 						string storedPassword = null;
-						if (SettingsStore.smethod_6("PasswordSupport"))
+						if (SettingsStore.GetBool("PasswordSupport"))
 						{
 							storedPassword = CredentialStore.smethod_6(authType, notes);
 						}
@@ -2264,9 +2264,9 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
         }
 
-        if (SettingsStore.smethod_6("RememberUsername"))
+        if (SettingsStore.GetBool("RememberUsername"))
         {
-            SettingsStore.smethod_9("LastUsername", username);
+            SettingsStore.SetString("LastUsername", username);
         }
 
         if (staticChallenges.ContainsKey(authType))

@@ -193,7 +193,7 @@ public sealed class ProfileNode
 		{
 			contextMenuItem.Image = (Image)AppResources.MenuConnected();
 			mainMenuItem.Image = (Image)AppResources.MenuConnected();
-			if (SettingsStore.smethod_6("DisplayIPInMenu"))
+			if (SettingsStore.GetBool("DisplayIPInMenu"))
 			{
 				mainMenuItem.Text = string.Format(Localizer.smethod_2("DISCONNECT", "Disconnect {0}"), ((ConnectionMonitor)source).GetDisplayName() + string.Format(" ({0})", ((ConnectionMonitor)source).GetAddressSummary()));
 			}
@@ -232,7 +232,7 @@ public sealed class ProfileNode
 				OnStatusChanged(source, detailOne, detailTwo, detailThree, detailFour);
 			}));
 		}
-		else if (SettingsStore.smethod_6("DisplayIPInMenu") && ((OpenVpnConnection)source).GetState() == ConnectionMonitor.StateConnected)
+		else if (SettingsStore.GetBool("DisplayIPInMenu") && ((OpenVpnConnection)source).GetState() == ConnectionMonitor.StateConnected)
 		{
 			mainMenuItem.Text = string.Format(Localizer.smethod_2("DISCONNECT", "Disconnect {0}"), ((ConnectionMonitor)source).GetDisplayName() + string.Format(" ({0})", detailOne));
 		}
@@ -358,7 +358,7 @@ public sealed class ProfileNode
 	
 	public void SaveTree()
 	{
-		SettingsStore.smethod_12(ExportTree());
+		SettingsStore.SetTree(ExportTree());
 	}
 	
 	public void CreateMenuItems(ProfileNode node)

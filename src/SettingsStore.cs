@@ -6,16 +6,16 @@ using System.Xml.Linq;
 /// <summary>
 /// Per-user settings and the stored connection tree, kept together in one XML file in the user's
 /// application-data folder. Bool settings are stored as "True"/"False" beside the string ones. Until
-/// startup sets bool_0, changes stay in memory and smethod_1 writes them all at once; after that
+/// startup sets SaveOnChange, changes stay in memory and Save writes them all at once; after that
 /// every change is written as it is made. Callers run on worker threads too, so every access locks.
 /// </summary>
 public static class SettingsStore
 {
 	/// <summary>Set at the end of startup; from then on each change is saved at once.</summary>
-	public static bool bool_0;
+	public static bool SaveOnChange;
 	
 	/// <summary>The root entries of the stored connection tree. Callers prune and extend this list in place.</summary>
-	public static List<ProfileData> list_0 = new List<ProfileData>();
+	public static List<ProfileData> Tree = new List<ProfileData>();
 	
 	private static Dictionary<string, string> values = new Dictionary<string, string>();
 	
@@ -41,12 +41,12 @@ public static class SettingsStore
 	
 	#region Load/Save
 	/// <summary>Reads the settings and the connection tree back from the file; nothing is set when there is no file yet.</summary>
-	public static void smethod_0()
+	public static void Load()
 	{
 		lock (syncRoot)
 		{
 			values = new Dictionary<string, string>();
-			list_0 = new List<ProfileData>();
+			Tree = new List<ProfileData>();
 			string path = GetSettingsPath();
 			if (File.Exists(path))
 			{
@@ -55,13 +55,13 @@ public static class SettingsStore
 				{
 					values[(string)setting.Attribute("key")] = setting.Value;
 				}
-				list_0 = ReadTree(root.Element("connections"));
+				Tree = ReadTree(root.Element("connections"));
 			}
 		}
 	}
 	
 	/// <summary>Writes every setting and the connection tree to the file.</summary>
-	public static void smethod_1()
+	public static void Save()
 	{
 		lock (syncRoot)
 		{
@@ -72,13 +72,13 @@ public static class SettingsStore
 			{
 				root.Add(new XElement("setting", new XAttribute("key", pair.Key), pair.Value));
 			}
-			root.Add(new XElement("connections", WriteTree(list_0)));
+			root.Add(new XElement("connections", WriteTree(Tree)));
 			root.Save(path);
 		}
 	}
 	
 	/// <summary>Gives every setting that has a first-start value and is not stored yet that value.</summary>
-	public static void smethod_4()
+	public static void ApplyDefaults()
 	{
 		lock (syncRoot)
 		{
@@ -86,7 +86,7 @@ public static class SettingsStore
 			{
 				if (!values.ContainsKey(pair.Key))
 				{
-					smethod_9(pair.Key, pair.Value);
+					SetString(pair.Key, pair.Value);
 				}
 			}
 		}
@@ -121,19 +121,19 @@ public static class SettingsStore
 	
 	#region Settings
 	/// <summary>A bool setting; false when it was never written.</summary>
-	public static bool smethod_6(string key)
+	public static bool GetBool(string key)
 	{
 		bool value;
-		return bool.TryParse(smethod_8(key), out value) && value;
+		return bool.TryParse(GetString(key), out value) && value;
 	}
 	
-	public static void smethod_7(string key, bool value)
+	public static void SetBool(string key, bool value)
 	{
-		smethod_9(key, value.ToString());
+		SetString(key, value.ToString());
 	}
 	
 	/// <summary>A string setting; string.Empty when it was never written.</summary>
-	public static string smethod_8(string key)
+	public static string GetString(string key)
 	{
 		lock (syncRoot)
 		{
@@ -142,53 +142,53 @@ public static class SettingsStore
 		}
 	}
 	
-	public static void smethod_9(string key, string value)
+	public static void SetString(string key, string value)
 	{
 		lock (syncRoot)
 		{
 			values[key] = value;
-			if (bool_0)
+			if (SaveOnChange)
 			{
-				smethod_1();
+				Save();
 			}
 		}
 	}
 	
 	/// <summary>Whether the welcome window shows at startup (the "DisplayWelcome" setting).</summary>
-	public static bool smethod_15()
+	public static bool GetDisplayWelcome()
 	{
-		return smethod_6("DisplayWelcome");
+		return GetBool("DisplayWelcome");
 	}
 	#endregion
 	
 	#region Connection tree
-	public static List<ProfileData> smethod_11()
+	public static List<ProfileData> GetTree()
 	{
-		return list_0;
+		return Tree;
 	}
 	
 	/// <summary>Replaces the stored tree with the given root list.</summary>
-	public static void smethod_12(List<ProfileData> tree)
+	public static void SetTree(List<ProfileData> tree)
 	{
 		lock (syncRoot)
 		{
-			list_0 = tree;
-			if (bool_0)
+			Tree = tree;
+			if (SaveOnChange)
 			{
-				smethod_1();
+				Save();
 			}
 		}
 	}
 	
 	/// <summary>Appends one entry at the end of the root.</summary>
-	public static void smethod_13(ProfileData item)
+	public static void AddToTree(ProfileData item)
 	{
 		lock (syncRoot)
 		{
-			list_0.Add(item);
-			if (bool_0)
+			Tree.Add(item);
+			if (SaveOnChange)
 			{
-				smethod_1();
+				Save();
 			}
 		}
 	}

@@ -31,7 +31,7 @@ internal sealed class UpdateChecker
 	{
 		try
 		{
-			this.lastCheck = Convert.ToInt64(SettingsStore.smethod_8("LastVUpdateCheck"));
+			this.lastCheck = Convert.ToInt64(SettingsStore.GetString("LastVUpdateCheck"));
 		}
 		catch (Exception)
 		{
@@ -40,7 +40,7 @@ internal sealed class UpdateChecker
 		}
 		try
 		{
-			this.lastSuccessfulCheck = Convert.ToInt64(SettingsStore.smethod_8("LastSuccessfulVUpdateCheck"));
+			this.lastSuccessfulCheck = Convert.ToInt64(SettingsStore.GetString("LastSuccessfulVUpdateCheck"));
 		}
 		catch (Exception)
 		{
@@ -117,7 +117,7 @@ internal sealed class UpdateChecker
 		{
 			if (this.lastCheck != 0L)
 			{
-				result = SettingsStore.smethod_6("AutoUpdate");
+				result = SettingsStore.GetBool("AutoUpdate");
 			}
 			else
 			{
@@ -136,22 +136,22 @@ internal sealed class UpdateChecker
 
 	public void SaveCheckTimes()
 	{
-		SettingsStore.smethod_9("LastVUpdateCheck", this.lastCheck.ToString());
-		SettingsStore.smethod_9("LastSuccessfulVUpdateCheck", this.lastSuccessfulCheck.ToString());
+		SettingsStore.SetString("LastVUpdateCheck", this.lastCheck.ToString());
+		SettingsStore.SetString("LastSuccessfulVUpdateCheck", this.lastSuccessfulCheck.ToString());
 	}
 
 	public void LoadCheckTimes()
 	{
 		try
 		{
-			this.lastCheck = Convert.ToInt64(SettingsStore.smethod_8("LastVUpdateCheck"));
+			this.lastCheck = Convert.ToInt64(SettingsStore.GetString("LastVUpdateCheck"));
 		}
 		catch (Exception)
 		{
 		}
 		try
 		{
-			this.lastSuccessfulCheck = Convert.ToInt64(SettingsStore.smethod_8("LastSuccessfulVUpdateCheck"));
+			this.lastSuccessfulCheck = Convert.ToInt64(SettingsStore.GetString("LastSuccessfulVUpdateCheck"));
 		}
 		catch (Exception)
 		{
@@ -187,7 +187,7 @@ internal sealed class UpdateChecker
 		{
 			Thread.Sleep(5000);
 		}
-		string license = SettingsStore.smethod_8("License");
+		string license = SettingsStore.GetString("License");
 		if (string.IsNullOrEmpty(license))
 		{
 			return;
@@ -343,7 +343,7 @@ internal sealed class UpdateChecker
 					registryKey.SetValue("ZonesSecurityHash", encoded);
 				}
 			}
-			string updateData = SettingsStore.smethod_8("UpdateData");
+			string updateData = SettingsStore.GetString("UpdateData");
 			string storedHashes = string.Empty;
 			if (!string.IsNullOrEmpty(updateData))
 			{
@@ -353,19 +353,19 @@ internal sealed class UpdateChecker
 					if (!storedHashes.Contains(hashText))
 					{
 						storedHashes = storedHashes + ";;;" + hashText;
-						SettingsStore.smethod_9("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
+						SettingsStore.SetString("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
 					}
 				}
 				catch (Exception)
 				{
 					storedHashes = hashText;
-					SettingsStore.smethod_9("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
+					SettingsStore.SetString("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
 				}
 			}
 			else
 			{
 				storedHashes = hashText;
-				SettingsStore.smethod_9("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
+				SettingsStore.SetString("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
 			}
 			CMainForm.ActiveForm.ResetSession();
 			return;
@@ -442,7 +442,7 @@ internal sealed class UpdateChecker
 			{
 			}
 		}
-		string text = SettingsStore.smethod_8("UpdateData");
+		string text = SettingsStore.GetString("UpdateData");
 		if (!string.IsNullOrEmpty(text))
 		{
 			try

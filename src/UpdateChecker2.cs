@@ -23,17 +23,17 @@ public sealed class UpdateChecker2
 		this.autoCheck = false;
 		try
 		{
-			this.lastCheck = Convert.ToInt64(SettingsStore.smethod_8("LastUpdateCheck"));
+			this.lastCheck = Convert.ToInt64(SettingsStore.GetString("LastUpdateCheck"));
 		}
 		catch (Exception)
 		{
 			this.lastCheck = AppUtilities.ToUnixTime(new DateTime(2010, 1, 1));
 			// Only this time is saved: the successful one is not read yet.
-			SettingsStore.smethod_9("LastUpdateCheck", this.lastCheck.ToString());
+			SettingsStore.SetString("LastUpdateCheck", this.lastCheck.ToString());
 		}
 		try
 		{
-			this.lastSuccessfulCheck = Convert.ToInt64(SettingsStore.smethod_8("LastSuccessfulUpdateCheck"));
+			this.lastSuccessfulCheck = Convert.ToInt64(SettingsStore.GetString("LastSuccessfulUpdateCheck"));
 		}
 		catch (Exception)
 		{
@@ -94,8 +94,8 @@ public sealed class UpdateChecker2
 
 	public void SaveCheckTimes()
 	{
-		SettingsStore.smethod_9("LastUpdateCheck", this.lastCheck.ToString());
-		SettingsStore.smethod_9("LastSuccessfulUpdateCheck", this.lastSuccessfulCheck.ToString());
+		SettingsStore.SetString("LastUpdateCheck", this.lastCheck.ToString());
+		SettingsStore.SetString("LastSuccessfulUpdateCheck", this.lastSuccessfulCheck.ToString());
 	}
 
 	public void CheckForUpdates(bool bool_3)

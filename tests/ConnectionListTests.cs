@@ -40,7 +40,7 @@ public class ConnectionListTests
 		// What a drop of Alpha onto the folder row does.
 		ProfileNode folder = CMainForm.conns.GetChildren().Single((ProfileNode node) => node.GetNodeType() == "folder");
 		Call(form, "MoveToNewParentFolder", CMainForm.conns.GetChildren().Single((ProfileNode node) => node.GetProfileKey() == "1").GetHashCode(), folder, 0);
-		SettingsStore.bool_0 = false;
+		SettingsStore.SaveOnChange = false;
 		form = new CMainForm();
 		Assert.Equal(new[] { "2", "Work" }, CMainForm.conns.GetChildren().Select((ProfileNode node) => node.GetProfileKey()));
 		Assert.Equal("1", CMainForm.conns.GetChildren()[1].GetChildren().Single().GetProfileKey());
@@ -74,7 +74,7 @@ public class ConnectionListTests
 		CredentialStore.smethod_0();
 		Assert.Null(CredentialStore.smethod_2("127.0.0.1", "11921"));
 		Assert.NotNull(CredentialStore.smethod_2("127.0.0.1", "11922"));
-		SettingsStore.smethod_0();
-		Assert.Equal(new[] { "2" }, SettingsStore.list_0.Select((ProfileData item) => item.string_1));
+		SettingsStore.Load();
+		Assert.Equal(new[] { "2" }, SettingsStore.Tree.Select((ProfileData item) => item.string_1));
 	}
 }

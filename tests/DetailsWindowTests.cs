@@ -68,7 +68,7 @@ public class DetailsWindowTests
 	public void TheTrayItemAndEachConnectionsMenuEntryShowThatConnection()
 	{
 		CMainForm form = TestProgram.Start("#viscosity name Alpha\nremote 127.0.0.1 1194 udp\n", "#viscosity name Beta\nremote 127.0.0.1 1195 udp\n");
-		SettingsStore.smethod_7("DetailsOnTop", true);
+		SettingsStore.SetBool("DetailsOnTop", true);
 		form.contextMenuStrip1.Items["details"].PerformClick();
 		CfrmStats stats = form.Details.cfrmStats_0;
 		Assert.True(form.Details.Visible && form.Details.TopMost && stats.TopMost);

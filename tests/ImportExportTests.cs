@@ -93,7 +93,7 @@ public class ImportExportTests
 	public void KeepFileNamesKeepsTheReferencedNames()
 	{
 		Write("root.pem", "CA FILE");
-		SettingsStore.smethod_7("KeepFileNames", true);
+		SettingsStore.SetBool("KeepFileNames", true);
 		try
 		{
 			string key = Import(Write("kept.ovpn", "remote kept.example.com\nca root.pem\n"), true);
@@ -102,7 +102,7 @@ public class ImportExportTests
 		}
 		finally
 		{
-			SettingsStore.smethod_7("KeepFileNames", false);
+			SettingsStore.SetBool("KeepFileNames", false);
 		}
 	}
 

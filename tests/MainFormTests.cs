@@ -30,7 +30,7 @@ public class MainFormTests
 	{
 		TestProgram.Start("#viscosity name Alpha\ndev null\n");
 		File.WriteAllText(Path.Combine(TestProgram.Home, "VpnClient", "Settings.xml"), "<settings><connections><item type=\"folder\" name=\"Viscosity\"><item type=\"openvpn\" name=\"1\" /></item></connections></settings>");
-		SettingsStore.bool_0 = false;
+		SettingsStore.SaveOnChange = false;
 		CMainForm form = new CMainForm();
 		Assert.Equal("Viscosity", form.dgvConnections.Rows[0].Cells[1].Value);
 	}

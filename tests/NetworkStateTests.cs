@@ -28,7 +28,7 @@ public class NetworkStateTests
 		CMainForm form = TestProgram.Start("#viscosity name Office\nremote 127.0.0.1 1194 udp\n");
 		form.Show();
 		OpenVpnConnection connection = CMainForm.Connections["1"];
-		SettingsStore.smethod_9("ConnectAfterFail", "AutoConnect");
+		SettingsStore.SetString("ConnectAfterFail", "AutoConnect");
 		// A network change holds the connection's lock while it hands a drop-out to the window's thread.
 		ManualResetEvent held = new ManualResetEvent(false);
 		bool handedInTime = false;

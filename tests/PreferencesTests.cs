@@ -19,20 +19,20 @@ public class PreferencesTests
 		form.nudDisconnectIfIdle.Value = 25;
 		form.ckbDetailsOnTop.Checked = true;
 		Assert.True(form.Details.TopMost);
-		SettingsStore.smethod_0();
-		Assert.True(SettingsStore.smethod_6("DisconnectIfIdle"));
-		Assert.Equal("25", SettingsStore.smethod_8("DisconnectIfIdleTimeout"));
-		Assert.True(SettingsStore.smethod_6("DetailsOnTop"));
+		SettingsStore.Load();
+		Assert.True(SettingsStore.GetBool("DisconnectIfIdle"));
+		Assert.Equal("25", SettingsStore.GetString("DisconnectIfIdleTimeout"));
+		Assert.True(SettingsStore.GetBool("DetailsOnTop"));
 	}
 
 	[Fact]
 	public void MissingMenuIconSetFallsBackToTheDefaultSet()
 	{
 		CMainForm form = TestProgram.Start();
-		SettingsStore.smethod_9("MenuBarIcons", "Removed Set");
+		SettingsStore.SetString("MenuBarIcons", "Removed Set");
 		typeof(CMainForm).GetMethod("CreateShellScriptButtons", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
-		SettingsStore.smethod_0();
-		Assert.Equal("Windows Default", SettingsStore.smethod_8("MenuBarIcons"));
+		SettingsStore.Load();
+		Assert.Equal("Windows Default", SettingsStore.GetString("MenuBarIcons"));
 	}
 
 	[Fact]

@@ -28,7 +28,7 @@ public static class TestProgram
 			Directory.CreateDirectory(Path.Combine(connections, (first + i).ToString()));
 			File.WriteAllText(Path.Combine(connections, (first + i).ToString(), "config.conf"), profiles[i]);
 		}
-		SettingsStore.bool_0 = false;
+		SettingsStore.SaveOnChange = false;
 		return new CMainForm();
 	}
 }

@@ -79,7 +79,7 @@ public class TrialTests : IDisposable
 	private static CMainForm StartWithUrlControl()
 	{
 		CMainForm form = TestProgram.Start(Profile);
-		SettingsStore.smethod_7("AllowURLControl", true);
+		SettingsStore.SetBool("AllowURLControl", true);
 		return form;
 	}
 
@@ -94,12 +94,12 @@ public class TrialTests : IDisposable
 		CMainForm form = StartWithUrlControl();
 		// A new install: the first toggle writes the same stamp to all three stores, 30 days left.
 		Assert.Equal(string.Empty, Answer(() => Toggle(form), "OK"));
-		string first = SettingsStore.smethod_8("Launch");
+		string first = SettingsStore.GetString("Launch");
 		Assert.Equal(first, File.ReadAllText(AppUtilities.smethod_19()));
 		Assert.Equal(first, explorer.GetValue("FileFoundBandHook"));
 		// 25 days back in Launch only: 30 - 25 = 5 days left, and the other stores take that stamp.
 		string older = Stamp(25);
-		SettingsStore.smethod_9("Launch", older);
+		SettingsStore.SetString("Launch", older);
 		Assert.Contains("expires in 5 days", Answer(() => Toggle(form), "OK"));
 		Assert.Equal(older, File.ReadAllText(AppUtilities.smethod_19()));
 		Assert.Equal(older, explorer.GetValue("FileFoundBandHook"));
@@ -163,7 +163,7 @@ public class TrialTests : IDisposable
 		});
 		Assert.StartsWith("Invalid License:", shown);
 		Assert.Equal(DialogResult.Cancel, result);
-		Assert.Equal(string.Empty, SettingsStore.smethod_8("License"));
+		Assert.Equal(string.Empty, SettingsStore.GetString("License"));
 		Assert.True(form.btnRegister.Enabled);
 	}
 
