@@ -592,7 +592,7 @@ public sealed class CMainForm : Form
         AppUtilities.CreateDataFolder();
         SettingsStore.Load();
         AppUtilities.CreateConnectionsFolder();
-        CredentialStore.smethod_0();
+        CredentialStore.Load();
         NetworkState.Refresh();
         updater = new UpdateChecker2("http://www.gardarex.example/update/xml/viscositywin.xml");
         Tracker = new UpdateChecker();
@@ -2457,7 +2457,7 @@ public sealed class CMainForm : Form
                 // ignored so the delete still runs.
                 OpenVpnConnection connection = Connections[hash];
                 string[] tmpStrings = connection.CreateContext().GetFirstRemote();
-                CredentialStore.smethod_10(tmpStrings[0], tmpStrings[1]);
+                CredentialStore.ForgetServerLogin(tmpStrings[0], tmpStrings[1]);
             }
             catch (Exception)
             {
@@ -2784,12 +2784,12 @@ public sealed class CMainForm : Form
     /// </summary>
     private string EncodeValue(string value)
     {
-        return CredentialStore.smethod_12(CredentialStore.smethod_15(value));
+        return CredentialStore.EncodeSecret(CredentialStore.ToSecureString(value));
     }
 
     private string DecodeValue(string value)
     {
-        return CredentialStore.smethod_13(value);
+        return CredentialStore.DecodeSecret(value);
     }
 
     private string EncodeValueAlt(string value)
@@ -2823,7 +2823,7 @@ public sealed class CMainForm : Form
 
     private void btnClearCredentials_Click(object sender, EventArgs e)
     {
-        CredentialStore.smethod_11();
+        CredentialStore.ForgetAll();
         AppUtilities.ShowMessageBox(Localizer.smethod_2("CREDENTIALSCLEARED", "Credentials Cleared"), Localizer.smethod_2("CREDENTIALSCLEAREDDESC", "All saved credentials have been removed from Viscosity's password storage system"), false, Location, Size, true, false, false, false, false, false);
     }
 

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 /// Saved user names and passwords, kept in a file beside the settings so they survive a restart.
 /// Server logins are keyed by the connection's first remote (host, port), so connections to the same
 /// server share them; proxy logins by the proxy's host and port; single passwords by (prompt type,
-/// connection folder). Passwords are written encoded with smethod_12. Each entry is held as
+/// connection folder). Passwords are written encoded with EncodeSecret. Each entry is held as
 /// {kind, key1, key2, user name, password}.
 /// </summary>
 public static class CredentialStore
@@ -21,7 +21,7 @@ public static class CredentialStore
 	
 	#region Load/Save
 	/// <summary>Reads the saved credentials back from the file.</summary>
-	public static void smethod_0()
+	public static void Load()
 	{
 		lock (syncRoot)
 		{
@@ -31,7 +31,7 @@ public static class CredentialStore
 			{
 				foreach (XElement entry in XElement.Load(path).Elements("credential"))
 				{
-					entries.Add(new string[] { (string)entry.Attribute("kind"), (string)entry.Attribute("key1"), (string)entry.Attribute("key2"), (string)entry.Attribute("user"), smethod_13((string)entry.Attribute("password")) });
+					entries.Add(new string[] { (string)entry.Attribute("kind"), (string)entry.Attribute("key1"), (string)entry.Attribute("key2"), (string)entry.Attribute("user"), DecodeSecret((string)entry.Attribute("password")) });
 				}
 			}
 		}
@@ -44,7 +44,7 @@ public static class CredentialStore
 		XElement root = new XElement("credentials");
 		foreach (string[] entry in entries)
 		{
-			root.Add(new XElement("credential", new XAttribute("kind", entry[0]), new XAttribute("key1", entry[1]), new XAttribute("key2", entry[2]), new XAttribute("user", entry[3]), new XAttribute("password", smethod_12(smethod_15(entry[4])))));
+			root.Add(new XElement("credential", new XAttribute("kind", entry[0]), new XAttribute("key1", entry[1]), new XAttribute("key2", entry[2]), new XAttribute("user", entry[3]), new XAttribute("password", EncodeSecret(ToSecureString(entry[4])))));
 		}
 		root.Save(path);
 	}
@@ -87,55 +87,55 @@ public static class CredentialStore
 	#endregion
 	
 	#region Server and proxy logins
-	public static void smethod_1(string host, string port, string username, string password)
+	public static void SaveServerLogin(string host, string port, string username, string password)
 	{
 		Store("server", host, port, username, password);
 	}
 	
 	/// <summary>{user name, password} saved for the server, or null.</summary>
-	public static string[] smethod_2(string host, string port)
+	public static string[] GetServerLogin(string host, string port)
 	{
 		return Find("server", host, port);
 	}
 	
-	public static void smethod_3(string proxyHost, string proxyPort, string username, string password)
+	public static void SaveProxyLogin(string proxyHost, string proxyPort, string username, string password)
 	{
 		Store("proxy", proxyHost, proxyPort, username, password);
 	}
 	
 	/// <summary>{user name, password} saved for the HTTP proxy, or null.</summary>
-	public static string[] smethod_4(string proxyHost, string proxyPort)
+	public static string[] GetProxyLogin(string proxyHost, string proxyPort)
 	{
 		return Find("proxy", proxyHost, proxyPort);
 	}
 	
 	/// <summary>Forgets the login saved for the server.</summary>
-	public static void smethod_10(string host, string port)
+	public static void ForgetServerLogin(string host, string port)
 	{
 		Forget((string[] entry) => entry[0] == "server" && entry[1] == host && entry[2] == port);
 	}
 	
 	/// <summary>Forgets every saved login and password.</summary>
-	public static void smethod_11()
+	public static void ForgetAll()
 	{
 		Forget((string[] entry) => true);
 	}
 	#endregion
 	
 	#region Single passwords
-	public static void smethod_5(string password, string authType, string connectionKey)
+	public static void SavePassword(string password, string authType, string connectionKey)
 	{
 		Store("password", authType, connectionKey, string.Empty, password);
 	}
 	
 	/// <summary>The password saved for this prompt type and connection, or null.</summary>
-	public static string smethod_6(string authType, string connectionKey)
+	public static string GetPassword(string authType, string connectionKey)
 	{
 		string[] found = Find("password", authType, connectionKey);
 		return found == null ? null : found[1];
 	}
 	
-	public static void smethod_7(string authType, string connectionKey)
+	public static void ForgetPassword(string authType, string connectionKey)
 	{
 		Forget((string[] entry) => entry[0] == "password" && entry[1] == authType && entry[2] == connectionKey);
 	}
@@ -144,26 +144,26 @@ public static class CredentialStore
 	/// Forgets the connection's PKCS#11 PINs. OpenVPN asks for them with the prompt type
 	/// "&lt;token label&gt; token", which the caller does not pass on.
 	/// </summary>
-	public static void smethod_8(string connectionKey)
+	public static void ForgetTokenPins(string connectionKey)
 	{
 		Forget((string[] entry) => entry[0] == "password" && entry[1].EndsWith(" token") && entry[2] == connectionKey);
 	}
 	#endregion
 	
 	#region Encoding
-	/// <summary>Encodes a secret as storable text (Base64 of its UTF-8 bytes); smethod_13 reverses it.</summary>
-	public static string smethod_12(SecureString secret)
+	/// <summary>Encodes a secret as storable text (Base64 of its UTF-8 bytes); DecodeSecret reverses it.</summary>
+	public static string EncodeSecret(SecureString secret)
 	{
-		return Convert.ToBase64String(Encoding.UTF8.GetBytes(smethod_14(secret)));
+		return Convert.ToBase64String(Encoding.UTF8.GetBytes(ToPlainText(secret)));
 	}
 	
-	/// <summary>Decodes text made by smethod_12. Throws FormatException on anything else.</summary>
-	public static string smethod_13(string encoded)
+	/// <summary>Decodes text made by EncodeSecret. Throws FormatException on anything else.</summary>
+	public static string DecodeSecret(string encoded)
 	{
 		return Encoding.UTF8.GetString(Convert.FromBase64String(encoded));
 	}
 	
-	public static string smethod_14(SecureString secret)
+	public static string ToPlainText(SecureString secret)
 	{
 		IntPtr pointer = Marshal.SecureStringToGlobalAllocUnicode(secret);
 		try
@@ -176,7 +176,7 @@ public static class CredentialStore
 		}
 	}
 	
-	public static SecureString smethod_15(string text)
+	public static SecureString ToSecureString(string text)
 	{
 		SecureString secret = new SecureString();
 		foreach (char character in text)

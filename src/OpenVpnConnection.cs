@@ -1449,7 +1449,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             // The password is protected before it is held in memory, and it is unwrapped when the
             // next username/password request consumes it. The pair is kept only when both values
             // are non-empty.
-            string protectedPassword = CredentialStore.smethod_12(CredentialStore.smethod_15(password));
+            string protectedPassword = CredentialStore.EncodeSecret(CredentialStore.ToSecureString(password));
 
             pendingCredentials = new string[] { username, protectedPassword };
         }
@@ -1721,7 +1721,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					// The stored secret may be a plain password, a static-challenge "SCRV1:..."
 					// string or a dynamic "CRV1::..." string. All three travel as the password
 					// field.
-					string passwordCommand = string.Format("password \"{0}\" \"{1}\"\n", authType, CredentialStore.smethod_14(pendingSecrets[authType]));
+					string passwordCommand = string.Format("password \"{0}\" \"{1}\"\n", authType, CredentialStore.ToPlainText(pendingSecrets[authType]));
 					Thread.Sleep(500);
 					SendCommand(passwordCommand);
 					pendingSecrets.Remove(authType);
@@ -1801,7 +1801,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				// password and disconnects in every case.
 				if (parts[2].Contains("CKR_PIN_INCORRECT") && usedStoredPassword)
 				{
-					CredentialStore.smethod_8(notes);
+					CredentialStore.ForgetTokenPins(notes);
 					string title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 					string message = Localizer.smethod_2("VERFAILEDPKCS11DESC", "The saved password for your PKCS#11 device was rejected. Your saved password has been reset. Multiple incorrect password attempts could potentially lock your token preventing further use. Please reconnect to try again.");
 					OnDisconnect();
@@ -1809,7 +1809,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				}
 				if (parts[2].Contains("CKR_PIN_LOCKED"))
 				{
-					CredentialStore.smethod_8(notes);
+					CredentialStore.ForgetTokenPins(notes);
 					string title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 					string message = Localizer.smethod_2("VERFAILEDPKCS11LOCKEDDESC", "The PKCS#11 device you are attempting to use is locked. Please contact your device provider for further assistance.");
 					OnDisconnect();
@@ -1924,7 +1924,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 								title = Localizer.smethod_2("AUTHFAILED", "Authentication Failed");
 								message = Localizer.smethod_2("AUTHFAILEDDESC", "The username and/or password entered was incorrect. Please reconnect to try again.");
 								string[] keychainDetails = config.GetFirstRemote();
-								CredentialStore.smethod_10(keychainDetails[0], keychainDetails[1]);
+								CredentialStore.ForgetServerLogin(keychainDetails[0], keychainDetails[1]);
 							}
 						}
 					}
@@ -1932,13 +1932,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					{
 						title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 						message = Localizer.smethod_2("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
-						CredentialStore.smethod_7(authType, notes);
+						CredentialStore.ForgetPassword(authType, notes);
 					}
 					else
 					{
 						title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 						message = Localizer.smethod_2("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
-						CredentialStore.smethod_7(authType, notes);
+						CredentialStore.ForgetPassword(authType, notes);
 					}
 					if (!string.IsNullOrEmpty(title))
 					{
@@ -1965,7 +1965,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						if (pendingCredentials != null && pendingCredentials.Length > 1)
 						{
 							username = pendingCredentials[0];
-							password = CredentialStore.smethod_13(pendingCredentials[1]);
+							password = CredentialStore.DecodeSecret(pendingCredentials[1]);
 							pendingCredentials = null;
 						}
 						else if (SettingsStore.GetBool("PasswordSupport"))
@@ -1989,7 +1989,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 								catch (Exception)
 								{
 								}
-								string[] proxyCredentials = CredentialStore.smethod_4(proxyHost, proxyPort);
+								string[] proxyCredentials = CredentialStore.GetProxyLogin(proxyHost, proxyPort);
 								if (proxyCredentials != null)
 								{
 									username = proxyCredentials[0];
@@ -1999,7 +1999,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 							else
 							{
 								string[] keychainDetails = config.GetFirstRemote();
-								string[] storedCredentials = CredentialStore.smethod_2(keychainDetails[0], keychainDetails[1]);
+								string[] storedCredentials = CredentialStore.GetServerLogin(keychainDetails[0], keychainDetails[1]);
 								if (storedCredentials != null && !storedCredentialsRejected)
 								{
 									username = storedCredentials[0];
@@ -2037,7 +2037,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 								if (storedCredentialsRejected)
 								{
 									string[] keychainDetails = config.GetFirstRemote();
-									string[] storedCredentials = CredentialStore.smethod_2(keychainDetails[0], keychainDetails[1]);
+									string[] storedCredentials = CredentialStore.GetServerLogin(keychainDetails[0], keychainDetails[1]);
 									if (storedCredentials != null)
 									{
 										usrPassForm.tbUsername.Text = storedCredentials[0];
@@ -2071,7 +2071,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						string storedPassword = null;
 						if (SettingsStore.GetBool("PasswordSupport"))
 						{
-							storedPassword = CredentialStore.smethod_6(authType, notes);
+							storedPassword = CredentialStore.GetPassword(authType, notes);
 						}
 						else
 						{
@@ -2107,7 +2107,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					// "username" command is sent, and the reply to it then releases
 					// pendingSecrets["Auth"] holding the CRV1 response.
 					challengePending = false;
-					SendCommand(CredentialStore.smethod_14(pendingSecrets["challengeUser"]));
+					SendCommand(CredentialStore.ToPlainText(pendingSecrets["challengeUser"]));
 					pendingSecrets.Remove("challengeUser");
 				}
 			}
@@ -2196,13 +2196,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				{
 					title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 					message = Localizer.smethod_2("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
-					CredentialStore.smethod_7(authType, notes);
+					CredentialStore.ForgetPassword(authType, notes);
 				}
 				else
 				{
 					title = Localizer.smethod_2("VERFAILED", "Verification Failed");
 					message = Localizer.smethod_2("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
-					CredentialStore.smethod_7(authType, notes);
+					CredentialStore.ForgetPassword(authType, notes);
 				}
 				AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 			}
@@ -2251,7 +2251,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
                 {
                 }
 
-                CredentialStore.smethod_3(proxyHost, proxyPort, username, password);
+                CredentialStore.SaveProxyLogin(proxyHost, proxyPort, username, password);
             }
             else
             {
@@ -2260,7 +2260,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
                 usedStoredCredentials = true;
 
                 string[] keychainDetails = config.GetFirstRemote();
-                CredentialStore.smethod_1(keychainDetails[0], keychainDetails[1], username, password);
+                CredentialStore.SaveServerLogin(keychainDetails[0], keychainDetails[1], username, password);
             }
         }
 
@@ -2275,7 +2275,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         }
         else
         {
-            pendingSecrets[authType] = CredentialStore.smethod_15(password);
+            pendingSecrets[authType] = CredentialStore.ToSecureString(password);
         }
 
         SendCommand(string.Format("username \"{0}\" \"{1}\"", authType, username));
@@ -2339,7 +2339,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		// The password arrives escaped for a quoted management argument; base64 needs the text as typed.
 		password = password.Replace("\\\"", "\"").Replace("\\\\", "\\");
 		string challengeSecret = string.Format("SCRV1:{0}:{1}", Convert.ToBase64String(Encoding.UTF8.GetBytes(password)), Convert.ToBase64String(Encoding.UTF8.GetBytes(response)));
-		pendingSecrets[authType] = CredentialStore.smethod_15(challengeSecret);
+		pendingSecrets[authType] = CredentialStore.ToSecureString(challengeSecret);
 	}
 
     private void SendPassword(string password, string authType, bool remember)
@@ -2348,7 +2348,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         if (remember)
         {
-            CredentialStore.smethod_5(password, authType, notes);
+            CredentialStore.SavePassword(password, authType, notes);
         }
     }
 
@@ -2369,8 +2369,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
     /// </summary>
     public void SendChallengeResponse(string response, string stateId, string username)
     {
-        pendingSecrets["challengeUser"] = CredentialStore.smethod_15(string.Format("username \"Auth\" \"{0}\"", username));
-        pendingSecrets["Auth"] = CredentialStore.smethod_15("CRV1::" + stateId + "::" + response);
+        pendingSecrets["challengeUser"] = CredentialStore.ToSecureString(string.Format("username \"Auth\" \"{0}\"", username));
+        pendingSecrets["Auth"] = CredentialStore.ToSecureString("CRV1::" + stateId + "::" + response);
     }
 
     /// <summary>

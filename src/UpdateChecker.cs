@@ -316,7 +316,7 @@ internal sealed class UpdateChecker
 				List<string> list = new List<string>();
 				list.Add(hashText);
 				string serialized = UpdateChecker.SerializeToBase64(list);
-				string encoded = CredentialStore.smethod_12(CredentialStore.smethod_15(serialized));
+				string encoded = CredentialStore.EncodeSecret(CredentialStore.ToSecureString(serialized));
 				registryKey.SetValue("ZonesSecurityHash", encoded);
 			}
 			else
@@ -324,13 +324,13 @@ internal sealed class UpdateChecker
 				try
 				{
 					string stored = (string)registryKey.GetValue("ZonesSecurityHash");
-					string base64String = CredentialStore.smethod_13(stored);
+					string base64String = CredentialStore.DecodeSecret(stored);
 					List<string> list2 = (List<string>)UpdateChecker.DeserializeFromBase64(base64String);
 					if (!list2.Contains(hashText))
 					{
 						list2.Add(hashText);
 						string serialized = UpdateChecker.SerializeToBase64(list2);
-						string encoded = CredentialStore.smethod_12(CredentialStore.smethod_15(serialized));
+						string encoded = CredentialStore.EncodeSecret(CredentialStore.ToSecureString(serialized));
 						registryKey.SetValue("ZonesSecurityHash", encoded);
 					}
 				}
@@ -339,7 +339,7 @@ internal sealed class UpdateChecker
 					List<string> list3 = new List<string>();
 					list3.Add(hashText);
 					string serialized = UpdateChecker.SerializeToBase64(list3);
-					string encoded = CredentialStore.smethod_12(CredentialStore.smethod_15(serialized));
+					string encoded = CredentialStore.EncodeSecret(CredentialStore.ToSecureString(serialized));
 					registryKey.SetValue("ZonesSecurityHash", encoded);
 				}
 			}
@@ -349,23 +349,23 @@ internal sealed class UpdateChecker
 			{
 				try
 				{
-					storedHashes = CredentialStore.smethod_13(updateData);
+					storedHashes = CredentialStore.DecodeSecret(updateData);
 					if (!storedHashes.Contains(hashText))
 					{
 						storedHashes = storedHashes + ";;;" + hashText;
-						SettingsStore.SetString("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
+						SettingsStore.SetString("UpdateData", CredentialStore.EncodeSecret(CredentialStore.ToSecureString(storedHashes)));
 					}
 				}
 				catch (Exception)
 				{
 					storedHashes = hashText;
-					SettingsStore.SetString("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
+					SettingsStore.SetString("UpdateData", CredentialStore.EncodeSecret(CredentialStore.ToSecureString(storedHashes)));
 				}
 			}
 			else
 			{
 				storedHashes = hashText;
-				SettingsStore.SetString("UpdateData", CredentialStore.smethod_12(CredentialStore.smethod_15(storedHashes)));
+				SettingsStore.SetString("UpdateData", CredentialStore.EncodeSecret(CredentialStore.ToSecureString(storedHashes)));
 			}
 			CMainForm.ActiveForm.ResetSession();
 			return;
@@ -431,7 +431,7 @@ internal sealed class UpdateChecker
 			try
 			{
 				string stored = (string)registryKey.GetValue("ZonesSecurityHash");
-				string base64String = CredentialStore.smethod_13(stored);
+				string base64String = CredentialStore.DecodeSecret(stored);
 				List<string> list = (List<string>)UpdateChecker.DeserializeFromBase64(base64String);
 				if (list.Contains(hash))
 				{
@@ -447,7 +447,7 @@ internal sealed class UpdateChecker
 		{
 			try
 			{
-				string[] entries = CredentialStore.smethod_13(text).Split(new string[]
+				string[] entries = CredentialStore.DecodeSecret(text).Split(new string[]
 				{
 					";;;"
 				}, StringSplitOptions.RemoveEmptyEntries);

@@ -54,8 +54,8 @@ public class ConnectionListTests
 	public void RemoveDeletesTheConnectionItsFolderAndItsSavedLoginAfterTheConfirmation()
 	{
 		CMainForm form = Start();
-		CredentialStore.smethod_1("127.0.0.1", "11921", "alpha", "secret");
-		CredentialStore.smethod_1("127.0.0.1", "11922", "bravo", "secret");
+		CredentialStore.SaveServerLogin("127.0.0.1", "11921", "alpha", "secret");
+		CredentialStore.SaveServerLogin("127.0.0.1", "11922", "bravo", "secret");
 		Select(form, "Alpha");
 		Timer timer = new Timer { Interval = 100 };
 		timer.Tick += delegate
@@ -71,9 +71,9 @@ public class ConnectionListTests
 		Call(form, "btnRemove_Click", null, EventArgs.Empty);
 		Assert.False(Directory.Exists(Path.Combine(AppUtilities.GetConnectionsFolder(), "1")) || CMainForm.Connections.ContainsKey("1"));
 		Assert.Equal(new[] { "Bravo" }, form.dgvConnections.Rows.Cast<DataGridViewRow>().Select((DataGridViewRow row) => (string)row.Cells[1].Value));
-		CredentialStore.smethod_0();
-		Assert.Null(CredentialStore.smethod_2("127.0.0.1", "11921"));
-		Assert.NotNull(CredentialStore.smethod_2("127.0.0.1", "11922"));
+		CredentialStore.Load();
+		Assert.Null(CredentialStore.GetServerLogin("127.0.0.1", "11921"));
+		Assert.NotNull(CredentialStore.GetServerLogin("127.0.0.1", "11922"));
 		SettingsStore.Load();
 		Assert.Equal(new[] { "2" }, SettingsStore.Tree.Select((ProfileData item) => item.string_1));
 	}

@@ -92,7 +92,7 @@ public class ConnectionTests : IDisposable
 		Assert.True(WaitFor(connection, ConnectionMonitor.StateConnected), connection.GetLogText());
 		connection.OnDisconnect();
 		Assert.True(WaitFor(connection, ConnectionMonitor.StateDisconnected), connection.GetLogText());
-		Assert.Equal(new[] { "alice", "s3cret" }, CredentialStore.smethod_2("127.0.0.1", "12017"));
+		Assert.Equal(new[] { "alice", "s3cret" }, CredentialStore.GetServerLogin("127.0.0.1", "12017"));
 
 		// A peer-to-peer peer answers only its first client's PUSH_REQUEST, so a fresh one is started.
 		StartPeer(string.Empty);

@@ -39,8 +39,8 @@ public class PreferencesTests
 	public void ClearSavedCredentialsEmptiesTheStore()
 	{
 		CMainForm form = TestProgram.Start("#viscosity name Alpha\nclient\nremote 127.0.0.1 1194 udp\n");
-		CredentialStore.smethod_1("127.0.0.1", "1194", "alice", "s3cret");
-		CredentialStore.smethod_5("keypass", "Private Key", "1");
+		CredentialStore.SaveServerLogin("127.0.0.1", "1194", "alice", "s3cret");
+		CredentialStore.SavePassword("keypass", "Private Key", "1");
 		using (Timer timer = new Timer { Interval = 100 })
 		{
 			// Closes the "Credentials Cleared" message once it is shown.
@@ -55,8 +55,8 @@ public class PreferencesTests
 			timer.Start();
 			Handle(form, "btnClearCredentials_Click");
 		}
-		CredentialStore.smethod_0();
-		Assert.Null(CredentialStore.smethod_2("127.0.0.1", "1194"));
-		Assert.Null(CredentialStore.smethod_6("Private Key", "1"));
+		CredentialStore.Load();
+		Assert.Null(CredentialStore.GetServerLogin("127.0.0.1", "1194"));
+		Assert.Null(CredentialStore.GetPassword("Private Key", "1"));
 	}
 }

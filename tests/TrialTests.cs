@@ -37,7 +37,7 @@ public class TrialTests : IDisposable
 	/// <summary>A trial stamp the given number of days back, stored as the program stores it.</summary>
 	private static string Stamp(int daysBack)
 	{
-		return CredentialStore.smethod_12(CredentialStore.smethod_15(AppUtilities.ToUnixTime(DateTime.Now.AddDays(-daysBack)).ToString()));
+		return CredentialStore.EncodeSecret(CredentialStore.ToSecureString(AppUtilities.ToUnixTime(DateTime.Now.AddDays(-daysBack)).ToString()));
 	}
 
 	/// <summary>
