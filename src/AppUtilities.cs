@@ -601,11 +601,11 @@ public static class AppUtilities
 		}
 		if (imported > 0)
 		{
-			ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, null, null, true, false, false, false, false, false);
+			ShowMessageBox(Localizer.Translate("CONNIMPORTED", "Connection Imported"), Localizer.Translate("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, null, null, true, false, false, false, false, false);
 		}
 		else
 		{
-			ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
+			ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), Localizer.Translate("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
 		}
 	}
 

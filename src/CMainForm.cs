@@ -236,7 +236,7 @@ public sealed class CMainForm : Form
         AppUtilities.SetDpi(Convert.ToInt32(formGraphics.DpiX), Convert.ToInt32(formGraphics.DpiY));
         formGraphics.Dispose();
 
-        Localizer.smethod_0();
+        Localizer.Load();
 
         if (AppUtilities.IsDpiScaled())
         {
@@ -702,39 +702,39 @@ public sealed class CMainForm : Form
     /// </summary>
     private void InitializeLanguageApply()
     {
-        if (Localizer.smethod_1() != "English")
+        if (Localizer.GetLanguage() != "English")
         {
-            importConnectionFromServerToolStripMenuItem.Text = Localizer.smethod_2("From Server...", string.Empty);
-            addNewFolderToolStripMenuItem.Text = Localizer.smethod_2("New Folder", string.Empty);
-            importConnectionFromFileToolStripMenuItem.Text = Localizer.smethod_2("From File...", string.Empty);
-            duplicateConnectionToolStripMenuItem.Text = Localizer.smethod_2("Duplicate Connection", string.Empty);
-            exportConnectionToolStripMenuItem.Text = Localizer.smethod_2("Export Connection", string.Empty);
-            addConnectionToolStripMenuItem.Text = Localizer.smethod_2("New Connection", string.Empty);
-            exportZippedConnectionToolStripMenuItem.Text = Localizer.smethod_2("Export Zipped Connection", string.Empty);
+            importConnectionFromServerToolStripMenuItem.Text = Localizer.Translate("From Server...", string.Empty);
+            addNewFolderToolStripMenuItem.Text = Localizer.Translate("New Folder", string.Empty);
+            importConnectionFromFileToolStripMenuItem.Text = Localizer.Translate("From File...", string.Empty);
+            duplicateConnectionToolStripMenuItem.Text = Localizer.Translate("Duplicate Connection", string.Empty);
+            exportConnectionToolStripMenuItem.Text = Localizer.Translate("Export Connection", string.Empty);
+            addConnectionToolStripMenuItem.Text = Localizer.Translate("New Connection", string.Empty);
+            exportZippedConnectionToolStripMenuItem.Text = Localizer.Translate("Export Zipped Connection", string.Empty);
 
-            importConnectionMenuPointerItem.Text = Localizer.smethod_2("Import Connection", string.Empty);
+            importConnectionMenuPointerItem.Text = Localizer.Translate("Import Connection", string.Empty);
 
-            this.Text = Localizer.smethod_2("Preferences", string.Empty);
+            this.Text = Localizer.Translate("Preferences", string.Empty);
 
             //Update Versions
             ddlOpenVPNVersion.Items.Clear();
             foreach (string ver in _openVpnVersions)
             {
-                ddlOpenVPNVersion.Items.Add(Localizer.smethod_2(ver, string.Empty));
+                ddlOpenVPNVersion.Items.Add(Localizer.Translate(ver, string.Empty));
             }
 
             foreach (ToolStripItem toolsStrip in cmsDGV.Items)
             {
-                toolsStrip.Text = Localizer.smethod_2(toolsStrip.Text, string.Empty);
+                toolsStrip.Text = Localizer.Translate(toolsStrip.Text, string.Empty);
             }
 
             // Per-language size overrides for single controls.
-            if (Localizer.smethod_1() == "lv")
+            if (Localizer.GetLanguage() == "lv")
             {
                 ckbDisconnectIfIdle.Size = new Size(215, 40);
                 ckbDisconnectIfIdle.Location = new Point(57, 95);
             }
-            else if (Localizer.smethod_1() == "de")
+            else if (Localizer.GetLanguage() == "de")
             {
                 btnUpdateNow.Size = rescaleControlSize(270, 25);
             }
@@ -748,7 +748,7 @@ public sealed class CMainForm : Form
         {
             try
             {
-                child.Text = Localizer.smethod_2(child.Text, string.Empty);
+                child.Text = Localizer.Translate(child.Text, string.Empty);
             }
             catch (Exception)
             {
@@ -847,7 +847,7 @@ public sealed class CMainForm : Form
 
         var fontSize = (float)Convert.ToInt32(11 * rescale);
 
-        tagValue = Localizer.smethod_2(tagValue, string.Empty);
+        tagValue = Localizer.Translate(tagValue, string.Empty);
 
         var font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
         var size = e.Graphics.MeasureString(tagValue, font);
@@ -875,7 +875,7 @@ public sealed class CMainForm : Form
         }
 
         GraphicsPath path = new GraphicsPath();
-        path.AddString(Localizer.smethod_2(tagValue, string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), (int)FontStyle.Regular, fontSize, new Point(leftPadding, bottomPadding), StringFormat.GenericDefault);
+        path.AddString(Localizer.Translate(tagValue, string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), (int)FontStyle.Regular, fontSize, new Point(leftPadding, bottomPadding), StringFormat.GenericDefault);
 
         e.Graphics.FillPath(brush, path);
         brush.Dispose();
@@ -1361,12 +1361,12 @@ public sealed class CMainForm : Form
             List<string> list = AppUtilities.FindConfigFiles(AppUtilities.GetOpenVpnConfigFolder(), false);
             if (list.Count <= 0)
             {
-                AppUtilities.ShowMessageBox(Localizer.smethod_2("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.smethod_2("NOOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.Translate("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.Translate("NOOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
                 return;
             }
 
-            string msg = Localizer.smethod_2("ASKIMPORTOPENVPN", "Import Connections From OpenVpn?");
-            string description = Localizer.smethod_2("ASKIMPORTOPENVPNDESC", "An installation of OpenVPN was detected on your computer. Would you like Viscosity to automatically import connection configurations from it?");
+            string msg = Localizer.Translate("ASKIMPORTOPENVPN", "Import Connections From OpenVpn?");
+            string description = Localizer.Translate("ASKIMPORTOPENVPNDESC", "An installation of OpenVPN was detected on your computer. Would you like Viscosity to automatically import connection configurations from it?");
 
             if ((bool)AppUtilities.ShowMessageBox(msg, description, true, null, null, true, false, false, false, false, false)[0])
             {
@@ -1384,18 +1384,18 @@ public sealed class CMainForm : Form
                 }
                 if (impNum == 0)
                 {
-                    msg = Localizer.smethod_2("NOOPENVPNCONN", "No OpenVPN Connections Imported");
-                    description = Localizer.smethod_2("NOOPENVPNCONNIMPORTEDDESC", "No valid client-side OpenVPN connections were found. But don't despair! You can use the Preferences section to manually set up or import a connection.");
+                    msg = Localizer.Translate("NOOPENVPNCONN", "No OpenVPN Connections Imported");
+                    description = Localizer.Translate("NOOPENVPNCONNIMPORTEDDESC", "No valid client-side OpenVPN connections were found. But don't despair! You can use the Preferences section to manually set up or import a connection.");
                 }
                 else if (impNum == 1)
                 {
-                    msg = Localizer.smethod_2("OPENVPNIMPORTED", "OpenVPN Connection Imported");
-                    description = Localizer.smethod_2("OPENVPNIMPORTEDDESC", "A connection was sucessfully imported from OpenVPN. If you have used advanced OpenVPN features or scripts please visit the Preferences section to ensure it was imported correctly.");
+                    msg = Localizer.Translate("OPENVPNIMPORTED", "OpenVPN Connection Imported");
+                    description = Localizer.Translate("OPENVPNIMPORTEDDESC", "A connection was sucessfully imported from OpenVPN. If you have used advanced OpenVPN features or scripts please visit the Preferences section to ensure it was imported correctly.");
                 }
                 else
                 {
-                    msg = string.Format(Localizer.smethod_2("MULTIOPENVPNIMPORTED", "{0:d} OpenVPN Connections Imported"), impNum);
-                    description = string.Format(Localizer.smethod_2("MULTIOPENVPNIMPORTEDDESC", "{0:d} connections were sucessfully imported from OpenVPN. If you have used advanced OpenVPN features or scripts please visit the Preferences section to ensure they were imported correctly."), impNum);
+                    msg = string.Format(Localizer.Translate("MULTIOPENVPNIMPORTED", "{0:d} OpenVPN Connections Imported"), impNum);
+                    description = string.Format(Localizer.Translate("MULTIOPENVPNIMPORTEDDESC", "{0:d} connections were sucessfully imported from OpenVPN. If you have used advanced OpenVPN features or scripts please visit the Preferences section to ensure they were imported correctly."), impNum);
                 }
                 AppUtilities.ShowMessageBox(msg, description, false, null, null, true, false, false, false, false, false);
                 return;
@@ -1403,7 +1403,7 @@ public sealed class CMainForm : Form
         }
         else
         {
-            AppUtilities.ShowMessageBox(Localizer.smethod_2("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.smethod_2("NODEFAULTOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox(Localizer.Translate("NOOPENVPNCONN", "No OpenVPN Connections Imported"), Localizer.Translate("NODEFAULTOPENVPNCONNDESC", "There doesn't appear to be any connections to import from the default OpenVPN connections folder, but don't dispair, you can import connections manually!"), false, null, null, true, false, false, false, false, false);
         }
     }
     #endregion
@@ -1443,7 +1443,7 @@ public sealed class CMainForm : Form
         activeConnections = new ToolStripMenuItem();
         activeConnections.Name = "activeConnections";
         activeConnections.Size = new System.Drawing.Size(103, 22);
-        activeConnections.Text = string.Format(Localizer.smethod_2("ACTIVECONNECTIONS", "{0} Active Connections"), "0");
+        activeConnections.Text = string.Format(Localizer.Translate("ACTIVECONNECTIONS", "{0} Active Connections"), "0");
         activeConnections.Enabled = false;
 
         contextMenuStrip1.Items.Add(activeConnections);
@@ -1457,7 +1457,7 @@ public sealed class CMainForm : Form
         details = new ToolStripMenuItem();
         details.Name = "details";
         details.Size = new System.Drawing.Size(103, 22);
-        details.Text = Localizer.smethod_2("DETAILS", "Details...");
+        details.Text = Localizer.Translate("DETAILS", "Details...");
         details.Click += new EventHandler(details_Click);
         contextMenuStrip1.Items.Add(details);
         connsCount++;
@@ -1465,7 +1465,7 @@ public sealed class CMainForm : Form
         ToolStripMenuItem preferences = new ToolStripMenuItem();
         preferences.Name = "preferences";
         preferences.Size = new System.Drawing.Size(103, 22);
-        preferences.Text = Localizer.smethod_2("PREFERENCES", "Preferences...");
+        preferences.Text = Localizer.Translate("PREFERENCES", "Preferences...");
         preferences.Click += new EventHandler(preferences_Click);
         contextMenuStrip1.Items.Add(preferences);
         connsCount++;
@@ -1476,7 +1476,7 @@ public sealed class CMainForm : Form
         preferences = new ToolStripMenuItem();
         preferences.Name = "exit";
         preferences.Size = new System.Drawing.Size(103, 22);
-        preferences.Text = Localizer.smethod_2("EXITVISCOSITY", "Exit Viscosity");
+        preferences.Text = Localizer.Translate("EXITVISCOSITY", "Exit Viscosity");
         preferences.Click += new EventHandler(exit_Click);
         contextMenuStrip1.Items.Add(preferences);
         connsCount++;
@@ -1616,7 +1616,7 @@ public sealed class CMainForm : Form
         {
             if (entry.GetNodeType() == "folder")
             {
-                string itemCount = string.Format(Localizer.smethod_2("FOLDERITEMS", "{0} Items"), entry.GetChildren().Count.ToString());
+                string itemCount = string.Format(Localizer.Translate("FOLDERITEMS", "{0} Items"), entry.GetChildren().Count.ToString());
                 Image values;
                 if (entry.IsSelected())
                 {
@@ -1700,7 +1700,7 @@ public sealed class CMainForm : Form
                 {
                     dgvConnections.Rows.Add(new object[] { Connections[entry.GetProfileKey()].GetStatusIcon(),
                         Connections[entry.GetProfileKey()].GetDisplayName(),
-                        Localizer.smethod_2(Connections[entry.GetProfileKey()].GetStateText(), string.Empty),
+                        Localizer.Translate(Connections[entry.GetProfileKey()].GetStateText(), string.Empty),
                         entry.GetHashCode()
                     });
                 }
@@ -1997,10 +1997,10 @@ public sealed class CMainForm : Form
         currentActiveConnectionCount = num2;
         if (currentActiveConnectionCount == 1)
         {
-            activeConnections.Text = Localizer.smethod_2("ACTIVECONNECTION", "1 Active Connection");
+            activeConnections.Text = Localizer.Translate("ACTIVECONNECTION", "1 Active Connection");
             return;
         }
-        activeConnections.Text = string.Format(Localizer.smethod_2("ACTIVECONNECTIONS", "{0} Active Connections"), currentActiveConnectionCount.ToString());
+        activeConnections.Text = string.Format(Localizer.Translate("ACTIVECONNECTIONS", "{0} Active Connections"), currentActiveConnectionCount.ToString());
     }
     #endregion
 
@@ -2427,24 +2427,24 @@ public sealed class CMainForm : Form
             int items = tmpConn.GetChildren().Count;
             if (items <= 0)
             {
-                msg = string.Format(Localizer.smethod_2("ASKDELETEFOLDER", "Are you sure you want to delete the folder '{0}'?"), name);
-                str = Localizer.smethod_2("ASKDELETETITLEFOLDER", "Delete Folder");
+                msg = string.Format(Localizer.Translate("ASKDELETEFOLDER", "Are you sure you want to delete the folder '{0}'?"), name);
+                str = Localizer.Translate("ASKDELETETITLEFOLDER", "Delete Folder");
             }
             else if (items == 1)
             {
-                msg = string.Format(Localizer.smethod_2("ASKDELETEFOLDERWITHONEITEM", "Are you sure you want to delete the folder '{0}' and its 1 item?"), name);
-                str = Localizer.smethod_2("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
+                msg = string.Format(Localizer.Translate("ASKDELETEFOLDERWITHONEITEM", "Are you sure you want to delete the folder '{0}' and its 1 item?"), name);
+                str = Localizer.Translate("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
             }
             else
             {
-                msg = string.Format(Localizer.smethod_2("ASKDELETEFOLDERWITHITEMS", "Are you sure you want to delete the folder '{0}' and its {1} items?"), name, items.ToString());
-                str = Localizer.smethod_2("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
+                msg = string.Format(Localizer.Translate("ASKDELETEFOLDERWITHITEMS", "Are you sure you want to delete the folder '{0}' and its {1} items?"), name, items.ToString());
+                str = Localizer.Translate("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
             }
         }
         else
         {
-            msg = string.Format(Localizer.smethod_2("ASKDELETE", "Are you sure you want to delete the connection '{0}'?"), name);
-            str = Localizer.smethod_2("ASKDELETETITLE", "Delete Connection");
+            msg = string.Format(Localizer.Translate("ASKDELETE", "Are you sure you want to delete the connection '{0}'?"), name);
+            str = Localizer.Translate("ASKDELETETITLE", "Delete Connection");
         }
         pbConnections.Select();
 
@@ -2494,7 +2494,7 @@ public sealed class CMainForm : Form
             }
             catch (Exception ex)
             {
-                AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), ex.Message, false, Location, Size, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), ex.Message, false, Location, Size, true, false, false, false, false, false);
                 return;
             }
             try
@@ -2503,11 +2503,11 @@ public sealed class CMainForm : Form
                 {
                     if (AppUtilities.ImportFile(text, true, false))
                     {
-                        AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, Location, Size, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.Translate("CONNIMPORTED", "Connection Imported"), Localizer.Translate("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, Location, Size, true, false, false, false, false, false);
                     }
                     else
                     {
-                        AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), Localizer.Translate("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
                     }
                 }
                 else
@@ -2522,7 +2522,7 @@ public sealed class CMainForm : Form
             }
             catch (Exception)
             {
-                AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), Localizer.Translate("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
             }
         }
         Console.WriteLine(Directory.GetCurrentDirectory());
@@ -2572,7 +2572,7 @@ public sealed class CMainForm : Form
             }
             catch (Exception)
             {
-                AppUtilities.ShowMessageBox(Localizer.smethod_2("ACCESSDENIED", "Access Denied"), Localizer.smethod_2("ACCESSDENIEDMSG", "Your administrator has restricted access to this feature and a valid Administrator login was not entered. Please contact your administrator for further information or access."), false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.Translate("ACCESSDENIED", "Access Denied"), Localizer.Translate("ACCESSDENIEDMSG", "Your administrator has restricted access to this feature and a valid Administrator login was not entered. Please contact your administrator for further information or access."), false, null, null, true, false, false, false, false, false);
                 return;
             }
         }
@@ -2768,7 +2768,7 @@ public sealed class CMainForm : Form
 
     private void AddFolder()
     {
-        conns.AddChild(new ProfileNode(Localizer.smethod_2("My Folder", string.Empty), "folder"), -1);
+        conns.AddChild(new ProfileNode(Localizer.Translate("My Folder", string.Empty), "folder"), -1);
         conns.SaveTree();
         RefreshConnectionList();
         dgvConnections.CurrentCell = dgvConnections.Rows[dgvConnections.RowCount - 1].Cells[0];
@@ -2824,7 +2824,7 @@ public sealed class CMainForm : Form
     private void btnClearCredentials_Click(object sender, EventArgs e)
     {
         CredentialStore.ForgetAll();
-        AppUtilities.ShowMessageBox(Localizer.smethod_2("CREDENTIALSCLEARED", "Credentials Cleared"), Localizer.smethod_2("CREDENTIALSCLEAREDDESC", "All saved credentials have been removed from Viscosity's password storage system"), false, Location, Size, true, false, false, false, false, false);
+        AppUtilities.ShowMessageBox(Localizer.Translate("CREDENTIALSCLEARED", "Credentials Cleared"), Localizer.Translate("CREDENTIALSCLEAREDDESC", "All saved credentials have been removed from Viscosity's password storage system"), false, Location, Size, true, false, false, false, false, false);
     }
 
     private void ckbDisconnectIfIdle_CheckedChanged(object sender, EventArgs e)
@@ -3065,10 +3065,10 @@ public sealed class CMainForm : Form
 
                     ActiveForm.Tracker.LoadCheckTimes();
                     SetRegistered(registrant);
-                    AppUtilities.ShowMessageBox(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
+                    AppUtilities.ShowMessageBox(Localizer.Translate("REGOSUCCESS", "Registration Successful"), Localizer.Translate("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
                     return "Registration Successful";
                 }
-                AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDLIC", "Invalid License"), Localizer.smethod_2("INVALIDLICLINKDESC", "The license key link you clicked was incomplete or invalid. Please try registering Viscosity by clicking Register in the About tab."), false, null, null, true, false, false, false, false, false);
+                AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDLIC", "Invalid License"), Localizer.Translate("INVALIDLICLINKDESC", "The license key link you clicked was incomplete or invalid. Please try registering Viscosity by clicking Register in the About tab."), false, null, null, true, false, false, false, false, false);
                 return "Invalid License";
             }
             // The URL prefix is 12 characters and Substring(12) strips it. Length > 13 requires at
@@ -3144,10 +3144,10 @@ public sealed class CMainForm : Form
                 {
                     if (AppUtilities.ImportFile(cliArg, true, false))
                     {
-                        AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, null, null, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.Translate("CONNIMPORTED", "Connection Imported"), Localizer.Translate("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, null, null, true, false, false, false, false, false);
                         return "Connection Imported";
                     }
-                    AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
+                    AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), Localizer.Translate("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, null, null, true, false, false, false, false, false);
                     return "Connection Import Failed";
                 }
                 catch (UnauthorizedAccessException ex)
@@ -3157,7 +3157,7 @@ public sealed class CMainForm : Form
                 }
                 catch (Exception)
                 {
-                    AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+                    AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), Localizer.Translate("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
                 }
                 return "Invalid Argument/s";
             }
@@ -3305,7 +3305,7 @@ public sealed class CMainForm : Form
                     var proceed = true;
                     if (anyConnected)
                     {
-                        proceed = (bool)AppUtilities.ShowMessageBox(Localizer.smethod_2("ADAPTERREQUIRED", "Adapter Required"), Localizer.smethod_2("ADAPTERREQUIREDDESC", "Viscosity has detected that this connection does not have an associated network adapter. Viscosity must disconnect your active connection/s to be able to create a network adapter for this connection. They will be automatically reconnected once the network adapter has been created.\r\n\r\nDo you wish to continue?"), true, null, null, true, false, false, false, false, false)[0];
+                        proceed = (bool)AppUtilities.ShowMessageBox(Localizer.Translate("ADAPTERREQUIRED", "Adapter Required"), Localizer.Translate("ADAPTERREQUIREDDESC", "Viscosity has detected that this connection does not have an associated network adapter. Viscosity must disconnect your active connection/s to be able to create a network adapter for this connection. They will be automatically reconnected once the network adapter has been created.\r\n\r\nDo you wish to continue?"), true, null, null, true, false, false, false, false, false)[0];
 
                         if (proceed)
                         {
@@ -3350,7 +3350,7 @@ public sealed class CMainForm : Form
     private void SetRegistered(string registrant)
     {
         regState = true;
-        this.lblRegisteredTo.Text = Localizer.smethod_2("REGISTEREDTO", "Registered To") + ": " + registrant;
+        this.lblRegisteredTo.Text = Localizer.Translate("REGISTEREDTO", "Registered To") + ": " + registrant;
         this.lblRegisteredTo.Visible = true;
         this.btnRegister.Visible = false;
         this.btnRegister.Enabled = false;
@@ -3377,7 +3377,7 @@ public sealed class CMainForm : Form
             SetRegistered(cfrmRegister_.tbName.Text);
             cfrmRegister_.Close();
             cfrmRegister_.Dispose();
-            AppUtilities.ShowMessageBox(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox(Localizer.Translate("REGOSUCCESS", "Registration Successful"), Localizer.Translate("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
         }
     }
 
@@ -3543,17 +3543,17 @@ public sealed class CMainForm : Form
         if (num2 <= 0)
         {
             this.RemoveContextMenu();
-            obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRIALEXPIRED", "Trial Period Expired!"), Localizer.smethod_2("TRIALEXPIREDDESC", "Your trial period has expired. If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, true, false)[0];
+            obj = AppUtilities.ShowMessageBox(Localizer.Translate("TRIALEXPIRED", "Trial Period Expired!"), Localizer.Translate("TRIALEXPIREDDESC", "Your trial period has expired. If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, true, false)[0];
         }
         else if (num2 <= 1)
         {
-            obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), Localizer.smethod_2("TRAILWARNING1DAYDESC", "Your trial period expires in 1 day! If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, false, true)[0];
+            obj = AppUtilities.ShowMessageBox(Localizer.Translate("TRAILWARNING", "Please purchase Viscosity!"), Localizer.Translate("TRAILWARNING1DAYDESC", "Your trial period expires in 1 day! If you like Viscosity please purchase it for unrestricted use."), false, null, null, true, false, false, false, false, true)[0];
         }
         else if (num2 <= 5)
         {
             if (!SettingsStore.GetBool("5DayWarning"))
             {
-                obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
+                obj = AppUtilities.ShowMessageBox(Localizer.Translate("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.Translate("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
                 SettingsStore.SetBool("5DayWarning", true);
             }
         }
@@ -3561,7 +3561,7 @@ public sealed class CMainForm : Form
         {
             if (!SettingsStore.GetBool("10DayWarning"))
             {
-                obj = AppUtilities.ShowMessageBox(Localizer.smethod_2("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.smethod_2("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
+                obj = AppUtilities.ShowMessageBox(Localizer.Translate("TRAILWARNING", "Please purchase Viscosity!"), string.Format(Localizer.Translate("TRAILWARNINGDESC", "Your trial period expires in {0:d} days. If you like Viscosity please purchase it for unrestricted use."), num2), false, null, null, true, false, false, false, false, true)[0];
                 SettingsStore.SetBool("10DayWarning", true);
             }
         }
@@ -3588,7 +3588,7 @@ public sealed class CMainForm : Form
                         // the expiry exit below. Cancelling registration ends the process with -1.
                         this.SetContextMenu();
                         this.SetRegistered(cfrmRegister.tbName.Text);
-                        AppUtilities.ShowMessageBox(Localizer.smethod_2("REGOSUCCESS", "Registration Successful"), Localizer.smethod_2("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
+                        AppUtilities.ShowMessageBox(Localizer.Translate("REGOSUCCESS", "Registration Successful"), Localizer.Translate("REGOSUCCESSDESC", "Registration was successful. All limits have been removed. Thank you for purchasing Viscosity!"), false, null, null, true, false, false, false, false, false);
                         return;
                     }
                     Environment.Exit(-1);
@@ -3826,11 +3826,11 @@ public sealed class CMainForm : Form
 
                         if (tmpUnderLyingVpnCon.IsRunning())
                         {
-                            cmsDGVConnect.Text = Localizer.smethod_2("Disconnect", string.Empty);
+                            cmsDGVConnect.Text = Localizer.Translate("Disconnect", string.Empty);
                         }
                         else
                         {
-                            cmsDGVConnect.Text = Localizer.smethod_2("Connect", string.Empty);
+                            cmsDGVConnect.Text = Localizer.Translate("Connect", string.Empty);
                         }
                         cmsDGVConnect.Enabled = true;
                         cmsDGVDetails.Enabled = true;
@@ -3846,7 +3846,7 @@ public sealed class CMainForm : Form
                     }
                     else
                     {
-                        cmsDGVConnect.Text = Localizer.smethod_2("Connect", string.Empty);
+                        cmsDGVConnect.Text = Localizer.Translate("Connect", string.Empty);
                         cmsDGVConnect.Enabled = false;
                         cmsDGVDetails.Enabled = false;
                         cmsDGVConnLog.Enabled = false;
@@ -3910,7 +3910,7 @@ public sealed class CMainForm : Form
         System.Console.WriteLine(this.ckbAllowUnsafeCommands.Checked.ToString());
         this.ckbAllowUnsafeCommands.Checked = !this.ckbAllowUnsafeCommands.Checked;
         bool flag = true;
-        if (!this.ckbAllowUnsafeCommands.Checked && !(bool)AppUtilities.ShowMessageBox(Localizer.smethod_2("ENABLEUNSAFECOMMANDSTITLE", "Enable unsafe OpenVPN Commands?"), Localizer.smethod_2("ENABLEUNSAFECOMMANDS", "Allowing unsafe OpenVPN commands can allow an attacker to cause damage to your computer or gain full Administrator privileges. Are you sure you wish to enable unsafe OpenVPN commands? You will need to pass UAC/Administrator checks to enable this option."), true, null, null, true, false, false, false, false, false)[0])
+        if (!this.ckbAllowUnsafeCommands.Checked && !(bool)AppUtilities.ShowMessageBox(Localizer.Translate("ENABLEUNSAFECOMMANDSTITLE", "Enable unsafe OpenVPN Commands?"), Localizer.Translate("ENABLEUNSAFECOMMANDS", "Allowing unsafe OpenVPN commands can allow an attacker to cause damage to your computer or gain full Administrator privileges. Are you sure you wish to enable unsafe OpenVPN commands? You will need to pass UAC/Administrator checks to enable this option."), true, null, null, true, false, false, false, false, false)[0])
         {
             flag = false;
         }

@@ -170,7 +170,7 @@ public sealed class CfrmAddConnection : Form
 
 	private void TranslateForm()
 	{
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
 			this.TranslateControls(this);
 		}
@@ -183,7 +183,7 @@ public sealed class CfrmAddConnection : Form
 			try
 			{
 				// Each control's current English text is the lookup key.
-				control.Text = Localizer.smethod_2(control.Text, string.Empty);
+				control.Text = Localizer.Translate(control.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -410,7 +410,7 @@ public sealed class CfrmAddConnection : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string title = this.bool_1 ? Localizer.smethod_2("New Connection", string.Empty) : Localizer.smethod_2("Edit Connection", string.Empty);
+		string title = this.bool_1 ? Localizer.Translate("New Connection", string.Empty) : Localizer.Translate("Edit Connection", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(15.0 * this.dpiScale), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int height = (int)e.Graphics.MeasureString(title, font, this.pictureBox1.Width).Height;
 		e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
@@ -452,7 +452,7 @@ public sealed class CfrmAddConnection : Form
 		int port;
 		if (this.tbName.Text.Trim().Length == 0 || CfrmAddConnection.Words(this.tbServer.Text).Count != 1 || !int.TryParse(this.tbPort.Text.Trim(), out port) || port < 1 || port > 65535)
 		{
-			AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNDETAILSMISSING", "Connection Details Missing"), Localizer.smethod_2("CONNDETAILSMISSINGDESC", "Please enter a name, one server address and a port from 1 to 65535."), false, null, null, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.Translate("CONNDETAILSMISSING", "Connection Details Missing"), Localizer.Translate("CONNDETAILSMISSINGDESC", "Please enter a name, one server address and a port from 1 to 65535."), false, null, null, true, false, false, false, false, false);
 			return;
 		}
 		this.SaveFields();
@@ -615,7 +615,7 @@ public sealed class CfrmAddConnection : Form
 
 		page = Page("Proxy");
 		Add(new Label(), page, "Proxy:", 5, 15, 115, 21);
-		this.cbProxy = Choice(page, 125, 15, 200, true, Localizer.smethod_2("None", string.Empty), Localizer.smethod_2("System HTTP proxy", string.Empty), Localizer.smethod_2("System SOCKS proxy", string.Empty));
+		this.cbProxy = Choice(page, 125, 15, 200, true, Localizer.Translate("None", string.Empty), Localizer.Translate("System HTTP proxy", string.Empty), Localizer.Translate("System SOCKS proxy", string.Empty));
 		this.cbProxy.SelectedIndexChanged += new EventHandler(this.cbProxy_SelectedIndexChanged);
 		Add(new Label(), page, "Authentication:", 5, 45, 115, 21);
 		this.cbProxyAuth = Choice(page, 125, 45, 120, false, "auto", "none", "basic", "ntlm");

@@ -143,9 +143,9 @@ public sealed class CfrmDetails : Form
 	private void LocalizeForm()
 	{
 		// Control texts are written in English, so there is nothing to translate for English.
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
-			Text = Localizer.smethod_2(Text, string.Empty);
+			Text = Localizer.Translate(Text, string.Empty);
 			LocalizeControls(this);
 		}
 	}
@@ -156,7 +156,7 @@ public sealed class CfrmDetails : Form
 		{
 			try
 			{
-				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+				item.Text = Localizer.Translate(item.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -235,7 +235,7 @@ public sealed class CfrmDetails : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string title = Localizer.smethod_2("Details", string.Empty);
+		string title = Localizer.Translate("Details", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int x = Convert.ToInt32(18.0 * scaleFactor);
 		// Vertically centres the measured caption within the header.

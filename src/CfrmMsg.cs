@@ -160,7 +160,7 @@ public sealed class CfrmMsg : Form
 	private void Localize()
 	{
 		// For English, the designer texts are used as they are.
-		bool flag = Localizer.smethod_1() != "English";
+		bool flag = Localizer.GetLanguage() != "English";
 		if (flag)
 		{
 			this.LocalizeControls(this);
@@ -175,7 +175,7 @@ public sealed class CfrmMsg : Form
 			try
 			{
 				// Each control's current text is used as the translation key.
-				control.Text = Localizer.smethod_2(control.Text, string.Empty);
+				control.Text = Localizer.Translate(control.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -202,8 +202,8 @@ public sealed class CfrmMsg : Form
 	{
 		this.btnCancel.Visible = true;
 		this.btnCancel.Enabled = true;
-		this.btnCancel.Text = Localizer.smethod_2("NOBUTTON", "No");
-		this.btnOK.Text = Localizer.smethod_2("YESBUTTON", "Yes");
+		this.btnCancel.Text = Localizer.Translate("NOBUTTON", "No");
+		this.btnOK.Text = Localizer.Translate("YESBUTTON", "Yes");
 		base.CancelButton = this.btnCancel;
 	}
 
@@ -214,12 +214,12 @@ public sealed class CfrmMsg : Form
 		this.dontDisplayAgain.Visible = true;
 		this.btnCancel.Visible = true;
 		this.btnCancel.Enabled = true;
-		this.btnCancel.Text = Localizer.smethod_2("REACHABLEALERTAUTOBUTTON", "Automatically Connect");
+		this.btnCancel.Text = Localizer.Translate("REACHABLEALERTAUTOBUTTON", "Automatically Connect");
 		// Custom positions go through ScalePoint and ScaleSize, so they match the DPI scaling done
 		// in the constructor.
 		this.btnCancel.Location = this.ScalePoint(138, 10);
 		this.btnCancel.Size = this.ScaleSize(200, 23);
-		this.btnOK.Text = Localizer.smethod_2("OKBUTTON", "OK");
+		this.btnOK.Text = Localizer.Translate("OKBUTTON", "OK");
 		// Enter triggers "Automatically Connect" and Escape triggers OK. Because btnCancel returns
 		// Cancel, callers read Cancel as the choice to auto-connect.
 		base.CancelButton = this.btnOK;
@@ -234,16 +234,16 @@ public sealed class CfrmMsg : Form
 		this.btnAppend.Enabled = true;
 		this.btnAppend.Location = this.ScalePoint(94, 10);
 		this.btnAppend.Size = this.ScaleSize(120, 23);
-		this.btnAppend.Text = Localizer.smethod_2("ENTERLICENSEBUTTON", "Enter License");
-		this.btnCancel.Text = Localizer.smethod_2("PURCHASEBUTTON", "Purchase");
+		this.btnAppend.Text = Localizer.Translate("ENTERLICENSEBUTTON", "Enter License");
+		this.btnCancel.Text = Localizer.Translate("PURCHASEBUTTON", "Purchase");
 		bool flag = quit;
 		if (flag)
 		{
-			this.btnOK.Text = Localizer.smethod_2("QUITBUTTON", "Quit");
+			this.btnOK.Text = Localizer.Translate("QUITBUTTON", "Quit");
 		}
 		else
 		{
-			this.btnOK.Text = Localizer.smethod_2("OKBUTTON", "OK");
+			this.btnOK.Text = Localizer.Translate("OKBUTTON", "OK");
 		}
 		base.CancelButton = this.btnOK;
 	}
@@ -254,9 +254,9 @@ public sealed class CfrmMsg : Form
 		this.btnCancel.Enabled = true;
 		this.btnAppend.Visible = true;
 		this.btnAppend.Enabled = true;
-		this.btnCancel.Text = Localizer.smethod_2("IGNOREBUTTON", "Ignore");
-		this.btnOK.Text = Localizer.smethod_2("OVERWRITEBUTTON", "Overwrite");
-		this.btnAppend.Text = Localizer.smethod_2("APPENDBUTTON", "Append");
+		this.btnCancel.Text = Localizer.Translate("IGNOREBUTTON", "Ignore");
+		this.btnOK.Text = Localizer.Translate("OVERWRITEBUTTON", "Overwrite");
+		this.btnAppend.Text = Localizer.Translate("APPENDBUTTON", "Append");
 		base.CancelButton = this.btnCancel;
 	}
 
@@ -264,8 +264,8 @@ public sealed class CfrmMsg : Form
 	{
 		this.btnCancel.Visible = true;
 		this.btnCancel.Enabled = true;
-		this.btnCancel.Text = Localizer.smethod_2("Cancel", string.Empty);
-		this.btnOK.Text = Localizer.smethod_2("Delete", string.Empty);
+		this.btnCancel.Text = Localizer.Translate("Cancel", string.Empty);
+		this.btnOK.Text = Localizer.Translate("Delete", string.Empty);
 		base.CancelButton = this.btnCancel;
 	}
 

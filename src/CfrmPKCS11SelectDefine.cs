@@ -168,7 +168,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 		{
 			try
 			{
-				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+				item.Text = Localizer.Translate(item.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -187,7 +187,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 	/// </summary>
 	public void method_7(string providerPath)
 	{
-		label1.Text = string.Format(Localizer.smethod_2("Select the certificate to use from the PKCS#11 provider {0}, or enter its PKCS#11 id.", string.Empty), Path.GetFileName(providerPath));
+		label1.Text = string.Format(Localizer.Translate("Select the certificate to use from the PKCS#11 provider {0}, or enter its PKCS#11 id.", string.Empty), Path.GetFileName(providerPath));
 		cbPKCS11SelectCert.Items.Clear();
 		certificateIds.Clear();
 		string output;
@@ -252,7 +252,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 	protected override void OnLoad(EventArgs e)
 	{
 		base.OnLoad(e);
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
 			LocalizeControls(this);
 		}
@@ -274,7 +274,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string caption = Localizer.smethod_2("Select Certificate", string.Empty);
+		string caption = Localizer.Translate("Select Certificate", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
 		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(caption, font, pictureBox1.Width).Height) / 2;

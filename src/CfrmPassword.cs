@@ -182,7 +182,7 @@ public sealed class CfrmPassword : Form
 	private void LocalizeForm()
 	{
 		// Control texts are written in English, so there is nothing to translate for English.
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
 			LocalizeControls(this);
 		}
@@ -194,7 +194,7 @@ public sealed class CfrmPassword : Form
 		{
 			try
 			{
-				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+				item.Text = Localizer.Translate(item.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -220,7 +220,7 @@ public sealed class CfrmPassword : Form
 
 	public void ShowConnectionPrompt(string connectionName)
 	{
-		label1.Text = string.Format(Localizer.smethod_2("The connection {0} requires a password.", string.Empty), connectionName);
+		label1.Text = string.Format(Localizer.Translate("The connection {0} requires a password.", string.Empty), connectionName);
 		if (SettingsStore.GetBool("PasswordSupport"))
 		{
 			ckbRemember.Enabled = true;
@@ -237,12 +237,12 @@ public sealed class CfrmPassword : Form
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
 		// Vertically centres the measured caption within the header.
-		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(Localizer.smethod_2("Password Required", string.Empty), font, pictureBox1.Width).Height) / 2;
+		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(Localizer.Translate("Password Required", string.Empty), font, pictureBox1.Width).Height) / 2;
 		e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
 		GraphicsPath graphicsPath = new GraphicsPath();
 		SolidBrush brush = new SolidBrush(Color.White);
 		// The caption size is 15 × scale. For example, 18.75 at 1.25 rounds to 19.
-		graphicsPath.AddString(Localizer.smethod_2("Password Required", string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(15.0 * scaleFactor), new Point(x, y), StringFormat.GenericDefault);
+		graphicsPath.AddString(Localizer.Translate("Password Required", string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(15.0 * scaleFactor), new Point(x, y), StringFormat.GenericDefault);
 		e.Graphics.FillPath(brush, graphicsPath);
 		graphicsPath.Dispose();
 		brush.Dispose();

@@ -156,7 +156,7 @@ public sealed class CfrmRegister : Form
 	protected override void OnLoad(EventArgs e)
 	{
 		base.OnLoad(e);
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
 			LocalizeControls(this);
 		}
@@ -170,7 +170,7 @@ public sealed class CfrmRegister : Form
 		{
 			try
 			{
-				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+				item.Text = Localizer.Translate(item.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -199,7 +199,7 @@ public sealed class CfrmRegister : Form
 		string licenseKey = tbKey.Text;
 		if (!LicenseValidator.smethod_1(registrant, licenseKey, "viswin"))
 		{
-			AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDLIC", "Invalid License"), Localizer.smethod_2("INVALIDLICDESC", "The name and license key you entered are not valid. Please check that both are entered exactly as they were given to you and try again."), false, Location, Size, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDLIC", "Invalid License"), Localizer.Translate("INVALIDLICDESC", "The name and license key you entered are not valid. Please check that both are entered exactly as they were given to you and try again."), false, Location, Size, true, false, false, false, false, false);
 			return;
 		}
 		string licenseText = string.Format("(dp0\nS'{0}'\np1\nS'{1}'\np2\nsS'{2}'\np3\nS'{3}'\np4\ns.", "key", licenseKey, "name", registrant);
@@ -213,7 +213,7 @@ public sealed class CfrmRegister : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string caption = Localizer.smethod_2("Register", string.Empty);
+		string caption = Localizer.Translate("Register", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
 		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(caption, font, pictureBox1.Width).Height) / 2;

@@ -157,7 +157,7 @@ public sealed class CfrmServerImport : Form
 	protected override void OnLoad(EventArgs e)
 	{
 		base.OnLoad(e);
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
 			LocalizeControls(this);
 		}
@@ -171,7 +171,7 @@ public sealed class CfrmServerImport : Form
 		{
 			try
 			{
-				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+				item.Text = Localizer.Translate(item.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -212,7 +212,7 @@ public sealed class CfrmServerImport : Form
 		Uri uri;
 		if (!Uri.TryCreate(address.Contains("://") ? address : "https://" + address, UriKind.Absolute, out uri))
 		{
-			AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), Localizer.smethod_2("INVALIDSERVERADDRESS", "Please enter the address of the server, for example https://vpn.example.com/client.ovpn."), false, Location, Size, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), Localizer.Translate("INVALIDSERVERADDRESS", "Please enter the address of the server, for example https://vpn.example.com/client.ovpn."), false, Location, Size, true, false, false, false, false, false);
 			return;
 		}
 		string fileName = Path.GetFileName(uri.LocalPath);
@@ -224,7 +224,7 @@ public sealed class CfrmServerImport : Form
 		Directory.CreateDirectory(downloadFolder);
 		tbAddress.Enabled = false;
 		btnOK.Enabled = false;
-		label1.Text = Localizer.smethod_2("Downloading the connection...", string.Empty);
+		label1.Text = Localizer.Translate("Downloading the connection...", string.Empty);
 		webClient = new WebClient();
 		webClient.DownloadFileCompleted += OnDownloadFileCompleted;
 		webClient.DownloadFileAsync(uri, Path.Combine(downloadFolder, fileName), Path.Combine(downloadFolder, fileName));
@@ -254,13 +254,13 @@ public sealed class CfrmServerImport : Form
 		DeleteDownload();
 		if (imported)
 		{
-			AppUtilities.ShowMessageBox(Localizer.smethod_2("CONNIMPORTED", "Connection Imported"), Localizer.smethod_2("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, Location, Size, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.Translate("CONNIMPORTED", "Connection Imported"), Localizer.Translate("CONNIMPORTEDDESC", "The connection was imported and is now in your connection list."), false, Location, Size, true, false, false, false, false, false);
 			DialogResult = DialogResult.OK;
 			Close();
 			return;
 		}
-		AppUtilities.ShowMessageBox(Localizer.smethod_2("INVALIDCONFIG", "Connection Import Failed!"), (e.Error != null) ? e.Error.Message : Localizer.smethod_2("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
-		label1.Text = Localizer.smethod_2("Enter the address of the server to import the connection from.", string.Empty);
+		AppUtilities.ShowMessageBox(Localizer.Translate("INVALIDCONFIG", "Connection Import Failed!"), (e.Error != null) ? e.Error.Message : Localizer.Translate("INVALIDCONFIGDESC", "The connection failed to be imported. Please check the import file for consitency and try again."), false, Location, Size, true, false, false, false, false, false);
+		label1.Text = Localizer.Translate("Enter the address of the server to import the connection from.", string.Empty);
 		tbAddress.Enabled = true;
 		btnOK.Enabled = true;
 		tbAddress.Select();
@@ -279,7 +279,7 @@ public sealed class CfrmServerImport : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string caption = Localizer.smethod_2("Import From Server", string.Empty);
+		string caption = Localizer.Translate("Import From Server", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
 		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(caption, font, pictureBox1.Width).Height) / 2;

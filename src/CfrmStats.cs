@@ -387,8 +387,8 @@ public sealed class CfrmStats : Form
 		using (SolidBrush inBrush = new SolidBrush(Color.SeaGreen), outBrush = new SolidBrush(Color.RoyalBlue), textBrush = new SolidBrush(Color.DimGray))
 		{
 			e.Graphics.DrawString(FormatBytes(samplesIn.Count > 1 ? peak : 0) + "/s", pbGraph.Font, textBrush, 4f, 4f);
-			e.Graphics.DrawString(Localizer.smethod_2("In", string.Empty), pbGraph.Font, inBrush, 4f, height - 18);
-			e.Graphics.DrawString(Localizer.smethod_2("Out", string.Empty), pbGraph.Font, outBrush, 44f, height - 18);
+			e.Graphics.DrawString(Localizer.Translate("In", string.Empty), pbGraph.Font, inBrush, 4f, height - 18);
+			e.Graphics.DrawString(Localizer.Translate("Out", string.Empty), pbGraph.Font, outBrush, 44f, height - 18);
 		}
 	}
 

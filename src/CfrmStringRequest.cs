@@ -155,7 +155,7 @@ public sealed class CfrmStringRequest : Form
 
 	private void LocalizeForm()
 	{
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
 			LocalizeControls(this);
 		}
@@ -167,7 +167,7 @@ public sealed class CfrmStringRequest : Form
 		{
 			try
 			{
-				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+				item.Text = Localizer.Translate(item.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -210,7 +210,7 @@ public sealed class CfrmStringRequest : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string caption = Localizer.smethod_2("Information Required", string.Empty);
+		string caption = Localizer.Translate("Information Required", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
 		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(caption, font, pictureBox1.Width).Height) / 2;

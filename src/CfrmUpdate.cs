@@ -157,7 +157,7 @@ public sealed class CfrmUpdate : Form
 		{
 			try
 			{
-				item.Text = Localizer.smethod_2(item.Text, string.Empty);
+				item.Text = Localizer.Translate(item.Text, string.Empty);
 			}
 			catch (Exception)
 			{
@@ -180,7 +180,7 @@ public sealed class CfrmUpdate : Form
 	protected override void OnLoad(EventArgs e)
 	{
 		base.OnLoad(e);
-		if (Localizer.smethod_1() != "English")
+		if (Localizer.GetLanguage() != "English")
 		{
 			LocalizeControls(this);
 		}
@@ -206,7 +206,7 @@ public sealed class CfrmUpdate : Form
 	/// </summary>
 	public void method_8(Version newVersion, Version currentVersion)
 	{
-		versionText = string.Format(Localizer.smethod_2("Version {0} is now available. You have version {1}. Would you like to download it now?", string.Empty), newVersion, currentVersion);
+		versionText = string.Format(Localizer.Translate("Version {0} is now available. You have version {1}. Would you like to download it now?", string.Empty), newVersion, currentVersion);
 	}
 
 	/// <summary>
@@ -238,7 +238,7 @@ public sealed class CfrmUpdate : Form
 	{
 		btnCancelDownload.Visible = false;
 		progressBar1.Value = 100;
-		lblProgress.Text = Localizer.smethod_2("The update has been downloaded and is ready to install.", string.Empty);
+		lblProgress.Text = Localizer.Translate("The update has been downloaded and is ready to install.", string.Empty);
 		btnUpdateNow.Visible = true;
 		btnUpdateNow.Select();
 	}
@@ -281,7 +281,7 @@ public sealed class CfrmUpdate : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string caption = Localizer.smethod_2("Software Update", string.Empty);
+		string caption = Localizer.Translate("Software Update", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * scaleFactor), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int x = pbIconBottom.Location.X + pbIconBottom.Width + 1;
 		int y = (pictureBox1.Height - (int)e.Graphics.MeasureString(caption, font, pictureBox1.Width).Height) / 2;

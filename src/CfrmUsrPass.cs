@@ -178,7 +178,7 @@ public sealed class CfrmUsrPass : Form
 
     private void TranslateForm()
     {
-        if (Localizer.smethod_1() != "English")
+        if (Localizer.GetLanguage() != "English")
         {
             this.TranslateControls(this);
         }
@@ -192,7 +192,7 @@ public sealed class CfrmUsrPass : Form
             {
                 // Each control's current English text is the lookup key. If a lookup throws, that
                 // control keeps its English text.
-                control.Text = Localizer.smethod_2(control.Text, string.Empty);
+                control.Text = Localizer.Translate(control.Text, string.Empty);
             }
             catch (Exception)
             {
@@ -212,7 +212,7 @@ public sealed class CfrmUsrPass : Form
 
     public void ShowConnectionPrompt(string connectionName)
     {
-        this.label1.Text = string.Format(Localizer.smethod_2("The connection {0} requires a username and password.", string.Empty), connectionName);
+        this.label1.Text = string.Format(Localizer.Translate("The connection {0} requires a username and password.", string.Empty), connectionName);
         if (SettingsStore.GetBool("PasswordSupport"))
         {
             this.ckbRemember.Enabled = true;
@@ -247,7 +247,7 @@ public sealed class CfrmUsrPass : Form
 
     public void ShowProxyPrompt()
     {
-        this.label1.Text = Localizer.smethod_2("ASKPROXYAUTH", "Please log into the HTTP Proxy server using your username and password.");
+        this.label1.Text = Localizer.Translate("ASKPROXYAUTH", "Please log into the HTTP Proxy server using your username and password.");
         if (SettingsStore.GetBool("PasswordSupport"))
         {
             this.ckbRemember.Enabled = true;
@@ -260,7 +260,7 @@ public sealed class CfrmUsrPass : Form
     private void pictureBox1_Paint(object sender, PaintEventArgs e)
     {
         Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(10.0 * this.dpiScale), FontStyle.Regular, GraphicsUnit.Pixel, 0);
-        int height = (int)e.Graphics.MeasureString(Localizer.smethod_2("Username And Password Required", string.Empty), font, this.pictureBox1.Width).Height;
+        int height = (int)e.Graphics.MeasureString(Localizer.Translate("Username And Password Required", string.Empty), font, this.pictureBox1.Width).Height;
         font.Dispose();
         // The title starts 1 px right of the icon's right edge and is centred vertically in the
         // header.
@@ -269,7 +269,7 @@ public sealed class CfrmUsrPass : Form
         e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
         GraphicsPath graphicsPath = new GraphicsPath();
         SolidBrush solidBrush = new SolidBrush(Color.White);
-        graphicsPath.AddString(Localizer.smethod_2("Username And Password Required", string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(15.0 * this.dpiScale), new System.Drawing.Point(num, y), StringFormat.GenericDefault);
+        graphicsPath.AddString(Localizer.Translate("Username And Password Required", string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(15.0 * this.dpiScale), new System.Drawing.Point(num, y), StringFormat.GenericDefault);
         e.Graphics.FillPath(solidBrush, graphicsPath);
         graphicsPath.Dispose();
         solidBrush.Dispose();
@@ -282,7 +282,7 @@ public sealed class CfrmUsrPass : Form
         // accepted.
         if (username == string.Empty)
         {
-            AppUtilities.ShowMessageBox(Localizer.smethod_2("USERNAMEEMPTY", "Username is empty"), Localizer.smethod_2("USERNAMEEMPTYDESC", "This connection requires a Username and Password to continue"), false, null, null, true, false, false, false, false, false);
+            AppUtilities.ShowMessageBox(Localizer.Translate("USERNAMEEMPTY", "Username is empty"), Localizer.Translate("USERNAMEEMPTYDESC", "This connection requires a Username and Password to continue"), false, null, null, true, false, false, false, false, false);
         }
         else
         {

@@ -160,9 +160,9 @@ public struct GlassMargins
   private void Localize()
   {
     // The untranslated strings are English, so no lookup is needed for that language.
-    if (Localizer.smethod_1() != "English")
+    if (Localizer.GetLanguage() != "English")
     {
-      this.Text = Localizer.smethod_2("Welcome to Viscosity", string.Empty);
+      this.Text = Localizer.Translate("Welcome to Viscosity", string.Empty);
       this.LocalizeControls(this);
     }
   }
@@ -175,7 +175,7 @@ public struct GlassMargins
       {
         // The control's current text is the lookup key. A failure leaves that control's text
         // unchanged and moves on to the rest.
-        control.Text = Localizer.smethod_2(control.Text, string.Empty);
+        control.Text = Localizer.Translate(control.Text, string.Empty);
       }
       catch (Exception)
       {
@@ -218,7 +218,7 @@ public struct GlassMargins
     int y = 2;
     // This is a pixel size, not a point size. At scale 1.5, 19.5 rounds to 20.
     int fontSize = Convert.ToInt32(13.0 * this.scale);
-    string text = Localizer.smethod_2("Close", string.Empty);
+    string text = Localizer.Translate("Close", string.Empty);
     Rectangle rectangle = new Rectangle(new Point(0, 0), this.btnClose.Size);
     Font font = FontFactory.CreateFont("Lucida Sans Unicode", (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
     SizeF textSize = AppUtilities.MeasureString(text, font, (float)rectangle.Width);
@@ -242,8 +242,8 @@ public struct GlassMargins
     GraphicsPath descriptionPath = new GraphicsPath();
     SolidBrush grayBrush = new SolidBrush(Color.Gray);
     SolidBrush whiteBrush = new SolidBrush(Color.White);
-    string title = Localizer.smethod_2("Getting Started", string.Empty);
-    string description = Localizer.smethod_2("Read the Getting Started guide to gain a quick overview of Viscosity.", string.Empty);
+    string title = Localizer.Translate("Getting Started", string.Empty);
+    string description = Localizer.Translate("Read the Getting Started guide to gain a quick overview of Viscosity.", string.Empty);
     titlePath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(12.0 * this.scale), this.ScalePoint(60, 5), StringFormat.GenericDefault);
     Point point = this.ScalePoint(60, 25);
     // The description box runs from the scaled offset to the button's bottom-right corner.
@@ -306,8 +306,8 @@ public struct GlassMargins
     GraphicsPath descriptionPath = new GraphicsPath();
     SolidBrush grayBrush = new SolidBrush(Color.Gray);
     SolidBrush whiteBrush = new SolidBrush(Color.White);
-    string title = Localizer.smethod_2("Documentation", string.Empty);
-    string description = Localizer.smethod_2("Visit the support section online to view Viscosity's docs and get assistance.", string.Empty);
+    string title = Localizer.Translate("Documentation", string.Empty);
+    string description = Localizer.Translate("Visit the support section online to view Viscosity's docs and get assistance.", string.Empty);
     titlePath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(12.0 * this.scale), this.ScalePoint(60, 5), StringFormat.GenericDefault);
     Point point = this.ScalePoint(60, 25);
     Rectangle rect = new Rectangle(point, new Size(this.btnDocumentation.Width - point.X, this.btnDocumentation.Height - point.Y));
@@ -343,7 +343,7 @@ public struct GlassMargins
   /// </summary>
   private void checkBox1_Paint(object sender, PaintEventArgs e)
   {
-    string text = Localizer.smethod_2("Show this window when Viscosity opens", string.Empty);
+    string text = Localizer.Translate("Show this window when Viscosity opens", string.Empty);
     e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
     GraphicsPath graphicsPath = new GraphicsPath();
     SolidBrush solidBrush = new SolidBrush(Color.White);
@@ -356,8 +356,8 @@ public struct GlassMargins
   private void panelBlank_Paint(object sender, PaintEventArgs e)
   {
     int left = 34;
-    string intro = Localizer.smethod_2("To get started open the Viscosity menu from your menu bar. You should see the Viscosity menu near the bottom right on your screen, represented by the following icon:", string.Empty);
-    string closing = Localizer.smethod_2("We hope you enjoy using Viscosity!", string.Empty);
+    string intro = Localizer.Translate("To get started open the Viscosity menu from your menu bar. You should see the Viscosity menu near the bottom right on your screen, represented by the following icon:", string.Empty);
+    string closing = Localizer.Translate("We hope you enjoy using Viscosity!", string.Empty);
     e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
     GraphicsPath graphicsPath = new GraphicsPath();
     SolidBrush solidBrush = new SolidBrush(Color.White);

@@ -161,7 +161,7 @@ public class ConnectionMonitor
 	public string GetStateText()
 	{
 		// Throws KeyNotFoundException if state holds a value outside the State* set.
-		return Localizer.smethod_2(this.stateNames[this.state], string.Empty);
+		return Localizer.Translate(this.stateNames[this.state], string.Empty);
 	}
 
 	public void ClearStatus()
@@ -219,7 +219,7 @@ public class ConnectionMonitor
 		}
 		else if (timeSpan.Days == 1)
 		{
-			str = "1 " + Localizer.smethod_2("DAY", "day") + ", ";
+			str = "1 " + Localizer.Translate("DAY", "day") + ", ";
 		}
 		else
 		{
@@ -227,7 +227,7 @@ public class ConnectionMonitor
 			{
 				timeSpan.Days,
 				" ",
-				Localizer.smethod_2("DAYS", "days"),
+				Localizer.Translate("DAYS", "days"),
 				", "
 			});
 		}
@@ -238,7 +238,7 @@ public class ConnectionMonitor
 		}
 		else if (timeSpan.Hours == 1)
 		{
-			str2 = "1 " + Localizer.smethod_2("HOUR", "hour") + ", ";
+			str2 = "1 " + Localizer.Translate("HOUR", "hour") + ", ";
 		}
 		else
 		{
@@ -246,7 +246,7 @@ public class ConnectionMonitor
 			{
 				timeSpan.Hours,
 				" ",
-				Localizer.smethod_2("HOURS", "hours"),
+				Localizer.Translate("HOURS", "hours"),
 				", "
 			});
 		}
@@ -257,7 +257,7 @@ public class ConnectionMonitor
 		}
 		else if (timeSpan.Minutes == 1)
 		{
-			str3 = "1 " + Localizer.smethod_2("MINUTE", "minute") + ", ";
+			str3 = "1 " + Localizer.Translate("MINUTE", "minute") + ", ";
 		}
 		else
 		{
@@ -265,7 +265,7 @@ public class ConnectionMonitor
 			{
 				timeSpan.Minutes,
 				" ",
-				Localizer.smethod_2("MINUTES", "minutes"),
+				Localizer.Translate("MINUTES", "minutes"),
 				", "
 			});
 		}
@@ -274,11 +274,11 @@ public class ConnectionMonitor
 		// For example, 1 hour and 0 minutes gives "1 hour, 0 seconds".
 		if (timeSpan.Seconds == 1)
 		{
-			str4 = "1 " + Localizer.smethod_2("SECOND", "second");
+			str4 = "1 " + Localizer.Translate("SECOND", "second");
 		}
 		else
 		{
-			str4 = timeSpan.Seconds.ToString() + " " + Localizer.smethod_2("SECONDS", "seconds");
+			str4 = timeSpan.Seconds.ToString() + " " + Localizer.Translate("SECONDS", "seconds");
 		}
 		return str + str2 + str3 + str4;
 	}
@@ -433,7 +433,7 @@ public class ConnectionMonitor
 		if (this.stateChanged != null)
 		{
 			// The format uses "hh", so log timestamps are on a 12-hour clock with no AM/PM marker.
-			this.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.smethod_2("STATECHANGEDTO", "State changed to {0}"), this.stateNames[newState]));
+			this.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.Translate("STATECHANGEDTO", "State changed to {0}"), this.stateNames[newState]));
 			this.stateChanged(this, newState);
 		}
 	}
@@ -1111,7 +1111,7 @@ public class ConnectionMonitor
 		{
 			// Result element 0 is the choice to stay disconnected, and element 1 is the choice to
 			// remember that choice.
-			var array2 = AppUtilities.ShowMessageBox(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.smethod_2("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
+			var array2 = AppUtilities.ShowMessageBox(string.Format(Localizer.Translate("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.Translate("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
 			bool flag = (bool)array2[0];
 			bool flag2 = (bool)array2[1];
 			if (flag)
@@ -1148,7 +1148,7 @@ public class ConnectionMonitor
 		// An unset setting is treated the same as "Ask".
 		if (SettingsStore.GetString("ReconnectAfterDropOut") == string.Empty || SettingsStore.GetString("ReconnectAfterDropOut") == "Ask")
 		{
-			var array = AppUtilities.ShowMessageBox(string.Format(Localizer.smethod_2("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.smethod_2("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
+			var array = AppUtilities.ShowMessageBox(string.Format(Localizer.Translate("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.Translate("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
 			bool num = (bool)array[1];
 			if (array[0].GetType() == typeof(bool) && (bool)array[0] == true)
 			{

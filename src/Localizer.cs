@@ -5,7 +5,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 
 /// <summary>
-/// Interface text in the user's language. smethod_0 reads Resources\&lt;code&gt;.lproj\Localizable.strings
+/// Interface text in the user's language. Load reads Resources\&lt;code&gt;.lproj\Localizable.strings
 /// beside the program for the two-letter code of the user's UI language ("key" = "text"; lines). Without
 /// such a file the language is "English" and every text is shown as written. The table is replaced
 /// whole and only read afterwards, so worker threads may translate at any time.
@@ -18,7 +18,7 @@ public static class Localizer
 	
 	private static readonly Regex entryPattern = new Regex("^\\s*\"((?:[^\"\\\\]|\\\\.)*)\"\\s*=\\s*\"((?:[^\"\\\\]|\\\\.)*)\"\\s*;");
 	
-	public static void smethod_0()
+	public static void Load()
 	{
 		string code = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 		string path = Path.Combine(AppUtilities.GetResourcesFolder(), code + ".lproj", "Localizable.strings");
@@ -43,13 +43,13 @@ public static class Localizer
 	}
 	
 	/// <summary>The current language: "English", or the two-letter code of the loaded translation.</summary>
-	public static string smethod_1()
+	public static string GetLanguage()
 	{
 		return language;
 	}
 	
 	/// <summary>The translation of key; without one, defaultText, or key itself when defaultText is empty.</summary>
-	public static string smethod_2(string key, string defaultText)
+	public static string Translate(string key, string defaultText)
 	{
 		string text;
 		if (translations.TryGetValue(key, out text))

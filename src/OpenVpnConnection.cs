@@ -354,8 +354,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             if ((bool)hasUnsafeCommand[0])
             {
                 string unsafeCommand = hasUnsafeCommand[1].ToString();
-                string title = Localizer.smethod_2("UNSAFECOMMANDFOUNDTITLE", "Error: Unsafe OpenVPN command detected");
-                string message = string.Format(Localizer.smethod_2("UNSAFECOMMANDFOUNDDESC", "The connection could not be started as an unsafe OpenVPN command ('{0}') is present. Unsafe commands are blocked to ensure the security of your computer. Please edit your connection and remove the command from under the Advanced tab, or turn on the \'Allow Unsafe OpenVPN commands\' option in the Advanced Preferences area."), unsafeCommand);
+                string title = Localizer.Translate("UNSAFECOMMANDFOUNDTITLE", "Error: Unsafe OpenVPN command detected");
+                string message = string.Format(Localizer.Translate("UNSAFECOMMANDFOUNDDESC", "The connection could not be started as an unsafe OpenVPN command ('{0}') is present. Unsafe commands are blocked to ensure the security of your computer. Please edit your connection and remove the command from under the Advanced tab, or turn on the \'Allow Unsafe OpenVPN commands\' option in the Advanced Preferences area."), unsafeCommand);
                 AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
                 OnDisconnect();
                 return;
@@ -394,7 +394,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		}
 		else
 		{
-			AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("Unable to communicate with service.", string.Empty));
+			AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("Unable to communicate with service.", string.Empty));
 			stopRequested = true;
 		}
 	}
@@ -485,16 +485,16 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 	public void RunConnection()
 	{
 		AppendLog(AppUtilities.GetLogTimestamp() + AppUtilities.GetVersionText(false, false));
-		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.smethod_2("RUNNINGON", "Running on {0}"), AppUtilities.GetOsDescription()));
+		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format(Localizer.Translate("RUNNINGON", "Running on {0}"), AppUtilities.GetOsDescription()));
 
 		// If the before-connect script prints "ViscosityNoConnect", the attempt ends before any
 		// adapter or network change. The state is reset.
 		if (config.GetViscositySetting("beforeconnectedscript") != string.Empty && !RunBeforeConnectScript())
 		{
-			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("BEFORESCRIPTDISCONNECT", "Before Connect script terminated connection attempt."));
+			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("BEFORESCRIPTDISCONNECT", "Before Connect script terminated connection attempt."));
 			SetState(ConnectionMonitor.StateDisconnected);
-			string title = string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName());
-			string message = string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName());
+			string title = string.Format(Localizer.Translate("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName());
+			string message = string.Format(Localizer.Translate("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName());
 			AppUtilities.ShowBalloonTip(title, message, 5000);
 			Reset();
 			return;
@@ -512,14 +512,14 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		// flag is cleared whether or not one was needed.
 		if (adapterMissing)
 		{
-			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("NOADAPTERFOUNDLOG", "No associated network adapter was found, creating one. This process may take up to a minute or two."));
+			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("NOADAPTERFOUNDLOG", "No associated network adapter was found, creating one. This process may take up to a minute or two."));
 			new TapCreator(notes, -1, true).StartCreation(true);
-			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("ADAPTERCREATEDLOG", "Network adapter created. Proceeding with connection attempt"));
+			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("ADAPTERCREATEDLOG", "Network adapter created. Proceeding with connection attempt"));
 			SetState(ConnectionMonitor.StateConnecting);
 		}
 		adapterMissing = false;
 
-		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("INTERFACEUP", "Bringing up interface..."));
+		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("INTERFACEUP", "Bringing up interface..."));
 		if (config.ShouldManageAdapter())
 		{
 			if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
@@ -530,13 +530,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				// reachability check.
 				if (interfaceResult == "NOSERVICE")
 				{
-					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("Unable to communicate with service.", string.Empty));
-					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("INTERFACEUPFAIL", "Unable to activate interface, cancelling connection attempt."));
+					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("Unable to communicate with service.", string.Empty));
+					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("INTERFACEUPFAIL", "Unable to activate interface, cancelling connection attempt."));
 					SetState(ConnectionMonitor.StateDisconnected);
 				}
 				else if (interfaceResult == "FAIL")
 				{
-					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("INTERFACEUPFAILREPAIR", "There was a problem activing the interface, Viscosity will attempt to repair it. This process may take a minute or two."));
+					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("INTERFACEUPFAILREPAIR", "There was a problem activing the interface, Viscosity will attempt to repair it. This process may take a minute or two."));
 					// Repair path: the old dev-node is remembered and removed from the config, a
 					// new adapter is created, and the old adapter is removed through the service.
 					// Failure to remove it is ignored. The new dev-node is then activated, and the
@@ -566,17 +566,17 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					}
 					if (interfaceResult == "FAIL")
 					{
-						AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("INTERFACEREPAIRFAIL", "Unable to repair interface, cancelling connection attempt."));
+						AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("INTERFACEREPAIRFAIL", "Unable to repair interface, cancelling connection attempt."));
 						SetState(ConnectionMonitor.StateDisconnected);
 						return;
 					}
-					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("INTERFACEREPAIRSUCCESS", "The interface is now responding, proceeding with connection attempt."));
+					AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("INTERFACEREPAIRSUCCESS", "The interface is now responding, proceeding with connection attempt."));
 					SetState(ConnectionMonitor.StateConnecting);
 				}
 			}
 			else
 			{
-				AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("NODEVNODEFOUND", "A dev-node for this connection was not found in the configuration file. Viscosity will attempt to connect without one."));
+				AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("NODEVNODEFOUND", "A dev-node for this connection was not found in the configuration file. Viscosity will attempt to connect without one."));
 			}
 		}
 		else if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
@@ -585,15 +585,15 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			AppUtilities.SetAdapterEnabled(remoteAddress, true, true);
 		}
 
-		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("REACHABLESTATUSLOGCHECK", "Checking reachability status of connection..."));
+		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("REACHABLESTATUSLOGCHECK", "Checking reachability status of connection..."));
 		// Reachability is checked against the server address, the proxy host, or the config's
 		// remotes, in that order. See IsAddressReachable.
 		if (!IsAddressReachable())
 		{
-			AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("REACHABLESTATUSLOGFAIL", "Connection is not reachable. Disconnecting."));
+			AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("REACHABLESTATUSLOGFAIL", "Connection is not reachable. Disconnecting."));
 			SetState(ConnectionMonitor.StateDisconnected);
-			string title = string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName());
-			string message = string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName());
+			string title = string.Format(Localizer.Translate("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName());
+			string message = string.Format(Localizer.Translate("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName());
 			AppUtilities.ShowBalloonTip(title, message, 5000);
 			if (SettingsStore.GetString("globalDisconnectedScript") != string.Empty)
 			{
@@ -607,7 +607,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			HandleConnectFailure();
 			return;
 		}
-		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.smethod_2("REACHABLESTATUSLOGGOOD", "Connection is reachable. Starting connection attempt."));
+		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("REACHABLESTATUSLOGGOOD", "Connection is reachable. Starting connection attempt."));
 		// A disconnect requested while the adapter was coming up is honoured here, before OpenVPN
 		// is started. The interface is deactivated first.
 		if (disconnectRequested)
@@ -692,7 +692,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		else
 		{
 			stopRequested = true;
-			string subsystemError = "\r\n" + Localizer.smethod_2("SUBSYSTEMERROR", "The OpenVPN subsystem could not be started. Please check the following:\r\n- Check for any error messages above this notification.\r\n- Ensure ViscosityService is running.\r\n- Make sure the configuration is valid if this is a Custom Gateway.") + "\r\n";
+			string subsystemError = "\r\n" + Localizer.Translate("SUBSYSTEMERROR", "The OpenVPN subsystem could not be started. Please check the following:\r\n- Check for any error messages above this notification.\r\n- Ensure ViscosityService is running.\r\n- Make sure the configuration is valid if this is a Custom Gateway.") + "\r\n";
 			AppendLog(subsystemError);
 		}
 		byteCounts = new Dictionary<string, long>();
@@ -739,7 +739,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		}
 
 		SetState(ConnectionMonitor.StateDisconnected);
-		AppUtilities.ShowBalloonTip(string.Format(Localizer.smethod_2("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName()), string.Format(Localizer.smethod_2("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName()), 5000);
+		AppUtilities.ShowBalloonTip(string.Format(Localizer.Translate("GROWLDISCONNECTED", "{0} Is Disconnected"), GetDisplayName()), string.Format(Localizer.Translate("GROWLDISCONNECTEDDESC", "The connection {0} has been disconnected."), GetDisplayName()), 5000);
 		Reset();
 	}
 
@@ -1125,7 +1125,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 				if (addressMissing)
 				{
-					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("DHCPFAILURE", "Detected a failure in DHCP setup, Viscosity will attempt to configure the network interface."));
+					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("DHCPFAILURE", "Detected a failure in DHCP setup, Viscosity will attempt to configure the network interface."));
 					AppUtilities.SendHelperCommand(new string[]
 					{
 						"setIPv4AddressInfo",
@@ -1135,7 +1135,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						null,
 						string.Join(",", pushedDnsServers.ToArray())
 					}, true);
-					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("DHCPFAILUREROUTES", "Configuring Routes. The following routes will be repaired:"));
+					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("DHCPFAILUREROUTES", "Configuring Routes. The following routes will be repaired:"));
 					List<string> routesToRepair = new List<string>();
 					foreach (string route in pushedRoutes)
 					{
@@ -1154,7 +1154,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						AppUtilities.JoinRoutes(routesToRepair.ToArray()),
 						interfaceIndex.ToString()
 					}, true);
-					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("DHCPFAILURESETUP", "Network Interface configured by Viscosity, please check your connectivity."));
+					AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("DHCPFAILURESETUP", "Network Interface configured by Viscosity, please check your connectivity."));
 				}
 			}
 
@@ -1205,7 +1205,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 			if (adapter == null)
 			{
-				AppendLog(AppUtilities.GetLogTimestamp() + Localizer.smethod_2("Unable to locate adapter used for this connection.", string.Empty));
+				AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("Unable to locate adapter used for this connection.", string.Empty));
 			}
 
 			// The one-second status timer starts only on CONNECTED. It polls addresses and
@@ -1219,15 +1219,15 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			statusTimer.Start();
 			connectedSince = DateTime.Now;
 			SetState(ConnectionMonitor.StateConnected);
-			string title = string.Format(Localizer.smethod_2("GROWLCONNECTED", "{0} Is Connected"), GetDisplayName());
+			string title = string.Format(Localizer.Translate("GROWLCONNECTED", "{0} Is Connected"), GetDisplayName());
 			string message;
 			if (GetAddressSummary() == string.Empty)
 			{
-				message = string.Format(Localizer.smethod_2("GROWLCONNECTEDDESC", "The connection {0} has connected."), GetDisplayName());
+				message = string.Format(Localizer.Translate("GROWLCONNECTEDDESC", "The connection {0} has connected."), GetDisplayName());
 			}
 			else
 			{
-				message = string.Format(Localizer.smethod_2("GROWLCONNECTEDDESCIP", "The connection {0} has connected with an IP address of {1}."), GetDisplayName(), GetAddressSummary());
+				message = string.Format(Localizer.Translate("GROWLCONNECTEDDESCIP", "The connection {0} has connected with an IP address of {1}."), GetDisplayName(), GetAddressSummary());
 			}
 			AppUtilities.ShowBalloonTip(title, message, 5000);
 
@@ -1802,16 +1802,16 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				if (parts[2].Contains("CKR_PIN_INCORRECT") && usedStoredPassword)
 				{
 					CredentialStore.ForgetTokenPins(notes);
-					string title = Localizer.smethod_2("VERFAILED", "Verification Failed");
-					string message = Localizer.smethod_2("VERFAILEDPKCS11DESC", "The saved password for your PKCS#11 device was rejected. Your saved password has been reset. Multiple incorrect password attempts could potentially lock your token preventing further use. Please reconnect to try again.");
+					string title = Localizer.Translate("VERFAILED", "Verification Failed");
+					string message = Localizer.Translate("VERFAILEDPKCS11DESC", "The saved password for your PKCS#11 device was rejected. Your saved password has been reset. Multiple incorrect password attempts could potentially lock your token preventing further use. Please reconnect to try again.");
 					OnDisconnect();
 					AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 				}
 				if (parts[2].Contains("CKR_PIN_LOCKED"))
 				{
 					CredentialStore.ForgetTokenPins(notes);
-					string title = Localizer.smethod_2("VERFAILED", "Verification Failed");
-					string message = Localizer.smethod_2("VERFAILEDPKCS11LOCKEDDESC", "The PKCS#11 device you are attempting to use is locked. Please contact your device provider for further assistance.");
+					string title = Localizer.Translate("VERFAILED", "Verification Failed");
+					string message = Localizer.Translate("VERFAILEDPKCS11LOCKEDDESC", "The PKCS#11 device you are attempting to use is locked. Please contact your device provider for further assistance.");
 					OnDisconnect();
 					AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 				}
@@ -1911,8 +1911,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						{
 							if (usedStoredCredentials)
 							{
-								title = Localizer.smethod_2("AUTHFAILED", "Authentication Failed");
-								message = Localizer.smethod_2("AUTHFAILEDPASSSTOREDESC", "The username and/or password in your password store was incorrect. Your stored credentials for this connection has been reset. Please reconnect to try again.");
+								title = Localizer.Translate("AUTHFAILED", "Authentication Failed");
+								message = Localizer.Translate("AUTHFAILEDPASSSTOREDESC", "The username and/or password in your password store was incorrect. Your stored credentials for this connection has been reset. Please reconnect to try again.");
 								// This flag makes the next username/password request show the
 								// dialog, pre-filled from the store, instead of silently reusing
 								// the rejected credentials. It is cleared on CONNECTED or once the
@@ -1921,8 +1921,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 							}
 							else
 							{
-								title = Localizer.smethod_2("AUTHFAILED", "Authentication Failed");
-								message = Localizer.smethod_2("AUTHFAILEDDESC", "The username and/or password entered was incorrect. Please reconnect to try again.");
+								title = Localizer.Translate("AUTHFAILED", "Authentication Failed");
+								message = Localizer.Translate("AUTHFAILEDDESC", "The username and/or password entered was incorrect. Please reconnect to try again.");
 								string[] keychainDetails = config.GetFirstRemote();
 								CredentialStore.ForgetServerLogin(keychainDetails[0], keychainDetails[1]);
 							}
@@ -1930,14 +1930,14 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					}
 					else if (usedStoredCredentials)
 					{
-						title = Localizer.smethod_2("VERFAILED", "Verification Failed");
-						message = Localizer.smethod_2("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
+						title = Localizer.Translate("VERFAILED", "Verification Failed");
+						message = Localizer.Translate("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
 						CredentialStore.ForgetPassword(authType, notes);
 					}
 					else
 					{
-						title = Localizer.smethod_2("VERFAILED", "Verification Failed");
-						message = Localizer.smethod_2("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
+						title = Localizer.Translate("VERFAILED", "Verification Failed");
+						message = Localizer.Translate("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
 						CredentialStore.ForgetPassword(authType, notes);
 					}
 					if (!string.IsNullOrEmpty(title))
@@ -2194,14 +2194,14 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				string message;
 				if (usedStoredCredentials)
 				{
-					title = Localizer.smethod_2("VERFAILED", "Verification Failed");
-					message = Localizer.smethod_2("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
+					title = Localizer.Translate("VERFAILED", "Verification Failed");
+					message = Localizer.Translate("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
 					CredentialStore.ForgetPassword(authType, notes);
 				}
 				else
 				{
-					title = Localizer.smethod_2("VERFAILED", "Verification Failed");
-					message = Localizer.smethod_2("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
+					title = Localizer.Translate("VERFAILED", "Verification Failed");
+					message = Localizer.Translate("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
 					CredentialStore.ForgetPassword(authType, notes);
 				}
 				AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);

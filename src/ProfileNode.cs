@@ -195,31 +195,31 @@ public sealed class ProfileNode
 			mainMenuItem.Image = (Image)AppResources.MenuConnected();
 			if (SettingsStore.GetBool("DisplayIPInMenu"))
 			{
-				mainMenuItem.Text = string.Format(Localizer.smethod_2("DISCONNECT", "Disconnect {0}"), ((ConnectionMonitor)source).GetDisplayName() + string.Format(" ({0})", ((ConnectionMonitor)source).GetAddressSummary()));
+				mainMenuItem.Text = string.Format(Localizer.Translate("DISCONNECT", "Disconnect {0}"), ((ConnectionMonitor)source).GetDisplayName() + string.Format(" ({0})", ((ConnectionMonitor)source).GetAddressSummary()));
 			}
 			else
 			{
-				mainMenuItem.Text = string.Format(Localizer.smethod_2("DISCONNECT", "Disconnect {0}"), ((OpenVpnConnection)source).GetDisplayName());
+				mainMenuItem.Text = string.Format(Localizer.Translate("DISCONNECT", "Disconnect {0}"), ((OpenVpnConnection)source).GetDisplayName());
 			}
 		}
 		else if (state == ConnectionMonitor.StateConnecting)
 		{
 			contextMenuItem.Image = (Image)AppResources.MenuConnecting();
 			mainMenuItem.Image = (Image)AppResources.MenuConnecting();
-			mainMenuItem.Text = string.Format(Localizer.smethod_2("DISCONNECT", "Disconnect {0}"), ((OpenVpnConnection)source).GetDisplayName());
+			mainMenuItem.Text = string.Format(Localizer.Translate("DISCONNECT", "Disconnect {0}"), ((OpenVpnConnection)source).GetDisplayName());
 		}
 		else if (state == ConnectionMonitor.StateCreating || state == ConnectionMonitor.StateCreatingPending)
 		{
 			// The item is disabled during creation and re-enabled above once any other state
 			// arrives.
 			DisableMenu();
-			mainMenuItem.Text = string.Format(Localizer.smethod_2("CREATING", "Creating {0}"), ((OpenVpnConnection)source).GetDisplayName());
+			mainMenuItem.Text = string.Format(Localizer.Translate("CREATING", "Creating {0}"), ((OpenVpnConnection)source).GetDisplayName());
 		}
 		else
 		{
 			contextMenuItem.Image = (Image)AppResources.MenuDisconnected();
 			mainMenuItem.Image = (Image)AppResources.MenuDisconnected();
-			mainMenuItem.Text = string.Format(Localizer.smethod_2("CONNECT", "Connect {0}"), ((OpenVpnConnection)source).GetDisplayName());
+			mainMenuItem.Text = string.Format(Localizer.Translate("CONNECT", "Connect {0}"), ((OpenVpnConnection)source).GetDisplayName());
 		}
 	}
 	
@@ -234,7 +234,7 @@ public sealed class ProfileNode
 		}
 		else if (SettingsStore.GetBool("DisplayIPInMenu") && ((OpenVpnConnection)source).GetState() == ConnectionMonitor.StateConnected)
 		{
-			mainMenuItem.Text = string.Format(Localizer.smethod_2("DISCONNECT", "Disconnect {0}"), ((ConnectionMonitor)source).GetDisplayName() + string.Format(" ({0})", detailOne));
+			mainMenuItem.Text = string.Format(Localizer.Translate("DISCONNECT", "Disconnect {0}"), ((ConnectionMonitor)source).GetDisplayName() + string.Format(" ({0})", detailOne));
 		}
 	}
 	
@@ -368,7 +368,7 @@ public sealed class ProfileNode
 			OpenVpnConnection connection = CMainForm.Connections[node.GetProfileKey()];
 			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
 			toolStripMenuItem.Size = new Size(103, 22);
-			toolStripMenuItem.Text = string.Format(Localizer.smethod_2("CONNECT", "Connect {0}"), connection.GetDisplayName());
+			toolStripMenuItem.Text = string.Format(Localizer.Translate("CONNECT", "Connect {0}"), connection.GetDisplayName());
 			toolStripMenuItem.Click += CMainForm.ActiveForm.OnConnectMenuClick;
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
 			toolStripMenuItem.Tag = node.GetProfileKey();

@@ -47,10 +47,10 @@ internal sealed class TapCreator{
         }
         string retval = AppUtilities.FindFreeTapDevice(adapter.GetViscositySetting("name"));
         if(retval=="FAIL"){
-            c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.smethod_2("Failed to create adapter.", string.Empty));
+            c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Failed to create adapter.", string.Empty));
         } else if (retval == "NOSERVICE") {
-            c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.smethod_2("Unable to communicate with service.", string.Empty));
-            c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.smethod_2("Failed to create adapter.", string.Empty));
+            c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Unable to communicate with service.", string.Empty));
+            c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Failed to create adapter.", string.Empty));
         } else if(retval!=null){
             try {
                 // A fresh context is read here rather than reusing the one above; if storing the
@@ -59,7 +59,7 @@ internal sealed class TapCreator{
                 adapter.SetMultiValueOption("dev-node", retval);
                 adapter.SaveToFile();
             } catch (Exception err) {
-                c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.smethod_2("Failed to create adapter.", string.Empty));
+                c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Failed to create adapter.", string.Empty));
                 AppUtilities.SendHelperCommand(new [] { "removeNetworkAdapter", retval }, true);
             }
         }

@@ -165,7 +165,7 @@ public sealed class UpdateChecker2
 			this.timer.Change(3600000, 3600000);
 			if (this.manualCheck)
 			{
-				CMainForm.ActiveForm.Invoke(new Action(() => AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATECHECKFAILED", "Unable to Check for Updates"), ex.Message, false, null, null, true, false, false, false, false, false)));
+				CMainForm.ActiveForm.Invoke(new Action(() => AppUtilities.ShowMessageBox(Localizer.Translate("UPDATECHECKFAILED", "Unable to Check for Updates"), ex.Message, false, null, null, true, false, false, false, false, false)));
 				this.manualCheck = false;
 			}
 			return false;
@@ -206,7 +206,7 @@ public sealed class UpdateChecker2
 		catch (Exception ex)
 		{
 			this.updateForm.Close();
-			AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), ex.Message, false, null, null, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.Translate("UPDATEFAILEDTITLE", "Unable to Update"), ex.Message, false, null, null, true, false, false, false, false, false);
 		}
 	}
 
@@ -235,7 +235,7 @@ public sealed class UpdateChecker2
 		else
 		{
 			this.updateForm.Close();
-			AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDCORRUPT", "The downloaded update is either corrupt or incomplete. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
+			AppUtilities.ShowMessageBox(Localizer.Translate("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.Translate("UPDATEFAILEDCORRUPT", "The downloaded update is either corrupt or incomplete. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
 			return;
 		}
 		if (flag2)
@@ -244,7 +244,7 @@ public sealed class UpdateChecker2
 			return;
 		}
 		this.updateForm.Close();
-		AppUtilities.ShowMessageBox(Localizer.smethod_2("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.smethod_2("UPDATEFAILEDVERIFYFAIL", "The downloaded update was unable to be verified. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
+		AppUtilities.ShowMessageBox(Localizer.Translate("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.Translate("UPDATEFAILEDVERIFYFAIL", "The downloaded update was unable to be verified. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
 	}
 
 	public void OnUpdateNowClicked(object sender, EventArgs e)
@@ -368,7 +368,7 @@ public sealed class UpdateChecker2
 
 	private static void ShowNoUpdatesFound()
 	{
-		AppUtilities.ShowMessageBox(Localizer.smethod_2("No Updates Found", string.Empty), Localizer.smethod_2("There are no updates available at this time", string.Empty), false, null, null, true, false, false, false, false, false);
+		AppUtilities.ShowMessageBox(Localizer.Translate("No Updates Found", string.Empty), Localizer.Translate("There are no updates available at this time", string.Empty), false, null, null, true, false, false, false, false, false);
 	}
 
 	private string feedUrl;

@@ -16,20 +16,20 @@ public class LocalizerTests
 		try
 		{
 			Thread.CurrentThread.CurrentUICulture = new CultureInfo("lv");
-			Localizer.smethod_0();
-			Assert.Equal("lv", Localizer.smethod_1());
-			Assert.Equal("Savienot {0}", Localizer.smethod_2("CONNECT", "Connect {0}"));
-			Assert.Equal("Sveiki", Localizer.smethod_2("Say \"hi\"", string.Empty));
-			Assert.Equal("Quit", Localizer.smethod_2("QUITBUTTON", "Quit"));
-			Assert.Equal("New Folder", Localizer.smethod_2("New Folder", string.Empty));
+			Localizer.Load();
+			Assert.Equal("lv", Localizer.GetLanguage());
+			Assert.Equal("Savienot {0}", Localizer.Translate("CONNECT", "Connect {0}"));
+			Assert.Equal("Sveiki", Localizer.Translate("Say \"hi\"", string.Empty));
+			Assert.Equal("Quit", Localizer.Translate("QUITBUTTON", "Quit"));
+			Assert.Equal("New Folder", Localizer.Translate("New Folder", string.Empty));
 		}
 		finally
 		{
 			Thread.CurrentThread.CurrentUICulture = previous;
 			Directory.Delete(folder, true);
 		}
-		Localizer.smethod_0();
-		Assert.Equal("English", Localizer.smethod_1());
-		Assert.Equal("Connect {0}", Localizer.smethod_2("CONNECT", "Connect {0}"));
+		Localizer.Load();
+		Assert.Equal("English", Localizer.GetLanguage());
+		Assert.Equal("Connect {0}", Localizer.Translate("CONNECT", "Connect {0}"));
 	}
 }
