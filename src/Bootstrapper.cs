@@ -6,7 +6,7 @@ public static class Bootstrapper
 	/// <summary>
 	/// Makes sure the connections folder exists, since loading lists its subfolders.
 	/// </summary>
-	public static void smethod_0()
+	public static void CreateConnectionsFolder()
 	{
 		AppUtilities.GetConnectionsFolder();
 	}

@@ -478,7 +478,7 @@ public sealed class CMainForm : Form
 
         ActiveForm = this;
 
-        Bootstrapper.smethod_0();
+        Bootstrapper.CreateConnectionsFolder();
 
         LoadConnections();
 
@@ -901,7 +901,7 @@ public sealed class CMainForm : Form
             {
                 g.Clear(Color.Transparent);
                 g.SmoothingMode = SmoothingMode.AntiAlias;
-                GraphicsPath p = RoundedPathFactory.smethod_0(-1, -1, background.Width + 1, background.Height + 1, 8, RoundedPathFactory.CornerStyle.None);
+                GraphicsPath p = RoundedPathFactory.Create(-1, -1, background.Width + 1, background.Height + 1, 8, RoundedPathFactory.CornerStyle.None);
                 g.FillPath(brush, p);
             }
         }
@@ -946,7 +946,7 @@ public sealed class CMainForm : Form
                 {
                     floating = RoundedPathFactory.CornerStyle.Left;
                 }
-                GraphicsPath p = RoundedPathFactory.smethod_0(-1, -1, background.Width + 1, background.Height + 1, 8, floating);
+                GraphicsPath p = RoundedPathFactory.Create(-1, -1, background.Width + 1, background.Height + 1, 8, floating);
                 g.FillPath(brush, p);
             }
         }
@@ -970,7 +970,7 @@ public sealed class CMainForm : Form
                 g.Clear(Color.Transparent);
                 if (isHighlighted)
                 {
-                    GraphicsPath p = RoundedPathFactory.smethod_0(-1, -1, tmpImg.Width + 1, tmpImg.Height + 1, 8, RoundedPathFactory.CornerStyle.All);
+                    GraphicsPath p = RoundedPathFactory.Create(-1, -1, tmpImg.Width + 1, tmpImg.Height + 1, 8, RoundedPathFactory.CornerStyle.All);
                     g.FillPath(tmpBrush, p);
                 }
 
@@ -1194,7 +1194,7 @@ public sealed class CMainForm : Form
         {
             // The single-instance mutex is released so a new launch can start. Failures are
             // ignored.
-            SingleInstanceGuard.mutex_0.Dispose();
+            SingleInstanceGuard.InstanceMutex.Dispose();
         }
         catch (Exception)
         {
@@ -1217,7 +1217,7 @@ public sealed class CMainForm : Form
         try
         {
             trayClickTimer.Stop();
-            UiDispatcher.smethod_0().Invoke(TrayIcon, null);
+            UiDispatcher.GetShowContextMenuMethod().Invoke(TrayIcon, null);
         }
         catch (Exception)
         {

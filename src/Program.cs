@@ -33,7 +33,7 @@ public static class Program
 			return;
 		}
 		bool createdNew;
-		SingleInstanceGuard.mutex_0 = new Mutex(true, "VpnClientInstance" + Environment.UserName, out createdNew);
+		SingleInstanceGuard.InstanceMutex = new Mutex(true, "VpnClientInstance" + Environment.UserName, out createdNew);
 		// Mono's named mutexes don't reach other processes, so a listening pipe also marks a
 		// running instance.
 		if (SendToRunningInstance(createdNew ? 500 : 10000))

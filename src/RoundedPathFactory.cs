@@ -28,7 +28,7 @@ public static class RoundedPathFactory
 	/// corner, with an arc of the given radius on each requested corner and a square corner elsewhere.
 	/// None gives a plain rectangle.
 	/// </summary>
-	public static GraphicsPath smethod_0(int x, int y, int width, int height, int radius, CornerStyle corners)
+	public static GraphicsPath Create(int x, int y, int width, int height, int radius, CornerStyle corners)
 	{
 		GraphicsPath path = new GraphicsPath();
 		int diameter = radius * 2;

@@ -6,5 +6,5 @@ using System.Threading;
 /// </summary>
 public static class SingleInstanceGuard
 {
-	public static Mutex mutex_0;
+	public static Mutex InstanceMutex;
 }

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 /// <summary>
 /// A PictureBox that paints with anti-aliasing and high-quality interpolation.
 /// </summary>
-public sealed class SmoothPictureBox : System.Windows.Forms.PictureBox
+public sealed class SmoothPictureBox : PictureBox
 {
 	protected override void OnPaint(PaintEventArgs e)
 	{

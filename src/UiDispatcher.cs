@@ -10,7 +10,7 @@ public static class UiDispatcher
 	/// NotifyIcon's own non-public ShowContextMenu(), which opens the icon's menu at the cursor.
 	/// Mono's NotifyIcon has no such method, so there this is null.
 	/// </summary>
-	public static MethodInfo smethod_0()
+	public static MethodInfo GetShowContextMenuMethod()
 	{
 		return typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic);
 	}

@@ -49,9 +49,9 @@ public class NetworkHelperTests
 	[Fact]
 	public void OnlyTheRequestedCornersAreRounded()
 	{
-		GraphicsPath none = RoundedPathFactory.smethod_0(0, 0, 100, 40, 8, RoundedPathFactory.CornerStyle.None);
+		GraphicsPath none = RoundedPathFactory.Create(0, 0, 100, 40, 8, RoundedPathFactory.CornerStyle.None);
 		Assert.Equal(4, none.PathPoints.Distinct().Count());
-		GraphicsPath left = RoundedPathFactory.smethod_0(0, 0, 100, 40, 8, RoundedPathFactory.CornerStyle.Left);
+		GraphicsPath left = RoundedPathFactory.Create(0, 0, 100, 40, 8, RoundedPathFactory.CornerStyle.Left);
 		Assert.False(left.IsVisible(1, 1));
 		Assert.False(left.IsVisible(1, 38));
 		Assert.True(left.IsVisible(98, 1));
