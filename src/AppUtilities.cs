@@ -348,7 +348,7 @@ public static class AppUtilities
 		NamedPipeClientStream pipe;
 		StreamReader reader;
 		StreamWriter writer;
-		if (!PipeClient.smethod_3(command, out pipe, out reader, out writer))
+		if (!PipeClient.TrySendRequest(command, out pipe, out reader, out writer))
 		{
 			return "NOSERVICE";
 		}

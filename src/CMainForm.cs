@@ -2931,7 +2931,7 @@ public sealed class CMainForm : Form
         {
             if (SettingsStore.GetBool("DisconnectIfIdle"))
             {
-                int idleSeconds = (int)IdleTimer.smethod_0() / 1000;
+                int idleSeconds = (int)IdleTimer.GetIdleMilliseconds() / 1000;
                 if (Convert.ToInt32(SettingsStore.GetString("DisconnectIfIdleTimeout")) * 60 < idleSeconds)
                 {
                     foreach (OpenVpnConnection connection in Connections.Values)

@@ -20,7 +20,7 @@ public static class IdleTimer
 	/// Milliseconds since the last keyboard or mouse input in this session. Both tick counts wrap
 	/// together, so the unsigned difference stays right. 0 if the system cannot tell.
 	/// </summary>
-	public static uint smethod_0()
+	public static uint GetIdleMilliseconds()
 	{
 		LASTINPUTINFO info = new LASTINPUTINFO();
 		info.cbSize = (uint)Marshal.SizeOf(info);

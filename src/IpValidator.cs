@@ -9,7 +9,7 @@ public static class IpValidator
 	/// <summary>
 	/// True when the text is a valid IPv6 address. IPv4 addresses and anything malformed give false.
 	/// </summary>
-	public static bool smethod_0(string address)
+	public static bool IsIpv6Address(string address)
 	{
 		IPAddress parsed;
 		return IPAddress.TryParse(address, out parsed) && parsed.AddressFamily == AddressFamily.InterNetworkV6;

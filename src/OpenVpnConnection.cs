@@ -365,7 +365,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         // Asks the service to start OpenVPN. If the pipe cannot be opened and WaitForHelperService returns
         // true, the request is tried once more. Otherwise stopRequested stops the connect loop.
-        if (PipeClient.smethod_3(new string[]
+        if (PipeClient.TrySendRequest(new string[]
 		{
 			"startOpenVPN",
 			configFolder,
@@ -379,7 +379,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		}
 		else if (AppUtilities.WaitForHelperService())
 		{
-			if (PipeClient.smethod_3(new string[]
+			if (PipeClient.TrySendRequest(new string[]
 			{
 				"startOpenVPN",
 				configFolder,
@@ -2216,7 +2216,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			if (parts[1] == "DNS")
 			{
 				string dnsServer = parts[2];
-				if (IpValidator.smethod_0(dnsServer))
+				if (IpValidator.IsIpv6Address(dnsServer))
 				{
 					pushedDnsOptions.Add(dnsServer);
 				}

@@ -19,7 +19,7 @@ public static class PipeClient
 	/// Connects (waiting up to 2 s for the service) and sends the request. Returns false, with all three
 	/// out values null, if the pipe cannot be opened or the request cannot be written.
 	/// </summary>
-	public static bool smethod_3(string[] request, out NamedPipeClientStream pipe, out StreamReader reader, out StreamWriter writer)
+	public static bool TrySendRequest(string[] request, out NamedPipeClientStream pipe, out StreamReader reader, out StreamWriter writer)
 	{
 		pipe = null;
 		reader = null;

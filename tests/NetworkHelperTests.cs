@@ -34,9 +34,9 @@ public class NetworkHelperTests
 	[Fact]
 	public void OnlyIpv6DnsServersAreAccepted()
 	{
-		Assert.True(IpValidator.smethod_0("2001:4860:4860::8888"));
-		Assert.False(IpValidator.smethod_0("8.8.8.8"));
-		Assert.False(IpValidator.smethod_0("2001:::zz"));
+		Assert.True(IpValidator.IsIpv6Address("2001:4860:4860::8888"));
+		Assert.False(IpValidator.IsIpv6Address("8.8.8.8"));
+		Assert.False(IpValidator.IsIpv6Address("2001:::zz"));
 	}
 
 	[Fact]
