@@ -552,7 +552,7 @@ public sealed class CMainForm : Form
 
     #region ConnectAtLogin
     /// <summary>
-    /// Toggles every connection that IsConfigValid accepts. Each one first waits ConnectOnWakeDelay
+    /// Toggles every connection whose GetStartOnOpen is true. Each one first waits ConnectOnWakeDelay
     /// seconds: "5" with three connections takes 15 s. A non-numeric delay is ignored. Any
     /// exception ends the whole pass quietly.
     /// </summary>
@@ -562,7 +562,7 @@ public sealed class CMainForm : Form
         {
             foreach (OpenVpnConnection connection in new List<OpenVpnConnection>(Connections.Values))
             {
-                if (connection.IsConfigValid())
+                if (connection.GetStartOnOpen())
                 {
                     string connectOnWakeDelay = SettingsStore.GetString("ConnectOnWakeDelay");
                     if (!string.IsNullOrEmpty(connectOnWakeDelay))
@@ -2456,7 +2456,7 @@ public sealed class CMainForm : Form
                 // before deleting. Failures, such as a folder key missing from Connections, are
                 // ignored so the delete still runs.
                 OpenVpnConnection connection = Connections[hash];
-                string[] tmpStrings = connection.CreateContext().GetFirstRemote();
+                string[] tmpStrings = connection.GetConfig().GetFirstRemote();
                 CredentialStore.ForgetServerLogin(tmpStrings[0], tmpStrings[1]);
             }
             catch (Exception)
@@ -2587,7 +2587,7 @@ public sealed class CMainForm : Form
             CfrmAddConnection cfrmAddConnection_ = new CfrmAddConnection();
             string tmpConnectionString = tmpConnection.GetProfileKey();
             OpenVpnConnection foundRealConnection = Connections[tmpConnectionString];
-            cfrmAddConnection_.method_9(tmpConnectionString, tmpConnNum, foundRealConnection.CreateContext());
+            cfrmAddConnection_.method_9(tmpConnectionString, tmpConnNum, foundRealConnection.GetConfig());
             cfrmAddConnection_.StartPosition = FormStartPosition.CenterParent;
             pbConnections.Select();
             if (cfrmAddConnection_.ShowDialog() == DialogResult.OK)
@@ -3109,7 +3109,7 @@ public sealed class CMainForm : Form
                 {
                     // Connections are matched by their "name" setting, case-insensitively with the
                     // invariant culture. The first match in dictionary order wins.
-                    if (connection.CreateContext().GetViscositySetting("name").ToLower(CultureInfo.InvariantCulture) == connectionString.ToLower(CultureInfo.InvariantCulture))
+                    if (connection.GetConfig().GetViscositySetting("name").ToLower(CultureInfo.InvariantCulture) == connectionString.ToLower(CultureInfo.InvariantCulture))
                     {
                         // Pending credentials are set only for "connect" and only when both extra
                         // segments are present.
@@ -3196,7 +3196,7 @@ public sealed class CMainForm : Form
                 }
                 foreach (OpenVpnConnection current in Connections.Values)
                 {
-                    if (current.CreateContext().GetViscositySetting("name").ToLower(CultureInfo.InvariantCulture) == cliArgTarPat.ToLower(CultureInfo.InvariantCulture))
+                    if (current.GetConfig().GetViscositySetting("name").ToLower(CultureInfo.InvariantCulture) == cliArgTarPat.ToLower(CultureInfo.InvariantCulture))
                     {
                         ToggleConnection(current, cliArg);
                         return "Connection \"" + cliArgTarPat + "\" told to " + cliArg;
@@ -3233,7 +3233,7 @@ public sealed class CMainForm : Form
                 string target = cliArgsReceived[2];
                 foreach (OpenVpnConnection current in Connections.Values)
                 {
-                    if (current.CreateContext().GetViscositySetting("name").ToLower(CultureInfo.InvariantCulture) == target.ToLower(CultureInfo.InvariantCulture))
+                    if (current.GetConfig().GetViscositySetting("name").ToLower(CultureInfo.InvariantCulture) == target.ToLower(CultureInfo.InvariantCulture))
                     {
                         return current.GetStateText();
                     }
@@ -3278,15 +3278,15 @@ public sealed class CMainForm : Form
         }
         string deviceNode = null;
         // The first dev-node value is used, or null when the option is absent.
-        if (connection.CreateContext().GetOptionValues("dev-node") != null)
+        if (connection.GetConfig().GetOptionValues("dev-node") != null)
         {
-            deviceNode = connection.CreateContext().GetOptionValues("dev-node")[0];
+            deviceNode = connection.GetConfig().GetOptionValues("dev-node")[0];
         }
         // A null action toggles based on the current state. "connect" and "disconnect" force the
         // direction, and any other text changes nothing.
         if ((connectOrDisconnect == null && connection.GetState() == ConnectionMonitor.StateDisconnected) || (connectOrDisconnect != null && connectOrDisconnect == "connect"))
         {
-            if (connection.CreateContext().ShouldManageAdapter())
+            if (connection.GetConfig().ShouldManageAdapter())
             {
                 // When AdapterExists returns false for the node and other connections are running,
                 // the user is asked first. If the user agrees, they are disconnected and flagged

@@ -364,7 +364,7 @@ public class ConnectionMonitor
 		}
 	}
 
-	public virtual AdapterNode CreateContext()
+	public virtual AdapterNode GetConfig()
 	{
 		return null;
 	}
@@ -991,9 +991,9 @@ public class ConnectionMonitor
 				}
 				else
 				{
-					// This throws when CreateContext returns null, as the base class does, and the
+					// This throws when GetConfig returns null, as the base class does, and the
 					// catch then leaves both flags false.
-					proto = CreateContext().GetOption("proto");
+					proto = GetConfig().GetOption("proto");
 				}
 				if (!string.IsNullOrEmpty(proto))
 				{

@@ -262,7 +262,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         // matching directive is written into the config before launch, or removed when no proxy
         // details are available. SaveToFile is called in every branch so the file on disk matches
         // before the service reads it.
-        string[] proxySettings = CreateContext().GetSystemProxy();
+        string[] proxySettings = GetConfig().GetSystemProxy();
         string proxyPath = string.Empty;
         string proxyRetry = string.Empty;
         string proxyType;
@@ -458,7 +458,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			}
 		}
 
-		return ProbeConnections(CreateContext().GetRemotes());
+		return ProbeConnections(GetConfig().GetRemotes());
 	}
 
 	public override void OnConnect()
@@ -500,7 +500,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			return;
 		}
 
-		if (!AppUtilities.IsVistaOrLater() && CreateContext().UsesIpv6() && !Socket.OSSupportsIPv6)
+		if (!AppUtilities.IsVistaOrLater() && GetConfig().UsesIpv6() && !Socket.OSSupportsIPv6)
 		{
 			AppUtilities.SendHelperCommand(new string[]
 			{
@@ -708,10 +708,10 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			CMainForm.ActiveForm.GetActiveCount() <= 1 ? "true" : "false"
 		}, false);
 
-		if (CreateContext().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
+		if (GetConfig().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
 		{
 			List<string> domains = new List<string>();
-			domains.AddRange(CreateContext().GetDnsDomains());
+			domains.AddRange(GetConfig().GetDnsDomains());
 			domains.AddRange(pushedDomains);
 			AppUtilities.SendHelperCommand(new string[]
 			{
@@ -1093,7 +1093,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				{
 					interfaceIndex = adapter.GetIPProperties().GetIPv6Properties().Index;
 				}
-				if (isIpv4 && !CreateContext().UsesIpv6())
+				if (isIpv4 && !GetConfig().UsesIpv6())
 				{
 					isIpv4 = false;
 				}
@@ -1103,7 +1103,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			// assigned is missing from the adapter, the service sets it directly. Pushed routes
 			// are then re-added, except those that mention the server address or the default
 			// gateway.
-			if (adapter != null && isIpv6 && stateDetail.ToLower(CultureInfo.InvariantCulture) == "error" && CreateContext().GetDeviceType() == "tun")
+			if (adapter != null && isIpv6 && stateDetail.ToLower(CultureInfo.InvariantCulture) == "error" && GetConfig().GetDeviceType() == "tun")
 			{
 				bool addressMissing = true;
 				IPAddress assignedAddress;
@@ -1163,7 +1163,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			if (openVpnVersion == "2.3" && pushedDnsOptions.Count > 0)
 			{
 				List<string> dnsServers = new List<string>(pushedDnsOptions);
-				dnsServers.AddRange(CreateContext().DnsServersIpv6);
+				dnsServers.AddRange(GetConfig().DnsServersIpv6);
 				dnsServers = dnsServers.Distinct<string>().ToList<string>();
 				AppUtilities.SendHelperCommand(new string[]
 				{
@@ -1174,10 +1174,10 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				}, !SettingsStore.GetBool("SimultaneousDNS"));
 			}
 
-			if (CreateContext().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
+			if (GetConfig().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
 			{
 				List<string> domains = new List<string>();
-				domains.AddRange(CreateContext().GetDnsDomains());
+				domains.AddRange(GetConfig().GetDnsDomains());
 				domains.AddRange(pushedDomains);
 				domains = domains.Distinct<string>().ToList<string>();
 				// The suffix list is applied only when there are at least two distinct domains.
@@ -1255,10 +1255,10 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				CMainForm.ActiveForm.GetActiveCount() <= 1 ? "true" : "false"
 			}, true);
 
-			if (CreateContext().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
+			if (GetConfig().GetDnsDomains().Count > 0 || pushedDomains.Count > 0)
 			{
 				List<string> domains = new List<string>();
-				domains.AddRange(CreateContext().GetDnsDomains());
+				domains.AddRange(GetConfig().GetDnsDomains());
 				domains.AddRange(pushedDomains);
 				AppUtilities.SendHelperCommand(new string[]
 				{
@@ -1320,7 +1320,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		}
 	}
 
-	public bool IsConfigValid()
+	public bool GetStartOnOpen()
 	{
 		return config.GetStartOnOpen();
 	}
@@ -1375,7 +1375,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         return false;
     }
 
-	public override AdapterNode CreateContext()
+	public override AdapterNode GetConfig()
 	{
 		return config;
 	}

@@ -284,7 +284,7 @@ public sealed class ProfileNode
 			}
 			try
 			{
-				AppUtilities.SendHelperCommand(new string[] { "removeNetworkAdapter", obj.CreateContext().GetOptionValues("dev-node")[0] }, false);
+				AppUtilities.SendHelperCommand(new string[] { "removeNetworkAdapter", obj.GetConfig().GetOptionValues("dev-node")[0] }, false);
 			}
 			catch (Exception)
 			{

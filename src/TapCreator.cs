@@ -36,7 +36,7 @@ internal sealed class TapCreator{
         AdapterNode adapter;
         try{
             c = CMainForm.Connections[_tunnel_key];
-            adapter = c.CreateContext();
+            adapter = c.GetConfig();
         } catch (Exception err) {
             return;
         }
@@ -53,9 +53,9 @@ internal sealed class TapCreator{
             c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Failed to create adapter.", string.Empty));
         } else if(retval!=null){
             try {
-                // A fresh context is read here rather than reusing the one above; if storing the
+                // The config is fetched again here rather than reusing the one above; if storing the
                 // device fails, the new adapter is removed again.
-                adapter = CMainForm.Connections[_tunnel_key].CreateContext();
+                adapter = CMainForm.Connections[_tunnel_key].GetConfig();
                 adapter.SetMultiValueOption("dev-node", retval);
                 adapter.SaveToFile();
             } catch (Exception err) {
@@ -69,8 +69,8 @@ internal sealed class TapCreator{
                 // once.
                 cc.SetAutoReconnect(false);
                 cc.OnConnect();
-                if (cc.CreateContext().GetOptionValues("dev-node") != null && cc.CreateContext().GetOptionValues("dev-node").Count > 0) {
-                    AppUtilities.SetAdapterEnabled(cc.CreateContext().GetOptionValues("dev-node")[0],true,true);
+                if (cc.GetConfig().GetOptionValues("dev-node") != null && cc.GetConfig().GetOptionValues("dev-node").Count > 0) {
+                    AppUtilities.SetAdapterEnabled(cc.GetConfig().GetOptionValues("dev-node")[0],true,true);
                 }
             }
         }

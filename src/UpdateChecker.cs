@@ -170,7 +170,7 @@ internal sealed class UpdateChecker
 		{
 			try
 			{
-				if (current.GetState() == ConnectionMonitor.StateConnected && (current.CreateContext().HasRedirectGateway() || NetworkState.HasRouteVia(current.defaultRoute, current.interfaceIndex)))
+				if (current.GetState() == ConnectionMonitor.StateConnected && (current.GetConfig().HasRedirectGateway() || NetworkState.HasRouteVia(current.defaultRoute, current.interfaceIndex)))
 				{
 					flag = true;
 				}

@@ -65,7 +65,7 @@ public class ConnectionEditorTests
 		CMainForm form = TestProgram.Start(original);
 		string path = Path.Combine(AppUtilities.GetConnectionsFolder(), "1", "config.conf");
 		int rowHash = (int)form.dgvConnections.Rows[0].Cells[3].Value;
-		AdapterNode config = CMainForm.Connections["1"].CreateContext();
+		AdapterNode config = CMainForm.Connections["1"].GetConfig();
 		using (CfrmAddConnection editor = new CfrmAddConnection())
 		{
 			editor.method_9("1", rowHash, config);

@@ -158,7 +158,7 @@ public class ConnectionTests : IDisposable
 		// LoopA and LoopC are reconnected in turn after the adapter is made; an exception on LoopA's
 		// turn would end the program (here only the adapter thread) before LoopC's.
 		Assert.True(WaitFor(() => loops.All((OpenVpnConnection c) => c.GetState() == ConnectionMonitor.StateConnected)), string.Concat(loops.Select((OpenVpnConnection c) => c.GetLogText())));
-		Assert.Single(loops[1].CreateContext().GetOptionValues("dev-node"));
+		Assert.Single(loops[1].GetConfig().GetOptionValues("dev-node"));
 	}
 
 	[Fact]
