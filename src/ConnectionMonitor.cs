@@ -68,7 +68,7 @@ public class ConnectionMonitor
 	public ConnectionMonitor()
 	{
 		this.InitializeDefaults();
-		this.notes = string.Empty;
+		this.folderName = string.Empty;
 		this.logEntries = new List<string>();
 		this.profileType = "generic";
 		this.shouldReconnect = false;
@@ -99,7 +99,7 @@ public class ConnectionMonitor
 	public static int ModeSeven = 7;
 
 	public int state;
-	public string notes;
+	public string folderName;
 	public string displayName;
 	public string label;
 	public DateTime connectedSince;
@@ -109,24 +109,24 @@ public class ConnectionMonitor
 	public string clientAddress;
 	private string primaryAddress;
 	private string secondaryAddress;
-	public int retryCount;
+	public int serverAddressFamily;
 	public string defaultRoute;
 	public string defaultRouteV6;
-	public string localAddress;
-	public string remoteAddress;
+	public string adapterName;
+	public string adapterId;
 	public int interfaceIndex;
 	public List<string> logEntries;
 	public string profileType;
 	public NetworkInterface adapter;
 	public string statusText;
-	public bool isIpv6;
-	public bool isIpv4;
+	public bool supportsIpv4;
+	public bool supportsIpv6;
 	public long bytesIn;
 	public long bytesOut;
 	public List<Semaphore> semaphores;
 	public bool shouldReconnect;
-	public bool isRunning;
-	public bool isLoaded;
+	public bool debugLogging;
+	public bool autoReconnect;
 	public Semaphore stateLock;
 	private int lastState;
 
@@ -168,14 +168,14 @@ public class ConnectionMonitor
 	{
 	}
 
-	public string GetNotes()
+	public string GetFolderName()
 	{
-		return this.notes;
+		return this.folderName;
 	}
 
-	public void SetNotes(string value)
+	public void SetFolderName(string value)
 	{
-		this.notes = value;
+		this.folderName = value;
 	}
 
 	public virtual string GetDisplayName()
@@ -298,9 +298,9 @@ public class ConnectionMonitor
 	{
 		return this.secondaryAddress;
 	}
-	public int GetRetryCount()
+	public int GetServerAddressFamily()
 	{
-		return this.retryCount;
+		return this.serverAddressFamily;
 	}
 	/// <summary>
 	/// Returns primaryAddress whenever it is set. secondaryAddress is used only as a fallback, and
@@ -620,15 +620,15 @@ public class ConnectionMonitor
 		this.clientAddress = string.Empty;
 		this.primaryAddress = string.Empty;
 		this.secondaryAddress = string.Empty;
-		this.retryCount = 4;
+		this.serverAddressFamily = 4;
 		this.defaultRoute = "0.0.0.0";
 		this.defaultRouteV6 = "::/0";
 		this.interfaceIndex = -1;
-		this.remoteAddress = string.Empty;
-		this.localAddress = string.Empty;
+		this.adapterId = string.Empty;
+		this.adapterName = string.Empty;
 		this.adapter = null;
-		this.isIpv6 = false;
-		this.isIpv4 = false;
+		this.supportsIpv4 = false;
+		this.supportsIpv6 = false;
 		this.statusText = string.Empty;
 		this.bytesOut = 0L;
 		this.bytesIn = 0L;

@@ -79,19 +79,19 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         managementHost = "127.0.0.1";
         state = ConnectionMonitor.StateDisconnected;
 
-        notes = folderName;
+        this.folderName = folderName;
         remotePort = 0;
 
         addressPollCount = 0;
 
         // The connection config is read from "config.conf" inside the connection's own folder
         // under the shared connections folder.
-        config = new AdapterNode(Path.Combine(AppUtilities.GetConnectionsFolder(), notes, "config.conf"), true, null);
+        config = new AdapterNode(Path.Combine(AppUtilities.GetConnectionsFolder(), folderName, "config.conf"), true, null);
 
         stopRequested = false;
         // When the DEBUG setting is on, every raw management and service line is copied to the
         // log.
-        isRunning = SettingsStore.GetBool("DEBUG");
+        debugLogging = SettingsStore.GetBool("DEBUG");
         challengePending = false;
 
         byteCounts = new Dictionary<string, long>();
@@ -132,7 +132,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         // This re-runs Initialize with the same folder, offset and reconnect flags, which discards
         // all per-session state such as credentials flags, pushed routes and DNS values, and byte
         // counts.
-        Initialize(notes, managementPort - 6060, isLoaded, shouldReconnect);
+        Initialize(folderName, managementPort - 6060, autoReconnect, shouldReconnect);
     }
 
     public void statusTimer_Elapsed(object sender, ElapsedEventArgs e)
@@ -256,7 +256,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
     public void StartOpenVpn()
     {
-        string configFolder = Path.Combine(AppUtilities.GetConnectionsFolder(), notes);
+        string configFolder = Path.Combine(AppUtilities.GetConnectionsFolder(), folderName);
 
         // The proxy settings are [type, path or "auto", retry flag]. For HTTP or SOCKS, the
         // matching directive is written into the config before launch, or removed when no proxy
@@ -513,7 +513,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		if (adapterMissing)
 		{
 			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("NOADAPTERFOUNDLOG", "No associated network adapter was found, creating one. This process may take up to a minute or two."));
-			new TapCreator(notes, -1, true).StartCreation(true);
+			new TapCreator(folderName, -1, true).StartCreation(true);
 			AppendLog(AppUtilities.GetLogTimestamp() + Localizer.Translate("ADAPTERCREATEDLOG", "Network adapter created. Proceeding with connection attempt"));
 			SetState(ConnectionMonitor.StateConnecting);
 		}
@@ -524,8 +524,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		{
 			if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 			{
-				remoteAddress = config.GetOptionValues("dev-node")[0];
-				string interfaceResult = AppUtilities.SetAdapterEnabled(remoteAddress, true, true);
+				adapterId = config.GetOptionValues("dev-node")[0];
+				string interfaceResult = AppUtilities.SetAdapterEnabled(adapterId, true, true);
 				// "NOSERVICE" is logged and sets Disconnected, but execution continues into the
 				// reachability check.
 				if (interfaceResult == "NOSERVICE")
@@ -547,7 +547,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						oldDevNode = config.GetOptionValues("dev-node")[0];
 						config.RemoveMultiValueOption("dev-node");
 					}
-					new TapCreator(notes, -1, true).StartCreation(true);
+					new TapCreator(folderName, -1, true).StartCreation(true);
 					try
 					{
 						AppUtilities.SendHelperCommand(new string[]
@@ -561,8 +561,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					}
 					if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 					{
-						remoteAddress = config.GetOptionValues("dev-node")[0];
-						interfaceResult = AppUtilities.SetAdapterEnabled(remoteAddress, true, true);
+						adapterId = config.GetOptionValues("dev-node")[0];
+						interfaceResult = AppUtilities.SetAdapterEnabled(adapterId, true, true);
 					}
 					if (interfaceResult == "FAIL")
 					{
@@ -581,8 +581,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		}
 		else if (config.GetOptionValues("dev-node") != null && config.GetOptionValues("dev-node").Count > 0)
 		{
-			remoteAddress = config.GetOptionValues("dev-node")[0];
-			AppUtilities.SetAdapterEnabled(remoteAddress, true, true);
+			adapterId = config.GetOptionValues("dev-node")[0];
+			AppUtilities.SetAdapterEnabled(adapterId, true, true);
 		}
 
 		AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + Localizer.Translate("REACHABLESTATUSLOGCHECK", "Checking reachability status of connection..."));
@@ -612,7 +612,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 		// is started. The interface is deactivated first.
 		if (disconnectRequested)
 		{
-			AppUtilities.SetAdapterEnabled(remoteAddress, false, true);
+			AppUtilities.SetAdapterEnabled(adapterId, false, true);
 			SetState(ConnectionMonitor.StateDisconnected);
 			return;
 		}
@@ -785,7 +785,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), notes, config.GetViscositySetting("beforeconnectedscript"));
+                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), folderName, config.GetViscositySetting("beforeconnectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -890,7 +890,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), notes, config.GetViscositySetting("connectedscript"));
+                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), folderName, config.GetViscositySetting("connectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -980,7 +980,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             }
             else
             {
-                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), notes, config.GetViscositySetting("disconnectedscript"));
+                scriptPath = Path.Combine(AppUtilities.GetConnectionsFolder(), folderName, config.GetViscositySetting("disconnectedscript"));
             }
 
             if (!File.Exists(scriptPath))
@@ -1032,23 +1032,23 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			{
 				try
 				{
-					if (networkInterface.Id == remoteAddress || networkInterface.Name == localAddress)
+					if (networkInterface.Id == adapterId || networkInterface.Name == adapterName)
 					{
 						adapter = networkInterface;
-						remoteAddress = networkInterface.Id;
-						localAddress = networkInterface.Name;
+						adapterId = networkInterface.Id;
+						adapterName = networkInterface.Name;
 						break;
 					}
 
-					if (string.IsNullOrEmpty(remoteAddress) && string.IsNullOrEmpty(localAddress))
+					if (string.IsNullOrEmpty(adapterId) && string.IsNullOrEmpty(adapterName))
 					{
 						foreach (IPAddressInformation addressInformation in networkInterface.GetIPProperties().UnicastAddresses)
 						{
 							if (addressInformation.Address.ToString() == connectedAddress)
 							{
 								adapter = networkInterface;
-								remoteAddress = networkInterface.Id;
-								localAddress = networkInterface.Name;
+								adapterId = networkInterface.Id;
+								adapterName = networkInterface.Name;
 								break;
 							}
 						}
@@ -1061,8 +1061,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
 			if (adapter != null)
 			{
-				isIpv6 = adapter.Supports(NetworkInterfaceComponent.IPv4);
-				isIpv4 = adapter.Supports(NetworkInterfaceComponent.IPv6);
+				supportsIpv4 = adapter.Supports(NetworkInterfaceComponent.IPv4);
+				supportsIpv6 = adapter.Supports(NetworkInterfaceComponent.IPv6);
 				foreach (IPAddressInformation addressInformation in adapter.GetIPProperties().UnicastAddresses)
 				{
 					if (string.IsNullOrEmpty(GetIpv4Address()) && addressInformation.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
@@ -1085,17 +1085,17 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						defaultRouteV6 = gatewayInformation.Address.ToString();
 					}
 				}
-				if (isIpv6)
+				if (supportsIpv4)
 				{
 					interfaceIndex = adapter.GetIPProperties().GetIPv4Properties().Index;
 				}
-				else if (isIpv4)
+				else if (supportsIpv6)
 				{
 					interfaceIndex = adapter.GetIPProperties().GetIPv6Properties().Index;
 				}
-				if (isIpv4 && !GetConfig().UsesIpv6())
+				if (supportsIpv6 && !GetConfig().UsesIpv6())
 				{
-					isIpv4 = false;
+					supportsIpv6 = false;
 				}
 			}
 
@@ -1103,7 +1103,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 			// assigned is missing from the adapter, the service sets it directly. Pushed routes
 			// are then re-added, except those that mention the server address or the default
 			// gateway.
-			if (adapter != null && isIpv6 && stateDetail.ToLower(CultureInfo.InvariantCulture) == "error" && GetConfig().GetDeviceType() == "tun")
+			if (adapter != null && supportsIpv4 && stateDetail.ToLower(CultureInfo.InvariantCulture) == "error" && GetConfig().GetDeviceType() == "tun")
 			{
 				bool addressMissing = true;
 				IPAddress assignedAddress;
@@ -1198,8 +1198,8 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				{
 					"setupDNS",
 					(adapter != null) ? adapter.Id : string.Empty,
-					isIpv6 ? "yes" : "no",
-					isIpv4 ? "yes" : "no"
+					supportsIpv4 ? "yes" : "no",
+					supportsIpv6 ? "yes" : "no"
 				}, false);
 			}
 
@@ -1387,12 +1387,12 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
     public void SetAutoReconnect(bool autoReconnect)
     {
-        isLoaded = autoReconnect;
+        this.autoReconnect = autoReconnect;
     }
 
 	public bool GetAutoReconnect()
 	{
-		return isLoaded;
+		return autoReconnect;
 	}
 
     public override string GetDisplayName()
@@ -1404,7 +1404,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
             return name;
         }
 
-        return notes;
+        return folderName;
     }
 
     public string GetDisplayName2()
@@ -1419,7 +1419,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
     public string GetConfigFolder()
     {
-        return notes;
+        return folderName;
     }
 
     public Image GetStatusIcon()
@@ -1504,7 +1504,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
     private void HandleServiceLine(string line)
     {
-        if (isRunning)
+        if (debugLogging)
         {
             AppendLog("Process - " + line);
         }
@@ -1639,7 +1639,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 	/// </summary>
 	public void ProcessManagementLine(string line)
 	{
-		if (isRunning)
+		if (debugLogging)
 		{
 			AppendLog(line);
 		}
@@ -1750,17 +1750,17 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					peer = peer.Substring(0, portIndex);
 					if (peer.Contains("[AF_INET6]"))
 					{
-						retryCount = 6;
+						serverAddressFamily = 6;
 						SetAddressForKind(peer.Split(new char[] { ']' }, 2)[1], 6);
 					}
 					else if (peer.Contains("[AF_INET]"))
 					{
-						retryCount = 4;
+						serverAddressFamily = 4;
 						SetAddressForKind(peer.Split(new char[] { ']' }, 2)[1], 4);
 					}
 					else
 					{
-						retryCount = 4;
+						serverAddressFamily = 4;
 						SetAddressForKind(peer, 4);
 					}
 				}
@@ -1776,17 +1776,17 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						if (peer.Contains("[AF_INET6]"))
 						{
 							string[] peerParts = peer.Split(new char[] { ']' }, 2);
-							retryCount = 6;
+							serverAddressFamily = 6;
 							SetAddressForKind(peerParts[1], 6);
 						}
 						else if (peer.Contains("[AF_INET]"))
 						{
-							retryCount = 4;
+							serverAddressFamily = 4;
 							SetAddressForKind(peer.Split(new char[] { ']' }, 2)[1], 4);
 						}
 						else
 						{
-							retryCount = 4;
+							serverAddressFamily = 4;
 							SetAddressForKind(peer, 4);
 						}
 					}
@@ -1801,7 +1801,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				// password and disconnects in every case.
 				if (parts[2].Contains("CKR_PIN_INCORRECT") && usedStoredPassword)
 				{
-					CredentialStore.ForgetTokenPins(notes);
+					CredentialStore.ForgetTokenPins(folderName);
 					string title = Localizer.Translate("VERFAILED", "Verification Failed");
 					string message = Localizer.Translate("VERFAILEDPKCS11DESC", "The saved password for your PKCS#11 device was rejected. Your saved password has been reset. Multiple incorrect password attempts could potentially lock your token preventing further use. Please reconnect to try again.");
 					OnDisconnect();
@@ -1809,7 +1809,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				}
 				if (parts[2].Contains("CKR_PIN_LOCKED"))
 				{
-					CredentialStore.ForgetTokenPins(notes);
+					CredentialStore.ForgetTokenPins(folderName);
 					string title = Localizer.Translate("VERFAILED", "Verification Failed");
 					string message = Localizer.Translate("VERFAILEDPKCS11LOCKEDDESC", "The PKCS#11 device you are attempting to use is locked. Please contact your device provider for further assistance.");
 					OnDisconnect();
@@ -1932,13 +1932,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					{
 						title = Localizer.Translate("VERFAILED", "Verification Failed");
 						message = Localizer.Translate("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
-						CredentialStore.ForgetPassword(authType, notes);
+						CredentialStore.ForgetPassword(authType, folderName);
 					}
 					else
 					{
 						title = Localizer.Translate("VERFAILED", "Verification Failed");
 						message = Localizer.Translate("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
-						CredentialStore.ForgetPassword(authType, notes);
+						CredentialStore.ForgetPassword(authType, folderName);
 					}
 					if (!string.IsNullOrEmpty(title))
 					{
@@ -2071,7 +2071,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						string storedPassword = null;
 						if (SettingsStore.GetBool("PasswordSupport"))
 						{
-							storedPassword = CredentialStore.GetPassword(authType, notes);
+							storedPassword = CredentialStore.GetPassword(authType, folderName);
 						}
 						else
 						{
@@ -2196,13 +2196,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				{
 					title = Localizer.Translate("VERFAILED", "Verification Failed");
 					message = Localizer.Translate("VERFAILEDPASSSTOREDESC", "OpenVPN Verification Failed using the details in your password store. Your password store for this connection has been reset. Please reconnect to try again.");
-					CredentialStore.ForgetPassword(authType, notes);
+					CredentialStore.ForgetPassword(authType, folderName);
 				}
 				else
 				{
 					title = Localizer.Translate("VERFAILED", "Verification Failed");
 					message = Localizer.Translate("VERFAILEDDESC", "OpenVPN Verification Failed. Please reconnect to try again.");
-					CredentialStore.ForgetPassword(authType, notes);
+					CredentialStore.ForgetPassword(authType, folderName);
 				}
 				AppUtilities.ShowMessageBox(title, message, false, null, null, true, false, false, false, false, false);
 			}
@@ -2348,7 +2348,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 
         if (remember)
         {
-            CredentialStore.SavePassword(password, authType, notes);
+            CredentialStore.SavePassword(password, authType, folderName);
         }
     }
 
