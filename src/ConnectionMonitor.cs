@@ -210,20 +210,20 @@ public class ConnectionMonitor
 			return string.Empty;
 		}
 		TimeSpan timeSpan = DateTime.Now - this.connectedSince;
-		string str;
+		string dayText;
 		// For example, a span of 3 days 2 hours shows "3 days, 2 hours, ...", and any span under
 		// a day shows no day part.
 		if (timeSpan.Days <= 0)
 		{
-			str = string.Empty;
+			dayText = string.Empty;
 		}
 		else if (timeSpan.Days == 1)
 		{
-			str = "1 " + Localizer.Translate("DAY", "day") + ", ";
+			dayText = "1 " + Localizer.Translate("DAY", "day") + ", ";
 		}
 		else
 		{
-			str = string.Concat(new object[]
+			dayText = string.Concat(new object[]
 			{
 				timeSpan.Days,
 				" ",
@@ -231,18 +231,18 @@ public class ConnectionMonitor
 				", "
 			});
 		}
-		string str2;
+		string hourText;
 		if (timeSpan.Hours == 0)
 		{
-			str2 = string.Empty;
+			hourText = string.Empty;
 		}
 		else if (timeSpan.Hours == 1)
 		{
-			str2 = "1 " + Localizer.Translate("HOUR", "hour") + ", ";
+			hourText = "1 " + Localizer.Translate("HOUR", "hour") + ", ";
 		}
 		else
 		{
-			str2 = string.Concat(new object[]
+			hourText = string.Concat(new object[]
 			{
 				timeSpan.Hours,
 				" ",
@@ -250,18 +250,18 @@ public class ConnectionMonitor
 				", "
 			});
 		}
-		string str3;
+		string minuteText;
 		if (timeSpan.Minutes == 0)
 		{
-			str3 = string.Empty;
+			minuteText = string.Empty;
 		}
 		else if (timeSpan.Minutes == 1)
 		{
-			str3 = "1 " + Localizer.Translate("MINUTE", "minute") + ", ";
+			minuteText = "1 " + Localizer.Translate("MINUTE", "minute") + ", ";
 		}
 		else
 		{
-			str3 = string.Concat(new object[]
+			minuteText = string.Concat(new object[]
 			{
 				timeSpan.Minutes,
 				" ",
@@ -269,18 +269,18 @@ public class ConnectionMonitor
 				", "
 			});
 		}
-		string str4;
+		string secondText;
 		// Seconds are always printed, even when zero, so the text is never empty while connected.
 		// For example, 1 hour and 0 minutes gives "1 hour, 0 seconds".
 		if (timeSpan.Seconds == 1)
 		{
-			str4 = "1 " + Localizer.Translate("SECOND", "second");
+			secondText = "1 " + Localizer.Translate("SECOND", "second");
 		}
 		else
 		{
-			str4 = timeSpan.Seconds.ToString() + " " + Localizer.Translate("SECONDS", "seconds");
+			secondText = timeSpan.Seconds.ToString() + " " + Localizer.Translate("SECONDS", "seconds");
 		}
-		return str + str2 + str3 + str4;
+		return dayText + hourText + minuteText + secondText;
 	}
 	public string GetServerName()
 	{
@@ -580,21 +580,21 @@ public class ConnectionMonitor
 		{
 			// Builds the same text as GetAddressSummary: "ipv4, ipv6", or whichever one is set, or
 			// an empty string.
-			string empty = string.Empty;
+			string summary = string.Empty;
 			if (!string.IsNullOrEmpty(this.GetIpv4Address()))
 			{
-				empty = this.GetIpv4Address();
+				summary = this.GetIpv4Address();
 				if (!string.IsNullOrEmpty(this.GetIpv6Address()))
 				{
-					empty = empty + ", " + this.GetIpv6Address();
+					summary = summary + ", " + this.GetIpv6Address();
 				}
 			}
 			else if (!string.IsNullOrEmpty(this.GetIpv6Address()))
 			{
-				empty = this.GetIpv6Address();
+				summary = this.GetIpv6Address();
 			}
 
-			this.status(this, empty, this.GetIpv4Address(), this.GetIpv6Address(), this.GetPreferredAddress());
+			this.status(this, summary, this.GetIpv4Address(), this.GetIpv6Address(), this.GetPreferredAddress());
 		}
 	}
 
@@ -637,8 +637,8 @@ public class ConnectionMonitor
 		// stateLock, sleeps, and may probe for up to 10 seconds per entry.
 		if (IsReconnectEnabled() == true)
 		{
-            System.Threading.Thread t = new System.Threading.Thread(ResumeCheck);
-			t.Start();
+            System.Threading.Thread thread = new System.Threading.Thread(ResumeCheck);
+			thread.Start();
 		}
 	}
 
@@ -673,25 +673,25 @@ public class ConnectionMonitor
 		// The totals are cumulative, so deltas are taken against the last stored values. If a
 		// total goes backwards, the delta is reported as 0 and the stored value is kept. For
 		// example, stored 500 and new 200 gives delta 0, stored 500.
-		long num = totalIn - this.bytesIn;
-		long num2 = totalOut - this.bytesOut;
-		if (num >= 0L)
+		long deltaIn = totalIn - this.bytesIn;
+		long deltaOut = totalOut - this.bytesOut;
+		if (deltaIn >= 0L)
 		{
 			this.bytesIn = totalIn;
 		}
 		else
 		{
-			num = 0L;
+			deltaIn = 0L;
 		}
-		if (num2 >= 0L)
+		if (deltaOut >= 0L)
 		{
 			this.bytesOut = totalOut;
 		}
 		else
 		{
-			num2 = 0L;
+			deltaOut = 0L;
 		}
-		this.RaiseByteCount(num, num2);
+		this.RaiseByteCount(deltaIn, deltaOut);
 	}
 
 	public void OnIdle()
@@ -704,51 +704,51 @@ public class ConnectionMonitor
 		try
 		{
 			Console.WriteLine("Getting IPs for: " + host);
-			IPAddress[] array = DnsResolver.Resolve(host, true, false, false);
-			if (array != null && array.Length > 0)
+			IPAddress[] addresses = DnsResolver.Resolve(host, true, false, false);
+			if (addresses != null && addresses.Length > 0)
 			{
-				List<IPAddress> list = new List<IPAddress>();
-				List<IPAddress> list2 = new List<IPAddress>();
-				using (IEnumerator<IPAddress> enumerator = array.Cast<IPAddress>().GetEnumerator())
+				List<IPAddress> ipv4Addresses = new List<IPAddress>();
+				List<IPAddress> ipv6Addresses = new List<IPAddress>();
+				using (IEnumerator<IPAddress> enumerator = addresses.Cast<IPAddress>().GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						IPAddress ipaddress = enumerator.Current;
-						if (ipaddress.AddressFamily == global::System.Net.Sockets.AddressFamily.InterNetwork)
+						IPAddress address = enumerator.Current;
+						if (address.AddressFamily == global::System.Net.Sockets.AddressFamily.InterNetwork)
 						{
-							list.Add(ipaddress);
+							ipv4Addresses.Add(address);
 						}
-						else if (ipaddress.AddressFamily == global::System.Net.Sockets.AddressFamily.InterNetworkV6)
+						else if (address.AddressFamily == global::System.Net.Sockets.AddressFamily.InterNetworkV6)
 						{
-							list2.Add(ipaddress);
+							ipv6Addresses.Add(address);
 						}
 					}
 				}
 				if (preferIpv6)
 				{
-					this.CheckIpv6Routes(list2.ToArray(), excludedInterface, out reachable);
+					this.CheckIpv6Routes(ipv6Addresses.ToArray(), excludedInterface, out reachable);
 				}
 				else if (preferIpv4)
 				{
-					this.CheckIpv4Routes(list.ToArray(), excludedInterface, out reachable);
+					this.CheckIpv4Routes(ipv4Addresses.ToArray(), excludedInterface, out reachable);
 				}
 				// This check runs after the preference branch above and overwrites its result.
 				// When both address families are present, IPv6 is tried first and IPv4 only if
 				// IPv6 fails.
-				if (list2.Count <= 0 && list.Count > 0)
+				if (ipv6Addresses.Count <= 0 && ipv4Addresses.Count > 0)
 				{
-					this.CheckIpv4Routes(list.ToArray(), excludedInterface, out reachable);
+					this.CheckIpv4Routes(ipv4Addresses.ToArray(), excludedInterface, out reachable);
 				}
-				else if (list.Count <= 0 && list2.Count > 0)
+				else if (ipv4Addresses.Count <= 0 && ipv6Addresses.Count > 0)
 				{
-					this.CheckIpv6Routes(list2.ToArray(), excludedInterface, out reachable);
+					this.CheckIpv6Routes(ipv6Addresses.ToArray(), excludedInterface, out reachable);
 				}
 				else
 				{
-					this.CheckIpv6Routes(list2.ToArray(), excludedInterface, out reachable);
+					this.CheckIpv6Routes(ipv6Addresses.ToArray(), excludedInterface, out reachable);
 					if (!reachable)
 					{
-						this.CheckIpv4Routes(list.ToArray(), excludedInterface, out reachable);
+						this.CheckIpv4Routes(ipv4Addresses.ToArray(), excludedInterface, out reachable);
 					}
 				}
 			}
@@ -761,8 +761,8 @@ public class ConnectionMonitor
 		{
 			// Only SocketExceptions other than the "no data of the requested type" message are
 			// logged as DNS failures.
-			bool flag = ex.GetType() == typeof(global::System.Net.Sockets.SocketException) && ((global::System.Net.Sockets.SocketException)ex).Message != "The requested name is valid, but no data of the requested type was found";
-			if (flag)
+			bool dnsFailed = ex.GetType() == typeof(global::System.Net.Sockets.SocketException) && ex.Message != "The requested name is valid, but no data of the requested type was found";
+			if (dnsFailed)
 			{
 					this.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + string.Format("Reachability check failed for {0} - Failed DNS Resolution", host)); 
 			}
@@ -802,18 +802,17 @@ public class ConnectionMonitor
 					{
 						continue;
 					}
-					IPAddress subnet = global::System.Net.IPAddress.Parse(managementObject["Destination"].ToString()); //parse destination
-					// In spite of its name, this holds the route's netmask, not a gateway.
-					IPAddress gateway = global::System.Net.IPAddress.Parse(managementObject["Mask"].ToString()); //parse subnet
+					IPAddress network = global::System.Net.IPAddress.Parse(managementObject["Destination"].ToString()); //parse destination
+					IPAddress mask = global::System.Net.IPAddress.Parse(managementObject["Mask"].ToString());
 
-					foreach (IPAddress neighbor in addresses)
+					foreach (IPAddress address in addresses)
 					{
 
 						try
 						{
 							Console.WriteLine(reachable.ToString());
 							Console.WriteLine(managementObject["Description"].ToString());
-							reachable = RouteMatcher.IsInNetwork(neighbor, subnet, gateway);
+							reachable = RouteMatcher.IsInNetwork(address, network, mask);
 							if (reachable)
 							{
 								// Returns on the first route and address that match. Rows that
@@ -848,8 +847,8 @@ public class ConnectionMonitor
 		reachable = false;
 		try
 		{
-			List<RouteInfo> list = NetworkInfoProvider.GetIpv6Routes();
-			foreach (RouteInfo route in list)
+			List<RouteInfo> routes = NetworkInfoProvider.GetIpv6Routes();
+			foreach (RouteInfo route in routes)
 			{
 				try
 				{
@@ -866,13 +865,13 @@ public class ConnectionMonitor
 					}
 					// Builds a mask from the prefix length so the same network-membership test
 					// serves both IPv4 and IPv6.
-					IPAddress gateway = NetmaskConverter.PrefixToMask(route.GetPrefixLength()); //parse subnet
+					IPAddress mask = NetmaskConverter.PrefixToMask(route.GetPrefixLength());
 
-					foreach (IPAddress neighbor in addresses)
+					foreach (IPAddress address in addresses)
 					{
 						try
 						{
-							reachable = RouteMatcher.IsInNetwork(neighbor, route.GetDestination(), gateway);
+							reachable = RouteMatcher.IsInNetwork(address, route.GetDestination(), mask);
 							if (reachable)
 							{
 								return;
@@ -952,9 +951,7 @@ public class ConnectionMonitor
 		{
                 // The ARP cache and DNS cache are cleared first so that the probes use fresh
                 // neighbor and name data. Any failure here is ignored.
-                string[] arrayParams0 = new string[1];
-                arrayParams0[0] = "clearArpCache";
-                AppUtilities.SendHelperCommand(arrayParams0, true);
+                AppUtilities.SendHelperCommand(new string[] { "clearArpCache" }, true);
                 System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo();
 			info.CreateNoWindow = true;
 			info.UseShellExecute = false;
@@ -965,29 +962,29 @@ public class ConnectionMonitor
 		catch (Exception)
 		{
 		}
-		foreach (string str in entries)
+		foreach (string entry in entries)
 		{
 			// Each entry is space-separated, with the host first. When there are more than two
 			// fields, the third is the protocol. Otherwise the protocol comes from the
 			// connection's "proto" option.
-			string ipAddress = str.Split(new char[]
+			string host = entry.Split(new char[]
 			{
 				' '
 			})[0];
 
 			bool ipv6 = false;
-			bool tcp = false;
+			bool ipv4 = false;
 
 			try
 			{
 				string proto = string.Empty;
-				string[] array = str.Split(new char[]
+				string[] fields = entry.Split(new char[]
 				{
 					' '
 				});
-				if (array.Length > 2)
+				if (fields.Length > 2)
 				{
-					proto = array[2];
+					proto = fields[2];
 				}
 				else
 				{
@@ -1003,9 +1000,7 @@ public class ConnectionMonitor
 					}
 					else if (proto == "tcp" || proto == "udp" || proto == "tcp-client")
 					{
-						// Despite its name, this flag is passed as preferIpv4 and is set for the
-						// IPv4 udp protocol as well as tcp.
-						tcp = true;
+						ipv4 = true;
 					}
 				}
 			}
@@ -1023,7 +1018,7 @@ public class ConnectionMonitor
 				{
 					// The tunnel's own interface is excluded, so only a route outside the VPN
 					// counts as reachable. An index of -1 means no exclusion.
-					CheckReachability(ipAddress, (interfaceIndex == -1 ? null : interfaceIndex.ToString()), out success, ipv6, tcp);
+					CheckReachability(host, (interfaceIndex == -1 ? null : interfaceIndex.ToString()), out success, ipv6, ipv4);
 				});
 				thread.IsBackground = true;
 				thread.Start();
@@ -1111,13 +1106,13 @@ public class ConnectionMonitor
 		{
 			// Result element 0 is the choice to stay disconnected, and element 1 is the choice to
 			// remember that choice.
-			var array2 = AppUtilities.ShowMessageBox(string.Format(Localizer.Translate("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.Translate("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
-			bool flag = (bool)array2[0];
-			bool flag2 = (bool)array2[1];
-			if (flag)
+			var answer = AppUtilities.ShowMessageBox(string.Format(Localizer.Translate("REACHABLEALERTTITLE", "{0} Could Not Be Connected"), this.GetDisplayName()), Localizer.Translate("REACHABLEALERTDESC", "A valid network to the remote server does not exist. Please make sure your computer has a valid network connection and try again. Viscosity can leave this connection disconnected, or it can automatically connect it when a valid network becomes available."), false, null, null, true, false, true, false, false, false);
+			bool stayDisconnected = (bool)answer[0];
+			bool remember = (bool)answer[1];
+			if (stayDisconnected)
 			{
 				value = "Disconnect";
-				if (flag2)
+				if (remember)
 				{
 					SettingsStore.SetString("ConnectAfterFail", value);
 				}
@@ -1125,7 +1120,7 @@ public class ConnectionMonitor
 			else
 			{
 				value = "AutoConnect";
-				if (flag2)
+				if (remember)
 				{
 					SettingsStore.SetString("ConnectAfterFail", value);
 				}
@@ -1148,9 +1143,9 @@ public class ConnectionMonitor
 		// An unset setting is treated the same as "Ask".
 		if (SettingsStore.GetString("ReconnectAfterDropOut") == string.Empty || SettingsStore.GetString("ReconnectAfterDropOut") == "Ask")
 		{
-			var array = AppUtilities.ShowMessageBox(string.Format(Localizer.Translate("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.Translate("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
-			bool num = (bool)array[1];
-			if (array[0].GetType() == typeof(bool) && (bool)array[0] == true)
+			var answer = AppUtilities.ShowMessageBox(string.Format(Localizer.Translate("REACHABLEALERTTITLE2", "{0} Has Been Disconnected"), this.GetDisplayName()), string.Format(Localizer.Translate("REACHABLEALERTDESC2", "{0} has been disconnected as a valid network to the remote server no longer exists. Viscosity can leave this connection disconnected, or it can automatically reconnect it when a valid network is available again."), this.GetDisplayName()), false, null, null, true, false, true, false, false, false);
+			bool remember = (bool)answer[1];
+			if (answer[0].GetType() == typeof(bool) && (bool)answer[0] == true)
 			{
 				value = "Disconnect";
 			}
@@ -1158,7 +1153,7 @@ public class ConnectionMonitor
 			{
 				value = "AutoReconnect";
 			}
-			if (num)
+			if (remember)
 			{
 				SettingsStore.SetString("ReconnectAfterDropOut", value);
 			}

@@ -96,7 +96,7 @@ static class NetworkState
 					Refresh();
 					return false;
 				}
-				NetworkInterface[] array = activeInterfaces;
+				NetworkInterface[] previousInterfaces = activeInterfaces;
 				try
 				{
 					activeInterfaces = NetworkInterface.GetAllNetworkInterfaces().Where((NetworkInterface candidate) => candidate.OperationalStatus == OperationalStatus.Up && candidate.NetworkInterfaceType != NetworkInterfaceType.Tunnel && candidate.NetworkInterfaceType != NetworkInterfaceType.Loopback).ToArray();
@@ -112,45 +112,44 @@ static class NetworkState
 				}
 				// A different count of active adapters is treated as a change without looking at
 				// addresses.
-				if (activeInterfaces.Length != array.Length)
+				if (activeInterfaces.Length != previousInterfaces.Length)
 				{
 					return true;
 				}
-				NetworkInterface[] array2 = activeInterfaces;
-				foreach (NetworkInterface networkInterface in array2)
+				foreach (NetworkInterface networkInterface in activeInterfaces)
 				{
-					IPInterfaceProperties iPInterfaceProperties = null;
-					IPInterfaceProperties iPInterfaceProperties2 = null;
+					IPInterfaceProperties currentProperties = null;
+					IPInterfaceProperties previousProperties = null;
 					try
 					{
-						iPInterfaceProperties = networkInterface.GetIPProperties();
+						currentProperties = networkInterface.GetIPProperties();
 						// Adapters are matched to the old snapshot by hardware address. If none
 						// matches, indexing the empty result throws and the catch reports a
 						// change.
-						iPInterfaceProperties2 = array.Where((NetworkInterface candidate) => candidate.GetPhysicalAddress().ToString() == networkInterface.GetPhysicalAddress().ToString()).ToArray()[0].GetIPProperties();
+						previousProperties = previousInterfaces.Where((NetworkInterface candidate) => candidate.GetPhysicalAddress().ToString() == networkInterface.GetPhysicalAddress().ToString()).ToArray()[0].GetIPProperties();
 					}
 					catch (Exception)
 					{
 						return true;
 					}
-					if (iPInterfaceProperties2 == null)
+					if (previousProperties == null)
 					{
 						return true;
 					}
-					if (iPInterfaceProperties == null)
+					if (currentProperties == null)
 					{
 						return true;
 					}
 					// The join keeps only addresses present in both snapshots. If its size differs
 					// from either list, an address was added or removed; for example 2 now, 3
 					// before and 2 shared is a change.
-					UnicastIPAddressInformation[] array3 = iPInterfaceProperties.UnicastAddresses.Join(iPInterfaceProperties2.UnicastAddresses, (UnicastIPAddressInformation info) => info.Address, (UnicastIPAddressInformation info) => info
+					UnicastIPAddressInformation[] sharedAddresses = currentProperties.UnicastAddresses.Join(previousProperties.UnicastAddresses, (UnicastIPAddressInformation info) => info.Address, (UnicastIPAddressInformation info) => info
 						.Address, (UnicastIPAddressInformation current, UnicastIPAddressInformation previous) => current).ToArray();
-					if (array3.Length != iPInterfaceProperties.UnicastAddresses.Count)
+					if (sharedAddresses.Length != currentProperties.UnicastAddresses.Count)
 					{
 						return true;
 					}
-					if (array3.Length != iPInterfaceProperties2.UnicastAddresses.Count)
+					if (sharedAddresses.Length != previousProperties.UnicastAddresses.Count)
 					{
 						return true;
 					}
@@ -206,7 +205,7 @@ static class NetworkState
 
 	public static string GetNextHopExcluding(List<string> excludedHops)
 	{
-		string text = "0.0.0.0";
+		string nextHop = "0.0.0.0";
 		try
 		{
 			ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_IP4RouteTable");
@@ -219,7 +218,7 @@ static class NetworkState
 					ManagementObject managementObject = (ManagementObject)enumerator.Current;
 					if (managementObject["Caption"].ToString() == "0.0.0.0" && managementObject["Mask"].ToString() == "0.0.0.0" && !excludedHops.Contains(managementObject["NextHop"].ToString()))
 					{
-						text = managementObject["NextHop"].ToString();
+						nextHop = managementObject["NextHop"].ToString();
 						break;
 					}
 				}
@@ -228,7 +227,7 @@ static class NetworkState
 			{
 				if (enumerator != null)
 				{
-					((IDisposable)enumerator).Dispose();
+					enumerator.Dispose();
 				}
 				results.Dispose();
 				searcher.Dispose();
@@ -240,11 +239,11 @@ static class NetworkState
 		catch (Exception)
 		{
 		}
-		if (text == "0.0.0.0")
+		if (nextHop == "0.0.0.0")
 		{
 			return defaultGateway.ToString();
 		}
-		return text;
+		return nextHop;
 	}
 
 	public static bool HasRouteVia(string nextHop, int interfaceIndex)
@@ -283,7 +282,7 @@ static class NetworkState
 			{
 				if (enumerator != null)
 				{
-					((IDisposable)enumerator).Dispose();
+					enumerator.Dispose();
 				}
 				results.Dispose();
 				searcher.Dispose();

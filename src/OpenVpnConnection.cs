@@ -1549,13 +1549,13 @@ public sealed class OpenVpnConnection : ConnectionMonitor
         }
 
         string outputString = line.Replace("\r", string.Empty);
-        string[] outputStrings = outputString.Split(new char[] { '\n' });
+        string[] outputLines = outputString.Split(new char[] { '\n' });
 
-        foreach (string outputString2 in outputStrings)
+        foreach (string outputLine in outputLines)
         {
             AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ") + line);
             // An "Exiting" line from the process sets stopRequested, which ends both read loops.
-            if (outputString2.Contains("Exiting"))
+            if (outputLine.Contains("Exiting"))
             {
                 stopRequested = true;
             }
@@ -1739,9 +1739,9 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 				int markerIndex = parts[2].IndexOf("connection established with ");
 				if (markerIndex > -1)
 				{
-					// 28 is the length of "connection established with ". Line 1621 uses 31, the
-					// length of "Peer Connection Initiated with ". Change these together with the
-					// marker strings.
+					// 28 is the length of "connection established with ". The "Peer Connection
+					// Initiated with " branch below uses 31, that marker's length. Change these
+					// together with the marker strings.
 					string peer = parts[2].Substring(markerIndex + 28);
 					// LastIndexOf is used so that the colons inside an IPv6 address do not split
 					// the port off too early.

@@ -10,9 +10,9 @@ internal sealed class TapCreator{
     private string _tunnel_key;
     private int _tunnel_port_number;
     private bool _skip_disconnect;
-    public TapCreator(string t, int n, bool skip_disconnect = false){
-        _tunnel_key = t;
-        _tunnel_port_number = n;
+    public TapCreator(string tunnel_key, int tunnel_port_number, bool skip_disconnect = false){
+        _tunnel_key = tunnel_key;
+        _tunnel_port_number = tunnel_port_number;
         _skip_disconnect = skip_disconnect;
     }
     public void StartCreation(bool wait){
@@ -33,10 +33,10 @@ internal sealed class TapCreator{
             }
         }
         OpenVpnConnection c;
-        AdapterNode adapter;
+        AdapterNode config;
         try{
             c = CMainForm.Connections[_tunnel_key];
-            adapter = c.GetConfig();
+            config = c.GetConfig();
         } catch (Exception err) {
             return;
         }
@@ -45,7 +45,7 @@ internal sealed class TapCreator{
         } else {
             c.SetState(ConnectionMonitor.StateCreating);
         }
-        string retval = AppUtilities.FindFreeTapDevice(adapter.GetViscositySetting("name"));
+        string retval = AppUtilities.FindFreeTapDevice(config.GetViscositySetting("name"));
         if(retval=="FAIL"){
             c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Failed to create adapter.", string.Empty));
         } else if (retval == "NOSERVICE") {
@@ -55,9 +55,9 @@ internal sealed class TapCreator{
             try {
                 // The config is fetched again here rather than reusing the one above; if storing the
                 // device fails, the new adapter is removed again.
-                adapter = CMainForm.Connections[_tunnel_key].GetConfig();
-                adapter.SetMultiValueOption("dev-node", retval);
-                adapter.SaveToFile();
+                config = CMainForm.Connections[_tunnel_key].GetConfig();
+                config.SetMultiValueOption("dev-node", retval);
+                config.SaveToFile();
             } catch (Exception err) {
                 c.AppendLog(DateTime.Now.ToString("MMM dd hh:mm:ss: ")+Localizer.Translate("Failed to create adapter.", string.Empty));
                 AppUtilities.SendHelperCommand(new [] { "removeNetworkAdapter", retval }, true);
