@@ -2683,9 +2683,9 @@ public sealed class CMainForm : Form
         for (int i = 0; i < profiles.Count; i++)
         {
             ProfileData profile = profiles[i];
-            if (profile.string_0 == "openvpn")
+            if (profile.NodeType == "openvpn")
             {
-                if (!Connections.ContainsKey(profile.string_1))
+                if (!Connections.ContainsKey(profile.Key))
                 {
                     profiles.Remove(profile);
                     // Stepping back after a removal keeps the index on the element that moved into
@@ -2693,9 +2693,9 @@ public sealed class CMainForm : Form
                     i--;
                 }
             }
-            else if (profile.string_0 == "folder")
+            else if (profile.NodeType == "folder")
             {
-                RemoveMissingConnections(profile.list_0);
+                RemoveMissingConnections(profile.Children);
             }
         }
         SettingsStore.SetTree(profiles);
@@ -2705,11 +2705,11 @@ public sealed class CMainForm : Form
     {
         foreach (ProfileData profile in profiles)
         {
-            if (profile.string_0 == "openvpn" && profile.string_1 == key)
+            if (profile.NodeType == "openvpn" && profile.Key == key)
             {
                 return true;
             }
-            if (ContainsConnection(key, profile.list_0))
+            if (ContainsConnection(key, profile.Children))
             {
                 return true;
             }
@@ -2719,24 +2719,24 @@ public sealed class CMainForm : Form
 
     /// <summary>
     /// Walks the stored tree depth-first. counter is passed by ref, so numbering continues across
-    /// folders. Any entry that is not "openvpn" is treated as a folder and searched through list_0.
+    /// folders. Any entry that is not "openvpn" is treated as a folder and searched through Children.
     /// "Not Found" is the sentinel for no match.
     /// </summary>
     private string FindConnectionByIndex(int index, List<ProfileData> profiles, ref int counter)
     {
         foreach (ProfileData profile in profiles)
         {
-            if (profile.string_0 == "openvpn")
+            if (profile.NodeType == "openvpn")
             {
                 if (index == counter)
                 {
-                    return profile.string_1;
+                    return profile.Key;
                 }
                 counter++;
             }
             else
             {
-                string text = FindConnectionByIndex(index, profile.list_0, ref counter);
+                string text = FindConnectionByIndex(index, profile.Children, ref counter);
                 if (text != "Not Found")
                 {
                     return text;

@@ -9,18 +9,18 @@ using System.Collections.Generic;
 public sealed class ProfileData
 {
 	/// <summary>Node type: "openvpn" or "folder".</summary>
-	public string string_0;
+	public string NodeType;
 	
 	/// <summary>The connection's folder name, or the folder's display name.</summary>
-	public string string_1;
+	public string Key;
 	
 	/// <summary>Children. Never null, because callers walk the children of every entry, connections included.</summary>
-	public List<ProfileData> list_0;
+	public List<ProfileData> Children;
 	
 	public ProfileData(string type, string key, List<ProfileData> children)
 	{
-		string_0 = type;
-		string_1 = key;
-		list_0 = children ?? new List<ProfileData>();
+		NodeType = type;
+		Key = key;
+		Children = children ?? new List<ProfileData>();
 	}
 }

@@ -347,11 +347,11 @@ public sealed class ProfileNode
 	{
 		foreach (ProfileData current in items)
 		{
-			ProfileNode node = new ProfileNode(current.string_1, current.string_0);
+			ProfileNode node = new ProfileNode(current.Key, current.NodeType);
 			AddChild(node, -1);
 			if (node.GetNodeType() == "folder")
 			{
-				node.ImportTree(current.list_0);
+				node.ImportTree(current.Children);
 			}
 		}
 	}

@@ -114,7 +114,7 @@ public static class SettingsStore
 	{
 		foreach (ProfileData item in items)
 		{
-			yield return new XElement("item", new XAttribute("type", item.string_0), new XAttribute("name", item.string_1), WriteTree(item.list_0));
+			yield return new XElement("item", new XAttribute("type", item.NodeType), new XAttribute("name", item.Key), WriteTree(item.Children));
 		}
 	}
 	#endregion

@@ -75,6 +75,6 @@ public class ConnectionListTests
 		Assert.Null(CredentialStore.GetServerLogin("127.0.0.1", "11921"));
 		Assert.NotNull(CredentialStore.GetServerLogin("127.0.0.1", "11922"));
 		SettingsStore.Load();
-		Assert.Equal(new[] { "2" }, SettingsStore.Tree.Select((ProfileData item) => item.string_1));
+		Assert.Equal(new[] { "2" }, SettingsStore.Tree.Select((ProfileData item) => item.Key));
 	}
 }

@@ -19,7 +19,7 @@ public class SettingsStoreTests
 		SettingsStore.SetString("Launch", "abc");
 		SettingsStore.SetBool("DetailsOnTop", true);
 		ProfileData folder = new ProfileData("folder", "Work", null);
-		folder.list_0.Add(new ProfileData("openvpn", "3", null));
+		folder.Children.Add(new ProfileData("openvpn", "3", null));
 		SettingsStore.SetTree(new List<ProfileData> { folder });
 		SettingsStore.AddToTree(new ProfileData("openvpn", "4", null));
 		SettingsStore.Save();
@@ -29,10 +29,10 @@ public class SettingsStoreTests
 		Assert.True(SettingsStore.GetBool("DetailsOnTop"));
 		List<ProfileData> tree = SettingsStore.GetTree();
 		Assert.Same(SettingsStore.Tree, tree);
-		Assert.Equal(new[] { "folder", "openvpn" }, tree.ConvertAll(p => p.string_0));
-		Assert.Equal("Work", tree[0].string_1);
-		Assert.Equal("3", tree[0].list_0[0].string_1);
-		Assert.Empty(tree[1].list_0);
+		Assert.Equal(new[] { "folder", "openvpn" }, tree.ConvertAll(p => p.NodeType));
+		Assert.Equal("Work", tree[0].Key);
+		Assert.Equal("3", tree[0].Children[0].Key);
+		Assert.Empty(tree[1].Children);
 		
 		SettingsStore.SaveOnChange = true;
 		try
