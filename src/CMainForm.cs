@@ -1256,20 +1256,20 @@ public sealed class CMainForm : Form
         {
             Details = new CfrmDetails();
         }
-        if (Details.cfrmStats_0 == null || Details.cfrmStats_0.IsDisposed)
+        if (Details.Stats == null || Details.Stats.IsDisposed)
         {
             Details.Dispose();
             Details = new CfrmDetails();
-            Details.cfrmStats_0.TopMost = true;
+            Details.Stats.TopMost = true;
         }
         if (SettingsStore.GetBool("DetailsOnTop"))
         {
-            Details.cfrmStats_0.TopMost = true;
+            Details.Stats.TopMost = true;
             Details.TopMost = true;
         }
         else
         {
-            Details.cfrmStats_0.TopMost = false;
+            Details.Stats.TopMost = false;
             Details.TopMost = false;
         }
         if (sender == cmsDGVDetails || sender == cmsDGVConnLog)
@@ -1284,22 +1284,22 @@ public sealed class CMainForm : Form
 
             string currentRow_connID = selectedNode.GetProfileKey();
             OpenVpnConnection vpnConnection = Connections[currentRow_connID];
-            Details.method_10(vpnConnection);
+            Details.ShowConnection(vpnConnection);
         }
         else
         {
-            Details.method_9();
+            Details.ShowDefaultConnection();
         }
         Details.Show();
-        Details.method_8();
+        Details.ShowStats();
         Details.BringToFront();
         if (sender == cmsDGVConnLog)
         {
-            Details.cfrmStats_0.method_12();
+            Details.Stats.ShowLogPage();
         }
         else if (sender == cmsDGVDetails)
         {
-            Details.cfrmStats_0.method_13();
+            Details.Stats.ShowDetailsPage();
         }
     }
 
@@ -1423,7 +1423,7 @@ public sealed class CMainForm : Form
         CreateShellScriptButtons();
         conns = new ProfileNode("Viscosity", "folder");
         conns.SetAltContextMenu(contextMenuStrip1);
-        conns.SetContextMenu(Details.cfrmStats_0.cmsConns);
+        conns.SetContextMenu(Details.Stats.cmsConns);
         PopulateConnectionsScrollView();
     }
 
@@ -2412,7 +2412,7 @@ public sealed class CMainForm : Form
         {
             // Remembers whether the Details window shows the connection being deleted, so it can
             // be reset afterwards.
-            if (Details.cfrmStats_0.comboBox1.SelectedItem != null && ((OpenVpnConnection)Details.cfrmStats_0.comboBox1.SelectedItem).GetConfigFolder() == tmpConn.GetProfileKey())
+            if (Details.Stats.comboBox1.SelectedItem != null && ((OpenVpnConnection)Details.Stats.comboBox1.SelectedItem).GetConfigFolder() == tmpConn.GetProfileKey())
             {
                 flag = true;
             }
@@ -2549,7 +2549,7 @@ public sealed class CMainForm : Form
     private void addConnectionToolStripMenuItem_Click(object sender, EventArgs e)
     {
         CfrmAddConnection cfrmAddConnection_ = new CfrmAddConnection();
-        cfrmAddConnection_.bool_1 = true;
+        cfrmAddConnection_.IsNewConnection = true;
         cfrmAddConnection_.StartPosition = FormStartPosition.CenterParent;
         cfrmAddConnection_.ShowDialog();
     }
@@ -2587,15 +2587,15 @@ public sealed class CMainForm : Form
             CfrmAddConnection cfrmAddConnection_ = new CfrmAddConnection();
             string tmpConnectionString = tmpConnection.GetProfileKey();
             OpenVpnConnection foundRealConnection = Connections[tmpConnectionString];
-            cfrmAddConnection_.method_9(tmpConnectionString, tmpConnNum, foundRealConnection.GetConfig());
+            cfrmAddConnection_.EditConnection(tmpConnectionString, tmpConnNum, foundRealConnection.GetConfig());
             cfrmAddConnection_.StartPosition = FormStartPosition.CenterParent;
             pbConnections.Select();
             if (cfrmAddConnection_.ShowDialog() == DialogResult.OK)
             {
                 // After a successful edit, the Details list holds only the edited connection.
-                Details.cfrmStats_0.comboBox1.Items.Clear();
-                Details.cfrmStats_0.comboBox1.Items.Add(foundRealConnection);
-                Details.cfrmStats_0.comboBox1.SelectedIndex = 0;
+                Details.Stats.comboBox1.Items.Clear();
+                Details.Stats.comboBox1.Items.Add(foundRealConnection);
+                Details.Stats.comboBox1.SelectedIndex = 0;
             }
         }
         else
@@ -2895,7 +2895,7 @@ public sealed class CMainForm : Form
     private void ckbDetailsOnTop_CheckedChanged(object sender, EventArgs e)
     {
         SettingsStore.SetBool("DetailsOnTop", ckbDetailsOnTop.Checked);
-        Details.TopMost = Details.cfrmStats_0.TopMost = ckbDetailsOnTop.Checked;
+        Details.TopMost = Details.Stats.TopMost = ckbDetailsOnTop.Checked;
     }
 
     private void ckbDisplayIPInMenu_CheckedChanged(object sender, EventArgs e)
@@ -2966,13 +2966,13 @@ public sealed class CMainForm : Form
 
         if (SettingsStore.GetBool("DetailsOnTop"))
         {
-            Details.cfrmStats_0.TopMost = true;
+            Details.Stats.TopMost = true;
             ckbDetailsOnTop.Checked = true;
             Details.TopMost = true;
         }
         else
         {
-            Details.cfrmStats_0.TopMost = false;
+            Details.Stats.TopMost = false;
             ckbDetailsOnTop.Checked = false;
             Details.TopMost = false;
         }
@@ -3949,7 +3949,7 @@ public sealed class CMainForm : Form
         if (Connections.Count == 0)
         {
             details.Enabled = false;
-            Details.cfrmStats_0.Hide();
+            Details.Stats.Hide();
             Details.Hide();
         }
         else
@@ -3957,7 +3957,7 @@ public sealed class CMainForm : Form
             details.Enabled = true;
             if (wasSelected)
             {
-                Details.method_9();
+                Details.ShowDefaultConnection();
             }
         }
     }

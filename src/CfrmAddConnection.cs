@@ -9,9 +9,9 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 /// <summary>
-/// The connection editor. With bool_1 set it writes a new profile folder and adds it to the main
-/// window; after method_9 it edits the given profile. Only fields whose value differs from the
-/// profile are written, and nothing is written on Cancel.
+/// The connection editor. With IsNewConnection set it writes a new profile folder and adds it to the
+/// main window; after EditConnection it edits the given profile. Only fields whose value differs from
+/// the profile are written, and nothing is written on Cancel.
 /// </summary>
 public sealed class CfrmAddConnection : Form
 {
@@ -41,7 +41,7 @@ public sealed class CfrmAddConnection : Form
 	/// <summary>
 	/// True when the dialog creates a new connection.
 	/// </summary>
-	public bool bool_1;
+	public bool IsNewConnection;
 
 	private AdapterNode config;
 
@@ -236,7 +236,7 @@ public sealed class CfrmAddConnection : Form
 	/// Edits an existing connection: key is its folder, rowHash its grid row and node the profile the
 	/// connection uses, which is changed in place on OK.
 	/// </summary>
-	public void method_9(string key, int rowHash, AdapterNode node)
+	public void EditConnection(string key, int rowHash, AdapterNode node)
 	{
 		this.rowHashCode = rowHash;
 		this.LoadFields(node);
@@ -410,7 +410,7 @@ public sealed class CfrmAddConnection : Form
 
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
-		string title = this.bool_1 ? Localizer.Translate("New Connection", string.Empty) : Localizer.Translate("Edit Connection", string.Empty);
+		string title = this.IsNewConnection ? Localizer.Translate("New Connection", string.Empty) : Localizer.Translate("Edit Connection", string.Empty);
 		Font font = FontFactory.CreateFont("Lucida Sans Unicode", Convert.ToInt32(15.0 * this.dpiScale), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		int height = (int)e.Graphics.MeasureString(title, font, this.pictureBox1.Width).Height;
 		e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
@@ -457,7 +457,7 @@ public sealed class CfrmAddConnection : Form
 		}
 		this.SaveFields();
 		string key = null;
-		if (this.bool_1)
+		if (this.IsNewConnection)
 		{
 			int number = 1;
 			foreach (string folder in Directory.GetDirectories(AppUtilities.GetConnectionsFolder()))
@@ -476,7 +476,7 @@ public sealed class CfrmAddConnection : Form
 		{
 			return;
 		}
-		if (this.bool_1)
+		if (this.IsNewConnection)
 		{
 			CMainForm.ActiveForm.AddConnection(key);
 		}

@@ -5,8 +5,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 /// <summary>
-/// The Details window: a header over its inner stats form (cfrmStats_0), which shows one
-/// connection. Choose the connection with method_10 or method_9, then Show it and call method_8.
+/// The Details window: a header over its inner stats form (Stats), which shows one connection.
+/// Choose the connection with ShowConnection or ShowDefaultConnection, then Show it and call ShowStats.
 /// Closing it only hides it, because CMainForm keeps it and the connection menu wired to it.
 /// </summary>
 public sealed class CfrmDetails : Form
@@ -24,7 +24,7 @@ public sealed class CfrmDetails : Form
 
 	private GlassMargins glassMargins;
 
-	public CfrmStats cfrmStats_0;
+	public CfrmStats Stats;
 
 	public PictureBox pictureBox1;
 
@@ -58,7 +58,7 @@ public sealed class CfrmDetails : Form
 		{
 			if (DwmIsCompositionEnabled())
 			{
-				foreach (Control page in cfrmStats_0.Controls)
+				foreach (Control page in Stats.Controls)
 				{
 					page.BackColor = Color.FromArgb(254, page.BackColor);
 				}
@@ -129,7 +129,7 @@ public sealed class CfrmDetails : Form
 	private void ApplyFonts()
 	{
 		// The inner form's controls take this font from it.
-		cfrmStats_0.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
+		Stats.Font = FontFactory.CreateFont("Lucida Sans Unicode", 8f, FontStyle.Regular, GraphicsUnit.Point, 0);
 	}
 
 	protected override void OnLoad(EventArgs e)
@@ -172,19 +172,19 @@ public sealed class CfrmDetails : Form
 	/// Called after Show: shows the inner stats form, which CMainForm hides when the last
 	/// connection is removed.
 	/// </summary>
-	public void method_8()
+	public void ShowStats()
 	{
-		cfrmStats_0.Show();
-		cfrmStats_0.BringToFront();
+		Stats.Show();
+		Stats.BringToFront();
 	}
 
 	/// <summary>
 	/// Keeps the shown connection while it still exists; otherwise shows the first running
 	/// connection, else the first one, else none.
 	/// </summary>
-	public void method_9()
+	public void ShowDefaultConnection()
 	{
-		OpenVpnConnection shown = cfrmStats_0.comboBox1.SelectedItem as OpenVpnConnection;
+		OpenVpnConnection shown = Stats.comboBox1.SelectedItem as OpenVpnConnection;
 		if (shown != null && CMainForm.Connections.ContainsKey(shown.GetConfigFolder()) && CMainForm.Connections[shown.GetConfigFolder()] == shown)
 		{
 			return;
@@ -194,7 +194,7 @@ public sealed class CfrmDetails : Form
 		{
 			if (connection.IsRunning())
 			{
-				method_10(connection);
+				ShowConnection(connection);
 				return;
 			}
 			if (first == null)
@@ -204,20 +204,20 @@ public sealed class CfrmDetails : Form
 		}
 		if (first != null)
 		{
-			method_10(first);
+			ShowConnection(first);
 			return;
 		}
-		cfrmStats_0.comboBox1.Items.Clear();
+		Stats.comboBox1.Items.Clear();
 	}
 
 	/// <summary>
 	/// Shows the given connection; the chooser then holds only it.
 	/// </summary>
-	public void method_10(OpenVpnConnection connection)
+	public void ShowConnection(OpenVpnConnection connection)
 	{
-		cfrmStats_0.comboBox1.Items.Clear();
-		cfrmStats_0.comboBox1.Items.Add(connection);
-		cfrmStats_0.comboBox1.SelectedIndex = 0;
+		Stats.comboBox1.Items.Clear();
+		Stats.comboBox1.Items.Add(connection);
+		Stats.comboBox1.SelectedIndex = 0;
 	}
 
 	protected override void OnFormClosing(FormClosingEventArgs e)
@@ -251,7 +251,7 @@ public sealed class CfrmDetails : Form
 
 	public void InitializeComponent()
 	{
-		cfrmStats_0 = new CfrmStats();
+		Stats = new CfrmStats();
 		pictureBox1 = new System.Windows.Forms.PictureBox();
 		((System.ComponentModel.ISupportInitialize)pictureBox1).BeginInit();
 		SuspendLayout();
@@ -264,13 +264,13 @@ public sealed class CfrmDetails : Form
 		pictureBox1.TabIndex = 100;
 		pictureBox1.TabStop = false;
 		pictureBox1.Paint += new System.Windows.Forms.PaintEventHandler(pictureBox1_Paint);
-		cfrmStats_0.Location = new System.Drawing.Point(0, 54);
-		cfrmStats_0.Name = "cfrmStats_0";
-		cfrmStats_0.Size = new System.Drawing.Size(425, 276);
+		Stats.Location = new System.Drawing.Point(0, 54);
+		Stats.Name = "cfrmStats_0";
+		Stats.Size = new System.Drawing.Size(425, 276);
 		BackColor = System.Drawing.SystemColors.ControlLightLight;
 		base.ClientSize = new System.Drawing.Size(425, 330);
 		base.Controls.Add(pictureBox1);
-		base.Controls.Add(cfrmStats_0);
+		base.Controls.Add(Stats);
 		base.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 		base.MaximizeBox = false;
 		base.Name = "CfrmDetails";

@@ -88,14 +88,14 @@ public sealed class CfrmStats : Form
 	public CfrmStats()
 	{
 		InitializeComponent();
-		method_13();
+		ShowDetailsPage();
 	}
 
 	#region Pages
 	/// <summary>
 	/// Shows the log page.
 	/// </summary>
-	public void method_12()
+	public void ShowLogPage()
 	{
 		ShowPage(panelLog);
 	}
@@ -103,7 +103,7 @@ public sealed class CfrmStats : Form
 	/// <summary>
 	/// Shows the details page.
 	/// </summary>
-	public void method_13()
+	public void ShowDetailsPage()
 	{
 		ShowPage(panelDetails);
 	}
@@ -125,7 +125,7 @@ public sealed class CfrmStats : Form
 
 	private void btnStats_Click(object sender, EventArgs e)
 	{
-		method_13();
+		ShowDetailsPage();
 	}
 
 	private void btnGraph_Click(object sender, EventArgs e)
@@ -135,7 +135,7 @@ public sealed class CfrmStats : Form
 
 	private void btnLog_Click(object sender, EventArgs e)
 	{
-		method_12();
+		ShowLogPage();
 	}
 	#endregion
 
@@ -143,7 +143,7 @@ public sealed class CfrmStats : Form
 	/// <summary>
 	/// Click of a connection's item in cmsConns: the item's Tag is the profile key.
 	/// </summary>
-	public void method_16(object sender, EventArgs e)
+	public void OnConnectionMenuClick(object sender, EventArgs e)
 	{
 		OpenVpnConnection chosen = CMainForm.Connections[(string)((ToolStripMenuItem)sender).Tag];
 		comboBox1.Items.Clear();

@@ -387,7 +387,7 @@ public sealed class ProfileNode
 			toolStripMenuItem.Size = new Size(103, 22);
 			toolStripMenuItem.Text = connection.GetDisplayName();
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
-			toolStripMenuItem.Click += CMainForm.ActiveForm.Details.cfrmStats_0.method_16;
+			toolStripMenuItem.Click += CMainForm.ActiveForm.Details.Stats.OnConnectionMenuClick;
 			toolStripMenuItem.Tag = node.GetProfileKey();
 			if (parent == null)
 			{

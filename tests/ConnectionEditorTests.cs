@@ -13,7 +13,7 @@ public class ConnectionEditorTests
 		CMainForm form = TestProgram.Start();
 		using (CfrmAddConnection editor = new CfrmAddConnection())
 		{
-			editor.bool_1 = true;
+			editor.IsNewConnection = true;
 			editor.Show();
 			editor.tbName.Text = name;
 			editor.tbServer.Text = "vpn.example.org";
@@ -68,7 +68,7 @@ public class ConnectionEditorTests
 		AdapterNode config = CMainForm.Connections["1"].GetConfig();
 		using (CfrmAddConnection editor = new CfrmAddConnection())
 		{
-			editor.method_9("1", rowHash, config);
+			editor.EditConnection("1", rowHash, config);
 			editor.Show();
 			Assert.Equal(new[] { "Home", "home.example.net", "1194", "udp", "ca.crt", "192.168.1.1", "verb 3\r\n" }, new[] { editor.tbName.Text, editor.tbServer.Text, editor.tbPort.Text, (string)editor.cbProtocol.SelectedItem, editor.tbCA.Text, editor.tbDnsServers.Text, editor.tbAdvanced.Text });
 			Assert.Equal(1, editor.cbProxy.SelectedIndex);
@@ -79,7 +79,7 @@ public class ConnectionEditorTests
 		Assert.Equal(original, File.ReadAllText(path));
 		using (CfrmAddConnection editor = new CfrmAddConnection())
 		{
-			editor.method_9("1", rowHash, config);
+			editor.EditConnection("1", rowHash, config);
 			editor.Show();
 			editor.tbName.Text = "Work";
 			editor.tbPort.Text = "443";

@@ -17,10 +17,10 @@ public class DetailsWindowTests
 			OpenVpnConnection connection = new OpenVpnConnection(folder);
 			using (CfrmDetails details = new CfrmDetails())
 			{
-				CfrmStats stats = details.cfrmStats_0;
-				details.method_10(connection);
+				CfrmStats stats = details.Stats;
+				details.ShowConnection(connection);
 				details.Show();
-				details.method_8();
+				details.ShowStats();
 				// A running connection raises its events on worker threads.
 				Thread worker = new Thread(delegate()
 				{
@@ -49,7 +49,7 @@ public class DetailsWindowTests
 				Assert.Equal("3.0 KB", stats.lblTrafficIn.Text);
 				Assert.Equal("1.0 KB", stats.lblTrafficOut.Text);
 				Assert.StartsWith("1 day, 5 hours, ", stats.lblConnTime.Text);
-				stats.method_12();
+				stats.ShowLogPage();
 				Assert.True(stats.panelLog.Visible);
 				Assert.Contains("OpenVPN 2.6 started", stats.tbLog.Text);
 				Assert.Equal(connection.GetLogText(), stats.tbLog.Text);
@@ -70,7 +70,7 @@ public class DetailsWindowTests
 		CMainForm form = TestProgram.Start("#viscosity name Alpha\nremote 127.0.0.1 1194 udp\n", "#viscosity name Beta\nremote 127.0.0.1 1195 udp\n");
 		SettingsStore.SetBool("DetailsOnTop", true);
 		form.contextMenuStrip1.Items["details"].PerformClick();
-		CfrmStats stats = form.Details.cfrmStats_0;
+		CfrmStats stats = form.Details.Stats;
 		Assert.True(form.Details.Visible && form.Details.TopMost && stats.TopMost);
 		Assert.Contains((OpenVpnConnection)stats.comboBox1.SelectedItem, CMainForm.Connections.Values);
 		Assert.Equal(2, stats.cmsConns.Items.Count);
