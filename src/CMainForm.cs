@@ -261,7 +261,7 @@ public sealed class CMainForm : Form
         ConstructedForm = this;
         ShowToolbarHighlight();
 
-        CenterToolStripIcon(pbToolBarBack);
+        DrawToolbarBackground(pbToolBarBack);
 
         InitializeOther();
     }
@@ -886,7 +886,7 @@ public sealed class CMainForm : Form
     /// <summary>
     /// Gives the toolbar filler the same gradient as the tiles, with no rounded corners.
     /// </summary>
-    private void CenterToolStripIcon(PictureBox pictureBox)
+    private void DrawToolbarBackground(PictureBox pictureBox)
     {
         Image background = new Bitmap(pictureBox.Width, pictureBox.Height);
 
@@ -1413,14 +1413,14 @@ public sealed class CMainForm : Form
     #region Initialize GUI List
 
     /// <summary>
-    /// Rebuilds the tray menu from scratch. CreateShellScriptButtons loads the tray icon set first,
+    /// Rebuilds the tray menu from scratch. LoadMenuIcons loads the tray icon set first,
     /// then the tree is read from settings and saved back before the rows are added.
     /// </summary>
     private void PopulateConnections()
     {
         contextMenuStrip1.Items.Clear();
         dgvConnections.Rows.Clear();
-        CreateShellScriptButtons();
+        LoadMenuIcons();
         conns = new ProfileNode("Viscosity", "folder");
         conns.SetAltContextMenu(contextMenuStrip1);
         conns.SetContextMenu(Details.Stats.cmsConns);
@@ -1791,7 +1791,7 @@ public sealed class CMainForm : Form
     /// listed set, and the chosen name is saved. A set needs frames 0.png–6.png plus open.png and
     /// closed.png.
     /// </summary>
-    private void CreateShellScriptButtons()
+    private void LoadMenuIcons()
     {
         var tmp = Path.Combine(AppUtilities.GetMenuIconsFolder(), SettingsStore.GetString("MenuBarIcons") + ".ViscosityMenuIcons");
         if (!Directory.Exists(tmp))
@@ -2861,7 +2861,7 @@ public sealed class CMainForm : Form
             return;
         }
         SettingsStore.SetString("MenuBarIcons", _iconNames[cbMenuIcons.SelectedIndex]);
-        CreateShellScriptButtons();
+        LoadMenuIcons();
         TrayIcon.Icon = _iconClosed;
         foreach (OpenVpnConnection connection in Connections.Values)
         {

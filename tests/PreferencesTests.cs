@@ -30,7 +30,7 @@ public class PreferencesTests
 	{
 		CMainForm form = TestProgram.Start();
 		SettingsStore.SetString("MenuBarIcons", "Removed Set");
-		typeof(CMainForm).GetMethod("CreateShellScriptButtons", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
+		typeof(CMainForm).GetMethod("LoadMenuIcons", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
 		SettingsStore.Load();
 		Assert.Equal("Windows Default", SettingsStore.GetString("MenuBarIcons"));
 	}
