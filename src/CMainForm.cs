@@ -283,7 +283,7 @@ public sealed class CMainForm : Form
                 {
                     Left = 2,
                     Right = 2,
-                    Top = (Convert.ToInt32(pbToolBarBack.Height)) + 2,
+                    Top = pbToolBarBack.Height + 2,
                     Bottom = 2
                 };
                 this.BackColor = Color.Black;
@@ -569,8 +569,8 @@ public sealed class CMainForm : Form
                     {
                         try
                         {
-                            int num = Convert.ToInt32(connectOnWakeDelay);
-                            Thread.Sleep(num * 1000);
+                            int delaySeconds = Convert.ToInt32(connectOnWakeDelay);
+                            Thread.Sleep(delaySeconds * 1000);
                         }
                         catch (Exception)
                         {
@@ -672,8 +672,8 @@ public sealed class CMainForm : Form
                         {
                             try
                             {
-                                int num = Convert.ToInt32(connectOnWakeDelay);
-                                Thread.Sleep(num * 1000);
+                                int delaySeconds = Convert.ToInt32(connectOnWakeDelay);
+                                Thread.Sleep(delaySeconds * 1000);
                             }
                             catch (Exception)
                             {
@@ -1181,9 +1181,7 @@ public sealed class CMainForm : Form
         // All network adapters are disabled on exit unless "DisableAdapterCleanupOnExit" is set.
         if (!SettingsStore.GetBool("DisableAdapterCleanupOnExit"))
         {
-            string[] array = new string[1];
-            array[0] = "disableAllNetworkAdapters";
-            arrParams = array;
+            arrParams = new string[] { "disableAllNetworkAdapters" };
             AppUtilities.SendHelperCommand(arrParams, false);
         }
         if (!skipInstaller)
@@ -1276,9 +1274,7 @@ public sealed class CMainForm : Form
         {
             // The hidden fourth column holds the node's hash code, which is looked up in the
             // profile tree.
-            object tmpID = dgvConnections.SelectedRows[0].Cells[3].Value;
-
-            int rowHashCode = (int)tmpID;
+            int rowHashCode = (int)dgvConnections.SelectedRows[0].Cells[3].Value;
 
             ProfileNode selectedNode = conns.FindByHashCode(rowHashCode);
 
@@ -1330,26 +1326,26 @@ public sealed class CMainForm : Form
 
     private void exportConnectionToolStripMenuItem_Click(object sender, EventArgs e)
     {
-        string tmpConns = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value).GetProfileKey();
+        string profileKey = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value).GetProfileKey();
         string path = dgvConnections.SelectedRows[0].Cells[1].Value.ToString();
         this.ExportFileDialog.Filter = "visc File (*.visc}|*.visc";
         this.ExportFileDialog.FileName = path;
         if (this.ExportFileDialog.ShowDialog() == DialogResult.OK)
         {
-            AppUtilities.ExportConnection(tmpConns, this.ExportFileDialog.FileName);
+            AppUtilities.ExportConnection(profileKey, this.ExportFileDialog.FileName);
         }
     }
 
     private void exportZippedConnectionToolStripMenuItem_Click(object sender, EventArgs e)
     {
-        string tmpConns = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value).GetProfileKey();
+        string profileKey = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value).GetProfileKey();
         string path = dgvConnections.SelectedRows[0].Cells[1].Value.ToString();
         this.ExportFileDialog.Filter = "visz File (*.visz)|*.visz";
         this.ExportFileDialog.FileName = path;
         if (this.ExportFileDialog.ShowDialog() == DialogResult.OK)
         {
             // The zipped export also passes the row's display name along with the chosen file.
-            AppUtilities.ExportConnectionZipped(tmpConns, path, this.ExportFileDialog.FileName);
+            AppUtilities.ExportConnectionZipped(profileKey, path, this.ExportFileDialog.FileName);
         }
     }
 
@@ -1371,13 +1367,13 @@ public sealed class CMainForm : Form
             if ((bool)AppUtilities.ShowMessageBox(msg, description, true, null, null, true, false, false, false, false, false)[0])
             {
                 int impNum = 0;
-                int num;
-                string text;
+                int rowHash;
+                string key;
                 // Successes are counted so the message can distinguish none, one and several
                 // imported.
                 foreach (string current in list)
                 {
-                    if (AppUtilities.ImportConfig(current, out num, out text, true, false, false, false, null, true))
+                    if (AppUtilities.ImportConfig(current, out rowHash, out key, true, false, false, false, null, true))
                     {
                         impNum++;
                     }
@@ -1605,7 +1601,7 @@ public sealed class CMainForm : Form
     /// </summary>
     public void AddNodeRows(ProfileNode folder, int depth)
     {
-        int num = 0;
+        int siblingIndex = 0;
         if (depth == 0)
         {
             totConnsFromLastPopulate = 0;
@@ -1617,23 +1613,23 @@ public sealed class CMainForm : Form
             if (entry.GetNodeType() == "folder")
             {
                 string itemCount = string.Format(Localizer.Translate("FOLDERITEMS", "{0} Items"), entry.GetChildren().Count.ToString());
-                Image values;
+                Image folderIcon;
                 if (entry.IsSelected())
                 {
-                    values = AppResources.MenuFolderLargeOpen();
+                    folderIcon = AppResources.MenuFolderLargeOpen();
                 }
                 else
                 {
-                    values = AppResources.MenuFolderLargeClosed();
+                    folderIcon = AppResources.MenuFolderLargeClosed();
                 }
-                dgvConnections.Rows.Add(new object[] { values, entry.GetProfileKey(), itemCount, entry.GetHashCode() });
+                dgvConnections.Rows.Add(new object[] { folderIcon, entry.GetProfileKey(), itemCount, entry.GetHashCode() });
                 // The folder icon is indented depth*8 px and the name depth*16 px. Example: depth
                 // 2 gives an icon padding of 16 and a name padding of 32. At depth 0 the icon
                 // padding is replaced by a fixed 2.
                 dgvConnections.Rows[totConnsFromLastPopulate].Cells[0].Style.Padding = Padding.Add(new Padding(depth * 16 - depth * 8, 0, 0, 0), dgvConnections.Rows[totConnsFromLastPopulate].Cells[0].Style.Padding);
                 dgvConnections.Rows[totConnsFromLastPopulate].Cells[0].Style.Alignment = DataGridViewContentAlignment.MiddleLeft;
                 dgvConnections.Rows[totConnsFromLastPopulate].Cells[1].Style.Padding = Padding.Add(new Padding(depth * 16, 0, 0, 0), dgvConnections.Rows[totConnsFromLastPopulate].Cells[1].Style.Padding);
-                dgvConnections.Rows[totConnsFromLastPopulate].Tag = num;
+                dgvConnections.Rows[totConnsFromLastPopulate].Tag = siblingIndex;
                 if (depth == 0)
                 {
                     dgvConnections.Rows[totConnsFromLastPopulate].Cells[0].Style.Padding = new Padding(2, 0, 0, 0);
@@ -1710,7 +1706,7 @@ public sealed class CMainForm : Form
                 }
                 dgvConnections.Rows[totConnsFromLastPopulate].Cells[0].Style.Padding = Padding.Add(new Padding(depth * 16, 0, 0, 0), dgvConnections.Rows[totConnsFromLastPopulate].Cells[0].Style.Padding);
                 dgvConnections.Rows[totConnsFromLastPopulate].Cells[1].Style.Padding = Padding.Add(new Padding(depth * 16, 0, 0, 0), dgvConnections.Rows[totConnsFromLastPopulate].Cells[1].Style.Padding);
-                dgvConnections.Rows[totConnsFromLastPopulate].Tag = num;
+                dgvConnections.Rows[totConnsFromLastPopulate].Tag = siblingIndex;
 
                 if (depth > 0)
                 {
@@ -1757,7 +1753,7 @@ public sealed class CMainForm : Form
                 }
                 totConnsFromLastPopulate++;
             }
-            num++;
+            siblingIndex++;
         }
         // This runs at the end of every recursion level, and the outermost call sets the final
         // state. RefreshConnectionList then calls EditButtonsToggle, which overrides these buttons
@@ -1986,15 +1982,15 @@ public sealed class CMainForm : Form
     /// </summary>
     private void PopulateActiveListCount()
     {
-        int num2 = 0;
+        int runningCount = 0;
         foreach (OpenVpnConnection current in Connections.Values)
         {
             if (current.IsRunning())
             {
-                num2++;
+                runningCount++;
             }
         }
-        currentActiveConnectionCount = num2;
+        currentActiveConnectionCount = runningCount;
         if (currentActiveConnectionCount == 1)
         {
             activeConnections.Text = Localizer.Translate("ACTIVECONNECTION", "1 Active Connection");
@@ -2107,12 +2103,11 @@ public sealed class CMainForm : Form
         }
         if (colum == 0)
         {
-            object tmpValue = dgvConnections.Rows[rowIndexFromMouseDown].Cells[3].Value;
-            int rowHashCode = (int)tmpValue;
-            ProfileNode tmpValue2 = conns.FindByHashCode(rowHashCode);
-            if (tmpValue2.GetNodeType() == "folder")
+            int rowHashCode = (int)dgvConnections.Rows[rowIndexFromMouseDown].Cells[3].Value;
+            ProfileNode clickedNode = conns.FindByHashCode(rowHashCode);
+            if (clickedNode.GetNodeType() == "folder")
             {
-                tmpValue2.SetSelected(!tmpValue2.IsSelected());
+                clickedNode.SetSelected(!clickedNode.IsSelected());
                 dgvConnections.CurrentCell = dgvConnections.Rows[rowIndexFromMouseDown].Cells[0];
                 RefreshConnectionList();
             }
@@ -2176,26 +2171,26 @@ public sealed class CMainForm : Form
             // meaning the end of the root.
             if (!betweenFolders)
             {
-                int normalizedDivise = 0;
-                bool reokaa = false;
+                int rowOffset = 0;
+                bool noVisibleRowBelow = false;
                 if (rowHoveringNum != dgvConnections.HitTest(clientPoint.X, clientPoint.Y + normalRowHigh).RowIndex)
                 {
-                    normalizedDivise += 1;
+                    rowOffset += 1;
 
                     try
                     {
-                        while (!dgvConnections.Rows[rowHoveringNum + normalizedDivise].Visible)
+                        while (!dgvConnections.Rows[rowHoveringNum + rowOffset].Visible)
                         {
-                            normalizedDivise += 1;
+                            rowOffset += 1;
                         }
                     }
                     catch (Exception)
                     {
-                        reokaa = true;
+                        noVisibleRowBelow = true;
                     }
-                    if (!reokaa)
+                    if (!noVisibleRowBelow)
                     {
-                        rowHoveringNum += normalizedDivise;
+                        rowHoveringNum += rowOffset;
                     }
                     else
                     {
@@ -2274,22 +2269,22 @@ public sealed class CMainForm : Form
         {
             foreach (DataGridViewRow dataGridViewRow in dgvConnections.SelectedRows)
             {
-                int cPath = (int)dataGridViewRow.Cells[3].Value;
+                int draggedHashCode = (int)dataGridViewRow.Cells[3].Value;
                 // Without a target row, the dragged node goes to the end of the root.
                 if (rowHoveringNum == -1)
                 {
-                    MoveToNewParentFolder(cPath, conns, conns.GetChildren().Count);
+                    MoveToNewParentFolder(draggedHashCode, conns, conns.GetChildren().Count);
                 }
                 else
                 {
-                    int rowHoveringTag = (int)dgvConnections.Rows[rowHoveringNum].Cells[3].Value;
-                    ProfileNode connectionHits = conns.FindByHashCode(rowHoveringTag);
+                    int targetHashCode = (int)dgvConnections.Rows[rowHoveringNum].Cells[3].Value;
+                    ProfileNode connectionHits = conns.FindByHashCode(targetHashCode);
                     if (onSubFolder)
                     {
                         // A folder target that is the dragged node itself is ignored.
                         if (connectionHits.GetNodeType() == "folder" && connectionHits != conns.FindByHashCode((int)dataGridViewRow.Cells[3].Value))
                         {
-                            MoveToNewParentFolder(cPath, connectionHits, connectionHits.GetChildren().Count);
+                            MoveToNewParentFolder(draggedHashCode, connectionHits, connectionHits.GetChildren().Count);
                         }
                     }
                     else
@@ -2302,7 +2297,7 @@ public sealed class CMainForm : Form
                             rowHoveringNum--;
                             connectionHits = conns.FindByHashCode((int)dgvConnections.Rows[rowHoveringNum].Cells[3].Value);
                         }
-                        MoveToNewParentFolder(cPath, connectionHits.GetParent(), (int)dgvConnections.Rows[rowHoveringNum].Tag);
+                        MoveToNewParentFolder(draggedHashCode, connectionHits.GetParent(), (int)dgvConnections.Rows[rowHoveringNum].Tag);
                     }
                 }
             }
@@ -2318,35 +2313,35 @@ public sealed class CMainForm : Form
     }
 
     /// <summary>
-    /// connIndex is the hash code of the node to move, not an index. num is the insert position
-    /// inside the new parent. A folder is never moved into a node it contains, which would cut the
+    /// nodeHashCode is the hash code of the node to move, and index is its insert position inside
+    /// the new parent. A folder is never moved into a node it contains, which would cut the
     /// subtree out of the tree.
     /// </summary>
-    private void MoveToNewParentFolder(int connIndex, ProfileNode parentConnection, int num)
+    private void MoveToNewParentFolder(int nodeHashCode, ProfileNode newParent, int index)
     {
-        ProfileNode theParent = conns.FindByHashCode(connIndex);
-        if (theParent == null)
+        ProfileNode movedNode = conns.FindByHashCode(nodeHashCode);
+        if (movedNode == null)
         {
             RefreshConnectionList();
             return;
         }
-        if (theParent.GetNodeType() == "folder" && theParent.ContainsNode(parentConnection))
+        if (movedNode.GetNodeType() == "folder" && movedNode.ContainsNode(newParent))
         {
             RefreshConnectionList();
             return;
         }
-        theParent.DetachFromParent();
+        movedNode.DetachFromParent();
         // A null parent means the root. Any other target folder is expanded so the moved item
         // stays visible.
-        if (parentConnection == null)
+        if (newParent == null)
         {
-            parentConnection = conns;
+            newParent = conns;
         }
         else
         {
-            parentConnection.SetSelected(true);
+            newParent.SetSelected(true);
         }
-        parentConnection.AddChild(theParent, num);
+        newParent.AddChild(movedNode, index);
         conns.SaveTree();
     }
     #endregion
@@ -2406,56 +2401,56 @@ public sealed class CMainForm : Form
         ProfileNode tmpConn = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value);
         string name = (string)dgvConnections.SelectedRows[0].Cells[1].Value;
 
-        bool flag = false;
-        string hash = tmpConn.GetProfileKey();
+        bool wasShownInDetails = false;
+        string key = tmpConn.GetProfileKey();
         try
         {
             // Remembers whether the Details window shows the connection being deleted, so it can
             // be reset afterwards.
             if (Details.Stats.comboBox1.SelectedItem != null && ((OpenVpnConnection)Details.Stats.comboBox1.SelectedItem).GetConfigFolder() == tmpConn.GetProfileKey())
             {
-                flag = true;
+                wasShownInDetails = true;
             }
         }
         catch (Exception)
         {
         }
         String msg = null;
-        String str = null;
+        String title = null;
         if (tmpConn.GetNodeType() == "folder")
         {
             int items = tmpConn.GetChildren().Count;
             if (items <= 0)
             {
                 msg = string.Format(Localizer.Translate("ASKDELETEFOLDER", "Are you sure you want to delete the folder '{0}'?"), name);
-                str = Localizer.Translate("ASKDELETETITLEFOLDER", "Delete Folder");
+                title = Localizer.Translate("ASKDELETETITLEFOLDER", "Delete Folder");
             }
             else if (items == 1)
             {
                 msg = string.Format(Localizer.Translate("ASKDELETEFOLDERWITHONEITEM", "Are you sure you want to delete the folder '{0}' and its 1 item?"), name);
-                str = Localizer.Translate("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
+                title = Localizer.Translate("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
             }
             else
             {
                 msg = string.Format(Localizer.Translate("ASKDELETEFOLDERWITHITEMS", "Are you sure you want to delete the folder '{0}' and its {1} items?"), name, items.ToString());
-                str = Localizer.Translate("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
+                title = Localizer.Translate("ASKDELETEFOLDERANDCONNS", "Delete Folder and Connections");
             }
         }
         else
         {
             msg = string.Format(Localizer.Translate("ASKDELETE", "Are you sure you want to delete the connection '{0}'?"), name);
-            str = Localizer.Translate("ASKDELETETITLE", "Delete Connection");
+            title = Localizer.Translate("ASKDELETETITLE", "Delete Connection");
         }
         pbConnections.Select();
 
-        if ((bool)AppUtilities.ShowMessageBox(str, msg, false, Location, Size, true, false, false, true, false, false)[0])
+        if ((bool)AppUtilities.ShowMessageBox(title, msg, false, Location, Size, true, false, false, true, false, false)[0])
         {
             try
             {
                 // Saved credentials keyed by the first two GetFirstRemote values are removed
                 // before deleting. Failures, such as a folder key missing from Connections, are
                 // ignored so the delete still runs.
-                OpenVpnConnection connection = Connections[hash];
+                OpenVpnConnection connection = Connections[key];
                 string[] tmpStrings = connection.GetConfig().GetFirstRemote();
                 CredentialStore.ForgetServerLogin(tmpStrings[0], tmpStrings[1]);
             }
@@ -2467,7 +2462,7 @@ public sealed class CMainForm : Form
             conns.SaveTree();
             RefreshConnectionList();
 
-            CheckIfDeleteWasTheCurrentSelection(flag);
+            CheckIfDeleteWasTheCurrentSelection(wasShownInDetails);
         }
     }
     #endregion
@@ -2487,10 +2482,10 @@ public sealed class CMainForm : Form
 
         if (ImportFileDialog.ShowDialog() == DialogResult.OK)
         {
-            string text;
+            string fileName;
             try
             {
-                text = ImportFileDialog.FileName;
+                fileName = ImportFileDialog.FileName;
             }
             catch (Exception ex)
             {
@@ -2501,7 +2496,7 @@ public sealed class CMainForm : Form
             {
                 if (ImportFileDialog.FilterIndex == 1)
                 {
-                    if (AppUtilities.ImportFile(text, true, false))
+                    if (AppUtilities.ImportFile(fileName, true, false))
                     {
                         AppUtilities.ShowMessageBox(Localizer.Translate("CONNIMPORTED", "Connection Imported"), Localizer.Translate("CONNIMPORTEDDESC", "Viscosity has successfully imported the connection. It is now available in your connection list."), false, Location, Size, true, false, false, false, false, false);
                     }
@@ -2512,7 +2507,7 @@ public sealed class CMainForm : Form
                 }
                 else
                 {
-                    string path = new FileInfo(text).Directory.ToString();
+                    string path = new FileInfo(fileName).Directory.ToString();
                     AppUtilities.ImportFolder(path);
                 }
             }
@@ -2535,14 +2530,14 @@ public sealed class CMainForm : Form
         {
             return;
         }
-        string tmpConns = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value).GetProfileKey();
+        string profileKey = conns.FindByHashCode((int)dgvConnections.SelectedRows[0].Cells[3].Value).GetProfileKey();
 
         // Duplicating re-imports the profile's own config.conf.
-        string id = Path.Combine(AppUtilities.GetConnectionsFolder(), tmpConns, "config.conf");
+        string configPath = Path.Combine(AppUtilities.GetConnectionsFolder(), profileKey, "config.conf");
 
-        int num;
-        string empty;
-        AppUtilities.ImportConfig(id, out num, out empty, false, false, false, false, null, true);
+        int rowHash;
+        string importedKey;
+        AppUtilities.ImportConfig(configPath, out rowHash, out importedKey, false, false, false, false, null, true);
     }
     #endregion
     #region New_AddConnection
@@ -2618,14 +2613,14 @@ public sealed class CMainForm : Form
         // keyed by the folder name. The name must also parse as an int, or the folder is skipped
         // silently. Example: "12" loads and "work" is skipped.
         Connections = new Dictionary<string, OpenVpnConnection>();
-        List<string> values = new List<string>();
-        foreach (string text in getFolderNames())
+        List<string> loadedFolders = new List<string>();
+        foreach (string folderName in getFolderNames())
         {
             try
             {
-                Connections[text] = new OpenVpnConnection(text, Convert.ToInt32(text), false, false);
-                values.Add(text);
-                Connections[text].AddStateChanged(new ConnectionMonitor.StateChangedHandler(OnConnectionStateChanged));
+                Connections[folderName] = new OpenVpnConnection(folderName, Convert.ToInt32(folderName), false, false);
+                loadedFolders.Add(folderName);
+                Connections[folderName].AddStateChanged(new ConnectionMonitor.StateChangedHandler(OnConnectionStateChanged));
             }
             catch (Exception)
             {
@@ -2635,11 +2630,11 @@ public sealed class CMainForm : Form
         // The stored tree is pruned of entries whose folder is gone, then new folders are appended
         // to the root. This keeps the tree and Connections in step before the grid is built.
         RemoveMissingConnections(SettingsStore.GetTree());
-        foreach (string connectionItem in values)
+        foreach (string connectionItem in loadedFolders)
         {
             if (!ContainsConnection(connectionItem, SettingsStore.GetTree()))
             {
-                SettingsStore.AddToTree(new ProfileData("openvpn", connectionItem, (List<ProfileData>)null));
+                SettingsStore.AddToTree(new ProfileData("openvpn", connectionItem, null));
             }
         }
     }
@@ -2736,10 +2731,10 @@ public sealed class CMainForm : Form
             }
             else
             {
-                string text = FindConnectionByIndex(index, profile.Children, ref counter);
-                if (text != "Not Found")
+                string key = FindConnectionByIndex(index, profile.Children, ref counter);
+                if (key != "Not Found")
                 {
-                    return text;
+                    return key;
                 }
             }
         }
@@ -2761,9 +2756,7 @@ public sealed class CMainForm : Form
         dgvConnections.CurrentCell = dgvConnections.Rows[totConnsFromLastPopulate - 1].Cells[0];
         CheckIfDeleteWasTheCurrentSelection(false);
 
-        object tmpID = dgvConnections.SelectedRows[0].Cells[3].Value;
-        int returnHashCode = (int)tmpID;
-        return returnHashCode;
+        return (int)dgvConnections.SelectedRows[0].Cells[3].Value;
     }
 
     private void AddFolder()
@@ -3218,8 +3211,8 @@ public sealed class CMainForm : Form
                     {
                         return "Not Found";
                     }
-                    var text = FindConnectionByIndex(index, SettingsStore.GetTree(), ref counter);
-                    return (text == "Not Found") ? text : Connections[text].GetDisplayName();
+                    var key = FindConnectionByIndex(index, SettingsStore.GetTree(), ref counter);
+                    return (key == "Not Found") ? key : Connections[key].GetDisplayName();
                 }
                 catch (Exception)
                 {
@@ -3246,8 +3239,8 @@ public sealed class CMainForm : Form
                     {
                         return "Not Found";
                     }
-                    var text = FindConnectionByIndex(index, SettingsStore.GetTree(), ref counter);
-                    return (text == "Not Found") ? text : Connections[text].GetStateText();
+                    var key = FindConnectionByIndex(index, SettingsStore.GetTree(), ref counter);
+                    return (key == "Not Found") ? key : Connections[key].GetStateText();
                 }
                 catch (Exception)
                 {
@@ -3697,14 +3690,14 @@ public sealed class CMainForm : Form
     /// </summary>
     public void WaitForDisconnect()
     {
-        int num = 0;
-        while (num < 10)
+        int attempts = 0;
+        while (attempts < 10)
         {
             if (AllDisconnected())
             {
                 break;
             }
-            num++;
+            attempts++;
             Thread.Sleep(1000);
         }
     }
@@ -3875,15 +3868,15 @@ public sealed class CMainForm : Form
     /// Fills everything below the toolbar with the panel gray. The toolbar strip is not painted, so
     /// the glass or back colour shows there.
     /// </summary>
-    protected override void OnPaint(PaintEventArgs paintEventArgs_0)
+    protected override void OnPaint(PaintEventArgs e)
     {
         this.SuspendLayout();
         using (var solidBrush = new SolidBrush(Color.FromArgb(255, 226, 226, 226)))
         {
             Rectangle rect = new Rectangle(0, pbToolBarBack.Height, ClientSize.Width, ClientSize.Height);
-            paintEventArgs_0.Graphics.FillRectangle(solidBrush, rect);
+            e.Graphics.FillRectangle(solidBrush, rect);
         }
-        base.OnPaint(paintEventArgs_0);
+        base.OnPaint(e);
 
         this.ResumeLayout();
     }
@@ -3909,12 +3902,12 @@ public sealed class CMainForm : Form
     {
         System.Console.WriteLine(this.ckbAllowUnsafeCommands.Checked.ToString());
         this.ckbAllowUnsafeCommands.Checked = !this.ckbAllowUnsafeCommands.Checked;
-        bool flag = true;
+        bool proceed = true;
         if (!this.ckbAllowUnsafeCommands.Checked && !(bool)AppUtilities.ShowMessageBox(Localizer.Translate("ENABLEUNSAFECOMMANDSTITLE", "Enable unsafe OpenVPN Commands?"), Localizer.Translate("ENABLEUNSAFECOMMANDS", "Allowing unsafe OpenVPN commands can allow an attacker to cause damage to your computer or gain full Administrator privileges. Are you sure you wish to enable unsafe OpenVPN commands? You will need to pass UAC/Administrator checks to enable this option."), true, null, null, true, false, false, false, false, false)[0])
         {
-            flag = false;
+            proceed = false;
         }
-        if (flag)
+        if (proceed)
         {
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             processStartInfo.Verb = "runas";

@@ -151,12 +151,12 @@ public sealed class CfrmAddConnection : Form
 
 	private Point ScalePoint(int x, int y)
 	{
-		return new Point(Convert.ToInt32((double)x * this.dpiScale), Convert.ToInt32((double)y * this.dpiScale));
+		return new Point(Convert.ToInt32(x * this.dpiScale), Convert.ToInt32(y * this.dpiScale));
 	}
 
 	private Size ScaleSize(int width, int height)
 	{
-		return new Size(Convert.ToInt32((double)width * this.dpiScale), Convert.ToInt32((double)height * this.dpiScale));
+		return new Size(Convert.ToInt32(width * this.dpiScale), Convert.ToInt32(height * this.dpiScale));
 	}
 
 	private void ApplyFonts()
@@ -417,7 +417,7 @@ public sealed class CfrmAddConnection : Form
 		using (GraphicsPath graphicsPath = new GraphicsPath())
 		using (SolidBrush solidBrush = new SolidBrush(Color.White))
 		{
-			graphicsPath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(15.0 * this.dpiScale), new Point(Convert.ToInt32(18.0 * this.dpiScale), (this.pictureBox1.Height - height) / 2), StringFormat.GenericDefault);
+			graphicsPath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(15.0 * this.dpiScale), new Point(Convert.ToInt32(18.0 * this.dpiScale), (this.pictureBox1.Height - height) / 2), StringFormat.GenericDefault);
 			e.Graphics.FillPath(solidBrush, graphicsPath);
 		}
 		font.Dispose();

@@ -191,8 +191,8 @@ public sealed class ProfileNode
 		EnableMenu();
 		if (state == ConnectionMonitor.StateConnected)
 		{
-			contextMenuItem.Image = (Image)AppResources.MenuConnected();
-			mainMenuItem.Image = (Image)AppResources.MenuConnected();
+			contextMenuItem.Image = AppResources.MenuConnected();
+			mainMenuItem.Image = AppResources.MenuConnected();
 			if (SettingsStore.GetBool("DisplayIPInMenu"))
 			{
 				mainMenuItem.Text = string.Format(Localizer.Translate("DISCONNECT", "Disconnect {0}"), ((ConnectionMonitor)source).GetDisplayName() + string.Format(" ({0})", ((ConnectionMonitor)source).GetAddressSummary()));
@@ -204,8 +204,8 @@ public sealed class ProfileNode
 		}
 		else if (state == ConnectionMonitor.StateConnecting)
 		{
-			contextMenuItem.Image = (Image)AppResources.MenuConnecting();
-			mainMenuItem.Image = (Image)AppResources.MenuConnecting();
+			contextMenuItem.Image = AppResources.MenuConnecting();
+			mainMenuItem.Image = AppResources.MenuConnecting();
 			mainMenuItem.Text = string.Format(Localizer.Translate("DISCONNECT", "Disconnect {0}"), ((OpenVpnConnection)source).GetDisplayName());
 		}
 		else if (state == ConnectionMonitor.StateCreating || state == ConnectionMonitor.StateCreatingPending)
@@ -217,8 +217,8 @@ public sealed class ProfileNode
 		}
 		else
 		{
-			contextMenuItem.Image = (Image)AppResources.MenuDisconnected();
-			mainMenuItem.Image = (Image)AppResources.MenuDisconnected();
+			contextMenuItem.Image = AppResources.MenuDisconnected();
+			mainMenuItem.Image = AppResources.MenuDisconnected();
 			mainMenuItem.Text = string.Format(Localizer.Translate("CONNECT", "Connect {0}"), ((OpenVpnConnection)source).GetDisplayName());
 		}
 	}
@@ -277,14 +277,14 @@ public sealed class ProfileNode
 	{
 		if (node.GetNodeType() == "openvpn")
 		{
-			OpenVpnConnection obj = CMainForm.Connections[node.GetProfileKey()];
-			if (obj.IsRunning())
+			OpenVpnConnection connection = CMainForm.Connections[node.GetProfileKey()];
+			if (connection.IsRunning())
 			{
-				obj.OnDisconnect();
+				connection.OnDisconnect();
 			}
 			try
 			{
-				AppUtilities.SendHelperCommand(new string[] { "removeNetworkAdapter", obj.GetConfig().GetOptionValues("dev-node")[0] }, false);
+				AppUtilities.SendHelperCommand(new string[] { "removeNetworkAdapter", connection.GetConfig().GetOptionValues("dev-node")[0] }, false);
 			}
 			catch (Exception)
 			{
@@ -398,11 +398,11 @@ public sealed class ProfileNode
 				contextMenuItem.DropDownItems.Insert(children.Count, toolStripMenuItem);
 			}
 			node.SetContextMenuItem(toolStripMenuItem);
-			// The event handlers are attached to the child node, not this one. The call with state
-			// 2 sets the initial icon and text.
+			// The event handlers are attached to the child node, not this one. The call with
+			// StateDisconnected sets the initial icon and text.
 			connection.AddStateChanged(node.OnStateChanged);
 			connection.AddStatus(node.OnStatusChanged);
-			node.OnStateChanged(connection, 2);
+			node.OnStateChanged(connection, ConnectionMonitor.StateDisconnected);
 		}
 		else if (node.GetNodeType() == "folder")
 		{
@@ -410,7 +410,7 @@ public sealed class ProfileNode
 			toolStripMenuItem.Size = new Size(103, 22);
 			toolStripMenuItem.Text = node.GetProfileKey();
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
-			toolStripMenuItem.Image = (Image)AppResources.MenuFolder();
+			toolStripMenuItem.Image = AppResources.MenuFolder();
 			if (parent == null)
 			{
 				altContextMenu.Items.Insert(children.Count, toolStripMenuItem);
@@ -424,7 +424,7 @@ public sealed class ProfileNode
 			toolStripMenuItem.Size = new Size(103, 22);
 			toolStripMenuItem.Text = node.GetProfileKey();
 			toolStripMenuItem.ImageScaling = ToolStripItemImageScaling.None;
-			toolStripMenuItem.Image = (Image)AppResources.MenuFolder();
+			toolStripMenuItem.Image = AppResources.MenuFolder();
 			if (parent == null)
 			{
 				contextMenu.Items.Insert(children.Count, toolStripMenuItem);
