@@ -36,7 +36,7 @@ public sealed class CMainForm : Form
     /// While false, every toggle first runs the trial check.
     /// </summary>
     private bool regState;
-    private UpdateChecker2 updater;
+    private SoftwareUpdater updater;
     internal UpdateChecker Tracker;
     public CfrmDetails Details;
     #endregion
@@ -594,7 +594,7 @@ public sealed class CMainForm : Form
         AppUtilities.CreateConnectionsFolder();
         CredentialStore.Load();
         NetworkState.Refresh();
-        updater = new UpdateChecker2("http://www.gardarex.example/update/xml/viscositywin.xml");
+        updater = new SoftwareUpdater("http://www.gardarex.example/update/xml/viscositywin.xml");
         Tracker = new UpdateChecker();
     }
     #endregion

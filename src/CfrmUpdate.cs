@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 /// <summary>
 /// The update window: the new and the running version, a link to the release notes, Download with
-/// its progress and Cancel, and Update Now once the download is verified. UpdateChecker2 wires the
+/// its progress and Cancel, and Update Now once the download is verified. SoftwareUpdater wires the
 /// three buttons and keeps this one instance for every check, so closing only hides it.
 /// method_5 and method_8 run on the checking thread and only store their values; method_12 shows
 /// them on the UI thread.

@@ -20,7 +20,7 @@ public class UpdateTests : IDisposable
 
 	/// <summary>
 	/// Serves a feed (signed for Installer with the stand-in key) and the given installer bytes from
-	/// 127.0.0.1, then runs "Check for Updates Now" through an UpdateChecker2 given that address.
+	/// 127.0.0.1, then runs "Check for Updates Now" through a SoftwareUpdater given that address.
 	/// </summary>
 	private void StartCheck(string version, byte[] served)
 	{
@@ -57,7 +57,7 @@ public class UpdateTests : IDisposable
 				}
 			}
 		}) { IsBackground = true }.Start();
-		new UpdateChecker2(address + "feed.xml").CheckForUpdates(true);
+		new SoftwareUpdater(address + "feed.xml").CheckForUpdates(true);
 	}
 
 	public void Dispose()

@@ -8,9 +8,9 @@ using System.Security.Principal;
 using System.Threading;
 using System.Xml;
 
-public sealed class UpdateChecker2
+public sealed class SoftwareUpdater
 {
-	public UpdateChecker2(string string_5)
+	public SoftwareUpdater(string string_5)
 	{
 		this.manualCheck = false;
 		this.feedUrl = string_5;
@@ -112,8 +112,8 @@ public sealed class UpdateChecker2
 		}
 		if (this.FetchUpdateInfo())
 		{
-			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.method_12));
-			CMainForm.ActiveForm.Invoke(new UpdateChecker2.UpdateDelegate(this.updateForm.Show));
+			CMainForm.ActiveForm.Invoke(new SoftwareUpdater.UpdateDelegate(this.updateForm.method_12));
+			CMainForm.ActiveForm.Invoke(new SoftwareUpdater.UpdateDelegate(this.updateForm.Show));
 			return;
 		}
 		// A manual check that failed has shown its error and cleared manualCheck.
@@ -121,7 +121,7 @@ public sealed class UpdateChecker2
 		{
 			return;
 		}
-		CMainForm.ActiveForm.Invoke(new Action(UpdateChecker2.ShowNoUpdatesFound));
+		CMainForm.ActiveForm.Invoke(new Action(SoftwareUpdater.ShowNoUpdatesFound));
 		this.manualCheck = false;
 	}
 
