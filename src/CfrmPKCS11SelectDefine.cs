@@ -11,9 +11,9 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 /// <summary>
-/// Picks the PKCS#11 certificate a connection uses. Call method_7 with the provider library before
-/// showing it; choosing a certificate fills tbPKCS11DefineCert with its serialized id, which can
-/// also be typed or pasted. The id is read from tbPKCS11DefineCert after OK.
+/// Picks the PKCS#11 certificate a connection uses. Call ListCertificates with the provider library
+/// before showing it; choosing a certificate fills tbPKCS11DefineCert with its serialized id, which
+/// can also be typed or pasted. The id is read from tbPKCS11DefineCert after OK.
 /// </summary>
 public sealed class CfrmPKCS11SelectDefine : Form
 {
@@ -185,7 +185,7 @@ public sealed class CfrmPKCS11SelectDefine : Form
 	/// (openvpn --show-pkcs11-ids), each by its subject. When OpenVPN can't be run or finds none,
 	/// the list stays empty and the id is entered by hand.
 	/// </summary>
-	public void method_7(string providerPath)
+	public void ListCertificates(string providerPath)
 	{
 		label1.Text = string.Format(Localizer.Translate("Select the certificate to use from the PKCS#11 provider {0}, or enter its PKCS#11 id.", string.Empty), Path.GetFileName(providerPath));
 		cbPKCS11SelectCert.Items.Clear();

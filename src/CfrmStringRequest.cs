@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 /// <summary>
-/// Asks for one string the server requests: a challenge response or a named value. Call method_8
+/// Asks for one string the server requests: a challenge response or a named value. Call ShowPrompt
 /// with the prompt before showing it; the answer is read from tbPassword after OK.
 /// </summary>
 public sealed class CfrmStringRequest : Form
@@ -195,7 +195,7 @@ public sealed class CfrmStringRequest : Form
 	/// Shows the prompt above the text box. A prompt longer than the label's two lines makes the
 	/// label, and the form with it, taller.
 	/// </summary>
-	public void method_8(string prompt)
+	public void ShowPrompt(string prompt)
 	{
 		label1.Text = prompt;
 		int extra = (int)Math.Ceiling(AppUtilities.MeasureString(prompt, label1.Font, label1.Width).Height) - label1.Height;

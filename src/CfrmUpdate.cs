@@ -9,8 +9,8 @@ using System.Windows.Forms;
 /// The update window: the new and the running version, a link to the release notes, Download with
 /// its progress and Cancel, and Update Now once the download is verified. SoftwareUpdater wires the
 /// three buttons and keeps this one instance for every check, so closing only hides it.
-/// method_5 and method_8 run on the checking thread and only store their values; method_12 shows
-/// them on the UI thread.
+/// SetReleaseNotesUrl and SetVersions run on the checking thread and only store their values;
+/// ShowUpdateAvailable shows them on the UI thread.
 /// </summary>
 public sealed class CfrmUpdate : Form
 {
@@ -170,9 +170,9 @@ public sealed class CfrmUpdate : Form
 	}
 
 	/// <summary>
-	/// Keeps the release-notes link for method_12.
+	/// Keeps the release-notes link for ShowUpdateAvailable.
 	/// </summary>
-	public void method_5(string releaseNotesUrl)
+	public void SetReleaseNotesUrl(string releaseNotesUrl)
 	{
 		this.releaseNotesUrl = releaseNotesUrl ?? string.Empty;
 	}
@@ -202,9 +202,9 @@ public sealed class CfrmUpdate : Form
 	}
 
 	/// <summary>
-	/// Keeps the text naming the new and the running version for method_12.
+	/// Keeps the text naming the new and the running version for ShowUpdateAvailable.
 	/// </summary>
-	public void method_8(Version newVersion, Version currentVersion)
+	public void SetVersions(Version newVersion, Version currentVersion)
 	{
 		versionText = string.Format(Localizer.Translate("Version {0} is now available. You have version {1}. Would you like to download it now?", string.Empty), newVersion, currentVersion);
 	}
@@ -212,7 +212,7 @@ public sealed class CfrmUpdate : Form
 	/// <summary>
 	/// The download's progress, 0 to 100.
 	/// </summary>
-	public void method_9(int percent)
+	public void SetProgress(int percent)
 	{
 		progressBar1.Value = Math.Max(0, Math.Min(100, percent));
 	}
@@ -220,7 +220,7 @@ public sealed class CfrmUpdate : Form
 	/// <summary>
 	/// Downloading: the progress and Cancel replace Download.
 	/// </summary>
-	public void method_10()
+	public void ShowDownloading()
 	{
 		btnDownload.Visible = false;
 		btnUpdateNow.Visible = false;
@@ -234,7 +234,7 @@ public sealed class CfrmUpdate : Form
 	/// <summary>
 	/// The download is verified: Update Now replaces the progress and Cancel.
 	/// </summary>
-	public void method_11()
+	public void ShowReadyToInstall()
 	{
 		btnCancelDownload.Visible = false;
 		progressBar1.Value = 100;
@@ -247,7 +247,7 @@ public sealed class CfrmUpdate : Form
 	/// The first state, before a download or after one is cancelled: the versions, the release
 	/// notes link when there is one, and Download.
 	/// </summary>
-	public void method_12()
+	public void ShowUpdateAvailable()
 	{
 		label1.Text = versionText;
 		llReleaseNotes.Visible = releaseNotesUrl.Length > 0;
@@ -263,7 +263,7 @@ public sealed class CfrmUpdate : Form
 	/// <summary>
 	/// The downloaded and total size, on two lines.
 	/// </summary>
-	public void method_13(string progressText)
+	public void SetProgressText(string progressText)
 	{
 		lblProgress.Text = progressText;
 	}

@@ -1876,7 +1876,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 						{
 							challengePending = true;
 							CfrmStringRequest stringRequest = new CfrmStringRequest();
-							stringRequest.method_8(challengeText);
+							stringRequest.ShowPrompt(challengeText);
 							stringRequest.ShowDialog();
 							if (stringRequest.DialogResult == DialogResult.Cancel)
 							{
@@ -2131,7 +2131,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					}
 					CfrmPKCS11SelectDefine selectForm = new CfrmPKCS11SelectDefine();
 					selectForm.StartPosition = FormStartPosition.CenterScreen;
-					selectForm.method_7(providerPath);
+					selectForm.ListCertificates(providerPath);
 					selectForm.ShowDialog();
 					if (selectForm.DialogResult == DialogResult.Cancel)
 					{
@@ -2169,7 +2169,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 					prompt = string.Format("The OpenVPN server you are connecting to requires that you enter a \"{0}\" below.", fieldName);
 				}
 				CfrmStringRequest stringRequest = new CfrmStringRequest();
-				stringRequest.method_8(prompt);
+				stringRequest.ShowPrompt(prompt);
 				stringRequest.ShowDialog();
 				if (stringRequest.DialogResult == DialogResult.Cancel)
 				{
@@ -2289,7 +2289,7 @@ public sealed class OpenVpnConnection : ConnectionMonitor
 	private void PromptStaticChallenge(string username, string password, string authType)
 	{
 		CfrmStringRequest stringRequest = new CfrmStringRequest();
-		stringRequest.method_8(staticChallenges[authType]);
+		stringRequest.ShowPrompt(staticChallenges[authType]);
 		stringRequest.ShowDialog();
 		string response = null;
 		if (stringRequest.DialogResult == DialogResult.Cancel)

@@ -112,7 +112,7 @@ public sealed class SoftwareUpdater
 		}
 		if (this.FetchUpdateInfo())
 		{
-			CMainForm.ActiveForm.Invoke(new SoftwareUpdater.UpdateDelegate(this.updateForm.method_12));
+			CMainForm.ActiveForm.Invoke(new SoftwareUpdater.UpdateDelegate(this.updateForm.ShowUpdateAvailable));
 			CMainForm.ActiveForm.Invoke(new SoftwareUpdater.UpdateDelegate(this.updateForm.Show));
 			return;
 		}
@@ -154,8 +154,8 @@ public sealed class SoftwareUpdater
 				return false;
 			}
 			this.installerUrl = xmlDocument.SelectSingleNode("update/app/info").Attributes["updateUrl"].Value;
-			this.updateForm.method_5(xmlDocument.SelectSingleNode("update/app/info").Attributes["releaseNotesLink"].Value);
-			this.updateForm.method_8(version, currentVersion);
+			this.updateForm.SetReleaseNotesUrl(xmlDocument.SelectSingleNode("update/app/info").Attributes["releaseNotesLink"].Value);
+			this.updateForm.SetVersions(version, currentVersion);
 			return true;
 		}
 		catch (Exception ex)
@@ -174,7 +174,7 @@ public sealed class SoftwareUpdater
 
 	public void DownloadUpdate(object sender, EventArgs e)
 	{
-		this.updateForm.method_10();
+		this.updateForm.ShowDownloading();
 		this.webClient = new WebClient();
 		this.webClient.DownloadProgressChanged += this.OnDownloadProgressChanged;
 		this.webClient.DownloadFileCompleted += this.OnDownloadFileCompleted;
@@ -213,7 +213,7 @@ public sealed class SoftwareUpdater
 	private void OnCancelDownloadClicked(object sender, EventArgs e)
 	{
 		this.webClient.CancelAsync();
-		this.updateForm.method_12();
+		this.updateForm.ShowUpdateAvailable();
 	}
 
 	private void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -240,7 +240,7 @@ public sealed class SoftwareUpdater
 		}
 		if (flag2)
 		{
-			this.updateForm.method_11();
+			this.updateForm.ShowReadyToInstall();
 			return;
 		}
 		this.updateForm.Close();
@@ -308,8 +308,8 @@ public sealed class SoftwareUpdater
 
 	private void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 	{
-		this.updateForm.method_9(e.ProgressPercentage);
-		this.updateForm.method_13(this.FormatSize(e.BytesReceived) + " /\n" + this.FormatSize(e.TotalBytesToReceive));
+		this.updateForm.SetProgress(e.ProgressPercentage);
+		this.updateForm.SetProgressText(this.FormatSize(e.BytesReceived) + " /\n" + this.FormatSize(e.TotalBytesToReceive));
 	}
 
 	private string FormatSize(long long_2)
