@@ -10,10 +10,10 @@ using System.Xml;
 
 public sealed class SoftwareUpdater
 {
-	public SoftwareUpdater(string string_5)
+	public SoftwareUpdater(string feedUrl)
 	{
 		this.manualCheck = false;
-		this.feedUrl = string_5;
+		this.feedUrl = feedUrl;
 		this.downloadPath = null;
 		this.updateForm = new CfrmUpdate();
 		this.updateForm.btnCancelDownload.Click += this.OnCancelDownloadClicked;
@@ -44,7 +44,7 @@ public sealed class SoftwareUpdater
 		this.timer = new Timer(this.timerCallback, null, this.GetSecondsUntilNextCheck() * 1000L, 3600000L);
 	}
 
-	private void OnTimer(object object_0)
+	private void OnTimer(object state)
 	{
 		this.CheckForUpdates(false);
 	}
@@ -56,30 +56,29 @@ public sealed class SoftwareUpdater
 			this.lastSuccessfulCheck = (this.lastCheck = AppUtilities.ToUnixTime(DateTime.Now));
 			this.SaveCheckTimes();
 		}
-		long num = this.lastCheck + 3600L - AppUtilities.ToUnixTime(DateTime.Now);
-		long num2;
-		if (num <= 0L)
+		long secondsLeft = this.lastCheck + 3600L - AppUtilities.ToUnixTime(DateTime.Now);
+		long delay;
+		if (secondsLeft <= 0L)
 		{
-			num = this.lastSuccessfulCheck + 86400L - AppUtilities.ToUnixTime(DateTime.Now);
-			if (num <= 0L)
+			secondsLeft = this.lastSuccessfulCheck + 86400L - AppUtilities.ToUnixTime(DateTime.Now);
+			if (secondsLeft <= 0L)
 			{
-				num2 = 3600L;
+				delay = 3600L;
 			}
 			else
 			{
-				num2 = num + 1L;
+				delay = secondsLeft + 1L;
 			}
 		}
 		else if (this.lastSuccessfulCheck == this.lastCheck)
 		{
-			num = this.lastSuccessfulCheck + 86400L - AppUtilities.ToUnixTime(DateTime.Now) + 1L;
-			num2 = num;
+			delay = this.lastSuccessfulCheck + 86400L - AppUtilities.ToUnixTime(DateTime.Now) + 1L;
 		}
 		else
 		{
-			num2 = num + 1L;
+			delay = secondsLeft + 1L;
 		}
-		return num2;
+		return delay;
 	}
 
 	private bool IsCheckDue()
@@ -87,9 +86,9 @@ public sealed class SoftwareUpdater
 		return AppUtilities.ToUnixTime(DateTime.Now) - this.lastSuccessfulCheck >= 86400L && AppUtilities.ToUnixTime(DateTime.Now) - this.lastCheck >= 3600L;
 	}
 
-	public void SetAutoCheck(bool bool_3)
+	public void SetAutoCheck(bool enabled)
 	{
-		this.autoCheck = bool_3;
+		this.autoCheck = enabled;
 	}
 
 	public void SaveCheckTimes()
@@ -98,9 +97,9 @@ public sealed class SoftwareUpdater
 		SettingsStore.SetString("LastSuccessfulUpdateCheck", this.lastSuccessfulCheck.ToString());
 	}
 
-	public void CheckForUpdates(bool bool_3)
+	public void CheckForUpdates(bool manual)
 	{
-		this.manualCheck = bool_3;
+		this.manualCheck = manual;
 		new Thread(new ThreadStart(this.RunCheck)).Start();
 	}
 
@@ -132,16 +131,16 @@ public sealed class SoftwareUpdater
 		{
 			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(this.feedUrl);
 			httpWebRequest.Timeout = 10000;
-			string text;
+			string feedXml;
 			using (WebResponse response = httpWebRequest.GetResponse())
 			{
 				Stream responseStream = response.GetResponseStream();
 				StreamReader streamReader = new StreamReader(responseStream);
-				text = streamReader.ReadToEnd();
+				feedXml = streamReader.ReadToEnd();
 			}
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.XmlResolver = null;
-			xmlDocument.LoadXml(text);
+			xmlDocument.LoadXml(feedXml);
 			this.signature = xmlDocument.SelectSingleNode("update/app/info").Attributes["dsaSig"].Value;
 			Version currentVersion = new Version(AppUtilities.GetVersion());
 			Version version = new Version(xmlDocument.SelectSingleNode("update/app/info").Attributes["version"].Value);
@@ -178,10 +177,10 @@ public sealed class SoftwareUpdater
 		this.webClient = new WebClient();
 		this.webClient.DownloadProgressChanged += this.OnDownloadProgressChanged;
 		this.webClient.DownloadFileCompleted += this.OnDownloadFileCompleted;
-		string text = AppUtilities.GetDownloadFolder();
-		if (text != null)
+		string downloadFolder = AppUtilities.GetDownloadFolder();
+		if (downloadFolder != null)
 		{
-			this.downloadPath = Path.Combine(text, this.installerUrl.Split(new char[]
+			this.downloadPath = Path.Combine(downloadFolder, this.installerUrl.Split(new char[]
 			{
 				'/'
 			})[this.installerUrl.Split(new char[]
@@ -222,15 +221,15 @@ public sealed class SoftwareUpdater
 		{
 			return;
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool downloaded = false;
+		bool verified = false;
 		if (File.Exists(this.downloadPath))
 		{
-			flag = true;
+			downloaded = true;
 		}
-		if (flag)
+		if (downloaded)
 		{
-			flag2 = this.VerifySignature(this.downloadPath);
+			verified = this.VerifySignature(this.downloadPath);
 		}
 		else
 		{
@@ -238,7 +237,7 @@ public sealed class SoftwareUpdater
 			AppUtilities.ShowMessageBox(Localizer.Translate("UPDATEFAILEDTITLE", "Unable to Update"), Localizer.Translate("UPDATEFAILEDCORRUPT", "The downloaded update is either corrupt or incomplete. The update has been aborted and will attempt to try again later."), false, null, null, true, false, false, false, false, false);
 			return;
 		}
-		if (flag2)
+		if (verified)
 		{
 			this.updateForm.ShowReadyToInstall();
 			return;
@@ -289,9 +288,9 @@ public sealed class SoftwareUpdater
 			{
 				if (!this.downloadPath.StartsWith(AppUtilities.GetInstallerCopyFolder()))
 				{
-					string text = Path.Combine(AppUtilities.GetInstallerCopyFolder(), "ViscUpdate.exe");
-					File.Copy(this.downloadPath, text, true);
-					processStartInfo.FileName = text;
+					string installerCopy = Path.Combine(AppUtilities.GetInstallerCopyFolder(), "ViscUpdate.exe");
+					File.Copy(this.downloadPath, installerCopy, true);
+					processStartInfo.FileName = installerCopy;
 					Process.Start(processStartInfo);
 				}
 				else
@@ -312,57 +311,56 @@ public sealed class SoftwareUpdater
 		this.updateForm.SetProgressText(this.FormatSize(e.BytesReceived) + " /\n" + this.FormatSize(e.TotalBytesToReceive));
 	}
 
-	private string FormatSize(long long_2)
+	private string FormatSize(long bytes)
 	{
-		string[] array = new string[]
+		string[] units = new string[]
 		{
 			"GB",
 			"MB",
 			"KB",
 			"Bytes"
 		};
-		long num = (long)Math.Pow(1024.0, (double)(array.Length - 1));
-		foreach (string text in array)
+		long unitSize = (long)Math.Pow(1024.0, units.Length - 1);
+		foreach (string unit in units)
 		{
-			if (long_2 > num)
+			if (bytes > unitSize)
 			{
-				return string.Format("{0:##.##} {1}", decimal.Divide(long_2, num), text);
+				return string.Format("{0:##.##} {1}", decimal.Divide(bytes, unitSize), unit);
 			}
-			num /= 1024L;
+			unitSize /= 1024L;
 		}
 		return "0 Bytes";
 	}
 
-	private bool VerifySignature(string string_5)
+	private bool VerifySignature(string filePath)
 	{
 		try
 		{
-			string text = File.ReadAllText(this.publicKeyPath);
-			byte[] rgbHash = Convert.FromBase64String(this.signature);
-			byte[] inArray = File.ReadAllBytes(string_5);
+			string publicKeyText = File.ReadAllText(this.publicKeyPath);
+			byte[] signatureBytes = Convert.FromBase64String(this.signature);
+			byte[] fileBytes = File.ReadAllBytes(filePath);
 			SHA1CryptoServiceProvider sha1CryptoServiceProvider = new SHA1CryptoServiceProvider();
-			byte[] rgbHashedData = sha1CryptoServiceProvider.ComputeHash(inArray);
-			string text2 = string.Empty;
-			foreach (string text3 in text.Split(new char[]
+			byte[] fileHash = sha1CryptoServiceProvider.ComputeHash(fileBytes);
+			string publicKeyBase64 = string.Empty;
+			foreach (string line in publicKeyText.Split(new char[]
 			{
 				'\n',
 				'\r'
 			}))
 			{
-				text2 += text3.Trim();
+				publicKeyBase64 += line.Trim();
 			}
-			byte[] bytes = Convert.FromBase64String(text2);
+			byte[] publicKeyBlob = Convert.FromBase64String(publicKeyBase64);
 			DSACryptoServiceProvider dsacryptoServiceProvider = new DSACryptoServiceProvider();
-			dsacryptoServiceProvider.ImportCspBlob(bytes);
+			dsacryptoServiceProvider.ImportCspBlob(publicKeyBlob);
 			DSASignatureDeformatter dsasignatureDeformatter = new DSASignatureDeformatter(dsacryptoServiceProvider);
 			dsasignatureDeformatter.SetHashAlgorithm("SHA1");
-			return dsasignatureDeformatter.VerifySignature(rgbHashedData, rgbHash);
+			return dsasignatureDeformatter.VerifySignature(fileHash, signatureBytes);
 		}
 		catch (Exception ex)
 		{
 			Console.WriteLine(ex.Message);
-			bool result = false;
-			return result;
+			return false;
 		}
 	}
 
