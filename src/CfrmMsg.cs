@@ -53,11 +53,9 @@ public sealed class CfrmMsg : Form
 	{
 		// The DWM functions are only called on Windows 6.0 or later and only when composition is
 		// on. Otherwise the form falls back to a plain gray background.
-		bool flag = Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6;
-		if (flag)
+		if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
 		{
-			bool flag2 = CfrmMsg.DwmIsCompositionEnabled();
-			if (flag2)
+			if (CfrmMsg.DwmIsCompositionEnabled())
 			{
 				this.panel2.BackColor = Color.FromArgb(254, 226, 226, 226);
 				this.panel1.BackColor = Color.FromArgb(254, 240, 240, 240);
@@ -97,7 +95,7 @@ public sealed class CfrmMsg : Form
 		this.panel2.Anchor = (AnchorStyles.Top | AnchorStyles.Left);
 		this.panel1.Anchor = (AnchorStyles.Top | AnchorStyles.Left);
 		base.ResizeRedraw = true;
-		base.ClientSize = new Size(Convert.ToInt32((double)base.ClientSize.Width * this.scaleFactor), Convert.ToInt32((double)base.ClientSize.Height * this.scaleFactor));
+		base.ClientSize = new Size(Convert.ToInt32(base.ClientSize.Width * this.scaleFactor), Convert.ToInt32(base.ClientSize.Height * this.scaleFactor));
 		this.pbIconBottom.SizeMode = PictureBoxSizeMode.Zoom;
 		this.ScaleControls(this, this.scaleFactor);
 		this.btnCancel.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
@@ -107,13 +105,11 @@ public sealed class CfrmMsg : Form
 		this.panel1.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
 		// At 120 and 144 DPI the icon is moved one pixel right after scaling. At any other DPI it
 		// stays where ScaleControls put it.
-		bool flag = AppUtilities.GetDpi() == 120;
-		if (flag)
+		if (AppUtilities.GetDpi() == 120)
 		{
 			this.pbIconBottom.Location = new Point(this.pbIconBottom.Location.X + 1, this.pbIconBottom.Location.Y);
 		}
-		bool flag2 = AppUtilities.GetDpi() == 144;
-		if (flag2)
+		if (AppUtilities.GetDpi() == 144)
 		{
 			this.pbIconBottom.Location = new Point(this.pbIconBottom.Location.X + 1, this.pbIconBottom.Location.Y);
 		}
@@ -121,9 +117,8 @@ public sealed class CfrmMsg : Form
 
 	private void ScaleControls(Control parent, double factor)
 	{
-		foreach (object obj in parent.Controls)
+		foreach (Control control in parent.Controls)
 		{
-			Control control = (Control)obj;
 			// If one control fails to scale, the rest are still scaled.
 			try
 			{
@@ -133,8 +128,7 @@ public sealed class CfrmMsg : Form
 			catch (Exception)
 			{
 			}
-			bool flag = control.Controls.Count > 0;
-			if (flag)
+			if (control.Controls.Count > 0)
 			{
 				this.ScaleControls(control, factor);
 			}
@@ -143,12 +137,12 @@ public sealed class CfrmMsg : Form
 
 	private Point ScalePoint(int x, int y)
 	{
-		return new Point(Convert.ToInt32((double)x * this.scaleFactor), Convert.ToInt32((double)y * this.scaleFactor));
+		return new Point(Convert.ToInt32(x * this.scaleFactor), Convert.ToInt32(y * this.scaleFactor));
 	}
 
 	private Size ScaleSize(int width, int height)
 	{
-		return new Size(Convert.ToInt32((double)width * this.scaleFactor), Convert.ToInt32((double)height * this.scaleFactor));
+		return new Size(Convert.ToInt32(width * this.scaleFactor), Convert.ToInt32(height * this.scaleFactor));
 	}
 
 	private void ApplyFonts()
@@ -160,8 +154,7 @@ public sealed class CfrmMsg : Form
 	private void Localize()
 	{
 		// For English, the designer texts are used as they are.
-		bool flag = Localizer.GetLanguage() != "English";
-		if (flag)
+		if (Localizer.GetLanguage() != "English")
 		{
 			this.LocalizeControls(this);
 		}
@@ -169,9 +162,8 @@ public sealed class CfrmMsg : Form
 
 	private void LocalizeControls(Control parent)
 	{
-		foreach (object obj in parent.Controls)
+		foreach (Control control in parent.Controls)
 		{
-			Control control = (Control)obj;
 			try
 			{
 				// Each control's current text is used as the translation key.
@@ -180,8 +172,7 @@ public sealed class CfrmMsg : Form
 			catch (Exception)
 			{
 			}
-			bool flag = control.Controls.Count > 0;
-			if (flag)
+			if (control.Controls.Count > 0)
 			{
 				this.LocalizeControls(control);
 			}
@@ -190,8 +181,7 @@ public sealed class CfrmMsg : Form
 
 	protected override void OnKeyDown(KeyEventArgs e)
 	{
-		bool flag = e.KeyCode == Keys.C && e.Modifiers == Keys.Control;
-		if (flag)
+		if (e.KeyCode == Keys.C && e.Modifiers == Keys.Control)
 		{
 			Clipboard.SetText(this.lbMsg.Text);
 		}
@@ -290,25 +280,23 @@ public sealed class CfrmMsg : Form
 	private void pictureBox1_Paint(object sender, PaintEventArgs e)
 	{
 		int fontSize = Convert.ToInt32(14.0 * this.scaleFactor);
-		Font font = FontFactory.CreateFont("Lucida Sans Unicode", (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
-		int overflow;
+		Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		// Shrink the banner font one pixel at a time until the text fits the banner width minus 89
 		// pixels. At scale 1 the banner is 425 wide, so the text must fit in 336 pixels.
-		while ((overflow = (int)e.Graphics.MeasureString(this.GetMessageText(), font, this.pictureBox1.Width).Width - (this.pictureBox1.Width - 89)) > 0)
+		while ((int)e.Graphics.MeasureString(this.GetMessageText(), font, this.pictureBox1.Width).Width - (this.pictureBox1.Width - 89) > 0)
 		{
 			fontSize--;
 			font.Dispose();
-			font = FontFactory.CreateFont("Lucida Sans Unicode", (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+			font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		}
 		int textHeight = (int)e.Graphics.MeasureString(this.GetMessageText(), font, this.pictureBox1.Width).Height;
 		font.Dispose();
-		Point location = this.pbIconBottom.Location;
-		int textX = location.X + this.pbIconBottom.Width + 1;
+		int textX = this.pbIconBottom.Location.X + this.pbIconBottom.Width + 1;
 		int textY = (this.pictureBox1.Height - textHeight) / 2;
 		e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
 		GraphicsPath graphicsPath = new GraphicsPath();
 		SolidBrush brush = new SolidBrush(Color.White);
-		graphicsPath.AddString(this.GetMessageText(), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)fontSize, new Point(textX, textY), StringFormat.GenericDefault);
+		graphicsPath.AddString(this.GetMessageText(), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, new Point(textX, textY), StringFormat.GenericDefault);
 		e.Graphics.FillPath(brush, graphicsPath);
 		graphicsPath.Dispose();
 		brush.Dispose();
@@ -319,8 +307,7 @@ public sealed class CfrmMsg : Form
 		// The form height is the label height plus 167 × scale, and 25 more when the checkbox is
 		// shown. For example, a 40-pixel label at scale 1 gives 207, or 232 with the checkbox.
 		int formHeight = this.lbMsg.Height + Convert.ToInt32(167.0 * this.scaleFactor);
-		bool flag = this.IsDontDisplayEnabled();
-		if (flag)
+		if (this.IsDontDisplayEnabled())
 		{
 			this.dontDisplayAgain.Location = new Point(Convert.ToInt32(96.0 * this.scaleFactor), this.lbMsg.Height + this.lbMsg.Location.Y + 10);
 			formHeight += 25;
@@ -355,8 +342,7 @@ public sealed class CfrmMsg : Form
 
 	protected override void Dispose(bool disposing)
 	{
-		bool flag = disposing && this.components != null;
-		if (flag)
+		if (disposing && this.components != null)
 		{
 			this.components.Dispose();
 		}

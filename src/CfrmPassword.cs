@@ -113,9 +113,7 @@ public sealed class CfrmPassword : Form
 		MinimumSize = new Size(1, 1);
 		MaximumSize = new Size(10000, 10000);
 		// Convert.ToInt32 rounds half to even. For example, 425×240 at 1.25 gives 531×300.
-		int width = Convert.ToInt32(ClientSize.Width * scaleFactor);
-		Size clientSize = ClientSize;
-		ClientSize = new Size(width, Convert.ToInt32(clientSize.Height * scaleFactor));
+		ClientSize = new Size(Convert.ToInt32(ClientSize.Width * scaleFactor), Convert.ToInt32(ClientSize.Height * scaleFactor));
 		MinimumSize = Size;
 		MaximumSize = new Size(Size.Width, 10000);
 		pbIconBottom.SizeMode = PictureBoxSizeMode.Zoom;
@@ -153,12 +151,12 @@ public sealed class CfrmPassword : Form
 
 	private Point ScalePoint(int x, int y)
 	{
-		return new Point(Convert.ToInt32((double)x * scaleFactor), Convert.ToInt32((double)y * scaleFactor));
+		return new Point(Convert.ToInt32(x * scaleFactor), Convert.ToInt32(y * scaleFactor));
 	}
 
 	private Size ScaleSize(int width, int height)
 	{
-		return new Size(Convert.ToInt32((double)width * scaleFactor), Convert.ToInt32((double)height * scaleFactor));
+		return new Size(Convert.ToInt32(width * scaleFactor), Convert.ToInt32(height * scaleFactor));
 	}
 
 	private void ApplyFonts()

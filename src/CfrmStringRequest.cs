@@ -130,12 +130,12 @@ public sealed class CfrmStringRequest : Form
 
 	private Point ScalePoint(int x, int y)
 	{
-		return new Point(Convert.ToInt32((double)x * scaleFactor), Convert.ToInt32((double)y * scaleFactor));
+		return new Point(Convert.ToInt32(x * scaleFactor), Convert.ToInt32(y * scaleFactor));
 	}
 
 	private Size ScaleSize(int width, int height)
 	{
-		return new Size(Convert.ToInt32((double)width * scaleFactor), Convert.ToInt32((double)height * scaleFactor));
+		return new Size(Convert.ToInt32(width * scaleFactor), Convert.ToInt32(height * scaleFactor));
 	}
 
 	private void ApplyFonts()

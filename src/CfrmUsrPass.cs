@@ -109,7 +109,7 @@ public sealed class CfrmUsrPass : Form
         base.MinimumSize = new System.Drawing.Size(1, 1);
         base.MaximumSize = new System.Drawing.Size(10000, 10000);
         // For example, 425x260 at a scale of 1.25 becomes 531x325.
-        base.ClientSize = new System.Drawing.Size(System.Convert.ToInt32((double)base.ClientSize.Width * this.dpiScale), System.Convert.ToInt32((double)base.ClientSize.Height * this.dpiScale));
+        base.ClientSize = new System.Drawing.Size(System.Convert.ToInt32(base.ClientSize.Width * this.dpiScale), System.Convert.ToInt32(base.ClientSize.Height * this.dpiScale));
         base.MinimumSize = base.Size;
         base.MaximumSize = new System.Drawing.Size(base.Size.Width, 10000);
         this.pbIconBottom.SizeMode = PictureBoxSizeMode.Zoom;
@@ -148,12 +148,12 @@ public sealed class CfrmUsrPass : Form
 
     private System.Drawing.Point ScalePoint(int x, int y)
     {
-        return new System.Drawing.Point(System.Convert.ToInt32((double)x * this.dpiScale), System.Convert.ToInt32((double)y * this.dpiScale));
+        return new System.Drawing.Point(System.Convert.ToInt32(x * this.dpiScale), System.Convert.ToInt32(y * this.dpiScale));
     }
 
     private System.Drawing.Size ScaleSize(int width, int height)
     {
-        return new System.Drawing.Size(System.Convert.ToInt32((double)width * this.dpiScale), System.Convert.ToInt32((double)height * this.dpiScale));
+        return new System.Drawing.Size(System.Convert.ToInt32(width * this.dpiScale), System.Convert.ToInt32(height * this.dpiScale));
     }
 
     private void ApplyFonts()
@@ -264,12 +264,12 @@ public sealed class CfrmUsrPass : Form
         font.Dispose();
         // The title starts 1 px right of the icon's right edge and is centred vertically in the
         // header.
-        int num = this.pbIconBottom.Location.X + this.pbIconBottom.Width + 1;
+        int x = this.pbIconBottom.Location.X + this.pbIconBottom.Width + 1;
         int y = (this.pictureBox1.Height - height) / 2;
         e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
         GraphicsPath graphicsPath = new GraphicsPath();
         SolidBrush solidBrush = new SolidBrush(Color.White);
-        graphicsPath.AddString(Localizer.Translate("Username And Password Required", string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(15.0 * this.dpiScale), new System.Drawing.Point(num, y), StringFormat.GenericDefault);
+        graphicsPath.AddString(Localizer.Translate("Username And Password Required", string.Empty), FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(15.0 * this.dpiScale), new System.Drawing.Point(x, y), StringFormat.GenericDefault);
         e.Graphics.FillPath(solidBrush, graphicsPath);
         graphicsPath.Dispose();
         solidBrush.Dispose();

@@ -106,7 +106,7 @@ public struct GlassMargins
     this.MaximumSize = new Size(10000, 10000);
     // Convert.ToInt32 rounds halves to even. At scale 1.25 the design size of 640x435 becomes
     // 800x544, because 543.75 rounds to 544.
-    this.ClientSize = new Size(Convert.ToInt32((double)this.ClientSize.Width * this.scale), Convert.ToInt32((double)this.ClientSize.Height * this.scale));
+    this.ClientSize = new Size(Convert.ToInt32(this.ClientSize.Width * this.scale), Convert.ToInt32(this.ClientSize.Height * this.scale));
     this.MinimumSize = this.Size;
     this.MaximumSize = new Size(this.Size.Width, 10000);
     this.btnClose.BackgroundImageLayout = ImageLayout.Zoom;
@@ -141,12 +141,12 @@ public struct GlassMargins
 
   private Point ScalePoint(int x, int y)
   {
-    return new Point(Convert.ToInt32((double)x * this.scale), Convert.ToInt32((double)y * this.scale));
+    return new Point(Convert.ToInt32(x * this.scale), Convert.ToInt32(y * this.scale));
   }
 
   private Size ScaleSize(int width, int height)
   {
-    return new Size(Convert.ToInt32((double)width * this.scale), Convert.ToInt32((double)height * this.scale));
+    return new Size(Convert.ToInt32(width * this.scale), Convert.ToInt32(height * this.scale));
   }
 
   private void SetFonts()
@@ -214,22 +214,20 @@ public struct GlassMargins
 
   private void btnClose_Paint(object sender, PaintEventArgs e)
   {
-    int x = 30;
-    int y = 2;
     // This is a pixel size, not a point size. At scale 1.5, 19.5 rounds to 20.
     int fontSize = Convert.ToInt32(13.0 * this.scale);
     string text = Localizer.Translate("Close", string.Empty);
     Rectangle rectangle = new Rectangle(new Point(0, 0), this.btnClose.Size);
-    Font font = FontFactory.CreateFont("Lucida Sans Unicode", (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
-    SizeF textSize = AppUtilities.MeasureString(text, font, (float)rectangle.Width);
+    Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+    SizeF textSize = AppUtilities.MeasureString(text, font, rectangle.Width);
     font.Dispose();
     // These lines centre the text in the button. With width 99 and text 60 wide, x = 49-30 = 19.
-    x = Convert.ToInt32((float)(rectangle.Width / 2)) - Convert.ToInt32(textSize.Width / 2f);
-    y = Convert.ToInt32((float)(rectangle.Height / 2)) - Convert.ToInt32(textSize.Height / 2f);
+    int x = rectangle.Width / 2 - Convert.ToInt32(textSize.Width / 2f);
+    int y = rectangle.Height / 2 - Convert.ToInt32(textSize.Height / 2f);
     e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
     GraphicsPath graphicsPath = new GraphicsPath();
     SolidBrush solidBrush = new SolidBrush(Color.White);
-    graphicsPath.AddString(text, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)fontSize, new Point(x, y), StringFormat.GenericDefault);
+    graphicsPath.AddString(text, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, new Point(x, y), StringFormat.GenericDefault);
     e.Graphics.FillPath(solidBrush, graphicsPath);
     graphicsPath.Dispose();
     solidBrush.Dispose();
@@ -244,7 +242,7 @@ public struct GlassMargins
     SolidBrush whiteBrush = new SolidBrush(Color.White);
     string title = Localizer.Translate("Getting Started", string.Empty);
     string description = Localizer.Translate("Read the Getting Started guide to gain a quick overview of Viscosity.", string.Empty);
-    titlePath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(12.0 * this.scale), this.ScalePoint(60, 5), StringFormat.GenericDefault);
+    titlePath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(12.0 * this.scale), this.ScalePoint(60, 5), StringFormat.GenericDefault);
     Point point = this.ScalePoint(60, 25);
     // The description box runs from the scaled offset to the button's bottom-right corner.
     Rectangle rect = new Rectangle(point, new Size(this.btnGettingStarted.Width - point.X, this.btnGettingStarted.Height - point.Y));
@@ -257,7 +255,7 @@ public struct GlassMargins
       fontSize -= 1f;
       using (Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0))
       {
-        fits = (AppUtilities.MeasureString(description, font, (float)rect.Width).Height < (float)rect.Height);
+        fits = (AppUtilities.MeasureString(description, font, rect.Width).Height < rect.Height);
       }
     }
     descriptionPath.AddString(description, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, rect, StringFormat.GenericDefault);
@@ -308,7 +306,7 @@ public struct GlassMargins
     SolidBrush whiteBrush = new SolidBrush(Color.White);
     string title = Localizer.Translate("Documentation", string.Empty);
     string description = Localizer.Translate("Visit the support section online to view Viscosity's docs and get assistance.", string.Empty);
-    titlePath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(12.0 * this.scale), this.ScalePoint(60, 5), StringFormat.GenericDefault);
+    titlePath.AddString(title, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(12.0 * this.scale), this.ScalePoint(60, 5), StringFormat.GenericDefault);
     Point point = this.ScalePoint(60, 25);
     Rectangle rect = new Rectangle(point, new Size(this.btnDocumentation.Width - point.X, this.btnDocumentation.Height - point.Y));
     float fontSize = Convert.ToInt32(11.0 * this.scale);
@@ -318,7 +316,7 @@ public struct GlassMargins
       fontSize -= 1f;
       using (Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0))
       {
-        fits = (AppUtilities.MeasureString(description, font, (float)rect.Width).Height < (float)rect.Height);
+        fits = (AppUtilities.MeasureString(description, font, rect.Width).Height < rect.Height);
       }
     }
     descriptionPath.AddString(description, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, rect, StringFormat.GenericDefault);
@@ -347,7 +345,7 @@ public struct GlassMargins
     e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
     GraphicsPath graphicsPath = new GraphicsPath();
     SolidBrush solidBrush = new SolidBrush(Color.White);
-    graphicsPath.AddString(text, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(12.0 * this.scale), this.ScalePoint(15, 2), StringFormat.GenericDefault);
+    graphicsPath.AddString(text, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(12.0 * this.scale), this.ScalePoint(15, 2), StringFormat.GenericDefault);
     e.Graphics.FillPath(solidBrush, graphicsPath);
     graphicsPath.Dispose();
     solidBrush.Dispose();
@@ -362,15 +360,13 @@ public struct GlassMargins
     GraphicsPath graphicsPath = new GraphicsPath();
     SolidBrush solidBrush = new SolidBrush(Color.White);
     Point point = this.ScalePoint(34, 209);
-    Point location = point;
     // The intro uses the left half of the panel, away from the buttons. At scale 1 the width is
     // 640/2-34 = 286.
     int width = this.panelBlank.Width / 2 - point.X;
-    Rectangle rect;
     Point iconLocation = this.pictureBox2.Location;
     // The box ends at the top of the example icon. At scale 1 that gives a height of 295-209 = 86.
     // The icon location has already been scaled by the constructor.
-    rect = new Rectangle(location, new Size(width, iconLocation.Y - point.Y));
+    Rectangle rect = new Rectangle(point, new Size(width, iconLocation.Y - point.Y));
     float fontSize = Convert.ToInt32(13.0 * this.scale);
     bool fits = false;
     while (!fits)
@@ -378,12 +374,12 @@ public struct GlassMargins
       fontSize -= 1f;
       using (Font font = FontFactory.CreateFont("Lucida Sans Unicode", fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0))
       {
-        fits = (AppUtilities.MeasureString(intro, font, (float)rect.Width).Height < (float)rect.Height);
+        fits = (AppUtilities.MeasureString(intro, font, rect.Width).Height < rect.Height);
       }
     }
     graphicsPath.AddString(intro, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, fontSize, rect, StringFormat.GenericDefault);
     // The closing line sits at a fixed scaled position near the bottom of the panel.
-    graphicsPath.AddString(closing, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, (float)Convert.ToInt32(12.0 * this.scale), this.ScalePoint(left, 355), StringFormat.GenericDefault);
+    graphicsPath.AddString(closing, FontFactory.GetFontFamily("Lucida Sans Unicode"), 0, Convert.ToInt32(12.0 * this.scale), this.ScalePoint(left, 355), StringFormat.GenericDefault);
     e.Graphics.FillPath(solidBrush, graphicsPath);
     graphicsPath.Dispose();
     solidBrush.Dispose();
